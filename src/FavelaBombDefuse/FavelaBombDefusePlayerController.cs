@@ -159,9 +159,10 @@ public class FavelaBombDefusePlayerController : MonoBehaviour {
   /// Runs after Update so the eye height reflects this frame's crouch and bob.
   /// </summary>
   void LateUpdate(){
-    // Keep the eye glued to the rig every rendered frame: local height follows the
-    // controller height plus the current bob.
-    if(eye!=null&&eye.transform.parent==transform){
+    // Keep the eye glued to the rig every rendered frame while in control: local height follows
+    // the controller height plus the current bob. Without control (aerial view) the camera is left
+    // where its owner put it.
+    if(controlEnabled&&eye!=null&&eye.transform.parent==transform){
       Vector3 le=eye.transform.localPosition;
       le.y=height-0.16f+bob;
       eye.transform.localPosition=le;

@@ -1,0 +1,165 @@
+// Stand-in for the Unity engine: Transform, a real hierarchy with local and world poses.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Vector3 localPos;
+        internal Quaternion localRot = Quaternion.identity;
+        internal Vector3 localScl = Vector3.one;
+        Transform parentT;
+        internal readonly List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition { get { return localPos; } set { localPos = value; hasChanged = true; } }
+        public Quaternion localRotation { get { return localRot; } set { localRot = value; hasChanged = true; } }
+        public Vector3 localScale { get { return localScl; } set { localScl = value; hasChanged = true; } }
+        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+        public bool hasChanged { get; set; }
+
+        public Vector3 position
+        {
+            get { return parentT == null ? localPos : parentT.TransformPoint(localPos); }
+            set { localPosition = parentT == null ? value : parentT.InverseTransformPoint(value); }
+        }
+        public Quaternion rotation
+        {
+            get { return parentT == null ? localRot : parentT.rotation * localRot; }
+            set { localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
+        }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 lossyScale { get { return parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Matrix4x4 localToWorldMatrix { get { var m = Matrix4x4.TRS(localPos, localRot, localScl); return parentT == null ? m : parentT.localToWorldMatrix * m; } }
+        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            var v = localPos + localRot * Vector3.Scale(localScl, p);
+            return parentT == null ? v : parentT.TransformPoint(v);
+        }
+        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            var v = parentT == null ? p : parentT.InverseTransformPoint(p);
+            v = Quaternion.Inverse(localRot) * (v - localPos);
+            return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
+        }
+        static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+        public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
+        public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
+        public void Translate(Vector3 t) { Translate(t, Space.Self); }
+        public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.Self ? TransformDirection(t) : t; }
+        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = localRot * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
+        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            var d = worldPosition - position;
+            if (d.sqrMagnitude < 1e-12f) return;
+            rotation = Quaternion.LookRotation(d, worldUp);
+        }
+
+        // ---------------------------------------------------------------- hierarchy
+        public Transform parent { get { return parentT; } set { SetParent(value, true); } }
+        public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
+        public int childCount { get { return children.Count; } }
+        public Transform GetChild(int index) { return children[index]; }
+        public void SetParent(Transform p) { SetParent(p, true); }
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == this) return;
+            Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
+            var scene = gameObject.scene;
+            DetachFromParent();
+            parentT = p;
+            if (p != null) p.children.Add(this);
+            else gameObject.rootScene = scene;
+            if (worldPositionStays)
+            {
+                localPos = p == null ? wp : p.InverseTransformPoint(wp);
+                localRot = p == null ? wr : Quaternion.Inverse(p.rotation) * wr;
+                var ps = p == null ? Vector3.one : p.lossyScale;
+                localScl = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+            }
+            hasChanged = true;
+        }
+        internal void DetachFromParent()
+        {
+            if (parentT != null) parentT.children.Remove(this);
+            parentT = null;
+        }
+        public int GetSiblingIndex() { return parentT == null ? StandIn.EngineLoop.RootIndex(gameObject) : parentT.children.IndexOf(this); }
+        public void SetSiblingIndex(int index)
+        {
+            if (parentT == null) return;
+            parentT.children.Remove(this);
+            parentT.children.Insert(Math.Max(0, Math.Min(index, parentT.children.Count)), this);
+        }
+        public void SetAsFirstSibling() { SetSiblingIndex(0); }
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
+        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
+        public Transform Find(string path)
+        {
+            Transform t = this;
+            foreach (var part in path.Split('/'))
+            {
+                if (part.Length == 0) continue;
+                Transform next = null;
+                foreach (var c in t.children) if (c.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
+        public Transform FindChild(string path) { return Find(path); }
+        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
+
+        internal virtual void CopyFrom(Transform other)
+        {
+            localPos = other.localPos; localRot = other.localRot; localScl = other.localScl;
+            if (other.parentT != null && other.gameObject == gameObject)
+            {
+                parentT = other.parentT;
+                parentT.children[parentT.children.IndexOf(other)] = this;
+            }
+            if (other.gameObject == gameObject)
+            {
+                children.AddRange(other.children);
+                foreach (var c in children) c.parentT = this;
+                other.children.Clear();
+            }
+        }
+    }
+}
