@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -122,6 +123,9 @@ namespace LansaFen.Discord
                             // The handshake is sent once per new connection, before any activity
                             // frame.
                             SendHandshake();
+                            // A new connection starts with no presence, so the latest activity is
+                            // sent again (also the one whose send failed on the old connection).
+                            lock (_lock) _hasPendingUpdate |= _pendingActivity != null;
                         }
                         else
                         {
@@ -165,7 +169,8 @@ namespace LansaFen.Discord
                     if (_debugLogs) Debug.LogWarning("[Discord RPC] Conexão resetada: " + ex.Message);
                     // Any other error drops the pipe, so the next pass reconnects from scratch.
                     ClosePipe();
-                    Thread.Sleep(4000); // Reconnect backoff
+                    try { Thread.Sleep(4000); } // Reconnect backoff
+                    catch (ThreadInterruptedException) { break; } // Stop during the backoff
                 }
             }
 
@@ -186,6 +191,16 @@ namespace LansaFen.Discord
             {
                 try
                 {
+                    if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    {
+                        // On Linux and macOS Discord listens on a Unix socket, not a named pipe.
+                        var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+                        try { socket.Connect(new UnixDomainSocketEndPoint(GetUnixPipePath(i))); }
+                        catch { socket.Dispose(); throw; }
+                        _stream = new NetworkStream(socket, true);
+                        _isConnected = true;
+                        return true;
+                    }
                     var pipe = new NamedPipeClientStream(".", $"discord-ipc-{i}", PipeDirection.InOut);
                     pipe.Connect(250);
                     _stream = pipe;

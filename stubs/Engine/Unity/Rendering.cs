@@ -376,7 +376,15 @@ namespace UnityEngine
         }
     }
 
-    public class MeshRenderer : Renderer { }
+    public class MeshRenderer : Renderer
+    {
+        /// <summary>A TextMesh's renderer with no mesh of its own measures the text.</summary>
+        internal override Bounds LocalBounds()
+        {
+            var mf = GetComponent<MeshFilter>(); var tm = GetComponent<TextMesh>();
+            return tm != null && (mf == null || mf.sharedMesh == null) ? tm.LocalTextBounds() : base.LocalBounds();
+        }
+    }
 
     public class SkinnedMeshRenderer : Renderer
     {
