@@ -7,13 +7,13 @@ static class HostUi
     public static void Click(string path)
     {
         var go = GameObject.Find(path) ?? throw new ArgumentException("no active object at " + path);
-        go.SendMessage("OnPointerClick", null, SendMessageOptions.DontRequireReceiver);
+        if (!StandIn.UiInput.Click(go)) throw new InvalidOperationException("nothing at " + path + " takes a click");
     }
 
     public static void Type(string path, string text)
     {
         var go = GameObject.Find(path) ?? throw new ArgumentException("no active object at " + path);
-        throw new NotSupportedException("typing into " + go.name + " needs the UI stand-in");
+        StandIn.UiInput.Type(go, text);
     }
 }
 

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal bool destroyPending;
         string objectName = "";
 
-        public Object() { instanceId = nextId++; }
+        public Object() { instanceId = nextId++; StandIn.LoadedObjects.Track(this); }
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
@@ -133,13 +133,15 @@ namespace UnityEngine
         {
             var copy = (Object)MemberwiseClone();
             typeof(Object).GetField("instanceId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(copy, nextId++);
+            Events.UnityEventBase.SeparateEvents(copy);
+            StandIn.LoadedObjects.Track(copy);
             return copy;
         }
 
         /// <summary>Points the fields of a cloned object that refer inside the original hierarchy at the clone.</summary>
         internal void RemapReferences(Dictionary<Object, Object> map)
         {
-            for (var t = GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (var t = GetType(); t != null && (t.Assembly != typeof(Object).Assembly || t.Namespace == "UnityEngine.UI" || t.Namespace == "TMPro"); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

@@ -1,0 +1,20 @@
+// Stand-in for TextMeshPro: a font asset, known by its name.
+using UnityEngine;
+
+namespace TMPro
+{
+    public class TMP_FontAsset : Object
+    {
+        static TMP_FontAsset fallback;
+
+        /// <summary>The default font new text gets (TMP's LiberationSans SDF).</summary>
+        internal static TMP_FontAsset Default
+        {
+            get
+            {
+                if (fallback == null) fallback = new TMP_FontAsset { name = "LiberationSans SDF" };
+                return fallback;
+            }
+        }
+    }
+}
