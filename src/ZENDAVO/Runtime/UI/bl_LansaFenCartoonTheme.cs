@@ -140,6 +140,28 @@ namespace ZENDAVO.Runtime.UI
 
         void ApplyRanking()
         {
+            // Leaderboard panel
+            SetImageColor("Content/Ranking/Panel", BgWhite);
+
+            // Header banner & refresh button
+            SetImageColor("Content/Ranking/Panel/TopBanner", CardBlue);
+            SetImageColor("Content/Ranking/Panel/TopBanner/Refresh", CardYellow);
+
+            // Column header strip
+            SetImageColor("Content/Ranking/Panel/RankingInfo/Background", CardYellow);
+
+            // Rows area
+            SetImageColor("Content/Ranking/Panel/ScrollView", BgCream);
+
+            // Banner text white, column titles and rows dark
+            SetTextAllInChildren("Content/Ranking/Panel/TopBanner", TextWhite);
+            SetTextAllInChildren("Content/Ranking/Panel/RankingInfo", TextDark);
+            SetTextAllInChildren("Content/Ranking/Panel/ScrollView", TextDark);
+
+            // Shadow on banner text
+            AddShadowToChildren("Content/Ranking/Panel/TopBanner");
+
+            Debug.Log("[CartoonTheme] Ranking applied.");
         }
 
         // =================================================================
@@ -148,6 +170,41 @@ namespace ZENDAVO.Runtime.UI
 
         void ApplyClan()
         {
+            // Dimmed backdrop
+            SetImageColor("Fade", OverlayBlue);
+
+            // Navigation buttons
+            SetImageColor("Top/My Clan Button", CardBlue);
+            SetImageColor("Top/Home Button", CardYellow);
+            SetImageColor("Top/Invitations Button", CardPurple);
+
+            // Clan list
+            SetImageColor("Windows/Clans/TopClans/Top (1)", BgWhite);
+            SetImageColor("Windows/Clans/Search Clan/Search Button", CardGreen);
+
+            // Create clan
+            SetImageColor("Windows/Player Clan/Create Clan/Creation Form/Create Button", CardOrange);
+            SetImageColor("Windows/Player Clan/Create Clan/Purchase Window", BgCream);
+
+            // My clan
+            SetImageColor("Windows/Player Clan/MyClan/Player Clan Info", BgWhite);
+            SetImageColor("Windows/Player Clan/MyClan/Player Clan Info/Leave Clan", CardRed);
+
+            // Invitations
+            SetImageColor("Windows/Invitations/Player Invite Form/Invite Button", CardGreen);
+
+            // Panels dark text, button labels white
+            SetTextAllInChildren("Windows", TextDark);
+            SetTextAllInChildren("Top", TextWhite);
+            SetTextAllInChildren("Windows/Clans/Search Clan/Search Button", TextWhite);
+            SetTextAllInChildren("Windows/Player Clan/Create Clan/Creation Form/Create Button", TextWhite);
+            SetTextAllInChildren("Windows/Player Clan/MyClan/Player Clan Info/Leave Clan", TextWhite);
+            SetTextAllInChildren("Windows/Invitations/Player Invite Form/Invite Button", TextWhite);
+
+            // Shadow on navigation text
+            AddShadowToChildren("Top");
+
+            Debug.Log("[CartoonTheme] Clan applied.");
         }
 
         // =================================================================
@@ -198,6 +255,46 @@ namespace ZENDAVO.Runtime.UI
 
         void ApplyShop()
         {
+            // Shop screen
+            SetImageColor("Content/Background", BgCream);
+            SetImageColor("Content/LeftPanel", BgWhite);
+            SetImageColor("Content/LeftPanel/Buy Button", CardRed);
+            SetImageColor("Content/ShopPanel", BgWhite);
+
+            // Bottom tabs
+            SetImageColor("Content/ShopPanel/Bottom/Shop", CardBlue);
+            SetImageColor("Content/ShopPanel/Bottom/Inventory", CardPurple);
+            SetImageColor("Content/ShopPanel/Bottom/Coins", CardYellow);
+
+            // Item card
+            SetImageColor("Content/ShopPanel/Scroll View/Viewport/Content/ShopItem (Template)", CardBlue);
+
+            // Checkout, after purchase & coin packs
+            SetImageColor("Checkout/Content/Overlay", OverlayDark);
+            SetImageColor("Checkout/Content/Panel", BgWhite);
+            SetImageColor("Checkout/Content/Panel/Purchase Info/Coin Prices/Buy Button", CardGreen);
+            SetImageColor("Checkout/Content/Cancel", CardRed);
+            SetImageColor("After Purchase/Content", BgWhite);
+            SetImageColor("After Purchase/Content/Continue Button", CardGreen);
+            SetImageColor("Coins Pack Window/Content/Panel", BgCream);
+            SetImageColor("Coins Pack Window/Content/Panel/Panel/Coin Pack", CardYellow);
+
+            // Text colors: panels dark, buttons, tabs and cards white
+            SetTextAllInChildren("Content/LeftPanel", TextDark);
+            SetTextAllInChildren("Content/LeftPanel/Buy Button", TextWhite);
+            SetTextAllInChildren("Content/ShopPanel/Bottom", TextWhite);
+            SetTextAllInChildren("Content/ShopPanel/Scroll View/Viewport/Content/ShopItem (Template)", TextWhite);
+            SetTextAllInChildren("Checkout/Content/Panel", TextDark);
+            SetTextAllInChildren("Checkout/Content/Panel/Purchase Info/Coin Prices/Buy Button", TextWhite);
+            SetTextAllInChildren("Checkout/Content/Cancel", TextWhite);
+            SetTextAllInChildren("After Purchase/Content", TextDark);
+            SetTextAllInChildren("After Purchase/Content/Continue Button", TextWhite);
+
+            // Shadows on button text
+            AddShadowToChildren("Content/LeftPanel/Buy Button");
+            AddShadowToChildren("Content/ShopPanel/Bottom");
+
+            Debug.Log("[CartoonTheme] Shop applied.");
         }
 
         // =================================================================

@@ -65,8 +65,33 @@ namespace ZENDAVO.Runtime.UI
             ApplyTheme();
         }
 
+        /// <summary>
+        /// Only null fields are filled, so anything set in the inspector wins. The search covers
+        /// objects already loaded in memory, as the shop theme does.
+        /// </summary>
         public void LoadAssetsIfNeeded()
         {
+            if (tacticalFont == null)
+            {
+                foreach (var f in Resources.FindObjectsOfTypeAll<TMP_FontAsset>())
+                {
+                    if (f != null && (f.name.Contains("THBold") || f.name.Contains("Khula-Bold")))
+                    {
+                        tacticalFont = f;
+                        break;
+                    }
+                }
+            }
+
+            if (chamferSprite == null || chamferStroke == null)
+            {
+                foreach (var s in Resources.FindObjectsOfTypeAll<Sprite>())
+                {
+                    if (s == null) continue;
+                    if (chamferSprite == null && s.name == "quad-side-45") chamferSprite = s;
+                    if (chamferStroke == null && s.name == "quad-side-stroke-45px") chamferStroke = s;
+                }
+            }
         }
 
         /// <summary>
