@@ -1,0 +1,29 @@
+// Stand-in for Photon PUN 2: the other clients on the Photon server, for tests and the host. They hold rooms and
+// sit in rooms but send nothing; the local player stays the master client of any room it is in.
+using System.Collections.Generic;
+using Photon.Pun;
+using Photon.Realtime;
+
+namespace StandIn
+{
+    public static class PhotonServer
+    {
+        /// <summary>The round-trip time PhotonNetwork.GetPing reports (30 ms after a reset).</summary>
+        public static int Ping { get { return PhotonNetwork.ping; } set { PhotonNetwork.ping = value; } }
+
+        /// <summary>The rooms on the server, oldest first.</summary>
+        public static IReadOnlyList<Room> Rooms { get { return PhotonNetwork.rooms; } }
+
+        /// <summary>A room that other clients created in that lobby, holding one player per nickname (it is removed when the last leaves).</summary>
+        public static Room AddRoom(string name, RoomOptions options, TypedLobby lobby, params string[] playerNickNames)
+        {
+            return PhotonNetwork.AddRemoteRoom(name, options, lobby, playerNickNames ?? new string[0]);
+        }
+
+        /// <summary>Another client enters the room; OnPlayerEnteredRoom follows when the local player is in it.</summary>
+        public static Player AddPlayer(Room room, string nickName) { return PhotonNetwork.AddRemotePlayer(room, nickName); }
+
+        /// <summary>Another client leaves its room; OnPlayerLeftRoom follows when the local player is in it.</summary>
+        public static void RemovePlayer(Player player) { PhotonNetwork.RemoveRemotePlayer(player); }
+    }
+}

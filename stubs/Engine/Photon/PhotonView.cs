@@ -1,0 +1,123 @@
+// Stand-in for Photon PUN 2 (Photon.Pun): PhotonView with its RPCs, the PunRPC attribute, RpcTarget,
+// PhotonMessageInfo, and IPunObservable with its PhotonStream.
+using System;
+using System.Collections.Generic;
+using Photon.Realtime;
+using UnityEngine;
+
+namespace Photon.Pun
+{
+    public enum RpcTarget { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+
+    /// <summary>Marks a method that PhotonView.RPC may call.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class PunRPC : Attribute { }
+
+    public struct PhotonMessageInfo
+    {
+        readonly int timeInt;
+        public readonly Player Sender;
+        public readonly PhotonView photonView;
+
+        public PhotonMessageInfo(Player player, int timestamp, PhotonView view)
+        {
+            Sender = player;
+            timeInt = timestamp;
+            photonView = view;
+        }
+
+        public double SentServerTime { get { return (uint)timeInt / 1000d; } }
+        public int SentServerTimestamp { get { return timeInt; } }
+    }
+
+    public interface IPunObservable
+    {
+        void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
+    }
+
+    /// <summary>The values an observed component writes or reads, in order. With no other client in the room, PUN serializes nothing.</summary>
+    public class PhotonStream
+    {
+        readonly List<object> data;
+        int readIndex;
+
+        public PhotonStream(bool write, object[] incomingData)
+        {
+            IsWriting = write;
+            data = incomingData == null ? new List<object>() : new List<object>(incomingData);
+        }
+
+        public bool IsWriting { get; private set; }
+
+        public void SendNext(object obj)
+        {
+            if (!IsWriting) { Debug.LogError("Error: you cannot write/send to a stream that is in \"reading\" mode!"); return; }
+            data.Add(obj);
+        }
+
+        public object ReceiveNext()
+        {
+            if (IsWriting) { Debug.LogError("Error: you cannot read this stream that you are writing!"); return null; }
+            return data[readIndex++];
+        }
+    }
+
+    public class PhotonView : MonoBehaviour
+    {
+        int viewIdField;
+
+        /// <summary>Setting an id registers the view under it (scene views get theirs this way; PhotonNetwork.Instantiate allocates them).</summary>
+        public int ViewID
+        {
+            get { return viewIdField; }
+            set { int old = viewIdField; viewIdField = value; PhotonNetwork.ChangeViewId(this, old); }
+        }
+
+        public int OwnerActorNr { get; internal set; }
+        public int InstantiationId { get; internal set; }
+        public object[] InstantiationData { get; set; }
+
+        /// <summary>Room views (owner 0) are controlled by the master client, which the local player always is.</summary>
+        public bool IsMine
+        {
+            get { return PhotonNetwork.OfflineMode || OwnerActorNr == 0 || OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber; }
+        }
+
+        public Player Owner { get { return OwnerActorNr == 0 ? null : PhotonNetwork.FindPlayer(OwnerActorNr); } }
+        public Player Controller { get { return Owner ?? PhotonNetwork.MasterClient; } }
+
+        public void RPC(string methodName, RpcTarget target, params object[] parameters)
+        {
+            PhotonNetwork.RPC(this, methodName, target, null, parameters);
+        }
+
+        public void RPC(string methodName, Player targetPlayer, params object[] parameters)
+        {
+            PhotonNetwork.RPC(this, methodName, RpcTarget.Others, targetPlayer, parameters);
+        }
+
+        public static PhotonView Get(Component component)
+        {
+            var view = component.GetComponent<PhotonView>();
+            return view != null ? view : component.GetComponentInParent<PhotonView>();
+        }
+
+        public static PhotonView Find(int viewID) { return PhotonNetwork.GetPhotonView(viewID); }
+
+        void OnDestroy() { PhotonNetwork.UnregisterView(this); }
+
+        internal override void ResetForClone()
+        {
+            base.ResetForClone();
+            viewIdField = 0;
+            OwnerActorNr = 0;
+            InstantiationId = 0;
+            InstantiationData = null;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("View {0} on {1} {2}", ViewID, gameObject != null ? gameObject.name : "GO==null", IsMine ? "(mine)" : "");
+        }
+    }
+}
