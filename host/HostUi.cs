@@ -16,12 +16,3 @@ static class HostUi
         throw new NotSupportedException("typing into " + go.name + " needs the UI stand-in");
     }
 }
-
-static class HostSignIn
-{
-    public static bool SignIn(string user, string password)
-    {
-        Console.Error.WriteLine("--user needs the backend, which is not part of this build yet");
-        return false;
-    }
-}

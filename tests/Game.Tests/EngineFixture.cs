@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -29,8 +32,39 @@ namespace Game.Tests
 
         protected static void Frames(int n) { EngineLoop.Frames(n); }
 
+        /// <summary>The backend replacement started by StartBackend, and its address.</summary>
+        protected WebApplication Backend;
+        protected string BackendUrl;
+
+        /// <summary>Starts the backend in this process on a free 127.0.0.1 port (stopped with the test) and points the login settings at it.</summary>
+        protected void StartBackend()
+        {
+            Backend = global::Backend.Start("http://127.0.0.1:0");
+            BackendUrl = Backend.Urls.First().TrimEnd('/') + "/php/";
+            bl_LoginProDataBase.Instance.PhpHostPath = BackendUrl;
+        }
+
+        /// <summary>A new start of the game: a fresh engine, still pointed at the test's backend.</summary>
+        protected void Restart()
+        {
+            EngineLoop.Reset();
+            if (BackendUrl != null) bl_LoginProDataBase.Instance.PhpHostPath = BackendUrl;
+        }
+
+        /// <summary>Runs a coroutine on the frame loop (on a new object) until it ends, waiting for its web requests.</summary>
+        protected static void RunCoroutine(IEnumerator routine)
+        {
+            bool ended = false;
+            IEnumerator Run() { yield return routine; ended = true; }
+            new GameObject("[Coroutine]").AddComponent<CoroutineRunner>().StartCoroutine(Run());
+            Assert.True(EngineLoop.RunUntil(() => ended, 1000, 5), "the coroutine did not end");
+        }
+
+        class CoroutineRunner : MonoBehaviour { }
+
         public virtual void Dispose()
         {
+            if (Backend != null) Backend.DisposeAsync().AsTask().GetAwaiter().GetResult();
             EngineLoop.Reset();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }

@@ -90,7 +90,7 @@ namespace StandIn
         /// <summary>Forgets every object, scene, time, input and PlayerPrefs state.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.ToArray()) { go.destroyed = true; }
+            foreach (var go in objects.ToArray()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); toStart.Clear(); toDestroy.Clear(); destroyLater.Clear(); coroutines.Clear(); invokes.Clear();
             sceneLoads.Clear(); loadedScenes.Clear(); BuildScenes.Clear(); Exceptions.Clear(); Log.Clear(); OpenedUrls.Clear();
             lock (mainThreadQueue) mainThreadQueue.Clear();

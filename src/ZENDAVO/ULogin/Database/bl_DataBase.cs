@@ -1,0 +1,163 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// The signed-in user and the calls that keep the account's data on the server.
+/// Made by the sign-in and kept across scenes; without a sign-in there is no instance.
+/// </summary>
+public class bl_DataBase : MonoBehaviour
+{
+    public LoginUserInfo LocalUser { get; private set; }
+    /// <summary>Raised when the user's data came from the server (sign-in, coin changes).</summary>
+    public static Action<LoginUserInfo> OnUpdateData;
+
+    private string userToken = string.Empty;
+    private bl_ULoginWebRequest webRequest;
+
+    private static bl_DataBase _instance;
+    public static bl_DataBase Instance
+    {
+        get
+        {
+            if (_instance == null) { _instance = FindObjectOfType<bl_DataBase>(); }
+            return _instance;
+        }
+    }
+
+    public static bool IsUserLogged => Instance != null && Instance.LocalUser != null;
+
+    private bl_ULoginWebRequest WebRequest
+    {
+        get
+        {
+            if (webRequest == null) { webRequest = new bl_ULoginWebRequest(this); }
+            return webRequest;
+        }
+    }
+
+    /// <summary>
+    /// Signs in with the login server; the first sign-in of a name creates the account. On success the
+    /// account becomes the LocalUser. The callback gets the server's answer either way.
+    /// </summary>
+    public static IEnumerator SignIn(string userName, string password, Action<ULoginResult> callback)
+    {
+        var form = new WWWForm();
+        bl_DataBaseUtils.AddSecureField(form, "name", userName);
+        bl_DataBaseUtils.AddSecureField(form, "password", password);
+        using (UnityWebRequest www = UnityWebRequest.Post(bl_LoginProDataBase.Instance.GetUrl(bl_LoginProDataBase.URLType.Login), form))
+        {
+            yield return www.SendWebRequest();
+            var result = new ULoginResult(www);
+            if (!result.isError)
+            {
+                var db = Instance;
+                if (db == null)
+                {
+                    db = new GameObject("[DataBase]").AddComponent<bl_DataBase>();
+                    DontDestroyOnLoad(db.gameObject);
+                }
+                db.userToken = JsonUtility.FromJson<SessionAnswer>(result.RawText).Token;
+                db.LocalUser = JsonUtility.FromJson<LoginUserInfo>(result.RawText);
+                OnUpdateData?.Invoke(db.LocalUser);
+            }
+            else
+            {
+                result.PrintError();
+            }
+            callback?.Invoke(result);
+        }
+    }
+
+    [Serializable]
+    private class SessionAnswer
+    {
+        public string Token;
+    }
+
+    public string GetUserToken()
+    {
+        return userToken;
+    }
+
+    public static bl_UserMetaData GetLocalUserMetaData()
+    {
+        return IsUserLogged ? Instance.LocalUser.metaData : null;
+    }
+
+    public static bool IsItemPurchased(int typeID, int itemID)
+    {
+        if (!IsUserLogged || Instance.LocalUser.ShopData == null || Instance.LocalUser.ShopData.ShopPurchases == null) return false;
+        return Instance.LocalUser.ShopData.ShopPurchases.Exists(x => x.TypeID == typeID && x.ID == itemID);
+    }
+
+    /// <summary>
+    /// Uploads the user's metadata. The callback runs when the server has answered, also on errors.
+    /// </summary>
+    public void SaveUserMetaData(Action callback)
+    {
+        if (!IsUserLogged)
+        {
+            Debug.LogWarning("Can't save the metadata: no user is signed in.");
+            callback?.Invoke();
+            return;
+        }
+        var form = AccountForm(1);
+        bl_DataBaseUtils.AddSecureField(form, "data", JsonUtility.ToJson(LocalUser.metaData));
+        WebRequest.POST(bl_LoginProDataBase.Instance.GetUrl(bl_LoginProDataBase.URLType.Account), form, (result) =>
+        {
+            if (result.isError) result.PrintError();
+            callback?.Invoke();
+        });
+    }
+
+    /// <summary>
+    /// Adds or subtracts coins of one type on the server; the balances the server answers become the
+    /// user's. The callback runs only when the change was made.
+    /// </summary>
+    public void UpdateUserCoins(int amount, int coinID, ULoginCoinsOp operation, Action callback)
+    {
+        if (!IsUserLogged)
+        {
+            Debug.LogWarning("Can't change coins: no user is signed in.");
+            return;
+        }
+        var form = AccountForm(2);
+        bl_DataBaseUtils.AddSecureField(form, "coins", amount);
+        bl_DataBaseUtils.AddSecureField(form, "coinid", coinID);
+        bl_DataBaseUtils.AddSecureField(form, "op", (int)operation);
+        WebRequest.POST(bl_LoginProDataBase.Instance.GetUrl(bl_LoginProDataBase.URLType.Account), form, (result) =>
+        {
+            if (result.isError)
+            {
+                result.PrintError();
+                return;
+            }
+            JsonUtility.FromJsonOverwrite(result.RawText, LocalUser);
+            OnUpdateData?.Invoke(LocalUser);
+            callback?.Invoke();
+        });
+    }
+
+    public void SubtractCoins(int amount, int coinID)
+    {
+        UpdateUserCoins(amount, coinID, ULoginCoinsOp.Subtract, null);
+    }
+
+    public void SaveNewCoins(int amount, int coinID)
+    {
+        UpdateUserCoins(amount, coinID, ULoginCoinsOp.Add, null);
+    }
+
+    /// <summary>
+    /// A form for the account script: the user's session, id and the call type.
+    /// </summary>
+    private WWWForm AccountForm(int type)
+    {
+        var form = bl_DataBaseUtils.CreateWWWForm(FormHashParm.ID, true);
+        bl_DataBaseUtils.AddSecureField(form, "id", LocalUser.ID);
+        bl_DataBaseUtils.AddSecureField(form, "type", type);
+        return form;
+    }
+}

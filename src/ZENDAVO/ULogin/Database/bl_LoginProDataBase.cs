@@ -1,0 +1,49 @@
+using UnityEngine;
+
+/// <summary>
+/// Settings of the login system: where the server scripts are and how the client talks to them.
+/// The asset is Resources/LoginDataBasePro.
+/// </summary>
+public class bl_LoginProDataBase : ScriptableObject
+{
+    /// <summary>Address of the folder with the server scripts, ending in '/'.</summary>
+    public string PhpHostPath = string.Empty;
+    /// <summary>Shared secret sent as hash by the admin and news calls.</summary>
+    public string APIToken = string.Empty;
+
+    public bool RequiredEmailVerification = false;
+    public bool FullLogs = false;
+
+    public enum URLType
+    {
+        Login,
+        Account,
+    }
+
+    /// <summary>
+    /// The settings asset; Resources.Load hands back the same loaded asset each time.
+    /// </summary>
+    public static bl_LoginProDataBase Instance => Resources.Load<bl_LoginProDataBase>("LoginDataBasePro");
+
+    public string GetPhpFolder => PhpHostPath.EndsWith("/") ? PhpHostPath : PhpHostPath + "/";
+
+    public string GetUrl(URLType type)
+    {
+        switch (type)
+        {
+            case URLType.Login: return GetPhpFolder + "bl_Login.php";
+            case URLType.Account: return GetPhpFolder + "bl_Account.php";
+            default: return string.Empty;
+        }
+    }
+
+    public static string GetAPIToken()
+    {
+        return Instance.APIToken;
+    }
+
+    public static string GetAPIEndpoint(string file)
+    {
+        return Instance.GetPhpFolder + file;
+    }
+}
