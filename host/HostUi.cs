@@ -16,12 +16,3 @@ static class HostUi
         StandIn.UiInput.Type(go, text);
     }
 }
-
-static class HostSignIn
-{
-    public static bool SignIn(string user, string password)
-    {
-        Console.Error.WriteLine("--user needs the backend, which is not part of this build yet");
-        return false;
-    }
-}
