@@ -113,8 +113,7 @@ namespace StandIn
         {
             var methods = RuntimeInitMethods(assemblies);
             foreach (var m in methods.Where(x => x.type == RuntimeInitializeLoadType.BeforeSceneLoad || x.type == RuntimeInitializeLoadType.SubsystemRegistration || x.type == RuntimeInitializeLoadType.AfterAssembliesLoaded || x.type == RuntimeInitializeLoadType.BeforeSplashScreen)) Invoke(m.method);
-            LoadSceneNow(scene, -1, LoadSceneMode.Single);
-            if (populate != null) try { populate(); } catch (Exception ex) { Report(ex); }
+            LoadSceneNow(scene, -1, LoadSceneMode.Single, populate);
             foreach (var m in methods.Where(x => x.type == RuntimeInitializeLoadType.AfterSceneLoad)) Invoke(m.method);
         }
 
@@ -310,7 +309,8 @@ namespace StandIn
             return i;
         }
 
-        static void LoadSceneNow(string name, int index, LoadSceneMode mode)
+        /// <summary>As in Unity, sceneLoaded comes after the scene's own objects (populate) are in place.</summary>
+        static void LoadSceneNow(string name, int index, LoadSceneMode mode, Action populate = null)
         {
             if (name == null) name = index >= 0 && index < BuildScenes.Count ? BuildScenes[index] : "Scene" + index;
             index = IndexOfScene(name);
@@ -328,6 +328,7 @@ namespace StandIn
             var old = activeScene;
             if (mode == LoadSceneMode.Single || !old.IsValid()) { activeScene = scene; SceneManager.RaiseActiveChanged(old, scene); }
             Time.OnSceneLoaded();
+            if (populate != null) try { populate(); } catch (Exception ex) { Report(ex); }
             SceneManager.RaiseLoaded(scene, mode);
         }
     }

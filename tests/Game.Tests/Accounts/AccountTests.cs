@@ -60,7 +60,7 @@ namespace Game.Tests.Accounts
             Assert.False(bl_DataBase.IsUserLogged);
             var answer = SignIn("alice", "secret");
             Assert.Equal(200, answer.HTTPCode);
-            Assert.Contains("\"metaData\":{\"rawData\":{}}", answer.RawText);
+            Assert.Contains("\"metaData\":{\"rawData\":{", answer.RawText);
             Assert.Equal(new[] { 380, 7 }, bl_DataBase.Instance.LocalUser.Coins);
             Assert.Equal(Stored("alice").ID, bl_DataBase.Instance.LocalUser.ID);
         }

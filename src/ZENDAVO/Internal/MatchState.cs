@@ -1,0 +1,8 @@
+/// <summary>
+/// Where the current match stands.
+/// </summary>
+public enum MatchState
+{
+    Waiting,
+    Playing,
+}

@@ -1,0 +1,22 @@
+using System;
+
+/// <summary>
+/// Game-wide events; the game's parts raise them through the Dispatch methods.
+/// </summary>
+public static class bl_EventHandler
+{
+    /// <summary>A match (or, in round-based modes, a round) has started.</summary>
+    public static event Action onMatchStart;
+    /// <summary>A round has ended; in modes without rounds this is the end of the match.</summary>
+    public static event Action onRoundEnd;
+
+    public static void DispatchMatchStartEvent()
+    {
+        onMatchStart?.Invoke();
+    }
+
+    public static void DispatchRoundEndEvent()
+    {
+        onRoundEnd?.Invoke();
+    }
+}

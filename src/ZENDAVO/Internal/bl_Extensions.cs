@@ -1,0 +1,55 @@
+using Photon.Realtime;
+
+/// <summary>
+/// Reads the match values the game keeps in the Photon room and player properties.
+/// </summary>
+public static class bl_Extensions
+{
+    /// <summary>Room keys of each team's score, player keys of the team and the score.</summary>
+    public const string Team1ScoreKey = "Team1Score";
+    public const string Team2ScoreKey = "Team2Score";
+    public const string PlayerTeamKey = "Team";
+    public const string PlayerScoreKey = "Score";
+    /// <summary>Room key of the game mode, a GameMode number.</summary>
+    public const string GameModeKey = "rGm";
+
+    /// <summary>The team's score in the room; 0 when none is stored (and for Team.All).</summary>
+    public static int GetRoomScore(this Room room, Team team)
+    {
+        string key = team == Team.Team1 ? Team1ScoreKey : team == Team.Team2 ? Team2ScoreKey : null;
+        if (key == null) return 0;
+        object score = room.CustomProperties[key];
+        return score is int i ? i : 0;
+    }
+
+    /// <summary>The player's team; Team.All when the player has none.</summary>
+    public static Team GetPlayerTeam(this Player player)
+    {
+        object team = player.CustomProperties[PlayerTeamKey];
+        return team is int i ? (Team)i : Team.All;
+    }
+
+    /// <summary>The room's game mode; TDM when the room names none.</summary>
+    public static GameMode GetGameMode(this Room room)
+    {
+        object mode = room.CustomProperties[GameModeKey];
+        return mode is int i ? (GameMode)i : GameMode.TDM;
+    }
+
+    /// <summary>The player with the highest score (the first of equals); null for no players.</summary>
+    public static Player GetPlayerWithHighestScore(this Player[] players)
+    {
+        Player best = null;
+        int bestScore = 0;
+        foreach (Player p in players)
+        {
+            int score = p.CustomProperties[PlayerScoreKey] is int i ? i : 0;
+            if (best == null || score > bestScore)
+            {
+                best = p;
+                bestScore = score;
+            }
+        }
+        return best;
+    }
+}

@@ -1,0 +1,32 @@
+using Photon.Pun;
+using UnityEngine;
+
+/// <summary>
+/// The game's hold on the Photon connection: made before the first scene loads and kept across
+/// scenes, it connects with the project's settings, so the lobby and the matchmaking find the
+/// client connected.
+/// </summary>
+public class bl_PhotonNetwork : MonoBehaviour
+{
+    public static bl_PhotonNetwork Instance { get; private set; }
+
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void Initialize()
+    {
+        if (Instance != null) return;
+        GameObject go = new GameObject("bl_PhotonNetwork");
+        go.AddComponent<bl_PhotonNetwork>();
+        DontDestroyOnLoad(go);
+    }
+
+    private void Awake()
+    {
+        if (Instance != null && Instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        Instance = this;
+        if (!PhotonNetwork.IsConnected) PhotonNetwork.ConnectUsingSettings();
+    }
+}
