@@ -32,7 +32,7 @@ static class Program
             return 2;
         }
         var game = Assembly.Load("Game");
-        var types = rest.Skip(1).Select(n => game.GetType(n) ?? throw new ArgumentException("no type " + n + " in the game")).ToList();
+        var types = rest.Skip(1).Select(n => game.GetType(n) ?? typeof(GameObject).Assembly.GetType(n) ?? throw new ArgumentException("no type " + n + " in the game or the engine")).ToList();
         EngineLoop.Reset();
         if (user != null && !HostSignIn.SignIn(user, password)) return 1;
         EngineLoop.Boot(rest[0], () =>
@@ -115,6 +115,8 @@ static class Program
         var sb = new StringBuilder();
         var scene = SceneManager.GetActiveScene();
         sb.AppendLine("scene " + scene.name);
+        var room = Photon.Pun.PhotonNetwork.CurrentRoom;
+        if (room != null) sb.AppendLine("photon room " + room.Name + " {" + string.Join(", ", room.CustomProperties.Select(e => e.Key + "=" + e.Value)) + "}");
         if (path.Length > 0)
         {
             var go = GameObject.Find(path);

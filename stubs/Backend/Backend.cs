@@ -14,9 +14,12 @@ public static class Backend
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(DefaultUrls);
         builder.Services.AddSingleton<Store>();
+        builder.Services.AddSingleton<CompSeasons>();
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
+        CompRanking.Map(app);
+        CompSeason.Map(app);
         return app;
     }
 

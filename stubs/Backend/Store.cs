@@ -36,6 +36,9 @@ public class Store
 
     public Account Find(string name) { lock (Gate) return byName.TryGetValue(name, out var a) ? a : null; }
 
+    /// <summary>Every account, oldest first.</summary>
+    public List<Account> All() { lock (Gate) { var list = new List<Account>(byName.Values); list.Sort((x, y) => x.ID.CompareTo(y.ID)); return list; } }
+
     public Account Create(string name, string password)
     {
         lock (Gate)

@@ -87,9 +87,12 @@ namespace StandIn
 
         public static void Report(Exception ex) { Exceptions.Add(ex); Debug.LogException(ex); }
 
-        /// <summary>Forgets every object, scene, time, input and PlayerPrefs state.</summary>
+        /// <summary>Forgets every object, scene, time, input and PlayerPrefs state. Live objects are destroyed first, as on
+        /// leaving play mode (OnDisable, OnDestroy), so static events they subscribed to don't reach the next start.</summary>
         public static void Reset()
         {
+            foreach (var go in objects.Where(g => !g.destroyed && g.transform.parent == null).ToArray())
+                try { go.DestroyNow(); } catch (Exception ex) { Debug.LogException(ex); }
             foreach (var go in objects.ToArray()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); toStart.Clear(); toDestroy.Clear(); destroyLater.Clear(); coroutines.Clear(); invokes.Clear();
             sceneLoads.Clear(); loadedScenes.Clear(); BuildScenes.Clear(); Exceptions.Clear(); Log.Clear(); OpenedUrls.Clear();

@@ -52,6 +52,8 @@ namespace Game.Tests.Accounts
             Assert.True(EngineLoop.RunUntil(() => saved && added, 1000, 5));
             Assert.Equal(500, db.LocalUser.Coins[0]);
             db.SubtractCoins(120, 0);
+            // One change at a time: the answers of two at once can come back in either order.
+            Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380, 1000, 5));
             db.SaveNewCoins(7, 1);
             Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380 && db.LocalUser.Coins[1] == 7, 1000, 5));
 

@@ -79,6 +79,9 @@ namespace ZENDAVO.Addons.Competitive
             if (Object.FindObjectOfType<bl_CompetitiveManager>() == null)
             {
                 GameObject managerObj = new GameObject("bl_CompetitiveManager_Autonomous");
+                // The master's RPC_ReceiveMatchResult needs a PhotonView; every client makes the
+                // manager this way, so a fixed scene view id reaches each client's manager.
+                managerObj.AddComponent<PhotonView>().ViewID = 999;
                 managerObj.AddComponent<bl_CompetitiveManager>();
                 Debug.Log("[Competitive System] Manager Autônomo Injetado.");
             }
@@ -199,7 +202,9 @@ namespace ZENDAVO.Addons.Competitive
                 outline.effectColor = new Color(0.2f, 0.6f, 1f, 0.8f);
                 outline.effectDistance = new Vector2(3f, -3f);
 
-                bl_CompetitiveEndGameUI ui = endGameObj.AddComponent<bl_CompetitiveEndGameUI>();
+                // The component sits on the canvas, which stays active: on the hidden panel it would
+                // lose its round-end subscription and could not run the result sequence.
+                bl_CompetitiveEndGameUI ui = canvas.gameObject.AddComponent<bl_CompetitiveEndGameUI>();
                 // The panel is its own root object, so hiding contentPanel hides the whole result
                 // window.
                 ui.contentPanel = endGameObj;

@@ -51,9 +51,9 @@ namespace ZENDAVO.Addons.Competitive
         public Color loseColor  = new Color(0.9f, 0.2f, 0.2f);
 
         // Custom props
-        private const string KEY_T1     = "t1r";  // Rounds Team 1
-        private const string KEY_T2     = "t2r";  // Rounds Team 2
-        private const string KEY_ROUND  = "curRound";
+        private const string KEY_T1     = "RndT1";  // Rounds Team 1 (written by bl_RankedGamemodeController)
+        private const string KEY_T2     = "RndT2";  // Rounds Team 2
+        private const string KEY_ROUND  = "RndCur";
         /// <summary>
         /// The local countdown always starts at 120 s on match start; it is not read from room
         /// properties, so clients can drift apart.

@@ -125,6 +125,8 @@ namespace ZENDAVO.Addons.Competitive
 
         private void OnRoundEnd()
         {
+            // With the ranked round controller every round ends with onRoundEnd; only its match end counts.
+            if (bl_RankedGamemodeController.Instance != null && !bl_RankedGamemodeController.Instance.IsMatchOver) return;
             _matchFinished = true;
 
             if (PhotonNetwork.CurrentRoom == null) return;
@@ -166,6 +168,7 @@ namespace ZENDAVO.Addons.Competitive
                 case GameMode.CP:
                 case GameMode.GUN:
                 case GameMode.SND:
+                case GameMode.MF:
                     {
                         Team team = player.GetPlayerTeam();
                         int scoreA = PhotonNetwork.CurrentRoom.GetRoomScore(Team.Alpha);
@@ -283,7 +286,7 @@ namespace ZENDAVO.Addons.Competitive
                     ? ((GameMode)PhotonNetwork.CurrentRoom.CustomProperties["rGm"]).ToString()
                     : "SND";
 
-                history.Add($"{(isWinner ? "W" : "L")}|{sign}{Mathf.Abs(lastPointsChange)}|{System.DateTime.Now:dd/MM/yy HH:mm}|{nm}");
+                history.Add($"{(isWinner ? "W" : "L")}|{sign}{lastPointsChange}|{System.DateTime.Now:dd/MM/yy HH:mm}|{nm}");
                 if (history.Count > 10) history.RemoveAt(0);
 
                 bl_DataBase.Instance.LocalUser.metaData.rawData.CompHistory = history;

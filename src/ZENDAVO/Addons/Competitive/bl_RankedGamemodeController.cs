@@ -6,7 +6,7 @@ using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ZENDAVO.Internal.Structs;
+using ZENDAVO.Internal.Structures;
 
 namespace ZENDAVO.Addons.Competitive
 {
@@ -56,6 +56,7 @@ namespace ZENDAVO.Addons.Competitive
         private int _team2Rounds = 0;
         private int _currentRound = 1;
         private bool _matchOver = false;
+        public bool IsMatchOver => _matchOver;
 
         // Rastreia jogadores que estavam na sala no início
         private HashSet<int> _playersAtStart = new HashSet<int>();
@@ -192,7 +193,8 @@ namespace ZENDAVO.Addons.Competitive
             else if (_currentRound > maxRounds)
             {
                 yield return new WaitForSeconds(2f);
-                EndMatch(winnerTeam: 0); // Empate (limite de rounds atingido)
+                // Limite de rounds atingido: vence quem tem mais rounds, empate só com placar igual
+                EndMatch(winnerTeam: _team1Rounds > _team2Rounds ? 1 : _team2Rounds > _team1Rounds ? 2 : 0);
             }
         }
 

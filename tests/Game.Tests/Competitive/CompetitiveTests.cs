@@ -1,0 +1,463 @@
+using System;
+using System.Linq;
+using ExitGames.Client.Photon;
+using Microsoft.Extensions.DependencyInjection;
+using Photon.Pun;
+using Photon.Realtime;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZENDAVO.Addons.Competitive;
+
+namespace Game.Tests.Competitive
+{
+    /// <summary>The competitive jobs, each through the bootstrapper's scene hooks, the Photon stand-in and the backend.</summary>
+    public class CompetitiveTests : EngineTest
+    {
+        static readonly TypedLobby RankedLobby = new TypedLobby("RankedLobby", LobbyType.SqlLobby);
+
+        internal static TextMeshProUGUI Text(string name, Transform parent = null)
+        {
+            var t = new GameObject(name).AddComponent<TextMeshProUGUI>();
+            if (parent != null) t.transform.SetParent(parent, false);
+            return t;
+        }
+
+        /// <summary>A scene with a canvas, as the host starts it, connected to Photon.</summary>
+        internal static void Scene(string name)
+        {
+            Boot(name, typeof(Canvas));
+            Frames(1);
+        }
+
+        /// <summary>The local player in a new ranked room (mode MF, as matchmaking makes them) on team 1, with these room scores.</summary>
+        internal static void RankedMatch(int t1, int t2, int kills = 0, int deaths = 0, int score = 0)
+        {
+            PhotonNetwork.CreateRoom("RANKED_T", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "rGm", (int)GameMode.MF } } }, RankedLobby);
+            Frames(1);
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Team", (int)Team.Team1 }, { "Kills", kills }, { "Deaths", deaths }, { "Score", score } });
+            Scores(t1, t2);
+        }
+
+        internal static void Scores(int t1, int t2)
+        {
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { "Team1Score", t1 }, { "Team2Score", t2 } });
+            Frames(1);
+        }
+
+        Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
+
+        void SignIn(string name) { if (Backend == null) StartBackend(); Assert.True(HostSignIn.SignIn(name, "pw")); }
+
+        bool ServerHas(string name, string json) { return EngineLoop.RunUntil(() => Stored(name).MetaData.Contains(json), 1000, 5); }
+
+        [Fact]
+        public void J1_LobbyGetsTheButtonAndMapsGetTheHudAndAHiddenResultPanel()
+        {
+            Scene("MainMenu");
+            var button = GameObject.Find("Canvas/Auto_Matchmaking_Btn");
+            Assert.NotNull(button.GetComponent<bl_CompetitiveMatchmaking>());
+            Assert.Equal("JOGAR COMPETITIVO", button.transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
+            var manager = bl_CompetitiveManager.Instance;
+            Assert.Equal(999, manager.photonView.ViewID);
+            Assert.Null(GameObject.Find("Canvas/Auto_CompetitiveHUD"));
+
+            Restart();
+            Scene("de_favela");
+            Assert.NotNull(GameObject.Find("Canvas/Auto_CompetitiveHUD").GetComponent<bl_CompetitiveHUD>());
+            var ui = UnityEngine.Object.FindObjectOfType<bl_CompetitiveEndGameUI>();
+            Assert.False(ui.contentPanel.activeSelf);
+            Assert.Equal("Auto_CompetitiveEndGameUI", ui.contentPanel.name);
+            Assert.Null(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            // The manager outlives scene loads, and a login scene gets nothing else.
+            SceneManagerLoad("Login");
+            Assert.Same(bl_CompetitiveManager.Instance, UnityEngine.Object.FindObjectsOfType<bl_CompetitiveManager>().Single());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<bl_CompetitiveHUD>());
+        }
+
+        static void SceneManagerLoad(string scene) { UnityEngine.SceneManagement.SceneManager.LoadScene(scene); Frames(2); }
+
+        [Fact]
+        public void J2_SearchWidensTheRangeUntilItJoinsARankedRoom()
+        {
+            Scene("MainMenu");
+            PhotonServer.AddRoom("RANKED_FAR", Ranked(700), RankedLobby, "far");
+            PhotonServer.AddRoom("CASUAL", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 0 }, { "roomMMR", 250 } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR" } }, RankedLobby, "casual");
+            PhotonServer.AddRoom("RANKED_NEAR", Ranked(250), RankedLobby, "near");
+            float start = Time.time;
+            UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 3000));
+            Assert.Equal("RANKED_NEAR", PhotonNetwork.CurrentRoom.Name);
+            // Ranges 100 and 175 miss 250; the second widening, after 24 s, reaches it.
+            Assert.InRange(Time.time - start, 24f, 27f);
+        }
+
+        static RoomOptions Ranked(int mmr)
+        {
+            return new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "roomMMR", mmr } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm" } };
+        }
+
+        [Fact]
+        public void J2_SearchCreatesARankedRoomWhenNoneIsInRange()
+        {
+            Scene("MainMenu");
+            PlayerPrefs.SetInt("Comp_Points", 400);
+            PhotonServer.AddRoom("RANKED_FAR", Ranked(1100), RankedLobby, "far");
+            UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 6000));
+            var room = PhotonNetwork.CurrentRoom;
+            Assert.Matches("^RANKED_[0-9A-F]{6}$", room.Name);
+            Assert.InRange(Time.time, 96f, 98f);
+            Assert.Equal(1, room.CustomProperties["isComp"]);
+            Assert.Equal(400, room.CustomProperties["roomMMR"]);
+            Assert.Equal((int)GameMode.MF, room.CustomProperties["rGm"]);
+            Assert.Equal(10, room.MaxPlayers);
+            Assert.Equal(new[] { "isComp", "roomMMR", "rGm" }, room.PropertiesListedInLobby);
+            Assert.True(bl_CompetitiveManager.Instance.IsCurrentRoomRanked());
+        }
+
+        [Fact]
+        public void J2_SearchIsRefusedWhileNotConnectedInARoomOrWithHighPing()
+        {
+            Boot("MainMenu", typeof(Canvas));
+            var mm = bl_CompetitiveMatchmaking.Instance;
+            mm.statusText = Text("Status");
+            mm.StartSearch();
+            Assert.Equal("<color=yellow>Aguardando conexão...</color>", mm.statusText.text);
+            Frames(1);
+            PhotonServer.Ping = 150;
+            mm.StartSearch();
+            Assert.Equal("<color=red>Ping muito alto: 150 ms</color>\n(Limite: 120 ms)", mm.statusText.text);
+            PhotonServer.Ping = 120;
+            PhotonNetwork.CreateRoom("Casual");
+            Frames(1);
+            mm.StartSearch();
+            Assert.Equal("<color=red>Já está em uma sala!</color>", mm.statusText.text);
+        }
+
+        [Fact]
+        public void J3_MasterScoresTheMatchAndSavesPointsCoinsAndHistoryToTheAccount()
+        {
+            SignIn("alice");
+            Scene("de_favela");
+            RankedMatch(5, 3, kills: 10, deaths: 2, score: 50);
+            var rival = PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "rival");
+            Frames(1);
+            bl_EventHandler.DispatchRoundEndEvent();
+            // Win 20 + bonus (10 kills: 2, K/D 5: 4, MVP: 5) and 50 + 2 x 11 coins; the rival's result goes by RPC.
+            var raw = bl_DataBase.Instance.LocalUser.metaData.rawData;
+            Assert.Equal(31, raw.CompPoints);
+            Assert.Equal(1, raw.CompWins);
+            Assert.Equal(72, bl_CompetitiveManager.Instance.lastCoinsEarned);
+            Assert.True(EngineLoop.RunUntil(() => Stored("alice").Coins[0] == 72, 1000, 5));
+            Assert.True(ServerHas("alice", "\"CompWins\":1,\"CompLosses\":0,\"CompPoints\":31"));
+
+            Scores(2, 6);
+            bl_EventHandler.DispatchRoundEndEvent();
+            Assert.Equal(16, raw.CompPoints);
+            Assert.Matches(@"^W\|\+31\|\d\d/\d\d/\d\d \d\d:\d\d\|MF$", raw.CompHistory[0]);
+            Assert.Matches(@"^L\|-15\|.*\|MF$", raw.CompHistory[1]);
+            Assert.True(ServerHas("alice", "L|-15|"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void J4_LeavingARunningRankedMatchCostsPointsAndBansFromTheQueue()
+        {
+            SignIn("alice");
+            Scene("MainMenu");
+            bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints = 40;
+            RankedMatch(0, 0);
+            PhotonNetwork.LeaveRoom();
+            Frames(3);
+            var meta = bl_DataBase.Instance.LocalUser.metaData;
+            Assert.Equal(10, meta.rawData.CompPoints);
+            Assert.True(meta.TryGetDateEntry("CompBan", out var ban));
+            Assert.InRange((ban.GetDate() - DateTime.UtcNow).TotalMinutes, 29.9, 30);
+            Assert.True(ServerHas("alice", "\"Key\":\"CompBan\""));
+
+            var mm = bl_CompetitiveMatchmaking.Instance;
+            mm.statusText = Text("Status");
+            mm.StartSearch();
+            Assert.StartsWith("<color=red>❌ SUSPENSO POR ABANDONO!\n(Aguarde 29:", mm.statusText.text);
+            Frames(60);
+            Assert.False(PhotonNetwork.InRoom);
+
+            // A ban that has run out lets the search start; leaving a finished match costs nothing.
+            meta.AddDateEntry("CompBan", DateTime.UtcNow.AddSeconds(-1).Ticks);
+            mm.StartSearch();
+            Assert.Equal("INICIANDO PROTOCOLO DE BUSCA...", mm.statusText.text);
+            mm.CancelSearch();
+            RankedMatch(1, 0);
+            bl_EventHandler.DispatchRoundEndEvent();
+            PhotonNetwork.LeaveRoom();
+            Frames(3);
+            Assert.Equal(35, meta.rawData.CompPoints);
+        }
+
+        [Fact]
+        public void J6_ResultPanelShowsTheOutcomeAfterTheMatchThenHides()
+        {
+            Scene("de_favela");
+            RankedMatch(9, 4);
+            var ui = UnityEngine.Object.FindObjectOfType<bl_CompetitiveEndGameUI>();
+            bl_EventHandler.DispatchRoundEndEvent();
+            Frames(110);
+            Assert.False(ui.contentPanel.activeSelf);
+            Frames(20);
+            Assert.True(ui.contentPanel.activeInHierarchy);
+            Assert.Equal("VITÓRIA COMPETITIVA", ui.resultTitleText.text);
+            Frames(120);
+            Assert.Equal("+25 PONTOS", ui.pointsChangeText.text);
+            Frames(300);
+            Assert.True(ui.contentPanel.activeSelf);
+            Frames(120);
+            Assert.False(ui.contentPanel.activeSelf);
+        }
+
+        /// <summary>A ranked match with the round controller (with its PhotonView, as a map scene holds it) and a HUD with its texts.</summary>
+        internal static (bl_RankedGamemodeController controller, bl_CompetitiveHUD hud) RoundScene()
+        {
+            Scene("de_favela");
+            RankedMatch(0, 0);
+            var go = new GameObject("Ranked");
+            go.AddComponent<PhotonView>().ViewID = 10;
+            var controller = go.AddComponent<bl_RankedGamemodeController>();
+            controller.roundNumberText = Text("Round", go.transform);
+            controller.roundResultText = Text("Result", go.transform);
+            var hud = new GameObject("HUD").AddComponent<bl_CompetitiveHUD>();
+            hud.team1ScoreText = Text("T1", hud.transform);
+            hud.team2ScoreText = Text("T2", hud.transform);
+            hud.roundLabelText = Text("Label", hud.transform);
+            hud.roundTimerText = Text("Timer", hud.transform);
+            Frames(2);
+            return (controller, hud);
+        }
+
+        internal static void Round(int t1, int t2)
+        {
+            Scores(t1, t2);
+            bl_EventHandler.DispatchRoundEndEvent();
+            Frames(32);
+        }
+
+        [Fact]
+        public void J7_HudShowsTheRoundsTheControllerKeepsAndTheRoundTimer()
+        {
+            var (_, hud) = RoundScene();
+            bl_EventHandler.DispatchMatchStartEvent();
+            Frames(30);
+            Assert.Equal("01:59", hud.roundTimerText.text);
+            Round(3, 1);
+            bl_EventHandler.DispatchMatchStartEvent();
+            Assert.Equal("1", hud.team1ScoreText.text);
+            Assert.Equal("0", hud.team2ScoreText.text);
+            Assert.Equal("ROUND 2", hud.roundLabelText.text);
+        }
+
+        [Fact]
+        public void J8_FirstTeamToNineRoundsWinsAndTheMatchIsScoredOnce()
+        {
+            var (controller, _) = RoundScene();
+            var panel = UnityEngine.Object.FindObjectOfType<bl_CompetitiveEndGameUI>().contentPanel;
+            Round(2, 5);
+            Assert.Equal("EQUIPE 2 GANHOU O ROUND", controller.roundResultText.text);
+            Frames(100);
+            Assert.False(panel.activeSelf);
+            Assert.Equal("ROUND 2/16", controller.roundNumberText.text);
+            Round(4, 4);
+            Assert.Equal("ROUND EMPATADO", controller.roundResultText.text);
+            for (int i = 0; i < 9; i++) Round(5, 1);
+            Assert.Equal(9, PhotonNetwork.CurrentRoom.CustomProperties["RndT1"]);
+            Frames(120);
+            Assert.Equal("🏆 VITÓRIA!", controller.roundResultText.text);
+            Assert.Equal(1, PlayerPrefs.GetInt("Comp_Wins"));
+            Frames(130);
+            Assert.True(panel.activeSelf);
+            Assert.Equal(0, PlayerPrefs.GetInt("Comp_Losses"));
+            // Leaving after the match is no abandonment.
+            PhotonNetwork.LeaveRoom();
+            Frames(3);
+            Assert.Equal(25, PlayerPrefs.GetInt("Comp_Points"));
+        }
+
+        [Fact]
+        public void J9_LeaderboardListsTheRankedAccountsFromTheBackend()
+        {
+            StartBackend();
+            Scene("Ranking");
+            var board = Board();
+            Assert.True(EngineLoop.RunUntil(() => board.emptyLabel.text != "", 1000, 5));
+            Assert.Equal("Nenhum jogador ranqueado ainda!", board.emptyLabel.text);
+
+            foreach (var (name, pts) in new[] { ("alice", 1200), ("carol", 0), ("bob", 700) })
+            {
+                Restart();
+                SignIn(name);
+                Boot("Ranking");
+                bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints = pts;
+                bl_DataBase.Instance.SaveUserMetaData(null);
+                Assert.True(ServerHas(name, "\"CompPoints\":" + pts));
+            }
+            board = Board();
+            Assert.True(EngineLoop.RunUntil(() => board.entryContainer.childCount == 2, 1000, 5));
+            Frames(30);
+            var rows = Enumerable.Range(0, 2).Select(i => board.entryContainer.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray()).ToArray();
+            Assert.Equal(new[] { "#1", "alice", "—", "1200 PTS", "Platina" }, rows[0]);
+            Assert.Equal(new[] { "#2", "bob", "—", "700 PTS", "Ouro" }, rows[1]);
+            Assert.Equal("alice", board.podiumNames[0].text);
+            // The signed-in player's row is highlighted.
+            Assert.Equal(Color.white, board.entryContainer.GetChild(0).GetComponent<Image>().color);
+            Assert.Equal(board.localPlayerHighlightColor, board.entryContainer.GetChild(1).GetComponent<Image>().color);
+        }
+
+        bl_CompetitiveLeaderboard Board()
+        {
+            var go = new GameObject("Leaderboard");
+            go.SetActive(false);
+            var board = go.AddComponent<bl_CompetitiveLeaderboard>();
+            board.apiURL = BackendUrl + "bl_CompRanking.php";
+            board.entryContainer = new GameObject("List").transform;
+            board.entryPrefab = new GameObject("Row");
+            board.entryPrefab.AddComponent<Image>();
+            foreach (var n in new[] { "Pos", "Name", "Clan", "Points", "Rank" }) Text(n, board.entryPrefab.transform);
+            board.emptyLabel = Text("Empty");
+            board.podiumNames = new[] { Text("P1"), Text("P2"), Text("P3") };
+            go.SetActive(true);
+            return board;
+        }
+
+        [Fact]
+        public void J10_HistoryListShowsTheAccountsLastMatchesNewestFirst()
+        {
+            SignIn("alice");
+            Boot("Profile");
+            bl_DataBase.Instance.LocalUser.metaData.rawData.CompHistory.AddRange(new[] { "W|+25|01/02/25 10:00|MF", "L|-15|02/02/25 11:00" });
+            var go = new GameObject("History");
+            go.SetActive(false);
+            var list = go.AddComponent<bl_CompetitiveMatchHistoryUI>();
+            list.historyContainer = go.transform;
+            list.historyItemPrefab = new GameObject("Row");
+            list.historyItemPrefab.AddComponent<Image>();
+            foreach (var n in new[] { "Result", "Change", "Date", "Mode" }) Text(n, list.historyItemPrefab.transform);
+            go.SetActive(true);
+            var rows = Enumerable.Range(0, 2).Select(i => string.Join(" ", go.transform.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
+            Assert.Equal(new[] { "DERROTA -15 02/02/25 11:00 SND", "VITÓRIA +25 01/02/25 10:00 MF" }, rows);
+            Assert.Equal(list.defeatColor, go.transform.GetChild(0).GetComponent<Image>().color);
+        }
+
+        [Fact]
+        public void J12_RankWidgetShowsRankPointsAndPlacement()
+        {
+            Scene("MainMenu");
+            var ui = new GameObject("Rank").AddComponent<bl_CompetitiveUI>();
+            ui.rankNameText = Text("Name"); ui.pointsText = Text("Pts"); ui.winLossText = Text("WL"); ui.placementText = Text("Placement");
+            PlayerPrefs.SetInt("Comp_Wins", 2);
+            ui.Refresh();
+            Assert.Equal(new[] { "NÃO CLASSIFICADO", "---", "ESTATÍSTICAS INDISPONÍVEIS (NÃO RANQUEADO)", "VITÓRIAS RESTANTES PARA RANQUEAR: 3" },
+                new[] { ui.rankNameText.text, ui.pointsText.text, ui.winLossText.text, ui.placementText.text });
+            PlayerPrefs.SetInt("Comp_Wins", 6); PlayerPrefs.SetInt("Comp_Losses", 2); PlayerPrefs.SetInt("Comp_Points", 350); PlayerPrefs.SetInt("Comp_Placed", 1);
+            ui.Refresh();
+            Assert.Equal("PRATA", ui.rankNameText.text);
+            Assert.Equal("350 PTS", ui.pointsText.text);
+            Assert.Equal("VITÓRIAS: 6  |  DERROTAS: 2  <size=70%>(VR: 75.0%)</size>", ui.winLossText.text);
+            Assert.False(ui.placementText.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void J13_NewSeasonSoftResetsThePointsAndTheTopPlayerClaimsTheReward()
+        {
+            SignIn("bob");
+            Boot("MainMenu");
+            bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints = 300;
+            bl_DataBase.Instance.SaveUserMetaData(null);
+            Assert.True(ServerHas("bob", "\"CompPoints\":300"));
+            Restart();
+            SignIn("alice");
+            Boot("MainMenu");
+            var raw = bl_DataBase.Instance.LocalUser.metaData.rawData;
+            raw.CompPoints = 1250; raw.CompWins = 9; raw.CompPlaced = true; raw.CompHistory.Add("W|+20|01/01/25 10:00|MF");
+            bl_DataBase.Instance.SaveUserMetaData(null);
+            Assert.True(ServerHas("alice", "\"CompPoints\":1250"));
+            var season = Season(2);
+            Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
+            Assert.Equal(750, raw.CompPoints);
+            Assert.Equal(0, raw.CompWins);
+            Assert.False(raw.CompPlaced);
+            Assert.Empty(raw.CompHistory);
+            Assert.Equal("TEMPORADA 2", season.seasonLabel.text);
+            Assert.Equal(2, PlayerPrefs.GetInt("Comp_LastSeason"));
+            Assert.Equal("🏆 VOCÊ TEM UMA RECOMPENSA SAZONAL!", season.rewardStatusText.text);
+            Assert.True(season.collectRewardButton.gameObject.activeSelf);
+            Assert.True(ServerHas("alice", "\"CompPoints\":750"));
+
+            season.CollectReward();
+            Assert.True(EngineLoop.RunUntil(() => !season.collectRewardButton.gameObject.activeSelf, 1000, 5));
+            Assert.Equal("✅ Recompensa Coletada! Verifique seu inventário.", season.rewardStatusText.text);
+            Assert.Equal(5000, Stored("alice").Coins[0]);
+
+            // The same season again: no second reset, and the reward is collected.
+            Restart();
+            SignIn("alice");
+            Boot("MainMenu");
+            season = Season(2);
+            Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
+            Assert.Equal("✅ Recompensa da temporada coletada.", season.rewardStatusText.text);
+            Assert.Equal(750, bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints);
+        }
+
+        bl_CompetitiveSeason Season(int current)
+        {
+            var go = new GameObject("Season");
+            go.SetActive(false);
+            var season = go.AddComponent<bl_CompetitiveSeason>();
+            season.currentSeason = current;
+            season.seasonApiUrl = BackendUrl + "bl_CompSeason.php";
+            season.seasonLabel = Text("Label", go.transform);
+            season.rewardStatusText = Text("Reward", go.transform);
+            season.collectRewardButton = new GameObject("Collect").AddComponent<Button>();
+            go.SetActive(true);
+            return season;
+        }
+
+        [Fact]
+        public void J14_RankedToggleMarksHandMadeRooms()
+        {
+            Scene("MainMenu");
+            var filter = new GameObject("Filter").AddComponent<bl_CompetitiveRoomFilter>();
+            filter.rankedToggle = new GameObject("Ranked").AddComponent<Toggle>();
+            filter.enabled = false; filter.enabled = true;
+            UiInput.Click(filter.rankedToggle.gameObject);
+            var options = new RoomOptions { CustomRoomPropertiesForLobby = new[] { "rLn", "isComp" } };
+            bl_CompetitiveRoomFilter.ApplyToRoomOptions(options);
+            Assert.Equal(new[] { "rLn", "isComp" }, options.CustomRoomPropertiesForLobby);
+            PhotonNetwork.CreateRoom("Mine", options);
+            Frames(1);
+            Assert.True(bl_CompetitiveManager.Instance.IsCurrentRoomRanked());
+            UiInput.Click(filter.rankedToggle.gameObject);
+            Assert.False(bl_CompetitiveRoomFilter.IsRankedChecked);
+        }
+
+        [Fact]
+        public void J15_SettingsAssetTurnsTheInjectionsOff()
+        {
+            var settings = bl_CompetitiveSettings.Instance;
+            Assert.True(settings.enableAutoBootstrapper && settings.injectLobbyMatchmakingButton && settings.injectEndGameUI);
+            try
+            {
+                settings.injectLobbyMatchmakingButton = false;
+                Scene("MainMenu");
+                Assert.Null(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+                Assert.NotNull(bl_CompetitiveManager.Instance);
+                Restart();
+                settings.enableAutoBootstrapper = false;
+                Scene("de_favela");
+                Assert.Null(bl_CompetitiveManager.Instance);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<bl_CompetitiveHUD>());
+            }
+            finally { settings.injectLobbyMatchmakingButton = settings.enableAutoBootstrapper = true; }
+        }
+    }
+}
