@@ -2,9 +2,8 @@
 // carries the session (`hash` + `hashparm`, see Store.Authorize) and the secure fields `id` and `type`:
 //   type 1, save metadata: `data` = the metadata JSON object; answers "done".
 //   type 2, change coins: `coins` (amount >= 0), `coinid`, `op` (0 add, 1 subtract; a balance never goes
-//           below 0: 409); answers {"Coins":[...]}, the new balances.
+//           below 0: 409); answers "done".
 // A missing or wrong session is refused with 401.
-using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -48,7 +47,7 @@ public static class Accounts
             long next = op == "0" ? (long)a.Coins[id] + amount : (long)a.Coins[id] - amount;
             if (next < 0 || next > int.MaxValue) return Results.Text("not enough coins", statusCode: 409);
             a.Coins[id] = (int)next;
-            return Results.Text(new JsonObject { ["Coins"] = new JsonArray(a.Coins.Select(c => (JsonNode)c).ToArray()) }.ToJsonString(), "application/json");
+            return Results.Text("done");
         }
     }
 }

@@ -52,9 +52,9 @@ namespace ZENDAVO.ULogin
             remainingSeconds--;
             var time = TimeSpan.FromSeconds(remainingSeconds);
             string str = string.Format("{0:D2}m:{1:D2}s", 
-                time.Minutes, time.Seconds);
+                (int)time.TotalMinutes, time.Seconds);
             countText.text = str;
-            if(time.Minutes <= 0 && time.Seconds <= 0)
+            if((int)time.TotalMinutes <= 0 && time.Seconds <= 0)
             {
                 CancelInvoke();
                 PlayerPrefs.DeleteKey(bl_DataBaseUtils.Encrypt("ulsp.ll.time"));

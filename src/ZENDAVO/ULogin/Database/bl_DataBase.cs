@@ -113,8 +113,8 @@ public class bl_DataBase : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds or subtracts coins of one type on the server; the balances the server answers become the
-    /// user's. The callback runs only when the change was made.
+    /// Adds or subtracts coins of one type on the server, then in the user's balances. The callback
+    /// runs only when the server made the change.
     /// </summary>
     public void UpdateUserCoins(int amount, int coinID, ULoginCoinsOp operation, Action callback)
     {
@@ -134,7 +134,8 @@ public class bl_DataBase : MonoBehaviour
                 result.PrintError();
                 return;
             }
-            JsonUtility.FromJsonOverwrite(result.RawText, LocalUser);
+            // The change is applied here once made, so answers coming back in any order add up.
+            LocalUser.Coins[coinID] += operation == ULoginCoinsOp.Add ? amount : -amount;
             OnUpdateData?.Invoke(LocalUser);
             callback?.Invoke();
         });
