@@ -14,9 +14,12 @@ public static class Backend
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(DefaultUrls);
         builder.Services.AddSingleton<Store>();
+        builder.Services.AddSingleton<ClanStore>();
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
+        Clans.Map(app);
+        ClanMarkImages.Map(app);
         return app;
     }
 

@@ -40,7 +40,7 @@ public static class SignIn
             {
                 ["ShopPurchases"] = new JsonArray(a.Purchases.Select(p => (JsonNode)new JsonObject { ["ID"] = p.ID, ["TypeID"] = p.TypeID }).ToArray()),
             },
-            ["Clan"] = new JsonObject { ["ID"] = a.ClanID },
+            ["Clan"] = a.Clan != null ? Clans.Info(a.Clan) : new JsonObject { ["ID"] = a.ClanID },
             ["Token"] = a.Token,
         };
     }

@@ -15,6 +15,8 @@ public class Account
     public string MetaData = "{}";
     public List<Purchase> Purchases = new List<Purchase>();
     public int ClanID = -1;
+    /// <summary>The clan the account is in (see Clans.cs); null without one.</summary>
+    public Clan Clan;
     public string Token;
 }
 
@@ -61,6 +63,12 @@ public class Store
             byToken[a.Token] = a;
             return a.Token;
         }
+    }
+
+    /// <summary>The account whose session token this is; null for none.</summary>
+    public Account BySession(string token)
+    {
+        lock (Gate) return !string.IsNullOrEmpty(token) && byToken.TryGetValue(token, out var a) ? a : null;
     }
 
     /// <summary>

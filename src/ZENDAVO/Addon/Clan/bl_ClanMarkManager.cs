@@ -50,8 +50,8 @@ namespace ZENDAVO.Addon.Clan
             DontDestroyOnLoad(gameObject);
         }
 
-        // The server base URL where clan images are hosted
-        private const string SERVER_BASE_URL = "https://assets.gameserver.example/assets/images/clan";
+        // The server base URL where clan images are hosted: the ClanMarksHostPath of the login settings
+        private static string SERVER_BASE_URL => bl_LoginProDataBase.Instance != null ? bl_LoginProDataBase.Instance.ClanMarksHostPath.TrimEnd('/') : string.Empty;
 
         // Cache
         private static readonly Dictionary<string, Sprite> _spriteCache = new Dictionary<string, Sprite>(StringComparer.OrdinalIgnoreCase);

@@ -16,6 +16,8 @@ namespace ZENDAVO.Addon.Clan
         [Header("Settings")]
         public bool autoFetchByClanID = false;
         public int clanID = -1;
+        // Counts the marks shown, so a fetch still pending when other marks were shown is dropped.
+        private int shownMarks;
 
         private void Awake()
         {
@@ -91,6 +93,7 @@ namespace ZENDAVO.Addon.Clan
         public void SetMark(int mark1, int mark2, int mark3)
         {
             EnsureLayers();
+            shownMarks++;
             bl_ClanMarkManager.ApplyClanMark(mark1, mark2, mark3, bgImage, outlineImage, symbolImage);
         }
 
@@ -107,11 +110,12 @@ namespace ZENDAVO.Addon.Clan
                 SetMark(0, 0, 0);
                 return;
             }
+            int shown = shownMarks;
             bl_ClanMarkManager.GetClanMarkData(id, (bl_ClanMarkManager.ClanMarkData data) =>
             {
-                // Drops a late result if SetClan was called with another id while this fetch was
-                // pending.
-                if (clanID == id)
+                // Drops a late result if SetClan was called with another id, or other marks were
+                // shown, while this fetch was pending.
+                if (clanID == id && shownMarks == shown)
                 {
                     SetMark(data.mark1, data.mark2, data.mark3);
                 }

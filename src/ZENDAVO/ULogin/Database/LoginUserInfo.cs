@@ -1,4 +1,5 @@
 using System;
+using ZENDAVO.Addon.Clan;
 
 /// <summary>
 /// The signed-in account, filled from the sign-in answer.
@@ -12,4 +13,6 @@ public class LoginUserInfo
     public int[] Coins = new int[0];
     public bl_UserMetaData metaData = new bl_UserMetaData();
     public bl_UserShopData ShopData = new bl_UserShopData();
+    /// <summary>The account's clan; ID -1 when it has none.</summary>
+    public bl_ClanInfo Clan = new bl_ClanInfo();
 }

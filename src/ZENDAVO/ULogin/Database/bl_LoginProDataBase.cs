@@ -11,6 +11,9 @@ public class bl_LoginProDataBase : ScriptableObject
     /// <summary>Shared secret sent as hash by the admin and news calls.</summary>
     public string APIToken = string.Empty;
 
+    /// <summary>Address of the host of the clan mark images (BG/, OUTLINE/, SYMBOL/ below it).</summary>
+    public string ClanMarksHostPath = string.Empty;
+
     public bool RequiredEmailVerification = false;
     public bool FullLogs = false;
 
@@ -18,6 +21,7 @@ public class bl_LoginProDataBase : ScriptableObject
     {
         Login,
         Account,
+        Clans,
     }
 
     /// <summary>
@@ -33,6 +37,7 @@ public class bl_LoginProDataBase : ScriptableObject
         {
             case URLType.Login: return GetPhpFolder + "bl_Login.php";
             case URLType.Account: return GetPhpFolder + "bl_Account.php";
+            case URLType.Clans: return GetPhpFolder + "bl_Clan.php";
             default: return string.Empty;
         }
     }
