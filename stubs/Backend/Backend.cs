@@ -14,9 +14,11 @@ public static class Backend
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(DefaultUrls);
         builder.Services.AddSingleton<Store>();
+        builder.Services.AddSingleton<NewsStore>();
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
+        News.Map(app);
         return app;
     }
 

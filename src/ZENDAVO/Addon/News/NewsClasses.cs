@@ -99,9 +99,8 @@ namespace ZENDAVO.Addon.News
                     if (cache)
                     {
                         cachedTextures ??= new Dictionary<string, Texture2D>();
-                        // Add throws if the key already exists; two fetches of one url in flight
-                        // at once with cache on would both reach here.
-                        cachedTextures.Add(img_url, cachedTexture);
+                        // Two fetches of one url in flight at once both reach here; the last one stays.
+                        cachedTextures[img_url] = cachedTexture;
                     }
                     onFetched?.Invoke(cachedTexture);
                 }

@@ -15,8 +15,9 @@ namespace ZENDAVO.Addon.News
 
         private void Awake()
         {
-            // Seeds the default of 7 days and draws the preview before the admin types anything.
-            OnPickChange("7");
+            // Draws the preview before the admin types anything: the default 7 days, or the day
+            // count an edit set up before this window first opened.
+            OnPickChange(days.ToString());
         }
 
         public void OnPickChange(string value)
@@ -53,9 +54,13 @@ namespace ZENDAVO.Addon.News
 
         public void SetupDifference(string date)
         {
-            // The server sends dates as "yyyy-MM-dd", while the preview shows "MM/dd/yyyy";
-            // anything unparseable falls back to 7 days.
-            if(DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime target))
+            // The server sends dates as "yyyy-MM-dd" ("0" for never), while the preview shows
+            // "MM/dd/yyyy"; anything unparseable falls back to 7 days.
+            if (date == "0")
+            {
+                days = 0;
+            }
+            else if(DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime target))
             {
                 var now = TimeSpan.FromTicks(DateTime.UtcNow.Ticks);
                 var targetSpan = TimeSpan.FromTicks(target.Ticks);

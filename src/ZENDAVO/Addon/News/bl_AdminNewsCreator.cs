@@ -114,6 +114,8 @@ namespace ZENDAVO.Addon.News
             loadingUI.SetActive(true);
             WebRequest(this).POST(bl_LoginProDataBase.GetAPIEndpoint("bl_News.php"), form, (r) =>
             {
+                // Kept before the window change below, whose OnDisable clears isEdit.
+                bool edited = isEdit;
                 createButton.interactable = true;
                 loadingUI.SetActive(false);
                 if (r.isError)
@@ -130,8 +132,8 @@ namespace ZENDAVO.Addon.News
                     // The form is cleared only on success, so a failed send keeps what the admin
                     // typed.
                     ResetFields();
-                    bl_AdminNewsManager.Instance.OpenWindow("main");
-                    if (!isEdit)
+                    bl_AdminNewsManager.Instance.OpenWindow("list");
+                    if (!edited)
                         Debug.Log("New post created.");
                     else
                         Debug.Log("Post edited.");
@@ -157,7 +159,9 @@ namespace ZENDAVO.Addon.News
             editingNew = newsModel;
             if(ActionTypeText == null)
             {
-                ActionTypeText = createButton.GetComponentInChildren<TextMeshProUGUI>();
+                // The creator window is still hidden on the first edit, so its label is looked up
+                // among inactive children too.
+                ActionTypeText = createButton.GetComponentInChildren<TextMeshProUGUI>(true);
             }
             ActionTypeText.text = "SAVE EDIT";
         }

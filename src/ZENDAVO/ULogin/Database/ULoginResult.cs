@@ -23,4 +23,30 @@ public class ULoginResult
     {
         Debug.LogWarning($"Request failed: {Error} {RawText}");
     }
+
+    /// <summary>
+    /// How the body is turned into JSON before it is read: AddRoot wraps it as {"root": body},
+    /// so a bare array can fill a class with one list field.
+    /// </summary>
+    public enum JsonConversion
+    {
+        AddRoot,
+    }
+
+    public T FromJson<T>(JsonConversion conversion, string root)
+    {
+        string json = RawText;
+        if (conversion == JsonConversion.AddRoot) json = "{\"" + root + "\":" + json + "}";
+        return JsonUtility.FromJson<T>(json);
+    }
+
+    /// <summary>
+    /// Logs the answer's code and body, as an error or as a plain log.
+    /// </summary>
+    public void Print(bool asError)
+    {
+        string text = $"[{HTTPCode}] {RawText}";
+        if (asError) Debug.LogError(text);
+        else Debug.Log(text);
+    }
 }
