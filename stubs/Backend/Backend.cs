@@ -15,11 +15,13 @@ public static class Backend
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(DefaultUrls);
         builder.Services.AddSingleton<Store>();
         builder.Services.AddSingleton<ClanStore>();
+        builder.Services.AddSingleton<NewsStore>();
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
         Clans.Map(app);
         ClanMarkImages.Map(app);
+        News.Map(app);
         return app;
     }
 

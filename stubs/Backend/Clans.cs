@@ -5,7 +5,7 @@
 //   type 2, create a clan: `name`, `tag` (required, no '|'), `coinID`, `mark1`..`mark3`. The price in that
 //           coin (CreationPrice in clans.json beside the program; 0 or below: not sold for it, 400) is taken
 //           from the account's coins (409 when short, or when the account already has a clan); the account
-//           leads the new clan. Answers {"Coins":[...],"Clan":{...}}, the new balances and the clan.
+//           leads the new clan. Answers {"Paid":price,"Clan":{...}}, the price taken and the clan.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -108,7 +108,7 @@ public static class Clans
             a.ClanID = c.ID;
             return Results.Text(new JsonObject
             {
-                ["Coins"] = new JsonArray(a.Coins.Select(x => (JsonNode)x).ToArray()),
+                ["Paid"] = price,
                 ["Clan"] = Info(c),
             }.ToJsonString(), "application/json");
         }

@@ -5,7 +5,7 @@ namespace ZENDAVO.Addon.Clan
 {
     /// <summary>
     /// The new-clan form: name, tag and emblem. Create buys the clan with the chosen coin type; the
-    /// server takes the price from the account's coins and answers the new balances and the clan.
+    /// server takes the price from the account's coins and answers the price paid and the clan.
     /// </summary>
     public class bl_ClanCreation : bl_ClanBase
     {
@@ -44,10 +44,21 @@ namespace ZENDAVO.Addon.Clan
                     return;
                 }
                 LoginUserInfo user = bl_DataBase.Instance.LocalUser;
-                JsonUtility.FromJsonOverwrite(result.RawText, user);
+                ClanCreated created = JsonUtility.FromJson<ClanCreated>(result.RawText);
+                // The price is taken off here as bl_DataBase does with coin changes, so answers to
+                // other coin changes in flight still add up.
+                user.Coins[coinID] -= created.Paid;
+                user.Clan = created.Clan;
                 bl_ClanMarkManager.RegisterClanMark(user.Clan.ID, user.Clan.MarkLayer01, user.Clan.MarkLayer02, user.Clan.MarkLayer03);
                 bl_DataBase.OnUpdateData?.Invoke(user);
             });
+        }
+
+        [System.Serializable]
+        private class ClanCreated
+        {
+            public int Paid;
+            public bl_ClanInfo Clan;
         }
     }
 }
