@@ -1,4 +1,5 @@
 using System;
+using UnityEngine.Events;
 
 /// <summary>
 /// Game-wide events; the game's parts raise them through the Dispatch methods.
@@ -19,4 +20,10 @@ public static class bl_EventHandler
     {
         onRoundEnd?.Invoke();
     }
+
+    /// <summary>
+    /// A UnityEvent that can be filled in the inspector.
+    /// </summary>
+    [Serializable]
+    public class UEvent : UnityEvent { }
 }
