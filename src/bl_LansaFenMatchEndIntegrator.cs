@@ -1,4 +1,5 @@
 using System.Collections;
+using Photon.Pun;
 using ZENDAVO.Runtime.Badge;
 using ZENDAVO.Runtime.Rank;
 using UnityEngine;
@@ -44,12 +45,27 @@ public class bl_LansaFenMatchEndIntegrator : MonoBehaviour {
         // receives nothing.
         bl_LansaFenBadgeSync.OnBadgesUpdated += OnBadgesUpdated;
         bl_LansaFenBadgeSync.OnBadgeLevelUp  += OnBadgeLevelUp;
+        bl_EventHandler.onRoundEnd += OnRoundEnd;
     }
 
     void OnDisable()
     {
         bl_LansaFenBadgeSync.OnBadgesUpdated -= OnBadgesUpdated;
         bl_LansaFenBadgeSync.OnBadgeLevelUp  -= OnBadgeLevelUp;
+        bl_EventHandler.onRoundEnd -= OnRoundEnd;
+    }
+
+    private bool _matchEnded;
+
+    /// <summary>
+    /// The match end (the game's round end, once per map scene): hands on the local player's totals of the match.
+    /// </summary>
+    private void OnRoundEnd()
+    {
+        if (_matchEnded || !PhotonNetwork.InRoom) return;
+        _matchEnded = true;
+        var props = PhotonNetwork.LocalPlayer.CustomProperties;
+        OnMatchEnd(0, props["Score"] is int score ? score : 0, props["Kills"] is int kills ? kills : 0, props["Deaths"] is int deaths ? deaths : 0);
     }
 
     /// <summary>

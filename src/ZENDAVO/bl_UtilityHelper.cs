@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.Networking;
 
 public static class bl_UtilityHelper
@@ -10,5 +11,14 @@ public static class bl_UtilityHelper
         return www.result == UnityWebRequest.Result.ConnectionError
             || www.result == UnityWebRequest.Result.ProtocolError
             || www.result == UnityWebRequest.Result.DataProcessingError;
+    }
+
+    /// <summary>
+    /// Locks and hides the mouse cursor for play (true), or frees and shows it for the UI (false).
+    /// </summary>
+    public static void LockCursor(bool lockCursor)
+    {
+        Cursor.lockState = lockCursor ? CursorLockMode.Locked : CursorLockMode.None;
+        Cursor.visible = !lockCursor;
     }
 }

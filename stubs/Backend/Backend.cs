@@ -16,12 +16,14 @@ public static class Backend
         builder.Services.AddSingleton<Store>();
         builder.Services.AddSingleton<ClanStore>();
         builder.Services.AddSingleton<NewsStore>();
+        builder.Services.AddSingleton<LansaFenStore>();
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
         Clans.Map(app);
         ClanMarkImages.Map(app);
         News.Map(app);
+        ApiLansaFen.Map(app);
         return app;
     }
 

@@ -49,6 +49,9 @@ public class Store
         }
     }
 
+    /// <summary>The account with that ID; null for none.</summary>
+    public Account FindById(int id) { lock (Gate) { foreach (var a in byName.Values) if (a.ID == id) return a; return null; } }
+
     public bool CheckPassword(Account a, string password) { return CryptographicOperations.FixedTimeEquals(Hash(password, a.Salt), a.PasswordHash); }
 
     static byte[] Hash(string password, byte[] salt) { return Rfc2898DeriveBytes.Pbkdf2(password, salt, 10000, HashAlgorithmName.SHA256, 32); }

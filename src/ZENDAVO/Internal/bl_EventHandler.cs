@@ -10,6 +10,8 @@ public static class bl_EventHandler
     public static event Action onMatchStart;
     /// <summary>A round has ended; in modes without rounds this is the end of the match.</summary>
     public static event Action onRoundEnd;
+    /// <summary>The local player has spawned (at the match start and after each death).</summary>
+    public static event Action onLocalPlayerSpawn;
 
     public static void DispatchMatchStartEvent()
     {
@@ -19,6 +21,11 @@ public static class bl_EventHandler
     public static void DispatchRoundEndEvent()
     {
         onRoundEnd?.Invoke();
+    }
+
+    public static void DispatchLocalPlayerSpawn()
+    {
+        onLocalPlayerSpawn?.Invoke();
     }
 
     /// <summary>

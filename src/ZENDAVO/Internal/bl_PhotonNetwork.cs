@@ -10,6 +10,9 @@ public class bl_PhotonNetwork : MonoBehaviour
 {
     public static bl_PhotonNetwork Instance { get; private set; }
 
+    public static bool InRoom => PhotonNetwork.InRoom;
+    public static string NickName => PhotonNetwork.NickName;
+
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     private static void Initialize()
     {

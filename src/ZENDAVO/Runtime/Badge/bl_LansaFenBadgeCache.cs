@@ -64,7 +64,8 @@ namespace ZENDAVO.Runtime.Badge
             "Fuzileiro", "Sniper", "Escoteiro", "Especiais", "Elite"
         };
 
-        private const string SERVER_BASE_URL = "https://fps.gameserver.example";
+        // The server holding the badge images: the AssetsHostPath of the login settings.
+        private static string SERVER_BASE_URL => bl_LoginProDataBase.Instance != null ? bl_LoginProDataBase.Instance.AssetsHostPath.TrimEnd('/') : string.Empty;
 
         void Awake()
         {

@@ -167,13 +167,14 @@ namespace ZENDAVO.Runtime.Network
             // Tenta recuperar as configurações passadas pelo criador na CreateRoom
             if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("rLn"))
             {
-                // A missing key keeps the defaults above. A key holding null gives "Normal" for
-                // either field.
+                // A missing key keeps the defaults above. A key holding null gives "Normal".
                 mapName = PhotonNetwork.CurrentRoom.CustomProperties["rLn"]?.ToString() ?? "Normal";
             }
             if (PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("rGm"))
             {
-                gameMode = PhotonNetwork.CurrentRoom.CustomProperties["rGm"]?.ToString() ?? "Normal";
+                // The room keeps the mode as a GameMode number; the panel gets its name (a missing one stays TDM).
+                object mode = PhotonNetwork.CurrentRoom.CustomProperties["rGm"];
+                gameMode = mode is int modeNumber ? ((GameMode)modeNumber).ToString() : mode?.ToString() ?? "TDM";
             }
 
             int currentPlayers = PhotonNetwork.CurrentRoom.PlayerCount;

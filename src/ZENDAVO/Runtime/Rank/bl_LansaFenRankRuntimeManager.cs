@@ -3,6 +3,7 @@ using System.Collections;
 using ZENDAVO.Runtime.UI;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 
 namespace ZENDAVO.Runtime.Rank
 {
@@ -86,6 +87,31 @@ namespace ZENDAVO.Runtime.Rank
             }
             instance = this;
             DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        private void OnDestroy()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+        }
+
+        private void Start()
+        {
+            OnSceneLoaded(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+        }
+
+        /// <summary>
+        /// When the signed-in player reaches the lobby (a menu/lobby scene, or one with bl_LobbyUI), the
+        /// patente is fetched for the lobby.
+        /// </summary>
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            int userId = PlayerPrefs.GetInt("lansafen_user_id", 0);
+            string sceneName = scene.name.ToLower();
+            if (userId > 0 && (sceneName.Contains("menu") || sceneName.Contains("lobby") || FindObjectOfType<bl_LobbyUI>() != null))
+            {
+                FetchPlayerRank(userId);
+            }
         }
 
         private string GetApiUrl()

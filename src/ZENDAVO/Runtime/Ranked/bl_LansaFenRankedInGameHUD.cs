@@ -14,12 +14,23 @@ namespace ZENDAVO.Runtime.Ranked
         public TextMeshProUGUI RankTitleText;
         public TextMeshProUGUI RankScoreText;
 
+        // The spawn shows the badge again after it hid itself (SetActive(false)), so that one
+        // subscription lives from Awake to OnDestroy instead of only while enabled.
+        private void Awake()
+        {
+            bl_EventHandler.onLocalPlayerSpawn += OnPlayerSpawn;
+        }
+
+        private void OnDestroy()
+        {
+            bl_EventHandler.onLocalPlayerSpawn -= OnPlayerSpawn;
+        }
+
         private void OnEnable()
         {
             bl_LansaFenRankedManager.OnRankedDataReceived += UpdateHUD;
             bl_LansaFenRankedManager.OnRankedMatchSynced += HandleMatchSynced;
             bl_EventHandler.onRoundEnd += OnRoundEnd;
-            bl_EventHandler.onLocalPlayerSpawn += OnPlayerSpawn;
         }
 
         private void OnDisable()
@@ -27,7 +38,6 @@ namespace ZENDAVO.Runtime.Ranked
             bl_LansaFenRankedManager.OnRankedDataReceived -= UpdateHUD;
             bl_LansaFenRankedManager.OnRankedMatchSynced -= HandleMatchSynced;
             bl_EventHandler.onRoundEnd -= OnRoundEnd;
-            bl_EventHandler.onLocalPlayerSpawn -= OnPlayerSpawn;
         }
 
         private void Start()

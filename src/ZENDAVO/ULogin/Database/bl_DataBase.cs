@@ -60,6 +60,8 @@ public class bl_DataBase : MonoBehaviour
                 }
                 db.userToken = JsonUtility.FromJson<SessionAnswer>(result.RawText).Token;
                 db.LocalUser = JsonUtility.FromJson<LoginUserInfo>(result.RawText);
+                // The LansaFen web parts (rank, ranked, badges) know the player by the web account id.
+                PlayerPrefs.SetInt("lansafen_user_id", db.LocalUser.ID);
                 OnUpdateData?.Invoke(db.LocalUser);
             }
             else

@@ -14,6 +14,9 @@ public class bl_LoginProDataBase : ScriptableObject
     /// <summary>Address of the host of the clan mark images (BG/, OUTLINE/, SYMBOL/ below it).</summary>
     public string ClanMarksHostPath = string.Empty;
 
+    /// <summary>Address of the web server holding the game's images (badges, ranked medals under /assets/images/).</summary>
+    public string AssetsHostPath = string.Empty;
+
     public bool RequiredEmailVerification = false;
     public bool FullLogs = false;
 
