@@ -32,7 +32,7 @@ static class Program
             return 2;
         }
         var game = Assembly.Load("Game");
-        var types = rest.Skip(1).Select(n => game.GetType(n) ?? throw new ArgumentException("no type " + n + " in the game")).ToList();
+        var types = rest.Skip(1).Select(n => FindType(game, n) ?? throw new ArgumentException("no type " + n + " in the game")).ToList();
         EngineLoop.Reset();
         if (user != null && !HostSignIn.SignIn(user, password)) return 1;
         EngineLoop.Boot(rest[0], () =>
@@ -60,6 +60,9 @@ static class Program
         }
         return 0;
     }
+
+    /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas).</summary>
+    public static Type FindType(Assembly game, string name) { return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name); }
 
     /// <summary>One frame, then sleeps so frames go at the engine's fixed step in real time.</summary>
     static void Step()
@@ -100,6 +103,7 @@ static class Program
                         break;
                     }
                 case "load": SceneManager.LoadScene(arg); Step(); break;
+                case "call": HostCall.Call(arg); Step(); break;
                 case "dump": Console.Write(Dump(arg)); break;
                 case "quit": return false;
                 default: Console.Error.WriteLine("unknown command: " + parts[0]); break;

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using ExitGames.Client.Photon;
+using Microsoft.Extensions.DependencyInjection;
+using Photon.Pun;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests.Ranked
+{
+    /// <summary>The LansaFen tests' start: the backend in-process, a signed-in player, rooms and match ends.</summary>
+    public abstract class LansaFenTest : EngineTest
+    {
+        protected LansaFenTest()
+        {
+            StartBackend();
+            bl_LoginProDataBase.Instance.AssetsHostPath = BackendUrl.Replace("/php/", "");
+        }
+
+        protected Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
+        protected LansaFenStore LansaFen { get { return Backend.Services.GetRequiredService<LansaFenStore>(); } }
+        protected object Gate { get { return Backend.Services.GetRequiredService<Store>().Gate; } }
+
+        protected static void Until(Func<bool> condition, int frames = 1000) { Assert.True(EngineLoop.RunUntil(condition, frames, 5)); }
+
+        /// <summary>Signs in as the host's --user does (before the scene), then loads the scene with the components.</summary>
+        protected void SignInAndBoot(string name, string scene, params Type[] components)
+        {
+            Assert.True(HostSignIn.SignIn(name, "secret"));
+            Boot(scene, components);
+            Frames(2);
+        }
+
+        /// <summary>Posts the fields to api_lansafen.php, as another client would; the answer's text.</summary>
+        protected string Api(params string[] fields)
+        {
+            using (var http = new HttpClient())
+            {
+                var form = new List<KeyValuePair<string, string>>();
+                for (int i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
+                return http.PostAsync(BackendUrl + "api_lansafen.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        protected static void JoinRoom(Hashtable props = null)
+        {
+            Until(() => PhotonNetwork.IsConnectedAndReady);
+            PhotonNetwork.CreateRoom("Arena", new Photon.Realtime.RoomOptions { MaxPlayers = 10, CustomRoomProperties = props });
+            Until(() => PhotonNetwork.InRoom);
+        }
+
+        /// <summary>The local player (team 1) ends the match with these team scores, kills and deaths.</summary>
+        protected static void EndMatch(int own, int other, int kills, int deaths)
+        {
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { ["Team"] = 1, ["Kills"] = kills, ["Deaths"] = deaths, ["Score"] = kills * 50 });
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { ["Team1Score"] = own, ["Team2Score"] = other });
+            Frames(2);
+            bl_EventHandler.DispatchRoundEndEvent();
+        }
+
+        protected static T Find<T>(string path) where T : Component
+        {
+            var go = GameObject.Find(path);
+            Assert.NotNull(go);
+            return go.GetComponent<T>();
+        }
+
+        /// <summary>As on leaving play mode: every live object goes (OnDisable, OnDestroy), so no static event keeps them.</summary>
+        public override void Dispose()
+        {
+            foreach (var scene in new[] { SceneManager.GetActiveScene(), EngineLoop.DontDestroyScene })
+                if (scene.IsValid()) foreach (var go in scene.GetRootGameObjects()) UnityEngine.Object.DestroyImmediate(go);
+            base.Dispose();
+        }
+    }
+}
