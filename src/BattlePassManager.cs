@@ -128,6 +128,8 @@ public class BattlePassManager : bl_LoginProBase
     {
         if (info.Type == ZENDAVO.Shop.ShopItemType.CoinPack)
         {
+            //taken at once, so a second click before the server answers can't add the coins again
+            info.Claimed = true;
             bl_DataBase.Instance.UpdateUserCoins(bl_ShopData.Instance.CoinsPacks[info.ID].GetCoins(), info.CoinType, ULoginCoinsOp.Add, () =>
             {
                 SeasonData.Claims[info.LevelID - 1] = true;
@@ -157,7 +159,8 @@ public class BattlePassManager : bl_LoginProBase
         bl_DataBaseUtils.AddSecureField(form, "coins", 0);
         bl_DataBaseUtils.AddSecureField(form, "coinid", 0);
 
-        var plist = bl_DataBase.Instance.LocalUser.ShopData.ShopPurchases;
+        //a copy: the user's list takes it only once the shop has stored it
+        var plist = new List<bl_ShopPurchase>(bl_DataBase.Instance.LocalUser.ShopData.ShopPurchases);
         bl_ShopPurchase newPurchase = new bl_ShopPurchase();
         newPurchase.ID = item.ID;
         newPurchase.TypeID = (int)item.Type;
@@ -177,7 +180,7 @@ public class BattlePassManager : bl_LoginProBase
                     bl_ShopData.onItemPurchased?.Invoke();
 
                     //flag the local data
-                    int index = BattlePassData.Instance.BPLevels.FindIndex(x => x == item);
+                    int index = BattlePassData.Instance.BPLevels.FindIndex(x => x.LevelID == item.LevelID);
                     BattlePassData.Instance.BPLevels[index].Claimed = true;
                     PlayClaimSound();
                     callback?.Invoke();

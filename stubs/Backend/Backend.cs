@@ -1,6 +1,7 @@
 // Stand-in for the game's PHP web backend: one route per PHP script under /php/, data kept in memory
 // (Store) while it runs. Each script's routes are in a file of their own, mapped here.
 using System;
+using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,9 +15,12 @@ public static class Backend
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(DefaultUrls);
         builder.Services.AddSingleton<Store>();
+        builder.Services.AddSingleton(Season.Load(Path.Combine(AppContext.BaseDirectory, "Season.json")));
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
+        Season.Map(app);
+        Shop.Map(app);
         return app;
     }
 

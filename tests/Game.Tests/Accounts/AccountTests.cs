@@ -52,6 +52,8 @@ namespace Game.Tests.Accounts
             Assert.True(EngineLoop.RunUntil(() => saved && added, 1000, 5));
             Assert.Equal(500, db.LocalUser.Coins[0]);
             db.SubtractCoins(120, 0);
+            // Each answer brings all balances; two changes in flight may answer in either order.
+            Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380, 1000, 5));
             db.SaveNewCoins(7, 1);
             Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380 && db.LocalUser.Coins[1] == 7, 1000, 5));
 
@@ -60,7 +62,7 @@ namespace Game.Tests.Accounts
             Assert.False(bl_DataBase.IsUserLogged);
             var answer = SignIn("alice", "secret");
             Assert.Equal(200, answer.HTTPCode);
-            Assert.Contains("\"metaData\":{\"rawData\":{}}", answer.RawText);
+            Assert.Contains("\"metaData\":{\"rawData\":{", answer.RawText);
             Assert.Equal(new[] { 380, 7 }, bl_DataBase.Instance.LocalUser.Coins);
             Assert.Equal(Stored("alice").ID, bl_DataBase.Instance.LocalUser.ID);
         }

@@ -11,6 +11,9 @@ public class ULoginResult
     public string RawText;
     public string Error;
 
+    /// <summary>The body ready for a JSON parser: without a byte order mark or surrounding white space.</summary>
+    public string RawTextReadable => RawText.Trim().TrimStart('\uFEFF');
+
     public ULoginResult(UnityWebRequest www)
     {
         HTTPCode = www.responseCode;

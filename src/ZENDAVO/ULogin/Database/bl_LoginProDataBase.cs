@@ -18,6 +18,7 @@ public class bl_LoginProDataBase : ScriptableObject
     {
         Login,
         Account,
+        Shop,
     }
 
     /// <summary>
@@ -33,6 +34,7 @@ public class bl_LoginProDataBase : ScriptableObject
         {
             case URLType.Login: return GetPhpFolder + "bl_Login.php";
             case URLType.Account: return GetPhpFolder + "bl_Account.php";
+            case URLType.Shop: return GetPhpFolder + "bl_Shop.php";
             default: return string.Empty;
         }
     }

@@ -15,5 +15,6 @@ public class bl_UserMetaData
     [Serializable]
     public class RawData
     {
+        public SeasonInfo SeasonData = new SeasonInfo();
     }
 }

@@ -1,0 +1,26 @@
+/// <summary>
+/// Shortcuts to the game's shared data.
+/// </summary>
+public static class bl_ZENDAVO
+{
+    /// <summary>
+    /// The coins of the game, looked up by coin ID.
+    /// </summary>
+    public static class Coins
+    {
+        /// <summary>The coin with that ID, or null when there is none.</summary>
+        public static bl_CoinData GetCoinData(int coinID)
+        {
+            var settings = bl_CoinsSettings.Instance;
+            if (settings == null || coinID < 0 || coinID >= settings.Coins.Count) return null;
+            return settings.Coins[coinID];
+        }
+
+        /// <summary>The ID of the coin, or -1 when it isn't one of the game's coins.</summary>
+        public static int GetCoinID(bl_CoinData coin)
+        {
+            var settings = bl_CoinsSettings.Instance;
+            return settings == null || coin == null ? -1 : settings.Coins.IndexOf(coin);
+        }
+    }
+}
