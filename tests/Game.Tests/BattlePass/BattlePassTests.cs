@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests.BattlePass
 {
     /// <summary>The lobby's battle pass window (host/Scenes/BattlePassWindow) against the backend, with Season.json's
-    /// six levels: 1 free 500 credits (0 XP), 2 free M4A1 (100), 3 premium camo (200), 4 free 50 low coins (300),
+    /// six levels: 1 free 500 credits (0 XP), 2 free M4A1 (100), 3 premium camo (200), 4 free 50 low-coins (300),
     /// 5 premium 1200 credits (400), 6 premium AWP (500).</summary>
     public class BattlePassTests : EngineTest
     {
@@ -66,7 +66,7 @@ namespace Game.Tests.BattlePass
             Assert.Equal(0, (int)StoredSeason("alice")["PassXP"]);
             Assert.Equal(0, (int)StoredSeason("alice")["Pass"]);
             Assert.Equal(new[] { false, false, false, false, false, false }, Progress.Claims);
-            Assert.Equal(new[] { "500 Credits", "M4A1", "Urban Camo", "50 Low Coins", "1200 Credits", "AWP" }, Tiles().Select(t => t.NameText.text));
+            Assert.Equal(new[] { "500 Credits", "M4A1", "Urban Camo", "50 Low-Coins", "1200 Credits", "AWP" }, Tiles().Select(t => t.NameText.text));
             Assert.Equal(new[] { true, false, false, false, false, false }, Tiles().Select(t => t.Highlight.activeSelf));
             Assert.Equal(new[] { false, false, true, false, true, true }, Tiles().Select(t => t.Locked.activeSelf));
             Assert.Equal("CoinPack", Tile(1).Preview.sprite.name);
@@ -216,7 +216,7 @@ namespace Game.Tests.BattlePass
             Season.Items[1]["LevelID"] = 10;
             Season.Items[0]["ScoreNeeded"] = 0;
             Open("alice", Pass(0, 0, "false,false"));
-            Assert.Equal(new[] { "500 Credits", "50 Low Coins" }, Tiles().Select(t => t.NameText.text));
+            Assert.Equal(new[] { "500 Credits", "50 Low-Coins" }, Tiles().Select(t => t.NameText.text));
             Assert.Equal(new[] { 1, 2 }, BattlePassData.Instance.BPLevels.Select(l => l.LevelID));
             UiInput.Click(Tile(2).gameObject);
             Assert.True(Wait(() => (bool)StoredSeason("alice")["Claims"][1]));
