@@ -1,6 +1,5 @@
 using System;
 using ZENDAVO.Internal.BaseClass;
-using ZENDAVO.Internal.Extensions;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 

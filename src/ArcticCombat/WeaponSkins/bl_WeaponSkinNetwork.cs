@@ -40,6 +40,23 @@ namespace ArcticCombat.WeaponSkins
         }
 
         /// <summary>
+        /// The owner sends the skins saved for its weapons when the player spawns, so the others see
+        /// them (and players who join later get them from the cache) without a pick mid-match.
+        /// </summary>
+        private void Start()
+        {
+            if (photonView == null || !photonView.IsMine)
+                return;
+
+            foreach (var applier in GetComponentsInChildren<bl_WeaponSkinApplier>(true))
+            {
+                var gun = applier.GetComponent<bl_Gun>();
+                if (gun != null && bl_WeaponSkins.HasSkins(gun.GunID))
+                    BroadcastSkin(gun.GunID, bl_WeaponSkins.GetEquippedIndex(gun.GunID));
+            }
+        }
+
+        /// <summary>
         /// Envia a skin selecionada para todos os outros jogadores.
         /// </summary>
         public void BroadcastSkin(int gunID, int skinIndex)

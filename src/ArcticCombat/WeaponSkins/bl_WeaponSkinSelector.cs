@@ -103,8 +103,8 @@ namespace ArcticCombat.WeaponSkins
         /// </summary>
         public int GetCurrentSkinIndex(int gunID)
         {
-            // This reads PlayerPrefs, not the database, so it returns 0 when nothing is saved and
-            // may exceed the current skin count.
+            // This reads PlayerPrefs, so it returns the default skin's index when nothing is saved
+            // and may exceed the current skin count.
             return bl_WeaponSkins.GetEquippedIndex(gunID);
         }
 

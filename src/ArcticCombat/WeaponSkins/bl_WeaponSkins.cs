@@ -16,14 +16,16 @@ namespace ArcticCombat.WeaponSkins
 
         /// <summary>
         /// Recupera o índice da skin equipada para uma arma (salvo em PlayerPrefs).
-        /// Retorna 0 se não estiver salvo.
+        /// Retorna o índice da skin padrão (IsDefault) se não estiver salvo.
         /// </summary>
         /// <param name="gunID">ID da arma</param>
         public static int GetEquippedIndex(int gunID)
         {
-            // An unsaved gun reads 0, which is the first skin in list order and not necessarily
-            // the IsDefault one.
-            return PlayerPrefs.GetInt(string.Format(KeyFormat, gunID), 0);
+            // An unsaved gun reads the index of its IsDefault skin (the first skin when none is
+            // marked, or 0 without a database).
+            var db = bl_WeaponSkinDatabase.Instance;
+            int defaultIndex = db != null ? db.GetIndexOf(gunID, db.GetDefaultSkin(gunID)) : 0;
+            return PlayerPrefs.GetInt(string.Format(KeyFormat, gunID), defaultIndex);
         }
 
         /// <summary>

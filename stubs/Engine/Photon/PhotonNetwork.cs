@@ -521,7 +521,7 @@ namespace Photon.Pun
             if (views.TryGetValue(view.ViewID, out listed) && ReferenceEquals(listed, view)) views.Remove(view.ViewID);
         }
 
-        static int AllocateViewId(int ownerId)
+        internal static int AllocateViewId(int ownerId)
         {
             for (int i = 0; i < MaxViewIds - 1; i++)
             {
@@ -585,6 +585,7 @@ namespace Photon.Pun
                     case RpcTarget.MasterClient: toLocal = IsMasterClient; break;
                     default: toLocal = false; break;
                 }
+            if (player != null ? !player.IsLocal : target != RpcTarget.MasterClient) StandIn.PhotonServer.SentRpc(view, methodName, player, parameters ?? new object[0]);
             if (!toLocal) return;
             var args = parameters ?? new object[0];
             var info = new PhotonMessageInfo(LocalPlayer, ServerTimestamp, view);
@@ -592,7 +593,7 @@ namespace Photon.Pun
             else ExecuteRpc(view, methodName, args, info);
         }
 
-        static void ExecuteRpc(PhotonView view, string methodName, object[] args, PhotonMessageInfo info)
+        internal static void ExecuteRpc(PhotonView view, string methodName, object[] args, PhotonMessageInfo info)
         {
             if (view == null) { Debug.LogWarning("Received RPC \"" + methodName + "\" for a PhotonView that does not exist!"); return; }
             int found = 0, called = 0;

@@ -6,7 +6,7 @@ using Photon.Realtime;
 
 namespace StandIn
 {
-    public static class PhotonServer
+    public static partial class PhotonServer
     {
         /// <summary>The round-trip time PhotonNetwork.GetPing reports (30 ms after a reset).</summary>
         public static int Ping { get { return PhotonNetwork.ping; } set { PhotonNetwork.ping = value; } }

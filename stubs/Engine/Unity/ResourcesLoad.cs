@@ -45,9 +45,12 @@ namespace UnityEngine
                 sprite.name = name;
                 return sprite;
             }
+            if (type == typeof(Material)) return ReadMaterial(file, name);
             if (!File.Exists(file + ".json") || !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
             var so = ScriptableObject.Create(type);
-            JsonUtility.FromJsonOverwrite(File.ReadAllText(file + ".json"), so);
+            string json = File.ReadAllText(file + ".json");
+            JsonUtility.FromJsonOverwrite(json, so);
+            LinkReferences(Newtonsoft.Json.Linq.JObject.Parse(json), so);
             so.name = name;
             so.Message("Awake");
             so.Message("OnEnable");

@@ -15,5 +15,7 @@ public class bl_UserMetaData
     [Serializable]
     public class RawData
     {
+        /// <summary>The player's all-time score, the XP of the level system.</summary>
+        public int Score;
     }
 }
