@@ -1,8 +1,26 @@
 using System;
 using UnityEngine.Events;
 
+/// <summary>
+/// Game-wide events; the game's parts raise them through the Dispatch methods.
+/// </summary>
 public static class bl_EventHandler
 {
+    /// <summary>A match (or, in round-based modes, a round) has started.</summary>
+    public static event Action onMatchStart;
+    /// <summary>A round has ended; in modes without rounds this is the end of the match.</summary>
+    public static event Action onRoundEnd;
+
+    public static void DispatchMatchStartEvent()
+    {
+        onMatchStart?.Invoke();
+    }
+
+    public static void DispatchRoundEndEvent()
+    {
+        onRoundEnd?.Invoke();
+    }
+
     /// <summary>
     /// A UnityEvent that can be filled in the inspector.
     /// </summary>
