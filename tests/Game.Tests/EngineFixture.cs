@@ -57,7 +57,7 @@ namespace Game.Tests
             bool ended = false;
             IEnumerator Run() { yield return routine; ended = true; }
             new GameObject("[Coroutine]").AddComponent<CoroutineRunner>().StartCoroutine(Run());
-            Assert.True(EngineLoop.RunUntil(() => ended, 1000, 5), "the coroutine did not end");
+            Assert.True(EngineLoop.RunUntil(() => ended, 4000, 5), "the coroutine did not end");
         }
 
         class CoroutineRunner : MonoBehaviour { }

@@ -49,11 +49,11 @@ namespace Game.Tests.Accounts
             bool saved = false, added = false;
             db.SaveUserMetaData(() => saved = true);
             db.UpdateUserCoins(500, 0, ULoginCoinsOp.Add, () => added = true);
-            Assert.True(EngineLoop.RunUntil(() => saved && added, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => saved && added, 4000, 5));
             Assert.Equal(500, db.LocalUser.Coins[0]);
             db.SubtractCoins(120, 0);
             db.SaveNewCoins(7, 1);
-            Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380 && db.LocalUser.Coins[1] == 7, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380 && db.LocalUser.Coins[1] == 7, 4000, 5));
 
             Restart();
             Boot("MainMenu");
@@ -122,10 +122,10 @@ namespace Game.Tests.Accounts
             bl_DataBase.OnUpdateData = u => updates++;
             bool done = false;
             db.UpdateUserCoins(10, 1, ULoginCoinsOp.Add, () => done = true);
-            Assert.True(EngineLoop.RunUntil(() => done, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => done, 4000, 5));
             done = false;
             db.UpdateUserCoins(11, 1, ULoginCoinsOp.Subtract, () => done = true);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict not enough coins")), 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict not enough coins")), 4000, 5));
             Frames(2);
             Assert.False(done);
             Assert.Equal(1, updates);

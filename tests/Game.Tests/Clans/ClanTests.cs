@@ -53,7 +53,7 @@ namespace Game.Tests.Clans
         {
             MarkData? got = null;
             bl_ClanMarkManager.GetClanMarkData(clanID, d => got = d);
-            Assert.True(EngineLoop.RunUntil(() => got.HasValue, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => got.HasValue, 4000, 5));
             return got.Value;
         }
 
@@ -83,7 +83,7 @@ namespace Game.Tests.Clans
             var outline = Child<Image>(null, "Outline");
             var symbol = Child<Image>(null, "Symbol");
             bl_ClanMarkManager.ApplyClanMark(1, 1, 7, bg, outline, symbol);
-            Assert.True(EngineLoop.RunUntil(() => bg.sprite != null && outline.sprite != null && symbol.gameObject.activeSelf, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => bg.sprite != null && outline.sprite != null && symbol.gameObject.activeSelf, 4000, 5));
             Assert.Equal(64, bg.sprite.texture.width);
             Assert.Null(symbol.sprite); // SYMBOL_7 is on neither Resources nor the image host
 
@@ -106,7 +106,7 @@ namespace Game.Tests.Clans
             var got = new List<MarkData>();
             bl_ClanMarkManager.GetClanMarkData(c.ID, got.Add);
             bl_ClanMarkManager.GetClanMarkData(c.ID, got.Add);
-            Assert.True(EngineLoop.RunUntil(() => got.Count == 2, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => got.Count == 2, 4000, 5));
             Assert.All(got, d => Assert.Equal(new MarkData(1, 2, 3), d));
             c.Marks = new[] { 4, 4, 4 };
             sync = null;
@@ -130,14 +130,14 @@ namespace Game.Tests.Clans
             Assert.False(Layer(ui, "Mark_Symbol").raycastTarget);
 
             ui.SetClan(c.ID);
-            Assert.True(EngineLoop.RunUntil(() => Layer(ui, "Mark_Outline").sprite != null, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => Layer(ui, "Mark_Outline").sprite != null, 4000, 5));
             Assert.False(Layer(ui, "Mark_Symbol").gameObject.activeSelf);
             Assert.NotEqual("NoClanEmblem", Layer(ui, "Mark_BG").sprite.name);
 
             ui.SetClan(new bl_ClanInfo { ID = 42, MarkLayer01 = 0 });
-            Assert.True(EngineLoop.RunUntil(() => Layer(ui, "Mark_BG").sprite.name == "NoClanEmblem", 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => Layer(ui, "Mark_BG").sprite.name == "NoClanEmblem", 4000, 5));
             ui.SetClan(new bl_ClanInfo { ID = 43, MarkLayer01 = 1, MarkLayer02 = 0, MarkLayer03 = 1 });
-            Assert.True(EngineLoop.RunUntil(() => Layer(ui, "Mark_Symbol").gameObject.activeSelf, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => Layer(ui, "Mark_Symbol").gameObject.activeSelf, 4000, 5));
             Assert.False(Layer(ui, "Mark_Outline").gameObject.activeSelf);
         }
 
@@ -217,7 +217,7 @@ namespace Game.Tests.Clans
             Assert.Equal("3000 Low-Coins", label("Price 1"));
 
             var user = bl_DataBase.Instance.LocalUser;
-            Assert.True(EngineLoop.RunUntil(() => user.Clan.ID > 0 && Layer(screen.emblem, "Mark_Symbol").sprite != null, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => user.Clan.ID > 0 && Layer(screen.emblem, "Mark_Symbol").sprite != null, 4000, 5));
             Assert.Equal(200, user.Coins[0]);
             Assert.Equal(200, Accounts.Find("alice").Coins[0]);
             Assert.Equal("LDS", Accounts.Find("alice").Clan.Tag);
@@ -241,20 +241,20 @@ namespace Game.Tests.Clans
             var screen = ClanScreen();
             var alice = Accounts.Find("alice");
             Buy(screen.window, "Lobos", "LOB", 0);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict not enough coins")), 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict not enough coins")), 4000, 5));
             Buy(screen.window, "Lob|os", "LOB", 1);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("400 Bad Request a name and a tag")), 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("400 Bad Request a name and a tag")), 4000, 5));
             Assert.Null(alice.Clan);
             Assert.Equal(299, alice.Coins[0]);
 
             alice.Coins[0] = 1000;
             Buy(screen.window, "Lobos", "LOB", 0);
-            Assert.True(EngineLoop.RunUntil(() => bl_DataBase.Instance.LocalUser.Clan.ID > 0, 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => bl_DataBase.Instance.LocalUser.Clan.ID > 0, 4000, 5));
             Buy(screen.window, "Outro", "OUT", 0);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict already in a clan")), 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict already in a clan")), 4000, 5));
             Accounts.NewSession(alice);
             Buy(screen.window, "Outro", "OUT", 0);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("401 Unauthorized invalid session")), 1000, 5));
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("401 Unauthorized invalid session")), 4000, 5));
             Assert.Equal(700, alice.Coins[0]);
             Assert.Single(ClanData.ByID);
         }

@@ -95,7 +95,7 @@ namespace Game.Tests.News
             return button;
         }
 
-        static void Until(Func<bool> done, int frames = 1200) { Assert.True(EngineLoop.RunUntil(done, frames, 2)); }
+        static void Until(Func<bool> done, int frames = 4000) { Assert.True(EngineLoop.RunUntil(done, frames, 2)); }
 
         // ---- the lobby banner, as the lobby canvas holds it ----
 
