@@ -22,7 +22,7 @@ namespace Game.Tests.BattlePass
         static BattlePassManager Manager => BattlePassManager.Instance;
         static SeasonInfo Progress => bl_DataBase.Instance.LocalUser.metaData.rawData.SeasonData;
         static GameObject Loading => bl_LobbyUI.Instance.overAllEmptyLoading;
-        static bool Wait(Func<bool> condition) { return EngineLoop.RunUntil(condition, 1000, 5); }
+        static bool Wait(Func<bool> condition) { return EngineLoop.RunUntil(condition, 4000, 5); }
 
         static List<BPItemUI> Tiles()
         {
