@@ -1,6 +1,5 @@
-// Stand-in for the lobby scene's battle pass window (the game's scenes and prefabs are not in the
-// repository): puts the objects and references that the scene holds in place, as loading it would.
-// `dotnet run --project host -- --user NAME --password PASSWORD MainMenu StandIn.Scenes.BattlePassWindow`
+// Test helper: the lobby scene's battle pass window made as its scene would hold it (the game's
+// scenes and prefabs are not in the repository): the objects and references loading it would put in place.
 //   Lobby                                   bl_LobbyUI; Loading = its overAllEmptyLoading (inactive)
 //     BattlePass                            BattlePassManager + AudioSource, the window (open)
 //       Content/TextGroup                   SeasonText, TimeText, BPTypeText, UpgradeButton (→ Activate, with
