@@ -103,7 +103,6 @@ static class Program
                         break;
                     }
                 case "load": SceneManager.LoadScene(arg); Step(); break;
-                case "call": HostCall.Call(arg); Step(); break;
                 case "dump": Console.Write(Dump(arg)); break;
                 case "quit": return false;
                 default: Console.Error.WriteLine("unknown command: " + parts[0]); break;
