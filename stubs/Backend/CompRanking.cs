@@ -1,7 +1,8 @@
 // Stand-in for the game's ranked leaderboard (php/bl_CompRanking.php), called by bl_CompetitiveLeaderboard
 // with the form field `top` (how many, default 100). Answers the accounts that have played ranked (points,
 // wins or losses in the metadata they saved: metaData.rawData.CompPoints/CompWins/CompLosses), most points
-// first, at most `top` of them, as {"players":[{"name":"login","score":1234}, ...]}; 204 when there are none.
+// first, at most `top` of them, as {"players":[{"name":"login","score":1234,"clan":"TAG"}, ...]} ("clan" empty
+// without one); 204 when there are none.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -20,7 +21,9 @@ public static class CompRanking
             int top = 100;
             string t = form["top"];
             if (!string.IsNullOrEmpty(t) && (!int.TryParse(t, out top) || top < 1)) return Results.Text("bad top", statusCode: 400);
-            var players = Standings(store).Take(top).Select(x => (JsonNode)new JsonObject { ["name"] = x.account.Name, ["score"] = x.points }).ToArray();
+            JsonNode[] players;
+            lock (store.Gate)
+                players = Standings(store).Take(top).Select(x => (JsonNode)new JsonObject { ["name"] = x.account.Name, ["score"] = x.points, ["clan"] = x.account.Clan?.Tag ?? "" }).ToArray();
             if (players.Length == 0) return Results.StatusCode(204);
             return Results.Text(new JsonObject { ["players"] = new JsonArray(players) }.ToJsonString(), "application/json");
         });

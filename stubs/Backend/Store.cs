@@ -15,6 +15,8 @@ public class Account
     public string MetaData = "{}";
     public List<Purchase> Purchases = new List<Purchase>();
     public int ClanID = -1;
+    /// <summary>The clan the account is in (see Clans.cs); null without one.</summary>
+    public Clan Clan;
     public string Token;
 }
 
@@ -50,6 +52,9 @@ public class Store
         }
     }
 
+    /// <summary>The account with that ID; null for none.</summary>
+    public Account FindById(int id) { lock (Gate) { foreach (var a in byName.Values) if (a.ID == id) return a; return null; } }
+
     public bool CheckPassword(Account a, string password) { return CryptographicOperations.FixedTimeEquals(Hash(password, a.Salt), a.PasswordHash); }
 
     static byte[] Hash(string password, byte[] salt) { return Rfc2898DeriveBytes.Pbkdf2(password, salt, 10000, HashAlgorithmName.SHA256, 32); }
@@ -64,6 +69,12 @@ public class Store
             byToken[a.Token] = a;
             return a.Token;
         }
+    }
+
+    /// <summary>The account whose session token this is; null for none.</summary>
+    public Account BySession(string token)
+    {
+        lock (Gate) return !string.IsNullOrEmpty(token) && byToken.TryGetValue(token, out var a) ? a : null;
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine.Events;
 
 /// <summary>
 /// Game-wide events; the game's parts raise them through the Dispatch methods.
@@ -9,6 +10,8 @@ public static class bl_EventHandler
     public static event Action onMatchStart;
     /// <summary>A round has ended; in modes without rounds this is the end of the match.</summary>
     public static event Action onRoundEnd;
+    /// <summary>The local player has spawned (at the match start and after each death).</summary>
+    public static event Action onLocalPlayerSpawn;
 
     public static void DispatchMatchStartEvent()
     {
@@ -19,4 +22,15 @@ public static class bl_EventHandler
     {
         onRoundEnd?.Invoke();
     }
+
+    public static void DispatchLocalPlayerSpawn()
+    {
+        onLocalPlayerSpawn?.Invoke();
+    }
+
+    /// <summary>
+    /// A UnityEvent that can be filled in the inspector.
+    /// </summary>
+    [Serializable]
+    public class UEvent : UnityEvent { }
 }

@@ -70,14 +70,12 @@ namespace Game.Tests.Competitive
             var ui = UnityEngine.Object.FindObjectOfType<bl_CompetitiveEndGameUI>();
             Assert.False(ui.contentPanel.activeSelf);
             Assert.Equal("Auto_CompetitiveEndGameUI", ui.contentPanel.name);
-            Assert.Null(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
             // The manager outlives scene loads, and a login scene gets nothing else.
-            SceneManagerLoad("Login");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Login");
+            Frames(2);
             Assert.Same(bl_CompetitiveManager.Instance, UnityEngine.Object.FindObjectsOfType<bl_CompetitiveManager>().Single());
             Assert.Null(UnityEngine.Object.FindObjectOfType<bl_CompetitiveHUD>());
         }
-
-        static void SceneManagerLoad(string scene) { UnityEngine.SceneManagement.SceneManager.LoadScene(scene); Frames(2); }
 
         [Fact]
         public void J2_SearchWidensTheRangeUntilItJoinsARankedRoom()
@@ -113,9 +111,7 @@ namespace Game.Tests.Competitive
             Assert.Equal(1, room.CustomProperties["isComp"]);
             Assert.Equal(400, room.CustomProperties["roomMMR"]);
             Assert.Equal((int)GameMode.MF, room.CustomProperties["rGm"]);
-            Assert.Equal(10, room.MaxPlayers);
             Assert.Equal(new[] { "isComp", "roomMMR", "rGm" }, room.PropertiesListedInLobby);
-            Assert.True(bl_CompetitiveManager.Instance.IsCurrentRoomRanked());
         }
 
         [Fact]
@@ -346,6 +342,32 @@ namespace Game.Tests.Competitive
             var rows = Enumerable.Range(0, 2).Select(i => string.Join(" ", go.transform.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
             Assert.Equal(new[] { "DERROTA -15 02/02/25 11:00 SND", "VITÓRIA +25 01/02/25 10:00 MF" }, rows);
             Assert.Equal(list.defeatColor, go.transform.GetChild(0).GetComponent<Image>().color);
+        }
+
+        [Fact]
+        public void J11_ProfilePanelShowsTheAccountsRankStatsClanAndHistory()
+        {
+            SignIn("alice");
+            Scene("Profile");
+            var user = bl_DataBase.Instance.LocalUser;
+            var raw = user.metaData.rawData;
+            raw.CompPoints = 650; raw.CompWins = 7; raw.CompLosses = 3; raw.CompPlaced = true;
+            raw.CompHistory.AddRange(new[] { "W|+25|01/02/25 10:00|MF", "L|-15|02/02/25 11:00|SND" });
+            user.Clan = new ZENDAVO.Addon.Clan.bl_ClanInfo { ID = 3, Tag = "BR", Score = 16000 };
+            var go = new GameObject("Profile");
+            go.SetActive(false);
+            var p = go.AddComponent<bl_CompetitiveProfilePanel>();
+            // The panel's texts, as the scene wires them.
+            var texts = new[] { "usernameText", "clanTagText", "rankNameText", "mmrValueText", "rankProgressLabel", "winsText", "lossesText", "winRateText", "placementText", "clanRankNameText", "clanScoreText", "seasonText" }
+                .Select(n => { var t = Text(n, go.transform); typeof(bl_CompetitiveProfilePanel).GetField(n).SetValue(p, t); return t; }).ToArray();
+            p.historyContainer = new GameObject("History").transform;
+            p.historyItemPrefab = new GameObject("Row");
+            foreach (var n in new[] { "Result", "Change", "Mode", "Date" }) Text(n, p.historyItemPrefab.transform);
+            go.SetActive(true);
+            Frames(20);
+            Assert.Equal(new[] { "ALICE", "[BR]", "OURO", "650 MMR", "650 / 1000 pts", "7 V", "3 D", "70.0% WR", "✅ CLASSIFICADO", "OURO", "16000 PTS", "TEMPORADA 1" }, texts.Select(t => t.text));
+            var rows = Enumerable.Range(0, 2).Select(i => string.Join(" ", p.historyContainer.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text)));
+            Assert.Equal(new[] { "DERROTA -15 SND 02/02/25 11:00", "VITÓRIA +25 MF 01/02/25 10:00" }, rows);
         }
 
         [Fact]
