@@ -1,5 +1,6 @@
 // The start: plays the engine's part. Loads SCENE, puts each named component type on a new empty
-// GameObject in it, then runs frames at real-time pace and reads commands from standard input.
+// GameObject in it (or an instance of each named prefab of Resources), then runs frames at real-time pace and
+// reads commands from standard input.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -28,16 +29,21 @@ static class Program
         }
         if (rest.Count == 0)
         {
-            Console.Error.WriteLine("usage: host [--user NAME --password PASSWORD] SCENE [Namespace.Type ...]");
+            Console.Error.WriteLine("usage: host [--user NAME --password PASSWORD] SCENE [Namespace.Type | Resources/prefab/path ...]");
             return 2;
         }
         var game = Assembly.Load("Game");
-        var types = rest.Skip(1).Select(n => game.GetType(n) ?? throw new ArgumentException("no type " + n + " in the game")).ToList();
+        // Each name is a component type, or else a prefab in Resources that the scene holds an instance of.
+        var types = rest.Skip(1).Select(n => (object)game.GetType(n) ?? (System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", n + ".prefab.json")) ? n : throw new ArgumentException("no type or prefab " + n + " in the game"))).ToList();
         EngineLoop.Reset();
         if (user != null && !HostSignIn.SignIn(user, password)) return 1;
         EngineLoop.Boot(rest[0], () =>
         {
-            foreach (var t in types) new GameObject(t.Name).AddComponent(t);
+            foreach (var t in types)
+            {
+                if (t is Type type) new GameObject(type.Name).AddComponent(type);
+                else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)t)).name = System.IO.Path.GetFileName((string)t);
+            }
         }, game);
 
         var lines = new BlockingCollection<string>();

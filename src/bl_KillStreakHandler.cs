@@ -149,7 +149,8 @@ public class bl_KillStreakHandler : bl_MonoBehaviour
                     gameActiveAbilities.Add(abilityID);
                 }
                 execution.StartExecution(abilityID, data);
-                if ((int)data["viewID"] == bl_ZENDAVO.LocalPlayer.ViewID && abi.stackingRule != StackingRule.None)//if local player was the owner, the store as active
+                // The missile strike event has no "viewID": its owner stored the ability as active when it consumed it.
+                if (data["viewID"] is int viewID && viewID == bl_ZENDAVO.LocalPlayer.ViewID && abi.stackingRule != StackingRule.None)//if local player was the owner, the store as active
                 {
                     localActiveAbilities.Add(abilityID);
                 }

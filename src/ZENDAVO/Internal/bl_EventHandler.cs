@@ -10,6 +10,42 @@ public static class bl_EventHandler
     /// <summary>A round has ended; in modes without rounds this is the end of the match.</summary>
     public static event Action onRoundEnd;
 
+    /// <summary>The local player's character has spawned.</summary>
+    public static event Action onLocalPlayerSpawn;
+    /// <summary>The local player's character has died.</summary>
+    public static event Action onLocalPlayerDeath;
+    /// <summary>The local player has killed someone.</summary>
+    public static event Action<KillInfo> onLocalKill;
+    /// <summary>Another actor (a player or a bot) has spawned (IsAlive) or died or left.</summary>
+    public static event Action<PlayerChangeData> onRemoteActorChange;
+
+    /// <summary>What changed about another actor.</summary>
+    public class PlayerChangeData
+    {
+        public ZENDAVOPlayer ZENDAVOActor;
+        public bool IsAlive;
+    }
+
+    public static void DispatchLocalPlayerSpawn()
+    {
+        onLocalPlayerSpawn?.Invoke();
+    }
+
+    public static void DispatchLocalPlayerDeath()
+    {
+        onLocalPlayerDeath?.Invoke();
+    }
+
+    public static void DispatchLocalKillEvent(KillInfo info)
+    {
+        onLocalKill?.Invoke(info);
+    }
+
+    public static void DispatchRemoteActorChange(PlayerChangeData data)
+    {
+        onRemoteActorChange?.Invoke(data);
+    }
+
     public static void DispatchMatchStartEvent()
     {
         onMatchStart?.Invoke();

@@ -29,6 +29,26 @@ public static class bl_Extensions
         return team is int i ? (Team)i : Team.All;
     }
 
+    /// <summary>True for the local player and for a player of the local player's team (none is in Team.All).</summary>
+    public static bool isTeamMate(this Player player)
+    {
+        if (player.ActorNumber == Photon.Pun.PhotonNetwork.LocalPlayer.ActorNumber) return true;
+        Team team = player.GetPlayerTeam();
+        return team != Team.All && team == Photon.Pun.PhotonNetwork.LocalPlayer.GetPlayerTeam();
+    }
+
+    /// <summary>Runs the action after that many seconds, on the behaviour's frame loop (not if it is disabled first).</summary>
+    public static void InvokeAfter(this UnityEngine.MonoBehaviour behaviour, float seconds, System.Action action)
+    {
+        behaviour.StartCoroutine(WaitAndInvoke(seconds, action));
+    }
+
+    private static System.Collections.IEnumerator WaitAndInvoke(float seconds, System.Action action)
+    {
+        yield return new UnityEngine.WaitForSeconds(seconds);
+        action();
+    }
+
     /// <summary>The room's game mode; TDM when the room names none.</summary>
     public static GameMode GetGameMode(this Room room)
     {

@@ -498,6 +498,15 @@ namespace Photon.Pun
             return true;
         }
 
+        /// <summary>An event another client in the current room sent to all (StandIn.PhotonServer).</summary>
+        internal static void RemoteEvent(Player sender, byte eventCode, object eventContent)
+        {
+            if (currentRoom == null || sender.RoomReference != currentRoom) return;
+            var data = new EventData { Code = eventCode, Sender = sender.ActorNumber, CustomData = Transfer(eventContent) };
+            var client = NetworkingClient;
+            Answer(() => client.OnEvent(data));
+        }
+
         // ---------------------------------------------------------------- views and RPCs
         public static PhotonView GetPhotonView(int viewID)
         {

@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN 2: the other clients on the Photon server, for tests and the host. They hold rooms and
-// sit in rooms but send nothing; the local player stays the master client of any room it is in.
+// sit in rooms, and send only the events a test makes them raise; the local player stays the master client of any
+// room it is in.
 using System.Collections.Generic;
 using Photon.Pun;
 using Photon.Realtime;
@@ -22,6 +23,9 @@ namespace StandIn
 
         /// <summary>Another client enters the room; OnPlayerEnteredRoom follows when the local player is in it.</summary>
         public static Player AddPlayer(Room room, string nickName) { return PhotonNetwork.AddRemotePlayer(room, nickName); }
+
+        /// <summary>Another client in the local player's room raises an event to all; it arrives on the next frame.</summary>
+        public static void RaiseEvent(Player sender, byte eventCode, object eventContent) { PhotonNetwork.RemoteEvent(sender, eventCode, eventContent); }
 
         /// <summary>Another client leaves its room; OnPlayerLeftRoom follows when the local player is in it.</summary>
         public static void RemovePlayer(Player player) { PhotonNetwork.RemoveRemotePlayer(player); }

@@ -2,7 +2,6 @@
 // default one loads prefabs from Resources by name.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -19,16 +18,12 @@ namespace Photon.Pun
     {
         public readonly Dictionary<string, GameObject> ResourceCache = new Dictionary<string, GameObject>();
 
-        // Resources.Load(string, Type) belongs to the Resources stand-in (stubs/Engine/Unity/ResourcesLoad.cs), which is
-        // written apart from this one; it is looked up by name so this pool builds with or without it.
-        static readonly MethodInfo resourcesLoad = typeof(Resources).GetMethod("Load", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string), typeof(Type) }, null);
-
         public GameObject Instantiate(string prefabId, Vector3 position, Quaternion rotation)
         {
             GameObject res;
             if (!ResourceCache.TryGetValue(prefabId, out res) || res == null)
             {
-                res = resourcesLoad == null ? null : resourcesLoad.Invoke(null, new object[] { prefabId, typeof(GameObject) }) as GameObject;
+                res = Resources.Load<GameObject>(prefabId);
                 if (res == null)
                 {
                     Debug.LogError("DefaultPool failed to load \"" + prefabId + "\". Make sure it's in a \"Resources\" folder. Or use a custom IPunPrefabPool.");

@@ -68,10 +68,14 @@ namespace UnityEngine
     }
 
     public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorMode { Auto, ForceSoftware }
     public static class Cursor
     {
+        internal static Texture2D texture;
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
+        /// <summary>Keeps the cursor image (null: the system cursor); nothing is drawn.</summary>
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { Cursor.texture = texture; }
     }
 
     public static class Screen

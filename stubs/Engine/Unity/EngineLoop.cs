@@ -184,6 +184,7 @@ namespace StandIn
                 Action[] posted;
                 lock (mainThreadQueue) { posted = mainThreadQueue.ToArray(); mainThreadQueue.Clear(); }
                 foreach (var a in posted) try { a(); } catch (Exception ex) { Report(ex); }
+                Physics.Simulate(Time.deltaTime);
                 RunInvokes();
                 RunCoroutines(false);
                 RunStarts();

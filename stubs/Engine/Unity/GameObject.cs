@@ -35,7 +35,7 @@ namespace UnityEngine
         public Transform transform { get { return trans; } }
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
-        public bool activeInHierarchy { get { return !destroyed && active && (trans.parent == null || trans.parent.gameObject.activeInHierarchy); } }
+        public bool activeInHierarchy { get { return !destroyed && !isAsset && active && (trans.parent == null || trans.parent.gameObject.activeInHierarchy); } }
         public bool isStatic { get; set; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";

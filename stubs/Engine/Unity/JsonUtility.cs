@@ -53,8 +53,25 @@ namespace UnityEngine
             JsonConvert.PopulateObject(json, objectToOverwrite, settings);
         }
 
+        /// <summary>Reads an asset's JSON (Resources): as FromJsonOverwrite, and a field that holds an engine object
+        /// takes a string naming it, which resolve(name, fieldType) turns into the object.</summary>
+        internal static JsonSerializer AssetSerializer(Func<string, Type, Object> resolve)
+        {
+            var s = JsonSerializer.Create(settings);
+            s.ContractResolver = new UnityContractResolver { references = resolve };
+            return s;
+        }
+
         class UnityContractResolver : DefaultContractResolver
         {
+            internal Func<string, Type, Object> references;
+
+            static bool IsReference(Type t)
+            {
+                if (t.IsArray) t = t.GetElementType(); else if (IsList(t)) t = t.GetGenericArguments()[0];
+                return typeof(Object).IsAssignableFrom(t);
+            }
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var chain = new List<Type>();
@@ -66,7 +83,7 @@ namespace UnityEngine
                     {
                         if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
                         if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-                        if (!IsSerializable(f.FieldType, 0)) continue;
+                        if (!IsSerializable(f.FieldType, 0) && !(references != null && IsReference(f.FieldType))) continue;
                         list.Add(f);
                     }
                 return list;
@@ -93,6 +110,10 @@ namespace UnityEngine
                 p.Writable = true;
                 var type = ((FieldInfo)member).FieldType;
                 if (type == typeof(string) || type.IsArray || IsList(type)) p.ValueProvider = new EmptyForNull(p.ValueProvider, type);
+                if (references != null && IsReference(type))
+                {
+                    if (typeof(Object).IsAssignableFrom(type)) p.Converter = new ReferenceConverter(references); else p.ItemConverter = new ReferenceConverter(references);
+                }
                 return p;
             }
 
@@ -107,6 +128,23 @@ namespace UnityEngine
                 if (t.IsValueType && t.Assembly == typeof(Object).Assembly) return true;
                 if (typeof(IEnumerable).IsAssignableFrom(t) || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))) return false;
                 return (t.Attributes & TypeAttributes.Serializable) != 0;
+            }
+        }
+
+        /// <summary>An engine object named by a string in an asset's JSON; any other value leaves the field as it is.</summary>
+        internal class ReferenceConverter : JsonConverter
+        {
+            readonly Func<string, Type, Object> resolve;
+            public ReferenceConverter(Func<string, Type, Object> resolve) { this.resolve = resolve; }
+            public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+            public override bool CanWrite { get { return false; } }
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null) return null;
+                if (reader.TokenType == JsonToken.String) return resolve((string)reader.Value, objectType);
+                reader.Skip();
+                return existingValue;
             }
         }
 

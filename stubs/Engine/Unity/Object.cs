@@ -156,6 +156,7 @@ namespace UnityEngine
         {
             if (value == null) return null;
             if (value is Object o) return map.TryGetValue(o, out var m) ? m : value;
+            if (value is Events.UnityEventBase ev) { ev.RemapTargets(map); return value; }
             if (value is Array arr)
             {
                 var copy = (Array)arr.Clone();

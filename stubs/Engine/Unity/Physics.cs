@@ -42,6 +42,7 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider { get; internal set; }
+        public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
@@ -102,7 +103,7 @@ namespace UnityEngine
         internal override Bounds LocalBox() { return sharedMesh != null ? sharedMesh.bounds : default; }
     }
 
-    public static class Physics
+    public static partial class Physics
     {
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine: Resources.Load reads `<output dir>/Resources/<path>.json` (src/Resources
 // copied to the output) into a new instance of the asked type with JsonUtility's rules; a Sprite or
-// Texture2D comes from `<path>.png`; a missing file (or a GameObject prefab, which has no file form
-// here) gives null. As in Unity, loading the same asset again gives the same object, until
-// EngineLoop.Reset forgets the loaded assets.
+// Texture2D comes from `<path>.png`, an AudioClip from `<path>.wav`, a GameObject (or a component of its
+// root) from the prefab `<path>.prefab.json` (PrefabLoad.cs); a field of an asset that holds an engine object
+// names it by its resource path; a missing file gives null. As in Unity, loading the same asset again gives
+// the same object, until EngineLoop.Reset forgets the loaded assets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,9 +46,13 @@ namespace UnityEngine
                 sprite.name = name;
                 return sprite;
             }
+            if (type == typeof(GameObject)) return ReadPrefab(file + ".prefab.json", name);
+            if (typeof(Component).IsAssignableFrom(type)) return (Load(path, typeof(GameObject)) as GameObject)?.GetComponent(type);
+            if (type == typeof(AudioClip)) return ReadWav(file + ".wav", name);
             if (!File.Exists(file + ".json") || !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
             var so = ScriptableObject.Create(type);
-            JsonUtility.FromJsonOverwrite(File.ReadAllText(file + ".json"), so);
+            using (var reader = new Newtonsoft.Json.JsonTextReader(new StringReader(File.ReadAllText(file + ".json"))))
+                JsonUtility.AssetSerializer(Load).Populate(reader, so);
             so.name = name;
             so.Message("Awake");
             so.Message("OnEnable");

@@ -87,15 +87,15 @@ namespace ZENDAVO.Addon.KillStreak
             yield return new WaitForSeconds(notifierTime);
 
             this.gameObject.SetActive(false);
+            isShowing = false;
 
             // Notify the UI that this notifier is done, so the next one can play
             if (bl_KillStreakAbilityUI.Instance != null)
             {
-                // Runs after hiding, so a queued Show can turn the object back on and start a new
-                // run.
+                // Runs after hiding and clearing isShowing, so a queued Show can turn the object back
+                // on and start a new run that keeps isShowing set.
                 bl_KillStreakAbilityUI.Instance.OnNotifierFinish();
             }
-            isShowing = false;
         }
     }
 }

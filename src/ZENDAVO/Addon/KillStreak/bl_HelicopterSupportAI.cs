@@ -193,7 +193,7 @@ namespace ZENDAVO.Addon.KillStreak
             Quaternion targetRot;
             if (followTarget == null)
             {
-                targetRot = Quaternion.LookRotation((m_Transform.forward * 10) - m_Transform.position);
+                targetRot = Quaternion.LookRotation(m_Transform.forward * 10);
             }
             else if (!haveArrive)
             {
@@ -223,7 +223,7 @@ namespace ZENDAVO.Addon.KillStreak
                 }
                 else
                 {
-                    targetRot = Quaternion.LookRotation(startPosition);
+                    targetRot = Quaternion.LookRotation(startPosition - m_Transform.position);
                 }
             }
 

@@ -70,7 +70,16 @@ namespace ZENDAVO.Addon.KillStreak
         /// </summary>
         public void OnUnlock(bl_KillstreakAbilityInfo ability)
         {
-            if (ability == null || unlockNotifier == null) return;
+            if (ability == null) return;
+
+            // Auto-activate the ability UI button for this ability
+            if (cacheListItems.ContainsKey(ability) && cacheListItems[ability] != null)
+            {
+                cacheListItems[ability].Active();
+            }
+
+            // Without a notifier only the button lights up.
+            if (unlockNotifier == null) return;
 
             // If overrideUnlockNotifier is enabled, always show immediately
             if (bl_KillStreakData.Instance != null && bl_KillStreakData.Instance.overrideUnlockNotifier)
@@ -85,12 +94,6 @@ namespace ZENDAVO.Addon.KillStreak
             else
             {
                 unlockNotifier.Show(ability);
-            }
-
-            // Auto-activate the ability UI button for this ability
-            if (cacheListItems.ContainsKey(ability) && cacheListItems[ability] != null)
-            {
-                cacheListItems[ability].Active();
             }
         }
 

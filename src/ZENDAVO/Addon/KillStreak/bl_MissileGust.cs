@@ -49,13 +49,15 @@ namespace ZENDAVO.Addon.KillStreak
                 bl_UtilityHelper.BlockCursorForUser = true;
                 Cursor.SetCursor(cursorIcon, new Vector2(10, 10), CursorMode.Auto);
                 var miniMap = bl_MiniMapUtils.GetMiniMap();
-                // Without a minimap the cursor is restored and the ability stays unconsumed.
+                // Without a minimap the cursor is restored, the ability stays unconsumed and the others free.
                 if(miniMap == null)
                 {
                     Debug.LogWarning("Minimap is not integrated in this map, you can't use this ability.");
                     bl_UtilityHelper.BlockCursorForUser = false;
                     bl_UtilityHelper.LockCursor(true);
                     Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
+                    bl_KillStreakHandler.Instance.isExecutingAbility = false;
+                    OnFinish();
                     return;
                 }
                 miniMap.OpenFullScreenAndWaitForIndication(new System.Action<Vector3>((position) =>

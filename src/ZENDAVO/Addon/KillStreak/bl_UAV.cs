@@ -45,6 +45,11 @@ namespace ZENDAVO.Addon.KillStreak
 
         public void OnFinish()
         {
+            // The owner tells every client the UAV is over, so its stacking rule lets it run again.
+            if (playerActor.ActorNumber == bl_PhotonNetwork.LocalPlayer.ActorNumber)
+            {
+                MarkAsFinished();
+            }
             if (isActiveForLocal)
             {
                 bl_KillStreakHandler.Instance.activeAUVs--;

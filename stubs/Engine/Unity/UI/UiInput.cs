@@ -59,13 +59,13 @@ namespace StandIn
             return true;
         }
 
-        /// <summary>A left click on the object: pointer down, up and click, as a mouse press and release over it.
-        /// Returns whether a click handler got it.</summary>
+        /// <summary>A left click on the object at the mouse position: pointer down, up and click, as a mouse press and
+        /// release over it. Returns whether a click handler got it.</summary>
         public static bool Click(GameObject go)
         {
             if (!Reachable(go)) return false;
             var system = EventSystem.current;
-            var data = new PointerEventData(system) { button = PointerEventData.InputButton.Left, pointerEnter = go };
+            var data = new PointerEventData(system) { button = PointerEventData.InputButton.Left, pointerEnter = go, position = Input.mousePosition };
             Hover(go);
             if (system != null && GetEventHandler<ISelectHandler>(go) != system.currentSelectedGameObject) system.SetSelectedGameObject(null);
             var press = ExecuteHierarchy<IPointerDownHandler>(go, h => h.OnPointerDown(data));

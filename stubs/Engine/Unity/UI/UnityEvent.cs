@@ -41,6 +41,14 @@ namespace UnityEngine.Events
             return copy;
         }
 
+        /// <summary>Points the persistent calls of a cloned object's event at the clones of their targets (Instantiate).</summary>
+        internal void RemapTargets(Dictionary<Object, Object> map)
+        {
+            for (int i = 0; i < persistent.Count; i++)
+                if (persistent[i].Target is Object o && map.TryGetValue(o, out var clone))
+                    persistent[i] = Delegate.CreateDelegate(persistent[i].GetType(), clone, persistent[i].Method);
+        }
+
         /// <summary>Gives each UnityEvent field of a freshly copied object its own event (Instantiate).</summary>
         internal static void SeparateEvents(object copy)
         {
