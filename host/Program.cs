@@ -34,7 +34,7 @@ static class Program
         }
         var game = Assembly.Load("Game");
         // Each name is a component type, or else a prefab in Resources that the scene holds an instance of.
-        var types = rest.Skip(1).Select(n => (object)game.GetType(n) ?? (System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", n + ".prefab.json")) ? n : throw new ArgumentException("no type or prefab " + n + " in the game"))).ToList();
+        var types = rest.Skip(1).Select(n => (object)FindType(game, n) ?? (System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", n + ".prefab.json")) ? n : throw new ArgumentException("no type or prefab " + n + " in the game"))).ToList();
         EngineLoop.Reset();
         if (user != null && !HostSignIn.SignIn(user, password)) return 1;
         EngineLoop.Boot(rest[0], () =>
@@ -66,6 +66,9 @@ static class Program
         }
         return 0;
     }
+
+    /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas).</summary>
+    public static Type FindType(Assembly game, string name) { return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name); }
 
     /// <summary>One frame, then sleeps so frames go at the engine's fixed step in real time.</summary>
     static void Step()

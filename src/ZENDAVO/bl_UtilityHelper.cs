@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.Networking;
 
 public static class bl_UtilityHelper
@@ -18,15 +19,6 @@ public static class bl_UtilityHelper
     }
 
     /// <summary>
-    /// Locks and hides the cursor for playing, or frees and shows it.
-    /// </summary>
-    public static void LockCursor(bool mLock)
-    {
-        UnityEngine.Cursor.lockState = mLock ? UnityEngine.CursorLockMode.Locked : UnityEngine.CursorLockMode.None;
-        UnityEngine.Cursor.visible = !mLock;
-    }
-
-    /// <summary>
     /// True when the request could not connect, got an HTTP error code or its data could not be processed.
     /// </summary>
     public static bool IsNetworkError(UnityWebRequest www)
@@ -34,5 +26,14 @@ public static class bl_UtilityHelper
         return www.result == UnityWebRequest.Result.ConnectionError
             || www.result == UnityWebRequest.Result.ProtocolError
             || www.result == UnityWebRequest.Result.DataProcessingError;
+    }
+
+    /// <summary>
+    /// Locks and hides the mouse cursor for play (true), or frees and shows it for the UI (false).
+    /// </summary>
+    public static void LockCursor(bool lockCursor)
+    {
+        Cursor.lockState = lockCursor ? CursorLockMode.Locked : CursorLockMode.None;
+        Cursor.visible = !lockCursor;
     }
 }

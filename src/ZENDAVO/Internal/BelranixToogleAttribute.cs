@@ -1,18 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// Draws a bool field as a toggle in the inspector; spacing is the gap above it.
+/// Draws a bool field as a toggle in the inspector; the float is the space left above it.
 /// </summary>
 public class BelranixToogleAttribute : PropertyAttribute
 {
-    public readonly float spacing;
+    public float Space;
 
-    public BelranixToogleAttribute()
-    {
-    }
+    public BelranixToogleAttribute() { }
 
-    public BelranixToogleAttribute(float spacing)
+    public BelranixToogleAttribute(float space)
     {
-        this.spacing = spacing;
+        Space = space;
     }
 }

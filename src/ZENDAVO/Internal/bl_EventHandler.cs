@@ -1,4 +1,5 @@
 using System;
+using UnityEngine.Events;
 
 /// <summary>
 /// Game-wide events; the game's parts raise them through the Dispatch methods.
@@ -9,9 +10,9 @@ public static class bl_EventHandler
     public static event Action onMatchStart;
     /// <summary>A round has ended; in modes without rounds this is the end of the match.</summary>
     public static event Action onRoundEnd;
-
-    /// <summary>The local player's character has spawned.</summary>
+    /// <summary>The local player has spawned (at the match start and after each death).</summary>
     public static event Action onLocalPlayerSpawn;
+
     /// <summary>The local player's character has died.</summary>
     public static event Action onLocalPlayerDeath;
     /// <summary>The local player has killed someone.</summary>
@@ -24,11 +25,6 @@ public static class bl_EventHandler
     {
         public ZENDAVOPlayer ZENDAVOActor;
         public bool IsAlive;
-    }
-
-    public static void DispatchLocalPlayerSpawn()
-    {
-        onLocalPlayerSpawn?.Invoke();
     }
 
     public static void DispatchLocalPlayerDeath()
@@ -55,4 +51,15 @@ public static class bl_EventHandler
     {
         onRoundEnd?.Invoke();
     }
+
+    public static void DispatchLocalPlayerSpawn()
+    {
+        onLocalPlayerSpawn?.Invoke();
+    }
+
+    /// <summary>
+    /// A UnityEvent that can be filled in the inspector.
+    /// </summary>
+    [Serializable]
+    public class UEvent : UnityEvent { }
 }

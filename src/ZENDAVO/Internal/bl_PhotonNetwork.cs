@@ -47,6 +47,9 @@ public class bl_PhotonNetwork : MonoBehaviour
         }
     }
 
+    public static bool InRoom => PhotonNetwork.InRoom;
+    public static string NickName => PhotonNetwork.NickName;
+
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     private static void Initialize()
     {

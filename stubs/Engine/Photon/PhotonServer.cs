@@ -1,13 +1,13 @@
 // Stand-in for Photon PUN 2: the other clients on the Photon server, for tests and the host. They hold rooms and
-// sit in rooms, and send only the events a test makes them raise; the local player stays the master client of any
-// room it is in.
+// sit in rooms, and send only what a test makes them send (events here, RPCs in PhotonServerRpcs.cs); the local
+// player stays the master client of any room it is in.
 using System.Collections.Generic;
 using Photon.Pun;
 using Photon.Realtime;
 
 namespace StandIn
 {
-    public static class PhotonServer
+    public static partial class PhotonServer
     {
         /// <summary>The round-trip time PhotonNetwork.GetPing reports (30 ms after a reset).</summary>
         public static int Ping { get { return PhotonNetwork.ping; } set { PhotonNetwork.ping = value; } }
