@@ -11,4 +11,12 @@ public static class bl_UtilityHelper
             || www.result == UnityWebRequest.Result.ProtocolError
             || www.result == UnityWebRequest.Result.DataProcessingError;
     }
+
+    /// <summary>
+    /// Loads the scene with that name in place of the current one.
+    /// </summary>
+    public static void LoadLevel(string scene)
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+    }
 }

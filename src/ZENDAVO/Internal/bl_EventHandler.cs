@@ -26,4 +26,12 @@ public static class bl_EventHandler
     /// </summary>
     [Serializable]
     public class UEvent : UnityEvent { }
+
+    /// <summary>The local player chose another class.</summary>
+    public static event Action<ZENDAVO.Internal.Structures.PlayerClass> onPlayerClassChange;
+
+    public static void DispatchPlayerClassChange(ZENDAVO.Internal.Structures.PlayerClass playerClass)
+    {
+        onPlayerClassChange?.Invoke(playerClass);
+    }
 }

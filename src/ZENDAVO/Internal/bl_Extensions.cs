@@ -52,4 +52,18 @@ public static class bl_Extensions
         }
         return best;
     }
+
+    /// <summary>PlayerPrefs key of the class chosen in the loadout menu.</summary>
+    public const string PlayerClassKey = "player.class";
+
+    /// <summary>The class saved from the loadout menu; the first class when none was saved.</summary>
+    public static ZENDAVO.Internal.Structures.PlayerClass GetSavePlayerClass()
+    {
+        return (ZENDAVO.Internal.Structures.PlayerClass)UnityEngine.PlayerPrefs.GetInt(PlayerClassKey, 0);
+    }
+
+    public static void SavePlayerClass(ZENDAVO.Internal.Structures.PlayerClass playerClass)
+    {
+        UnityEngine.PlayerPrefs.SetInt(PlayerClassKey, (int)playerClass);
+    }
 }

@@ -29,4 +29,10 @@ public class bl_PhotonNetwork : MonoBehaviour
         Instance = this;
         if (!PhotonNetwork.IsConnected) PhotonNetwork.ConnectUsingSettings();
     }
+
+    /// <summary>True while the client is connected (or playing offline).</summary>
+    public static bool IsConnected => PhotonNetwork.IsConnected;
+
+    /// <summary>The local player of the Photon client.</summary>
+    public static Photon.Realtime.Player LocalPlayer => PhotonNetwork.LocalPlayer;
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using Photon.Pun;
 using UnityEngine;
 
 /// <summary>
@@ -35,6 +37,44 @@ public partial class bl_LobbyUI : MonoBehaviour
         {
             if (windows[i].UIRoot != null) windows[i].UIRoot.SetActive(i == index);
         }
+    }
+
+    /// <summary>
+    /// Photon region codes of the server clouds, in the order of the lobby's region buttons.
+    /// </summary>
+    public List<string> serverRegions = new List<string> { "eu", "us", "usw", "sa", "asia", "jp", "au", "in", "kr", "ru", "za" };
+
+    /// <summary>
+    /// Moves the connection to the server cloud at that index: disconnects from the current one
+    /// and connects to the region once the disconnection is done. The region already connected to
+    /// and an index outside the list change nothing.
+    /// </summary>
+    public void ChangeServerCloud(int id)
+    {
+        if (id < 0 || id >= serverRegions.Count) return;
+        string region = serverRegions[id];
+        if (PhotonNetwork.IsConnected && PhotonNetwork.CloudRegion == region) return;
+
+        StopCoroutine(nameof(DoChangeServerCloud));
+        StartCoroutine(nameof(DoChangeServerCloud), region);
+    }
+
+    IEnumerator DoChangeServerCloud(string region)
+    {
+        if (PhotonNetwork.IsConnected)
+        {
+            PhotonNetwork.Disconnect();
+            yield return new WaitWhile(() => PhotonNetwork.IsConnected);
+        }
+        PhotonNetwork.ConnectToRegion(region);
+    }
+
+    /// <summary>
+    /// Closes the game.
+    /// </summary>
+    public void Quit()
+    {
+        Application.Quit();
     }
 
     [Serializable]

@@ -15,6 +15,8 @@ namespace ZENDAVO.Runtime.UI.Bindings
         public void SetInfo(string t, float time)
         {
             m_Text.text = t;
+            // A new notice restarts the timer, so an earlier notice's timer cannot hide it early.
+            StopAllCoroutines();
             StartCoroutine(Hide(time));
         }
 
