@@ -14,11 +14,16 @@ public static class Backend
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls(DefaultUrls);
         builder.Services.AddSingleton<Store>();
+        builder.Services.AddSingleton<ClanStore>();
         builder.Services.AddSingleton<NewsStore>();
+        builder.Services.AddSingleton<LansaFenStore>();
         var app = builder.Build();
         SignIn.Map(app);
         Accounts.Map(app);
+        Clans.Map(app);
+        ClanMarkImages.Map(app);
         News.Map(app);
+        ApiLansaFen.Map(app);
         return app;
     }
 
