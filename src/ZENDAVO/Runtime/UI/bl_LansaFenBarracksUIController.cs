@@ -397,8 +397,9 @@ namespace ZENDAVO.Runtime.UI
                 foreach (var ch in colorHeaders)
                 {
                     // The child name is derived from the header text, so renaming a header leaves
-                    // its old child behind as an orphan.
-                    string childId = "Hdr_" + ch.text.Replace(" ", "_");
+                    // its old child behind as an orphan. A '/' would make Find read a path and never
+                    // find the child again, so it is replaced too.
+                    string childId = "Hdr_" + ch.text.Replace(" ", "_").Replace("/", "-");
                     var textObj = EnsureChildTMP(headerStrip.transform, childId);
                     if (textObj != null)
                     {
