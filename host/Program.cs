@@ -1,5 +1,6 @@
 // The start: plays the engine's part. Loads SCENE, puts each named component type on a new empty
 // GameObject in it, then runs frames at real-time pace and reads commands from standard input.
+// A named type is one of the game's, or one of the stand-ins of the game's scenes under host/Scenes.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -32,7 +33,7 @@ static class Program
             return 2;
         }
         var game = Assembly.Load("Game");
-        var types = rest.Skip(1).Select(n => game.GetType(n) ?? throw new ArgumentException("no type " + n + " in the game")).ToList();
+        var types = rest.Skip(1).Select(n => game.GetType(n) ?? typeof(Program).Assembly.GetType(n) ?? throw new ArgumentException("no type " + n + " in the game")).ToList();
         EngineLoop.Reset();
         if (user != null && !HostSignIn.SignIn(user, password)) return 1;
         EngineLoop.Boot(rest[0], () =>
