@@ -16,6 +16,14 @@ namespace ZENDAVO.Internal
 
         private readonly List<GameObject> instances = new List<GameObject>();
 
+        /// <summary>
+        /// True while the list holds entries: a list already built is kept until Clear.
+        /// </summary>
+        public bool IsInitialize
+        {
+            get { return instances.Count > 0; }
+        }
+
         public void Initialize()
         {
             if (Prefab != null) Prefab.SetActive(false);

@@ -11,6 +11,9 @@ public partial class bl_LobbyUI : MonoBehaviour
 {
     public List<WindowUI> windows = new List<WindowUI>();
 
+    /// <summary>Full-screen loading overlay, shown while a lobby request is on its way.</summary>
+    public GameObject overAllEmptyLoading;
+
     private static bl_LobbyUI _instance;
     public static bl_LobbyUI Instance
     {

@@ -25,6 +25,7 @@ public class bl_LoginProDataBase : ScriptableObject
         Login,
         Account,
         Clans,
+        Shop,
     }
 
     /// <summary>
@@ -41,6 +42,7 @@ public class bl_LoginProDataBase : ScriptableObject
             case URLType.Login: return GetPhpFolder + "bl_Login.php";
             case URLType.Account: return GetPhpFolder + "bl_Account.php";
             case URLType.Clans: return GetPhpFolder + "bl_Clan.php";
+            case URLType.Shop: return GetPhpFolder + "bl_Shop.php";
             default: return string.Empty;
         }
     }
