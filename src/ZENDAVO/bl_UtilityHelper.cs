@@ -36,4 +36,12 @@ public static class bl_UtilityHelper
         Cursor.lockState = lockCursor ? CursorLockMode.Locked : CursorLockMode.None;
         Cursor.visible = !lockCursor;
     }
+
+    /// <summary>
+    /// Loads the scene with that name in place of the current one.
+    /// </summary>
+    public static void LoadLevel(string scene)
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+    }
 }
