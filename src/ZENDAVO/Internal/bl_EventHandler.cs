@@ -13,6 +13,35 @@ public static class bl_EventHandler
     /// <summary>The local player has spawned (at the match start and after each death).</summary>
     public static event Action onLocalPlayerSpawn;
 
+    /// <summary>The local player's character has died.</summary>
+    public static event Action onLocalPlayerDeath;
+    /// <summary>The local player has killed someone.</summary>
+    public static event Action<KillInfo> onLocalKill;
+    /// <summary>Another actor (a player or a bot) has spawned (IsAlive) or died or left.</summary>
+    public static event Action<PlayerChangeData> onRemoteActorChange;
+
+    /// <summary>What changed about another actor.</summary>
+    public class PlayerChangeData
+    {
+        public ZENDAVOPlayer ZENDAVOActor;
+        public bool IsAlive;
+    }
+
+    public static void DispatchLocalPlayerDeath()
+    {
+        onLocalPlayerDeath?.Invoke();
+    }
+
+    public static void DispatchLocalKillEvent(KillInfo info)
+    {
+        onLocalKill?.Invoke(info);
+    }
+
+    public static void DispatchRemoteActorChange(PlayerChangeData data)
+    {
+        onRemoteActorChange?.Invoke(data);
+    }
+
     public static void DispatchMatchStartEvent()
     {
         onMatchStart?.Invoke();
@@ -33,4 +62,12 @@ public static class bl_EventHandler
     /// </summary>
     [Serializable]
     public class UEvent : UnityEvent { }
+
+    /// <summary>The local player chose another class.</summary>
+    public static event Action<ZENDAVO.Internal.Structures.PlayerClass> onPlayerClassChange;
+
+    public static void DispatchPlayerClassChange(ZENDAVO.Internal.Structures.PlayerClass playerClass)
+    {
+        onPlayerClassChange?.Invoke(playerClass);
+    }
 }

@@ -40,5 +40,23 @@ public static class bl_ZENDAVO
                 return bl_DataBase.IsUserLogged ? bl_DataBase.GetLocalUserMetaData().rawData.Score : 0;
             }
         }
+
+        /// <summary>True while the local player's character is in the match (bl_GameManager).</summary>
+        public static bool IsAlive
+        {
+            get { return bl_GameManager.Instance != null && bl_GameManager.Instance.LocalPlayer != null; }
+        }
+
+        /// <summary>The view id of the local player's character; 0 when there is none.</summary>
+        public static int ViewID
+        {
+            get { return bl_GameManager.LocalPlayerViewID; }
+        }
+
+        /// <summary>The local player as an actor of the match; null outside one.</summary>
+        public static ZENDAVOPlayer ZENDAVOActor
+        {
+            get { return bl_GameManager.Instance != null ? bl_GameManager.Instance.LocalActor : null; }
+        }
     }
 }
