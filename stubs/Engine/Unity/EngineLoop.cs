@@ -193,7 +193,7 @@ namespace StandIn
                 RunStarts();
                 foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb) Messages.Call(mb, "Update");
                 foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb) Messages.Call(mb, "LateUpdate");
-                foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb && b.GetComponent<Camera>() != null) { Messages.Call(mb, "OnPreRender"); Messages.Call(mb, "OnPostRender"); }
+                foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb && (Messages.Has(mb, "OnPreRender") || Messages.Has(mb, "OnPostRender")) && b.GetComponent<Camera>() != null) { Messages.Call(mb, "OnPreRender"); Messages.Call(mb, "OnPostRender"); }
                 RunCoroutines(true);
                 RunDestroys();
                 RunSceneLoads();

@@ -54,16 +54,7 @@ namespace UnityEngine
         /// <summary>World-space box of the collider.</summary>
         public Bounds bounds { get { return Box(); } }
         internal virtual Bounds LocalBox() { return default; }
-        internal Bounds Box()
-        {
-            var local = LocalBox();
-            var m = transform.localToWorldMatrix;
-            var c = local.center; var e = local.extents;
-            var b = new Bounds(m.MultiplyPoint3x4(c), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-                b.Encapsulate(m.MultiplyPoint3x4(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-            return b;
-        }
+        internal Bounds Box() { return transform.TransformBounds(LocalBox()); }
         internal bool Solid { get { return enabled && !isTrigger && !destroyed && gameObject.activeInHierarchy; } }
         public Vector3 ClosestPoint(Vector3 position) { var b = Box(); return b.ClosestPoint(position); }
     }

@@ -358,21 +358,12 @@ namespace UnityEngine
         internal override void ResetForClone() { mats = (Material[])mats.Clone(); instanced = false; }
 
         /// <summary>World-space box around what this renderer would draw.</summary>
-        public virtual Bounds bounds { get { return WorldBounds(LocalBounds()); } }
+        public virtual Bounds bounds { get { return transform.TransformBounds(LocalBounds()); } }
         public Bounds localBounds { get { return LocalBounds(); } }
         internal virtual Bounds LocalBounds()
         {
             var mf = GetComponent<MeshFilter>();
             return mf != null && mf.sharedMesh != null ? mf.sharedMesh.bounds : default;
-        }
-        internal Bounds WorldBounds(Bounds local)
-        {
-            var m = transform.localToWorldMatrix;
-            var c = local.center; var e = local.extents;
-            Bounds b = new Bounds(m.MultiplyPoint3x4(c), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-                b.Encapsulate(m.MultiplyPoint3x4(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-            return b;
         }
     }
 
