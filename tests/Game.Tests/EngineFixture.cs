@@ -32,6 +32,25 @@ namespace Game.Tests
 
         protected static void Frames(int n) { EngineLoop.Frames(n); }
 
+        /// <summary>A new UI object (with a RectTransform) holding T, under parent when given.</summary>
+        protected static T Ui<T>(string name, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>Sets a serialized field (of the type or a base type) as the scene file does.</summary>
+        protected static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new ArgumentException(field);
+        }
+
         /// <summary>The backend replacement started by StartBackend, and its address.</summary>
         protected WebApplication Backend;
         protected string BackendUrl;

@@ -18,21 +18,9 @@ namespace Game.Tests.Accounts
     {
         public LoginWidgetTests() { Boot("Login"); }
 
-        static T Add<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-        }
-
         static Button ButtonCalling(string name, UnityEngine.Events.UnityAction call)
         {
-            var b = Add<Button>(name);
+            var b = Ui<Button>(name);
             UnityEventTools.AddPersistentListener(b.onClick, call);
             return b;
         }
@@ -40,12 +28,12 @@ namespace Game.Tests.Accounts
         [Fact]
         public void PasswordButtonShowsAndHidesThePassword()
         {
-            var field = Add<TMP_InputField>("Password");
-            field.textComponent = Add<TextMeshProUGUI>("Text", field.transform);
+            var field = Ui<TMP_InputField>("Password");
+            field.textComponent = Ui<TextMeshProUGUI>("Text", field.transform);
             field.contentType = TMP_InputField.ContentType.Password;
             field.text = "secret";
             var widget = field.gameObject.AddComponent<bl_PasswordField>();
-            widget.iconImg = Add<Image>("Eye", field.transform);
+            widget.iconImg = Ui<Image>("Eye", field.transform);
             widget.HideIcon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             widget.VisibleIcon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             widget.inputField = field;
@@ -75,16 +63,16 @@ namespace Game.Tests.Accounts
 
         static bl_LoginBlockScreen BlockScreen(out Button guest)
         {
-            var ui = Add<bl_ULoginUIBase>("LoginUI");
-            guest = Add<Button>("PlayAsGuest", ui.transform);
+            var ui = Ui<bl_ULoginUIBase>("LoginUI");
+            guest = Ui<Button>("PlayAsGuest", ui.transform);
             guest.gameObject.SetActive(false);
             ui.playAsGuestButton = guest;
             var window = new GameObject("BlockWindow", typeof(RectTransform));
             window.SetActive(false);
             window.transform.SetParent(ui.transform, false);
             var screen = window.AddComponent<bl_LoginBlockScreen>();
-            screen.countText = Add<TextMeshProUGUI>("Count", window.transform);
-            screen.continueButton = Add<Button>("Continue", window.transform);
+            screen.countText = Ui<TextMeshProUGUI>("Count", window.transform);
+            screen.continueButton = Ui<Button>("Continue", window.transform);
             return screen;
         }
 
@@ -128,12 +116,12 @@ namespace Game.Tests.Accounts
         [Fact]
         public void HeaderFollowsTheWindowFlagsAndBackAction()
         {
-            var header = Add<bl_HeaderUI>("Header");
+            var header = Ui<bl_HeaderUI>("Header");
             var content = new GameObject("Content", typeof(RectTransform));
             content.transform.SetParent(header.transform, false);
-            var title = Add<TextMeshProUGUI>("Title", content.transform);
-            var gameTitle = Add<TextMeshProUGUI>("GameTitle", content.transform);
-            var back = Add<Button>("Back", content.transform);
+            var title = Ui<TextMeshProUGUI>("Title", content.transform);
+            var gameTitle = Ui<TextMeshProUGUI>("GameTitle", content.transform);
+            var back = Ui<Button>("Back", content.transform);
             Set(header, "content", content);
             Set(header, "title", title);
             Set(header, "gameTitle", gameTitle);
@@ -176,7 +164,7 @@ namespace Game.Tests.Accounts
             var window = go.AddComponent<bl_SucceedRegisterWindow>();
             window.emailVerificationMessage = "Check your email to verify the account.";
             window.allSetMessage = "All set, you can sign in.";
-            window.indicationText = Add<TextMeshProUGUI>("Indication", go.transform);
+            window.indicationText = Ui<TextMeshProUGUI>("Indication", go.transform);
 
             go.SetActive(true);
             Assert.Equal("All set, you can sign in.", window.indicationText.text);
@@ -189,7 +177,7 @@ namespace Game.Tests.Accounts
         [Fact]
         public void AuthButtonRequestsItsService()
         {
-            var auth = Add<bl_AuthButton>("GoogleSignIn");
+            var auth = Ui<bl_AuthButton>("GoogleSignIn");
             auth.authenticationType = AuthenticationType.Google;
             var button = ButtonCalling("GoogleButton", auth.Auth);
             AuthenticationType? requested = null;

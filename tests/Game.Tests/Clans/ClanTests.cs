@@ -57,11 +57,6 @@ namespace Game.Tests.Clans
             return got.Value;
         }
 
-        static void Set(object o, string field, object value)
-        {
-            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
-        }
-
         static Image Layer(bl_ClanMarkUI ui, string name) { return ui.transform.Find(name).GetComponent<Image>(); }
 
         static T Child<T>(Transform parent, string name) where T : Component

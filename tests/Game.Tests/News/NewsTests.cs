@@ -61,16 +61,6 @@ namespace Game.Tests.News
             return Send(form);
         }
 
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new ArgumentException(field);
-        }
-
         static GameObject Node(string name, Transform parent, bool active = true)
         {
             var go = new GameObject(name);

@@ -23,19 +23,6 @@ namespace Game.Tests.Skins
 
         static bl_LevelManager Levels { get { return bl_LevelManager.Instance; } }
 
-        /// <summary>Sets a serialized field as the scene file does.</summary>
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-        }
-
-        static T Ui<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
         static string[] Rows(Component table)
         {
             return table.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name != "Header").Select(t => t.name).ToArray();
