@@ -1,6 +1,6 @@
 // The start: plays the engine's part. Loads SCENE, puts each named component type on a new empty
 // GameObject in it (or an instance of each named prefab of Resources), then runs frames at real-time pace and
-// reads commands from standard input.
+// reads commands from standard input; at `quit` or the end of input the player quits (OnApplicationQuit).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -32,19 +32,11 @@ static class Program
             Console.Error.WriteLine("usage: host [--user NAME --password PASSWORD] SCENE [Namespace.Type | Resources/prefab/path ...]");
             return 2;
         }
-        var game = Assembly.Load("Game");
-        // Each name is a component type, or else a prefab in Resources that the scene holds an instance of.
-        var types = rest.Skip(1).Select(n => (object)FindType(game, n) ?? (System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", n + ".prefab.json")) ? n : throw new ArgumentException("no type or prefab " + n + " in the game"))).ToList();
+        game = Assembly.Load("Game");
+        var parts = Parts(rest.Skip(1));
         EngineLoop.Reset();
         if (user != null && !HostSignIn.SignIn(user, password)) return 1;
-        EngineLoop.Boot(rest[0], () =>
-        {
-            foreach (var t in types)
-            {
-                if (t is Type type) new GameObject(type.Name).AddComponent(type);
-                else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)t)).name = System.IO.Path.GetFileName((string)t);
-            }
-        }, game);
+        EngineLoop.Boot(rest[0], parts, game);
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>
@@ -64,7 +56,33 @@ static class Program
             if (lines.IsCompleted) break;
             Step();
         }
+        Quit();
         return 0;
+    }
+
+    static Assembly game;
+
+    /// <summary>What puts the named parts in a scene: each name is a component type, on a new empty GameObject, or else a
+    /// prefab in Resources that the scene holds an instance of.</summary>
+    static Action Parts(System.Collections.Generic.IEnumerable<string> names)
+    {
+        var types = names.Select(n => (object)FindType(game, n) ?? (System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", n + ".prefab.json")) ? n : throw new ArgumentException("no type or prefab " + n + " in the game"))).ToList();
+        return () =>
+        {
+            foreach (var t in types)
+            {
+                if (t is Type type) new GameObject(type.Name).AddComponent(type);
+                else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)t)).name = System.IO.Path.GetFileName((string)t);
+            }
+        };
+    }
+
+    /// <summary>The player quits: OnApplicationQuit everywhere, then the requests already sent are let finish.</summary>
+    static void Quit()
+    {
+        EngineLoop.Quit();
+        var until = clock.Elapsed + TimeSpan.FromSeconds(5);
+        while (UnityEngine.Networking.UnityWebRequest.InFlight > 0 && clock.Elapsed < until) Thread.Sleep(10);
     }
 
     /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas).</summary>
@@ -97,18 +115,32 @@ static class Program
                 case "hold":
                     {
                         var a = arg.Split(' ');
-                        var k = InputFeed.ParseKey(a[0]);
-                        InputFeed.Press(k); Frames(a.Length > 1 ? int.Parse(a[1]) : 1); InputFeed.Release(k); Step();
+                        var keys = a[0].Split('+').Select(InputFeed.ParseKey).ToList();
+                        keys.ForEach(InputFeed.Press); Frames(a.Length > 1 ? int.Parse(a[1]) : 1); keys.ForEach(InputFeed.Release); Step();
+                        break;
+                    }
+                case "mouse":
+                    {
+                        var a = arg.Split(' ');
+                        InputFeed.Axis("Mouse X", float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture));
+                        InputFeed.Axis("Mouse Y", a.Length > 1 ? float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture) : 0f);
+                        Step();
                         break;
                     }
                 case "click": HostUi.Click(arg); Step(); break;
+                case "hover": UiInput.Hover(HostUi.Find(arg)); Step(); break;
                 case "type":
                     {
                         var a = arg.Split(' ', 2);
                         HostUi.Type(a[0], a.Length > 1 ? a[1] : ""); Step();
                         break;
                     }
-                case "load": SceneManager.LoadScene(arg); Step(); break;
+                case "load":
+                    {
+                        var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        EngineLoop.LoadScene(a[0], Parts(a.Skip(1))); Step();
+                        break;
+                    }
                 case "dump": Console.Write(Dump(arg)); break;
                 case "quit": return false;
                 default: Console.Error.WriteLine("unknown command: " + parts[0]); break;
@@ -128,8 +160,8 @@ static class Program
         if (room != null) sb.AppendLine("photon room " + room.Name + " {" + string.Join(", ", room.CustomProperties.Select(e => e.Key + "=" + e.Value)) + "}");
         if (path.Length > 0)
         {
-            var go = GameObject.Find(path);
-            if (go == null) sb.AppendLine("no active object at " + path); else Node(sb, go.transform, 0);
+            var go = HostUi.Find(path);
+            Node(sb, go.transform, 0);
             return sb.ToString();
         }
         foreach (var s in new[] { scene, EngineLoop.DontDestroyScene })
@@ -142,7 +174,10 @@ static class Program
         var p = t.position;
         sb.Append(' ', depth * 2).Append(t.name).Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " ({0:0.00}, {1:0.00}, {2:0.00})", p.x, p.y, p.z));
         var comps = t.GetComponents<Component>().Where(c => !(c is Transform)).ToList();
+        if (t.localRotation != Quaternion.identity) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " rotation ({0:0.0}, {1:0.0}, {2:0.0})", t.localEulerAngles.x, t.localEulerAngles.y, t.localEulerAngles.z));
+        if (t.localScale != Vector3.one) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " scale ({0:0.00}, {1:0.00}, {2:0.00})", t.localScale.x, t.localScale.y, t.localScale.z));
         if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name))).Append(']');
+        foreach (var g in comps.OfType<UnityEngine.UI.Graphic>()) if (g.color != Color.white) sb.Append(" #").Append(ColorUtility.ToHtmlStringRGBA(g.color));
         foreach (var c in comps)
         {
             var prop = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);

@@ -64,11 +64,11 @@ namespace StandIn
         static readonly List<(UnityEngine.Object obj, float time)> destroyLater = new List<(UnityEngine.Object, float)>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-        static readonly List<(string name, int index, LoadSceneMode mode, AsyncOperation op)> sceneLoads = new List<(string, int, LoadSceneMode, AsyncOperation)>();
+        static readonly List<(string name, int index, LoadSceneMode mode, AsyncOperation op, Action populate)> sceneLoads = new List<(string, int, LoadSceneMode, AsyncOperation, Action)>();
         static readonly List<Scene> loadedScenes = new List<Scene>();
         static readonly List<Action> mainThreadQueue = new List<Action>();
         static int sceneHandles;
-        static bool inFrame;
+        static bool inFrame, focused;
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public float due; public float repeat; }
 
@@ -98,6 +98,7 @@ namespace StandIn
             sceneLoads.Clear(); loadedScenes.Clear(); BuildScenes.Clear(); Exceptions.Clear(); Log.Clear(); OpenedUrls.Clear();
             lock (mainThreadQueue) mainThreadQueue.Clear();
             QuitRequested = false;
+            focused = false;
             sceneHandles = 0;
             DontDestroyScene = new Scene("DontDestroyOnLoad", -1, ++sceneHandles);
             activeScene = default;
@@ -191,6 +192,8 @@ namespace StandIn
                 RunInvokes();
                 RunCoroutines(false);
                 RunStarts();
+                // The player's window has focus from the first frame on.
+                if (!focused) { focused = true; foreach (var b in Behaviours()) if (b is MonoBehaviour mb) Messages.Call(mb, "OnApplicationFocus", true); }
                 foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb) Messages.Call(mb, "Update");
                 foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb) Messages.Call(mb, "LateUpdate");
                 foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb && (Messages.Has(mb, "OnPreRender") || Messages.Has(mb, "OnPostRender")) && b.GetComponent<Camera>() != null) { Messages.Call(mb, "OnPreRender"); Messages.Call(mb, "OnPostRender"); }
@@ -201,6 +204,9 @@ namespace StandIn
             }
             finally { inFrame = false; }
         }
+
+        /// <summary>The player quits: OnApplicationQuit on every behaviour of the live objects.</summary>
+        public static void Quit() { foreach (var b in Behaviours()) if (b is MonoBehaviour mb) Messages.Call(mb, "OnApplicationQuit"); }
 
         static List<Behaviour> Behaviours()
         {
@@ -291,9 +297,12 @@ namespace StandIn
         internal static AsyncOperation QueueSceneLoad(string name, int index, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
-            sceneLoads.Add((name, index, mode, op));
+            sceneLoads.Add((name, index, mode, op, null));
             return op;
         }
+
+        /// <summary>Loads the scene at the end of the frame as SceneManager.LoadScene does, with the scene's own objects (populate).</summary>
+        public static void LoadScene(string name, Action populate) { sceneLoads.Add((name, -1, LoadSceneMode.Single, new AsyncOperation(), populate)); }
 
         static void RunSceneLoads()
         {
@@ -301,7 +310,7 @@ namespace StandIn
             {
                 var l = sceneLoads[0];
                 sceneLoads.RemoveAt(0);
-                LoadSceneNow(l.name, l.index, l.mode);
+                LoadSceneNow(l.name, l.index, l.mode, l.populate);
                 l.op.Complete();
             }
         }

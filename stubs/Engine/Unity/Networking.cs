@@ -78,11 +78,16 @@ namespace UnityEngine.Networking
             if (sent) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
             sent = true;
             var op = new UnityWebRequestAsyncOperation(this);
-            Task.Run(() => Run(op));
+            Interlocked.Increment(ref inFlight);
+            Task.Run(async () => { try { await Run(op); } finally { Interlocked.Decrement(ref inFlight); } });
             return op;
         }
 
         public void Abort() { if (!done) abort.Cancel(); }
+
+        static int inFlight;
+        /// <summary>Requests sent and not yet answered (the host waits for them when the player quits).</summary>
+        public static int InFlight { get { return inFlight; } }
 
         async Task Run(UnityWebRequestAsyncOperation op)
         {

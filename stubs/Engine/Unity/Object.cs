@@ -138,7 +138,8 @@ namespace UnityEngine
             return copy;
         }
 
-        /// <summary>Points the fields of a cloned object that refer inside the original hierarchy at the clone.</summary>
+        /// <summary>Points the fields of a cloned object that refer inside the original hierarchy at the clone. The game's
+        /// [Serializable] classes and structs in serialized fields are copied, as Unity's serialization copies them.</summary>
         internal void RemapReferences(Dictionary<Object, Object> map)
         {
             for (var t = GetType(); t != null && (t.Assembly != typeof(Object).Assembly || t.Namespace == "UnityEngine.UI" || t.Namespace == "TMPro"); t = t.BaseType)
@@ -146,27 +147,43 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var value = f.GetValue(this);
-                    var remapped = Remap(value, map);
+                    var remapped = Remap(value, map, Serialized(f) ? 10 : 0);
                     if (!ReferenceEquals(remapped, value)) f.SetValue(this, remapped);
                 }
             }
         }
 
-        static object Remap(object value, Dictionary<Object, Object> map)
+        static bool Serialized(FieldInfo f) { return !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)); }
+
+        static object Remap(object value, Dictionary<Object, Object> map, int depth)
         {
             if (value == null) return null;
             if (value is Object o) return map.TryGetValue(o, out var m) ? m : value;
-            if (value is Events.UnityEventBase ev) { ev.RemapTargets(map); return value; }
+            if (value is Events.UnityEventBase ev)
+            {
+                if (depth > 0 && depth < 10) ev = ev.CloneForInstantiate();
+                ev.RemapTargets(map);
+                return ev;
+            }
             if (value is Array arr)
             {
                 var copy = (Array)arr.Clone();
-                for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map, depth - 1), i);
                 return copy;
             }
             if (value is IList list && value.GetType().IsGenericType && !(value is string))
             {
                 var copy = (IList)Activator.CreateInstance(value.GetType());
-                foreach (var item in list) copy.Add(Remap(item, map));
+                foreach (var item in list) copy.Add(Remap(item, map, depth - 1));
+                return copy;
+            }
+            var type = value.GetType();
+            if (depth > 0 && type.Assembly != typeof(Object).Assembly && type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false))
+            {
+                var copy = type.IsValueType ? System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(value) : typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+                for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (Serialized(f)) f.SetValue(copy, Remap(f.GetValue(copy), map, depth - 1));
                 return copy;
             }
             return value;

@@ -27,7 +27,7 @@ namespace UnityEngine.Events
             calls.AddRange(runtime);
             foreach (var d in calls)
             {
-                try { d.DynamicInvoke(args); }
+                try { d.DynamicInvoke(d.Method.GetParameters().Length == 0 ? null : args); }
                 catch (TargetInvocationException ex) when (ex.InnerException != null) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
             }
         }
@@ -47,6 +47,8 @@ namespace UnityEngine.Events
             for (int i = 0; i < persistent.Count; i++)
                 if (persistent[i].Target is Object o && map.TryGetValue(o, out var clone))
                     persistent[i] = Delegate.CreateDelegate(persistent[i].GetType(), clone, persistent[i].Method);
+                else if (persistent[i].Target is ArgumentCall call)
+                    persistent[i] = Delegate.CreateDelegate(typeof(UnityAction), call.Remap(map), persistent[i].Method);
         }
 
         /// <summary>Gives each UnityEvent field of a freshly copied object its own event (Instantiate).</summary>
@@ -56,6 +58,28 @@ namespace UnityEngine.Events
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType) && f.GetValue(copy) is UnityEventBase e)
                         f.SetValue(copy, e.CloneForInstantiate());
+        }
+    }
+
+    /// <summary>A persistent call with the fixed argument the inspector stores for it.</summary>
+    internal sealed class ArgumentCall
+    {
+        readonly Object target;
+        readonly MethodInfo method;
+        readonly object argument;
+
+        internal ArgumentCall(Object target, MethodInfo method, object argument) { this.target = target; this.method = method; this.argument = argument; }
+
+        internal ArgumentCall Remap(Dictionary<Object, Object> map)
+        {
+            Object Map(object o) { return o is Object x && map.TryGetValue(x, out var clone) ? clone : o as Object; }
+            return new ArgumentCall(Map(target), method, argument is Object ? Map(argument) : argument);
+        }
+
+        public void Invoke()
+        {
+            try { method.Invoke(target, new[] { argument }); }
+            catch (TargetInvocationException ex) when (ex.InnerException != null) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
         }
     }
 
