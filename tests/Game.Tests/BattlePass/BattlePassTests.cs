@@ -4,13 +4,12 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using StandIn;
-using StandIn.Scenes;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.BattlePass
 {
-    /// <summary>The lobby's battle pass window (host/Scenes/BattlePassWindow) against the backend, with Season.json's
+    /// <summary>The lobby's battle pass window (the prefab Lobby/BattlePass) against the backend, with Season.json's
     /// six levels: 1 free 500 credits (0 XP), 2 free M4A1 (100), 3 premium camo (200), 4 free 50 low-coins (300),
     /// 5 premium 1200 credits (400), 6 premium AWP (500).</summary>
     public class BattlePassTests : EngineTest
@@ -51,8 +50,19 @@ namespace Game.Tests.BattlePass
                 a.Coins[0] = credits;
             }
             Assert.True(HostSignIn.SignIn(user, "pw"));
-            Boot("MainMenu", typeof(BattlePassWindow));
+            Boot("MainMenu", typeof(Lobby), "Lobby/BattlePass");
             Assert.True(Wait(() => Tiles().Count == Season.Items.Count));
+        }
+
+        /// <summary>The part of the lobby (Lobby/Lobby, issue 20, not shipped yet) that the window uses: bl_LobbyUI's loading overlay.</summary>
+        class Lobby : MonoBehaviour
+        {
+            void Awake()
+            {
+                var ui = gameObject.AddComponent<bl_LobbyUI>();
+                ui.overAllEmptyLoading = new GameObject("Loading");
+                ui.overAllEmptyLoading.SetActive(false);
+            }
         }
 
         [Fact]

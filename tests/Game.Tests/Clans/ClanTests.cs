@@ -153,46 +153,24 @@ namespace Game.Tests.Clans
             }
         }
 
-        /// <summary>The clan screen as a scene holds it: the purchase window (content, price buttons, creation form), the shown clan's emblem and the tier widget.</summary>
-        (bl_ClanPurchaseWindow window, GameObject content, bl_ClanCreation creation, bl_ClanMarkUI emblem, bl_ClanRankUI tier) ClanScreen()
-        {
-            var window = new GameObject("Clan Purchase").AddComponent<bl_ClanPurchaseWindow>();
-            var content = new GameObject("Content");
-            content.transform.SetParent(window.transform, false);
-            var panel = Child<RectTransform>(content.transform, "Prices");
-            var template = Child<Button>(panel, "Template");
-            Child<TextMeshProUGUI>(template.transform, "Label");
-            template.gameObject.SetActive(false);
-            var prices = content.AddComponent<bl_ClanPriceUI>();
-            Set(prices, "buttonsPanel", panel.transform);
-            Set(prices, "buttonTemplate", template);
-            var creation = Child<bl_ClanCreation>(content.transform, "Creation");
-            Set(creation, "nameInput", Child<TMP_InputField>(creation.transform, "Name"));
-            Set(creation, "tagInput", Child<TMP_InputField>(creation.transform, "Tag"));
-            content.SetActive(false);
-            Set(window, "content", content);
-            Set(window, "clanCreation", creation);
-            window.priceUI = prices;
+        const string Form = "Windows/Player Clan/Create Clan/", Info = "Windows/Player Clan/MyClan/Player Clan Info/";
 
-            var displayer = new GameObject("My Clan").AddComponent<bl_ClanDisplayer>();
-            var emblem = Child<bl_ClanMarkUI>(displayer.transform, "Emblem");
-            Set(displayer, "markUI", emblem);
-            Set(displayer, "tagText", Child<TextMeshProUGUI>(displayer.transform, "Tag"));
-            var tier = Child<bl_ClanRankUI>(displayer.transform, "Tier");
-            tier.rankNameText = Child<TextMeshProUGUI>(tier.transform, "Name");
-            tier.rankIconImage = Child<Image>(tier.transform, "Icon");
-            tier.progressSlider = Child<Slider>(tier.transform, "Progress");
-            displayer.gameObject.SetActive(false);
-            displayer.gameObject.SetActive(true);
-            return (window, content, creation, emblem, tier);
+        /// <summary>The clan screen (the prefab Lobby/Clans): the creation form and purchase window, the shown clan's emblem, tag and tier.</summary>
+        (bl_ClanPurchaseWindow window, GameObject content, bl_ClanMarkUI emblem, bl_ClanRankUI tier) ClanScreen()
+        {
+            var screen = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Lobby/Clans")).transform;
+            screen.name = "Clans";
+            return (screen.Find(Form + "Purchase Window").GetComponent<bl_ClanPurchaseWindow>(), screen.Find(Form + "Purchase Window/Content").gameObject,
+                screen.Find(Info + "Emblem").GetComponent<bl_ClanMarkUI>(), screen.Find(Info + "Tier").GetComponent<bl_ClanRankUI>());
         }
 
+        /// <summary>Fills the form, opens the purchase window with its button and clicks the price in that coin.</summary>
         static void Buy(bl_ClanPurchaseWindow window, string name, string tag, int coinID)
         {
-            var creation = window.GetComponentInChildren<bl_ClanCreation>(true);
-            creation.transform.Find("Name").GetComponent<TMP_InputField>().text = name;
-            creation.transform.Find("Tag").GetComponent<TMP_InputField>().text = tag;
-            window.Open();
+            var form = window.transform.parent.Find("Creation Form");
+            UiInput.Type(form.Find("Name").gameObject, name);
+            UiInput.Type(form.Find("Tag").gameObject, tag);
+            Assert.True(UiInput.Click(form.Find("Create Button").gameObject));
             Assert.True(UiInput.Click(window.transform.Find("Content/Prices/Price " + coinID).gameObject));
         }
 
@@ -202,7 +180,7 @@ namespace Game.Tests.Clans
             Start("MainMenu", credits: 500);
             var screen = ClanScreen();
             Frames(2);
-            Assert.Equal("SEM CLÃ", GameObject.Find("My Clan/Tag").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("SEM CLÃ", GameObject.Find("Clans/" + Info + "Tag").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal("NoClanEmblem", Layer(screen.emblem, "Mark_BG").sprite.name);
 
             Buy(screen.window, "Lobos da Serra", "LDS", 0);
@@ -216,7 +194,7 @@ namespace Game.Tests.Clans
             Assert.Equal(200, user.Coins[0]);
             Assert.Equal(200, Accounts.Find("alice").Coins[0]);
             Assert.Equal("LDS", Accounts.Find("alice").Clan.Tag);
-            Assert.Equal("[LDS]", GameObject.Find("My Clan/Tag").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("[LDS]", GameObject.Find("Clans/" + Info + "Tag").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal(user.Clan, bl_ClanDisplayer.Instance.DisplayingClan);
             Assert.NotEqual("NoClanEmblem", Layer(screen.emblem, "Mark_BG").sprite.name);
             Frames(1);
@@ -336,7 +314,7 @@ namespace Game.Tests.Clans
             Assert.Equal(0f, screen.tier.progressSlider.value);
             Assert.False(screen.tier.rankIconImage.gameObject.activeSelf);
 
-            UnityEngine.Object.Destroy(GameObject.Find("My Clan"));
+            UnityEngine.Object.Destroy(GameObject.Find("Clans/" + Info.TrimEnd('/')));
             Frames(2);
             Assert.Equal("COBRE", displayed.rankNameText.text);
         }

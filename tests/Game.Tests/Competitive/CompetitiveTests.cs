@@ -47,6 +47,21 @@ namespace Game.Tests.Competitive
             Frames(1);
         }
 
+        /// <summary>Puts the competitive panels (the prefab Lobby/Competitive) in the scene, the leaderboard's URL pointed at the test's backend.</summary>
+        Transform Panels()
+        {
+            if (Backend == null) StartBackend();
+            var asset = Resources.Load<GameObject>("Lobby/Competitive");
+            asset.GetComponentInChildren<bl_CompetitiveLeaderboard>(true).apiURL = BackendUrl + "bl_CompRanking.php";
+            var panels = UnityEngine.Object.Instantiate(asset).transform;
+            panels.name = "Competitive";
+            return panels;
+        }
+
+        static string Status(Transform panels) { return panels.Find("Matchmaking/Status").GetComponent<TextMeshProUGUI>().text; }
+
+        static void Click(Transform panels, string path) { Assert.True(UiInput.Click(panels.Find(path).gameObject)); }
+
         Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
 
         void SignIn(string name) { if (Backend == null) StartBackend(); Assert.True(HostSignIn.SignIn(name, "pw")); }
@@ -117,20 +132,20 @@ namespace Game.Tests.Competitive
         [Fact]
         public void J2_SearchIsRefusedWhileNotConnectedInARoomOrWithHighPing()
         {
-            Boot("MainMenu", typeof(Canvas));
-            var mm = bl_CompetitiveMatchmaking.Instance;
-            mm.statusText = Text("Status");
-            mm.StartSearch();
-            Assert.Equal("<color=yellow>Aguardando conexão...</color>", mm.statusText.text);
+            Boot("MainMenu");
+            var panels = Panels();
+            Click(panels, "Matchmaking/Search Button");
+            Assert.Equal("<color=yellow>Aguardando conexão...</color>", Status(panels));
             Frames(1);
             PhotonServer.Ping = 150;
-            mm.StartSearch();
-            Assert.Equal("<color=red>Ping muito alto: 150 ms</color>\n(Limite: 120 ms)", mm.statusText.text);
+            Click(panels, "Matchmaking/Search Button");
+            Assert.Equal("<color=red>Ping muito alto: 150 ms</color>\n(Limite: 120 ms)", Status(panels));
             PhotonServer.Ping = 120;
             PhotonNetwork.CreateRoom("Casual");
             Frames(1);
-            mm.StartSearch();
-            Assert.Equal("<color=red>Já está em uma sala!</color>", mm.statusText.text);
+            Click(panels, "Matchmaking/Search Button");
+            Assert.Equal("<color=red>Já está em uma sala!</color>", Status(panels));
+            Assert.False(panels.Find("Matchmaking/Search Panel").gameObject.activeSelf);
         }
 
         [Fact]
@@ -163,7 +178,9 @@ namespace Game.Tests.Competitive
         public void J4_LeavingARunningRankedMatchCostsPointsAndBansFromTheQueue()
         {
             SignIn("alice");
-            Scene("MainMenu");
+            Boot("MainMenu");
+            var panels = Panels();
+            Frames(1);
             bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints = 40;
             RankedMatch(0, 0);
             PhotonNetwork.LeaveRoom();
@@ -174,18 +191,20 @@ namespace Game.Tests.Competitive
             Assert.InRange((ban.GetDate() - DateTime.UtcNow).TotalMinutes, 29.9, 30);
             Assert.True(ServerHas("alice", "\"Key\":\"CompBan\""));
 
-            var mm = bl_CompetitiveMatchmaking.Instance;
-            mm.statusText = Text("Status");
-            mm.StartSearch();
-            Assert.StartsWith("<color=red>❌ SUSPENSO POR ABANDONO!\n(Aguarde 29:", mm.statusText.text);
+            Click(panels, "Matchmaking/Search Button");
+            Assert.StartsWith("<color=red>❌ SUSPENSO POR ABANDONO!\n(Aguarde 29:", Status(panels));
             Frames(60);
             Assert.False(PhotonNetwork.InRoom);
 
-            // A ban that has run out lets the search start; leaving a finished match costs nothing.
+            // A ban that has run out lets the search start, which cancel stops; leaving a finished match costs nothing.
             meta.AddDateEntry("CompBan", DateTime.UtcNow.AddSeconds(-1).Ticks);
-            mm.StartSearch();
-            Assert.Equal("INICIANDO PROTOCOLO DE BUSCA...", mm.statusText.text);
-            mm.CancelSearch();
+            Click(panels, "Matchmaking/Search Button");
+            Assert.Equal("INICIANDO PROTOCOLO DE BUSCA...", Status(panels));
+            Assert.True(panels.Find("Matchmaking/Search Panel").gameObject.activeSelf);
+            Click(panels, "Matchmaking/Cancel Button");
+            Assert.Equal("Busca Cancelada.", Status(panels));
+            Assert.False(panels.Find("Matchmaking/Search Panel").gameObject.activeSelf);
+            Assert.True(panels.Find("Matchmaking/Search Button").gameObject.activeSelf);
             RankedMatch(1, 0);
             bl_EventHandler.DispatchRoundEndEvent();
             PhotonNetwork.LeaveRoom();
@@ -309,21 +328,7 @@ namespace Game.Tests.Competitive
             Assert.Equal(board.localPlayerHighlightColor, board.entryContainer.GetChild(1).GetComponent<Image>().color);
         }
 
-        bl_CompetitiveLeaderboard Board()
-        {
-            var go = new GameObject("Leaderboard");
-            go.SetActive(false);
-            var board = go.AddComponent<bl_CompetitiveLeaderboard>();
-            board.apiURL = BackendUrl + "bl_CompRanking.php";
-            board.entryContainer = new GameObject("List").transform;
-            board.entryPrefab = new GameObject("Row");
-            board.entryPrefab.AddComponent<Image>();
-            foreach (var n in new[] { "Pos", "Name", "Clan", "Points", "Rank" }) Text(n, board.entryPrefab.transform);
-            board.emptyLabel = Text("Empty");
-            board.podiumNames = new[] { Text("P1"), Text("P2"), Text("P3") };
-            go.SetActive(true);
-            return board;
-        }
+        bl_CompetitiveLeaderboard Board() { return Panels().Find("Ranking").GetComponent<bl_CompetitiveLeaderboard>(); }
 
         [Fact]
         public void J10_HistoryListShowsTheAccountsLastMatchesNewestFirst()
@@ -331,17 +336,10 @@ namespace Game.Tests.Competitive
             SignIn("alice");
             Boot("Profile");
             bl_DataBase.Instance.LocalUser.metaData.rawData.CompHistory.AddRange(new[] { "W|+25|01/02/25 10:00|MF", "L|-15|02/02/25 11:00" });
-            var go = new GameObject("History");
-            go.SetActive(false);
-            var list = go.AddComponent<bl_CompetitiveMatchHistoryUI>();
-            list.historyContainer = go.transform;
-            list.historyItemPrefab = new GameObject("Row");
-            list.historyItemPrefab.AddComponent<Image>();
-            foreach (var n in new[] { "Result", "Change", "Date", "Mode" }) Text(n, list.historyItemPrefab.transform);
-            go.SetActive(true);
-            var rows = Enumerable.Range(0, 2).Select(i => string.Join(" ", go.transform.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
+            var list = Panels().Find("History").GetComponent<bl_CompetitiveMatchHistoryUI>();
+            var rows = Enumerable.Range(0, 2).Select(i => string.Join(" ", list.historyContainer.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
             Assert.Equal(new[] { "DERROTA -15 02/02/25 11:00 SND", "VITÓRIA +25 01/02/25 10:00 MF" }, rows);
-            Assert.Equal(list.defeatColor, go.transform.GetChild(0).GetComponent<Image>().color);
+            Assert.Equal(list.defeatColor, list.historyContainer.GetChild(0).GetComponent<Image>().color);
         }
 
         [Fact]
@@ -354,16 +352,9 @@ namespace Game.Tests.Competitive
             raw.CompPoints = 650; raw.CompWins = 7; raw.CompLosses = 3; raw.CompPlaced = true;
             raw.CompHistory.AddRange(new[] { "W|+25|01/02/25 10:00|MF", "L|-15|02/02/25 11:00|SND" });
             user.Clan = new ZENDAVO.Addon.Clan.bl_ClanInfo { ID = 3, Tag = "BR", Score = 16000 };
-            var go = new GameObject("Profile");
-            go.SetActive(false);
-            var p = go.AddComponent<bl_CompetitiveProfilePanel>();
-            // The panel's texts, as the scene wires them.
+            var p = Panels().Find("Profile").GetComponent<bl_CompetitiveProfilePanel>();
             var texts = new[] { "usernameText", "clanTagText", "rankNameText", "mmrValueText", "rankProgressLabel", "winsText", "lossesText", "winRateText", "placementText", "clanRankNameText", "clanScoreText", "seasonText" }
-                .Select(n => { var t = Text(n, go.transform); typeof(bl_CompetitiveProfilePanel).GetField(n).SetValue(p, t); return t; }).ToArray();
-            p.historyContainer = new GameObject("History").transform;
-            p.historyItemPrefab = new GameObject("Row");
-            foreach (var n in new[] { "Result", "Change", "Mode", "Date" }) Text(n, p.historyItemPrefab.transform);
-            go.SetActive(true);
+                .Select(n => (TextMeshProUGUI)typeof(bl_CompetitiveProfilePanel).GetField(n).GetValue(p)).ToArray();
             Frames(20);
             Assert.Equal(new[] { "ALICE", "[BR]", "OURO", "650 MMR", "650 / 1000 pts", "7 V", "3 D", "70.0% WR", "✅ CLASSIFICADO", "OURO", "16000 PTS", "TEMPORADA 1" }, texts.Select(t => t.text));
             var rows = Enumerable.Range(0, 2).Select(i => string.Join(" ", p.historyContainer.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text)));
@@ -374,10 +365,8 @@ namespace Game.Tests.Competitive
         public void J12_RankWidgetShowsRankPointsAndPlacement()
         {
             Scene("MainMenu");
-            var ui = new GameObject("Rank").AddComponent<bl_CompetitiveUI>();
-            ui.rankNameText = Text("Name"); ui.pointsText = Text("Pts"); ui.winLossText = Text("WL"); ui.placementText = Text("Placement");
             PlayerPrefs.SetInt("Comp_Wins", 2);
-            ui.Refresh();
+            var ui = Panels().Find("Rank").GetComponent<bl_CompetitiveUI>();
             Assert.Equal(new[] { "NÃO CLASSIFICADO", "---", "ESTATÍSTICAS INDISPONÍVEIS (NÃO RANQUEADO)", "VITÓRIAS RESTANTES PARA RANQUEAR: 3" },
                 new[] { ui.rankNameText.text, ui.pointsText.text, ui.winLossText.text, ui.placementText.text });
             PlayerPrefs.SetInt("Comp_Wins", 6); PlayerPrefs.SetInt("Comp_Losses", 2); PlayerPrefs.SetInt("Comp_Points", 350); PlayerPrefs.SetInt("Comp_Placed", 1);
@@ -415,7 +404,7 @@ namespace Game.Tests.Competitive
             Assert.True(season.collectRewardButton.gameObject.activeSelf);
             Assert.True(ServerHas("alice", "\"CompPoints\":750"));
 
-            season.CollectReward();
+            Assert.True(UiInput.Click(season.collectRewardButton.gameObject));
             Assert.True(EngineLoop.RunUntil(() => !season.collectRewardButton.gameObject.activeSelf, 1000, 5));
             Assert.Equal("✅ Recompensa Coletada! Verifique seu inventário.", season.rewardStatusText.text);
             Assert.Equal(5000, Stored("alice").Coins[0]);
@@ -430,35 +419,28 @@ namespace Game.Tests.Competitive
             Assert.Equal(750, bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints);
         }
 
+        /// <summary>The season's reward panel (the prefab Lobby/CompetitiveSeason) of a release for that season, pointed at the test's backend.</summary>
         bl_CompetitiveSeason Season(int current)
         {
-            var go = new GameObject("Season");
-            go.SetActive(false);
-            var season = go.AddComponent<bl_CompetitiveSeason>();
-            season.currentSeason = current;
-            season.seasonApiUrl = BackendUrl + "bl_CompSeason.php";
-            season.seasonLabel = Text("Label", go.transform);
-            season.rewardStatusText = Text("Reward", go.transform);
-            season.collectRewardButton = new GameObject("Collect").AddComponent<Button>();
-            go.SetActive(true);
-            return season;
+            var asset = Resources.Load<bl_CompetitiveSeason>("Lobby/CompetitiveSeason");
+            asset.currentSeason = current;
+            asset.seasonApiUrl = BackendUrl + "bl_CompSeason.php";
+            return UnityEngine.Object.Instantiate(asset);
         }
 
         [Fact]
         public void J14_RankedToggleMarksHandMadeRooms()
         {
             Scene("MainMenu");
-            var filter = new GameObject("Filter").AddComponent<bl_CompetitiveRoomFilter>();
-            filter.rankedToggle = new GameObject("Ranked").AddComponent<Toggle>();
-            filter.enabled = false; filter.enabled = true;
-            UiInput.Click(filter.rankedToggle.gameObject);
+            var toggle = Panels().Find("Room Filter/Ranked").gameObject;
+            UiInput.Click(toggle);
             var options = new RoomOptions { CustomRoomPropertiesForLobby = new[] { "rLn", "isComp" } };
             bl_CompetitiveRoomFilter.ApplyToRoomOptions(options);
             Assert.Equal(new[] { "rLn", "isComp" }, options.CustomRoomPropertiesForLobby);
             PhotonNetwork.CreateRoom("Mine", options);
             Frames(1);
             Assert.True(bl_CompetitiveManager.Instance.IsCurrentRoomRanked());
-            UiInput.Click(filter.rankedToggle.gameObject);
+            UiInput.Click(toggle);
             Assert.False(bl_CompetitiveRoomFilter.IsRankedChecked);
         }
 

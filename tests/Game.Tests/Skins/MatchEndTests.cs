@@ -123,64 +123,48 @@ namespace Game.Tests.Skins
         class EnableCounter : MonoBehaviour { public int Enabled; void OnEnable() { Enabled++; } }
 
         [Fact]
-        public void LevelRowsShowReachedAndCurrentLevelAndUnlockListShowsLocks()
+        public void LevelListMarksTheCurrentLevelAndUnlockListShowsLocks()
         {
-            var scroll = Ui<ScrollRect>("Levels");
-            scroll.content = Ui<RectTransform>("Content", scroll.transform);
-            var list = scroll.gameObject.AddComponent<bl_LevelList>();
-            list.scrollRect = scroll;
-
-            bl_LevelListRender Row(LevelInfo info, int score, float y)
-            {
-                var r = Ui<bl_LevelListRender>("Row", scroll.content);
-                ((RectTransform)r.transform).anchoredPosition = new Vector2(0, y);
-                Set(r, "Icon", Ui<Image>("Icon", r.transform));
-                Set(r, "NameText", Ui<TextMeshProUGUI>("Name", r.transform));
-                Set(r, "XpText", Ui<TextMeshProUGUI>("Xp", r.transform));
-                Set(r, "canvasGroup", r.gameObject.AddComponent<CanvasGroup>());
-                r.CurrentMarkUI = new GameObject("Mark");
-                r.Set(info, score, list);
-                return r;
-            }
-            string Text(Component r, string child) { return r.transform.Find(child).GetComponent<TextMeshProUGUI>().text; }
-
-            var cabo = Row(Levels.Levels[2], 1500, -300);
-            Assert.Equal(("Cabo", "CABO", "1200XP"), (cabo.name, Text(cabo, "Name"), Text(cabo, "Xp")));
-            Assert.Equal(1f, cabo.GetComponent<CanvasGroup>().alpha);
-            Assert.True(cabo.CurrentMarkUI.activeSelf);
-            Assert.Equal(new Color(1, 1, 1, 0), cabo.transform.Find("Icon").GetComponent<Image>().color);
-            Assert.Equal(Vector2.zero, (Vector2)scroll.transform.InverseTransformPoint(cabo.transform.position)); // snapped into view
-
-            var soldado = Row(Levels.Levels[1], 1500, -200);
-            var major = Row(Levels.Levels[7], 1500, -900);
-            var empty = Row(null, 1500, -1000);
-            Assert.Equal((1f, false), (soldado.GetComponent<CanvasGroup>().alpha, soldado.CurrentMarkUI.activeSelf));
-            Assert.Equal((0.3f, false), (major.GetComponent<CanvasGroup>().alpha, major.CurrentMarkUI.activeSelf));
-            Assert.Equal(("Level", "", "0XP", 0.3f), (empty.name, Text(empty, "Name"), Text(empty, "Xp"), empty.GetComponent<CanvasGroup>().alpha));
-            Assert.Equal(new Vector2(0, 300), scroll.content.anchoredPosition);
-
-            // The unlock list of a player with 1500 XP (level 3): the level 3 item is open, the others locked.
+            // A player with 1500 XP: level 3, Cabo.
             StartBackend();
             RunCoroutine(bl_DataBase.SignIn("ana", "segredo1", null));
             bl_DataBase.GetLocalUserMetaData().rawData.Score = 1500;
-            var panel = Ui<RectTransform>("Unlocks");
-            var template = Ui<bl_LevelUnlockRender>("Unlock", panel);
-            template.NameText = Ui<TextMeshProUGUI>("Name", template.transform);
-            template.LevelText = Ui<TextMeshProUGUI>("Level", template.transform);
-            template.LockedUI = new GameObject("Lock");
-            template.LockedUI.transform.SetParent(template.transform);
-            var window = new GameObject("Unlock Window");
-            window.SetActive(false);
-            window.AddComponent<bl_LevelUnlockList>().listHandler = new UIListHandler { Prefab = template.gameObject, Panel = panel };
-            window.SetActive(true);
-            string[] Shown() { return panel.GetComponentsInChildren<bl_LevelUnlockRender>().Select(u => u.NameText.text + (u.LockedUI.activeSelf ? " locked" : "") + " " + u.LevelText.text).ToArray(); }
+            var screen = Object.Instantiate(Resources.Load<GameObject>("Lobby/Levels")).transform;
+            var list = screen.Find("Level List").GetComponent<bl_LevelList>();
+            bl_LevelListRender[] Rows() { return list.scrollRect.content.GetComponentsInChildren<bl_LevelListRender>(); }
+            string Text(Component r, string child) { return r.transform.Find(child).GetComponent<TextMeshProUGUI>().text; }
+
+            var rows = Rows();
+            Assert.Equal(Levels.Levels.Select(l => l.Name), rows.Select(r => r.name));
+            var cabo = rows[2];
+            Assert.Equal(("CABO", "1200XP"), (Text(cabo, "Name"), Text(cabo, "Xp")));
+            Assert.Equal(new[] { 1f, 1f, 1f, 0.3f }, rows.Take(4).Select(r => r.GetComponent<CanvasGroup>().alpha));
+            Assert.Equal(new[] { cabo }, rows.Where(r => r.CurrentMarkUI.activeSelf));
+            Assert.Equal(new Color(1, 1, 1, 0), cabo.transform.Find("Icon").GetComponent<Image>().color);
+
+            // The current row is scrolled to the top of the view.
+            ((RectTransform)cabo.transform).anchoredPosition = new Vector2(0, -300);
+            list.SnapTo((RectTransform)cabo.transform);
+            Assert.Equal(new Vector2(0, 300), list.scrollRect.content.anchoredPosition);
+            Assert.Equal(Vector2.zero, (Vector2)list.scrollRect.transform.InverseTransformPoint(cabo.transform.position));
+
+            // Opened again after a match, the rows are made anew with the level reached since.
+            bl_DataBase.GetLocalUserMetaData().rawData.Score = 2600;
+            list.gameObject.SetActive(false);
+            list.gameObject.SetActive(true);
+            Frames(1);
+            Assert.Equal("Sargento", Rows().Single(r => r.CurrentMarkUI.activeSelf).name);
+            Assert.Equal(Levels.Levels.Count, Rows().Length);
+
+            // The unlocks, as the screen opened at level 3: those of levels 3 and below are open, the others locked.
+            var unlocks = screen.Find("Unlocks");
+            string[] Shown() { return unlocks.GetComponentsInChildren<bl_LevelUnlockRender>().Select(u => u.NameText.text + (u.LockedUI.activeSelf ? " locked" : "") + " " + u.LevelText.text).ToArray(); }
             var expected = new[] { "M4A1 LEVEL 3", "AK47 locked LEVEL 5", "AK47 Alien locked LEVEL 8", "M4A1 Digital locked LEVEL 10" };
             Assert.Equal(expected, Shown());
-            Assert.False(template.gameObject.activeSelf);
 
             // Opened again it shows the same rows, once.
-            window.SetActive(false);
-            window.SetActive(true);
+            unlocks.gameObject.SetActive(false);
+            unlocks.gameObject.SetActive(true);
             Frames(1);
             Assert.Equal(expected, Shown());
         }

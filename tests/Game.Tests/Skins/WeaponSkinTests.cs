@@ -108,26 +108,25 @@ namespace Game.Tests.Skins
         }
 
         [Fact]
-        public void SelectorSelectsAndCyclesTheCurrentGunsSkins()
+        public void LoadoutButtonsCycleTheShownGunsSkinsAndShowTheSkinName()
         {
-            var player = new PlayerObject(null);
-            var manager = player.Root.AddComponent<bl_GunManager>();
-            var m4 = new GameObject("M4A1").AddComponent<bl_Gun>();
-            m4.GunID = M4A1;
-            m4.gameObject.SetActive(false);
-            manager.AllGuns.AddRange(new[] { m4, player.Applier.GetComponent<bl_Gun>() });
-            var selector = new GameObject("Skins").AddComponent<bl_WeaponSkinSelector>();
-            Assert.Same(selector, bl_WeaponSkinSelector.Instance);
+            var screen = Object.Instantiate(Resources.Load<GameObject>("Loadout/WeaponSkins")).transform;
+            var selector = bl_WeaponSkinSelector.Instance;
+            var shown = screen.Find("Gun/AK47").GetComponent<MeshRenderer>();
+            string Name() { Frames(1); return screen.Find("Skin Name").GetComponent<TMPro.TextMeshProUGUI>().text; }
+            Assert.Same(selector, screen.GetComponent<bl_WeaponSkinSelector>());
             Assert.Equal(Db.GetSkinsForGun(AK47), selector.GetSkinsForCurrentGun());
+            Assert.Equal("Padrão", Name());
 
-            selector.SelectSkin(AK47, 2);
+            Assert.True(UiInput.Click(screen.Find("Next").gameObject));
+            Assert.Equal(1, PlayerPrefs.GetInt("ac.weaponskin.0"));
+            Assert.Same(Camo(AK47, 1), shown.sharedMaterial);
+            Assert.Equal("Alien", Name());
+            UiInput.Click(screen.Find("Previous").gameObject);
+            UiInput.Click(screen.Find("Previous").gameObject);
             Assert.Equal(2, selector.GetCurrentSkinIndex(AK47));
-            Assert.Same(Camo(AK47, 2), player.Fpv.sharedMaterial);
-            selector.CycleNextSkin(AK47);
-            Assert.Equal(0, selector.GetCurrentSkinIndex(AK47));
-            Assert.Same(Camo(AK47, 0), player.Fpv.sharedMaterial);
-            selector.CyclePrevSkin(AK47);
-            Assert.Equal(2, selector.GetCurrentSkinIndex(AK47));
+            Assert.Same(Camo(AK47, 2), shown.sharedMaterial);
+            Assert.Equal("Ártico", Name());
 
             // The M4A1 starts from its default skin (index 1) and wraps both ways.
             selector.CyclePrevSkin(M4A1);

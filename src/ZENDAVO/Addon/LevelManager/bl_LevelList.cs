@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using ZENDAVO.Internal;
 
 namespace ZENDAVO.Addon.LevelManager
 {
@@ -9,6 +10,22 @@ namespace ZENDAVO.Addon.LevelManager
     public class bl_LevelList : MonoBehaviour
     {
         public ScrollRect scrollRect;
+        /// <summary>The row template (a bl_LevelListRender) and the panel the rows go in.</summary>
+        public UIListHandler listHandler;
+
+        /// <summary>
+        /// Builds one row per level of the level manager, each showing whether the player's all-time
+        /// score reaches it; the row of the current level is marked and scrolled to.
+        /// </summary>
+        private void OnEnable()
+        {
+            listHandler.Clear();
+            int score = bl_ZENDAVO.LocalPlayer.Stats.GetAllTimeScore();
+            foreach (LevelInfo level in bl_LevelManager.Instance.Levels)
+            {
+                listHandler.InstatiateAndGet<bl_LevelListRender>().Set(level, score, this);
+            }
+        }
 
         /// <summary>
         /// Scrolls the list so the row is at the top of the view.
