@@ -158,6 +158,7 @@ static class Program
         sb.AppendLine("scene " + scene.name);
         var room = Photon.Pun.PhotonNetwork.CurrentRoom;
         if (room != null) sb.AppendLine("photon room " + room.Name + " {" + string.Join(", ", room.CustomProperties.Select(e => e.Key + "=" + e.Value)) + "}");
+        else if (Photon.Pun.PhotonNetwork.IsConnected) sb.AppendLine("photon region " + Photon.Pun.PhotonNetwork.CloudRegion);
         if (path.Length > 0)
         {
             var go = HostUi.Find(path);
@@ -176,8 +177,9 @@ static class Program
         var comps = t.GetComponents<Component>().Where(c => !(c is Transform)).ToList();
         if (t.localRotation != Quaternion.identity) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " rotation ({0:0.0}, {1:0.0}, {2:0.0})", t.localEulerAngles.x, t.localEulerAngles.y, t.localEulerAngles.z));
         if (t.localScale != Vector3.one) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " scale ({0:0.00}, {1:0.00}, {2:0.00})", t.localScale.x, t.localScale.y, t.localScale.z));
-        if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name))).Append(']');
+        if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name + (c is Behaviour b && !b.enabled ? " (off)" : "")))).Append(']');
         foreach (var g in comps.OfType<UnityEngine.UI.Graphic>()) if (g.color != Color.white) sb.Append(" #").Append(ColorUtility.ToHtmlStringRGBA(g.color));
+        foreach (var x in comps.OfType<TMPro.TMP_Text>()) if (x.font.name != "LiberationSans SDF") sb.Append(" font ").Append(x.font.name);
         foreach (var c in comps)
         {
             var prop = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);

@@ -126,13 +126,15 @@ namespace ZENDAVO.LobbyRedesign
 
         private void RefreshLevel()
         {
+            ZENDAVO.Runtime.Rank.LansaFenPlayerRankData rank = ZENDAVO.Runtime.Rank.bl_LansaFenRankManager.Instance?.CurrentRankData;
+            if (rank == null) return;
             if (playerLevelText != null)
             {
-                playerLevelText.text = "LEVEL 5";
+                playerLevelText.text = "LEVEL " + rank.level;
             }
             if (rankNameText != null)
             {
-                rankNameText.text = "SILVER";
+                rankNameText.text = rank.rank_name.ToUpper();
             }
         }
 

@@ -1,9 +1,9 @@
-// Stand-in for TextMeshPro: a font asset, known by its name.
+// Stand-in for TextMeshPro: a font asset (a data asset, as TMP's is), known by its name.
 using UnityEngine;
 
 namespace TMPro
 {
-    public class TMP_FontAsset : Object
+    public class TMP_FontAsset : ScriptableObject
     {
         static TMP_FontAsset fallback;
 

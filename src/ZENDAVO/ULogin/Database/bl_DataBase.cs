@@ -62,6 +62,8 @@ public class bl_DataBase : MonoBehaviour
                 db.LocalUser = JsonUtility.FromJson<LoginUserInfo>(result.RawText);
                 // The LansaFen web parts (rank, ranked, badges) know the player by the web account id.
                 PlayerPrefs.SetInt("lansafen_user_id", db.LocalUser.ID);
+                // Photon (the lobby bar, rooms) knows the player by the account name.
+                Photon.Pun.PhotonNetwork.NickName = db.LocalUser.LoginName;
                 OnUpdateData?.Invoke(db.LocalUser);
             }
             else
