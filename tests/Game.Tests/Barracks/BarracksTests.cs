@@ -17,55 +17,10 @@ namespace Game.Tests.Barracks
     {
         public BarracksTests() { Boot("MainMenu"); Frames(2); }
 
-        static GameObject Ui(string path, Transform root)
-        {
-            Transform node = root;
-            foreach (var part in path.Split('|'))
-            {
-                var child = node.Find(part);
-                if (child == null) { child = new GameObject(part, typeof(RectTransform)).transform; child.SetParent(node, false); }
-                node = child;
-            }
-            return node.gameObject;
-        }
-
-        static TextMeshProUGUI Tmp(Transform root, string path, string text = "")
-        {
-            var t = Ui(path, root).GetComponent<TextMeshProUGUI>() ?? Ui(path, root).AddComponent<TextMeshProUGUI>();
-            t.text = text;
-            return t;
-        }
-
-        static readonly (string button, string window, string name)[] Tabs =
-        {
-            ("Identity Button", "Identity", "identity"), ("Avatar Button", "Avatars", "avatars"), ("Calling Card Button", "Calling Cards", "badge"),
-            ("Clan Button", "Clan", "clan"), ("Level Button", "Progress", "level"), ("Ranking Button", "Ranking", "ranking"),
-        };
-
-        /// <summary>The Barracks screen as its prefab holds it (the child names the controller looks up).</summary>
+        /// <summary>The shipped Barracks screen (the lobby's "barracks" window).</summary>
         static bl_LansaFenBarracksUIController Barracks()
         {
-            var root = new GameObject("Barracks", typeof(RectTransform));
-            root.SetActive(false);
-            var t = root.transform;
-            Tmp(t, "Buttons|Title|Title Text", "BARRACKS");
-            var bw = root.AddComponent<bl_BarracksWindow>();
-            foreach (var (button, window, name) in Tabs)
-            {
-                if (name == "clan") Ui("Buttons|---------------", t).AddComponent<Image>();
-                var b = Ui("Buttons|" + button, t);
-                b.AddComponent<Image>();
-                Tmp(t, "Buttons|" + button + "|Text", name.ToUpper());
-                bw.windows.Add(new bl_BarracksWindow.MenuWindow { Name = name, Window = Ui("Windows|" + window, t), OpenButton = b.AddComponent<Button>() });
-            }
-            foreach (var box in new[] { "Emblem Box", "Clan Tag Box", "Calling Card Box", "Level Box" })
-                Ui("Windows|Identity|Profile Template|" + box + "|Text (1)|Image", t);
-            Tmp(t, "Windows|Identity|Profile Template|Level Box|Text (1)", "Level");
-            Tmp(t, "Windows|Progress|LevelProgress|Level Progression|Progress|Text", "1500 / 3000 XP");
-            Tmp(t, "Windows|Ranking|Panel|TopBanner|Text", "Ranking");
-            Ui("Windows|Clan|Clan UI|Top", t);
-            var c = root.AddComponent<bl_LansaFenBarracksUIController>();
-            root.SetActive(true);
+            var c = Object.Instantiate(Resources.Load<GameObject>("Lobby/Barracks")).GetComponent<bl_LansaFenBarracksUIController>();
             Frames(2);
             return c;
         }
@@ -102,7 +57,7 @@ namespace Game.Tests.Barracks
             Assert.True(Lit(c, "Level Button"));
             Assert.False(Lit(c, "Identity Button"));
             Frames(10);
-            Assert.Equal($"<color=#FFFFFF><b>{1500:N0}</b></color> / <color=#8899AA>{3000:N0} XP</color>  <color=#FFB800>({50:F0}%)</color>",
+            Assert.Equal($"<color=#FFFFFF><b>{0:N0}</b></color> / <color=#8899AA>{500:N0} XP</color>  <color=#FFB800>({0:F0}%)</color>",
                 c.transform.Find("Windows/Progress/LevelProgress/Level Progression/Progress/Text").GetComponent<TextMeshProUGUI>().text);
 
             // A window opened from code is picked up by the poll.
@@ -111,7 +66,7 @@ namespace Game.Tests.Barracks
             Assert.Contains("TABELA DE CLASSIFICAÇÃO", Title(c));
             Assert.True(Lit(c, "Ranking Button"));
             Assert.False(Lit(c, "Level Button"));
-            Assert.Contains("TOP OPERADORES", c.transform.Find("Windows/Ranking/Panel/TopBanner/Text").GetComponent<TextMeshProUGUI>().text);
+            Assert.Contains("TOP OPERADORES", c.transform.Find("Windows/Ranking/Content/Ranking/Panel/TopBanner/Text").GetComponent<TextMeshProUGUI>().text);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -180,33 +135,32 @@ namespace Game.Tests.Barracks
         }
 
         [Fact]
-        public void LobbyTopBarShowsTheSignedInPlayerAndTogglesTheProfile()
+        public void LobbyTopBarShowsTheSignedInPlayerAndTheirRankAndTogglesTheRankedHistory()
         {
             StartBackend();
             Assert.True(HostSignIn.SignIn("bia", "segredo"));
-            bool added = false;
-            bl_DataBase.Instance.UpdateUserCoins(12500, 0, ULoginCoinsOp.Add, () => added = true);
-            Assert.True(EngineLoop.RunUntil(() => added, 1000, 5));
-            PhotonNetwork.NickName = "bia";
-            var profile = new GameObject("Profile").AddComponent<bl_LansaFenProfileUI>();
-
-            var go = new GameObject("TopBar", typeof(RectTransform));
-            go.SetActive(false);
-            var bar = go.AddComponent<bl_LobbyTopBar>();
-            bar.playerNameText = Tmp(go.transform, "Name");
-            bar.creditsText = Tmp(go.transform, "Credits");
-            bar.lowCoinsText = Tmp(go.transform, "LowCoins");
-            bar.rankIcon = Ui("RankIcon", go.transform).AddComponent<Image>();
-            go.SetActive(true);
-            Frames(1);
+            using (var http = new HttpClient())
+                foreach (var form in new[] { "action=sync_score&add_score=900", "action=submit_ranked_match&result=win&kills=9&deaths=3&map=Favela" })
+                    Assert.True(http.PostAsync(BackendUrl + "api_lansafen.php", new StringContent(form + "&user_id=" + bl_DataBase.Instance.LocalUser.ID,
+                        System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.IsSuccessStatusCode);
+            // A new start as the host makes it: sign-in, then the lobby scene.
+            Restart();
+            Assert.True(HostSignIn.SignIn("bia", "segredo"));
+            Boot("MainMenu");
+            var lobby = Object.Instantiate(Resources.Load<GameObject>("Lobby/Lobby")).transform;
+            var bar = lobby.GetComponentInChildren<bl_LobbyTopBar>();
+            Assert.True(EngineLoop.RunUntil(() => bar.rankNameText.text != "", 1000, 5));
 
             Assert.Equal("BIA", bar.playerNameText.text);
-            Assert.Equal($"{12500:N0} CREDITS", bar.creditsText.text);
-            Assert.Equal($"{0:N0} LOW-COINS", bar.lowCoinsText.text);
+            Assert.Equal($"{600:N0} CREDITS", bar.creditsText.text);
+            Assert.Equal("LEVEL 3", bar.playerLevelText.text);
+            Assert.Equal("CABO", bar.rankNameText.text);
+            var window = lobby.Find("Ranked History/Window").gameObject;
             Assert.True(UiInput.Click(bar.playerNameText.gameObject));
-            Assert.True(profile.Window.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => window.transform.Find("History").childCount == 1, 1000, 5));
+            Assert.Equal("Favela", window.transform.Find("History").GetChild(0).Find("MapText").GetComponent<TextMeshProUGUI>().text);
             Assert.True(UiInput.Click(bar.rankIcon.gameObject));
-            Assert.False(profile.Window.activeSelf);
+            Assert.False(window.activeSelf);
         }
     }
 }

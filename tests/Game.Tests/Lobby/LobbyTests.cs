@@ -18,62 +18,29 @@ namespace Game.Tests.Lobby
     {
         public LobbyTests() { Boot("MainMenu"); Frames(2); }
 
-        static GameObject Ui(string name, Transform parent = null)
+        /// <summary>The shipped lobby, as the host starts it (MainMenu Lobby/Lobby).</summary>
+        static bl_LobbyUI Lobby()
         {
-            var go = new GameObject(name, typeof(RectTransform));
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go;
-        }
-
-        static Button Btn(string name, Transform parent, string label = null)
-        {
-            var go = Ui(name, parent);
-            go.AddComponent<Image>();
-            if (label != null) Ui("Text", go.transform).AddComponent<TextMeshProUGUI>().text = label;
-            return go.AddComponent<Button>();
-        }
-
-        static TextMeshProUGUI Label(Button b) { return b.GetComponentInChildren<TextMeshProUGUI>(true); }
-        static void Click(Component c) { Assert.True(UiInput.Click(c.gameObject)); Frames(1); }
-
-        /// <summary>The lobby as its scene holds it: bl_LobbyUI and its windows, each a top-stretched rect.</summary>
-        static bl_LobbyUI Lobby(params string[] names)
-        {
-            var root = Ui("Lobby");
-            var lobby = root.AddComponent<bl_LobbyUI>();
-            foreach (var n in names)
-            {
-                var w = Ui(n, root.transform);
-                var rt = (RectTransform)w.transform;
-                rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one;
-                lobby.windows.Add(new bl_LobbyUI.WindowUI { Name = n, UIRoot = w });
-            }
+            var lobby = Object.Instantiate(Resources.Load<GameObject>("Lobby/Lobby")).GetComponent<bl_LobbyUI>();
+            Frames(2);
             return lobby;
         }
 
+        static T Find<T>(Component root, string path) { return root.transform.Find(path).GetComponent<T>(); }
+        static TextMeshProUGUI Label(Button b) { return b.GetComponentInChildren<TextMeshProUGUI>(true); }
+        static void Click(Component c) { Assert.True(UiInput.Click(c.gameObject)); Frames(1); }
         static bool Open(bl_LobbyUI lobby, string name) { return lobby.windows.Find(w => w.Name == name).UIRoot.activeSelf; }
 
         [Fact]
         public void HeaderTabsOpenTheirWindowsRegionsMoveTheConnectionAndActionsAct()
         {
-            var lobby = Lobby("room list", "barracks", "options");
-            var go = Ui("Header");
-            go.SetActive(false);
-            var h = go.AddComponent<bl_ACLobbyUI>();
-            for (int i = 0; i < 2; i++)
-            {
-                h.tabButtons.Add(Btn("Tab" + i, go.transform, "TAB" + i));
-                h.tabLabels.Add(Label(h.tabButtons[i]));
-                h.tabUnderlines.Add(Ui("Line" + i, go.transform).AddComponent<Image>());
-                h.regionButtons.Add(Btn("Region" + i, go.transform, lobby.serverRegions[i]));
-                h.regionLabels.Add(Label(h.regionButtons[i]));
-            }
-            h.tabWindows = new List<string> { "room list", "barracks" };
-            h.playButton = Btn("Play", go.transform);
-            h.optionsButton = Btn("Options", go.transform);
-            h.quitButton = Btn("Quit", go.transform);
-            go.SetActive(true);
-            Frames(1);
+            var lobby = Lobby();
+            var h = lobby.GetComponentInChildren<bl_ACLobbyUI>();
+            // Every window the lobby's code opens is in the shipped list.
+            foreach (var name in h.tabWindows.Concat(lobby.GetComponentInChildren<bl_LobbyTabController>().windowNames.Where(n => n != "loadout"))
+                .Concat(new[] { h.playWindow, "options", "host" }))
+                Assert.Contains(lobby.windows, w => w.Name == name && w.UIRoot != null);
+            Assert.True(Open(lobby, "room list"));
 
             Click(h.tabButtons[1]);
             Assert.True(Open(lobby, "barracks"));
@@ -104,7 +71,7 @@ namespace Game.Tests.Lobby
         [Fact]
         public void ServerCloudChangeSkipsTheCurrentRegionAndUnknownIndices()
         {
-            var lobby = Lobby("room list");
+            var lobby = Lobby();
             int connects = 0;
             var cb = new ConnectCounter(() => connects++);
             PhotonNetwork.AddCallbackTarget(cb);
@@ -132,14 +99,9 @@ namespace Game.Tests.Lobby
         [Fact]
         public void TabBarOpensWindowsAndLoadoutLoadsTheCustomizer()
         {
-            var lobby = Lobby("room list", "barracks", "shop");
-            var go = Ui("Tabs");
-            go.SetActive(false);
-            var bar = go.AddComponent<bl_LobbyTabController>();
-            bar.windowNames = new List<string> { "room list", "barracks", "loadout" };
-            foreach (var n in bar.windowNames) bar.tabButtons.Add(Btn(n, go.transform, n));
-            go.SetActive(true);
-            Frames(1);
+            var lobby = Lobby();
+            var bar = lobby.GetComponentInChildren<bl_LobbyTabController>();
+            Assert.Equal("loadout", bar.windowNames[2]);
 
             Assert.True(Open(lobby, "room list"));
             Assert.Equal(bar.activeTabColor, bar.tabButtons[0].GetComponent<Image>().color);
@@ -153,27 +115,14 @@ namespace Game.Tests.Lobby
             Assert.Equal("Customizer", SceneManager.GetActiveScene().name);
         }
 
-        static bl_LansaFenTopBarController TopBar(bl_LobbyUI lobby, out Button[] tabs)
-        {
-            var go = Ui("TopBar", lobby.transform);
-            go.SetActive(false);
-            var buttons = Ui("Buttons", go.transform).transform;
-            tabs = new[] { Btn("Play", buttons, "PLAY"), Btn("BattlePass", buttons, "PASS") };
-            foreach (var t in tabs) Ui("ActiveIndicator", t.transform).SetActive(false);
-            var profile = Ui("Profile", go.transform).transform;
-            Ui("PlayerName", profile).AddComponent<TextMeshProUGUI>();
-            Ui("amount", Ui("Gold Coin", profile).transform).AddComponent<TextMeshProUGUI>();
-            Ui("amount", Ui("XP Coin", profile).transform).AddComponent<TextMeshProUGUI>();
-            var bar = go.AddComponent<bl_LansaFenTopBarController>();
-            go.SetActive(true);
-            return bar;
-        }
-
         [Fact]
         public void TopBarMarksTheOpenTabTagsAdminsFormatsCoinsAndPushesWindowsBelow()
         {
-            var lobby = Lobby("room list", "shop");
-            var bar = TopBar(lobby, out var tabs);
+            var lobby = Lobby();
+            var bar = lobby.GetComponentInChildren<bl_LansaFenTopBarController>();
+            var tabs = bar.transform.Find("Buttons").GetComponentsInChildren<Button>();
+            Click(tabs[1]);
+            Assert.True(Open(lobby, "battlepass"));
             bar.playerNameText.text = "Bob <color=#00FF00>(Admin)</color>";
             bar.creditsText.text = "1234567";
             bar.coinsText.text = "12 COINS";
@@ -205,7 +154,7 @@ namespace Game.Tests.Lobby
         [InlineData("Administrador", "Administrador")]
         public void AdminTagOnlyReplacesTheColouredOrBracketedTag(string name, string shown)
         {
-            var bar = TopBar(Lobby("room list"), out _);
+            var bar = Lobby().GetComponentInChildren<bl_LansaFenTopBarController>();
             bar.playerNameText.text = name;
             Frames(3);
             Assert.Equal(shown, bar.playerNameText.text);
@@ -214,38 +163,26 @@ namespace Game.Tests.Lobby
         [Fact]
         public void CreateRoomButtonOpensTheHostWindow()
         {
-            var lobby = Lobby("room list", "host");
-            var button = Btn("Create", lobby.transform, "CREATE");
-            button.gameObject.AddComponent<bl_ACCreateRoomButton>();
-            Frames(1);
-            Click(button);
+            var lobby = Lobby();
+            Click(Find<Button>(lobby, "Windows/Room List/Create"));
             Assert.True(Open(lobby, "host"));
             Assert.False(Open(lobby, "room list"));
         }
 
-        static (TMP_Dropdown, bl_LoadoutDropdown) Dropdown()
-        {
-            var go = Ui("Class Dropdown");
-            go.SetActive(false);
-            var d = go.AddComponent<TMP_Dropdown>();
-            foreach (var n in System.Enum.GetNames(typeof(PlayerClass))) d.options.Add(new TMP_Dropdown.OptionData(n));
-            var ld = go.AddComponent<bl_LoadoutDropdown>();
-            d.onValueChanged.AddListener(ld.OnChanged);
-            go.SetActive(true);
-            return (d, ld);
-        }
-
         [Fact]
-        public void LoadoutDropdownShowsTheSavedClassAndAChangeSavesAndAnnouncesIt()
+        public void LoadoutDropdownListsTheClassesAndAChosenOneIsSavedAndAnnounced()
         {
             var events = new List<PlayerClass>();
             System.Action<PlayerClass> onChange = c => events.Add(c);
             bl_EventHandler.onPlayerClassChange += onChange;
             try
             {
-                var (d, _) = Dropdown();
+                var d = Find<TMP_Dropdown>(Lobby(), "Windows/Room List/Class Dropdown");
+                Assert.Equal(System.Enum.GetNames(typeof(PlayerClass)), d.options.Select(o => o.text));
                 Assert.Equal(0, d.value);
-                d.value = (int)PlayerClass.Support;
+                Click(d);
+                Click(d.transform.Find("Dropdown List/Item 2: Support"));
+                Assert.Equal((int)PlayerClass.Support, d.value);
                 Assert.Equal((int)PlayerClass.Support, PlayerPrefs.GetInt(bl_Extensions.PlayerClassKey));
                 Assert.Equal(PlayerClass.Support, bl_ClassManager.Instance.CurrentPlayerClass);
                 Assert.Equal(new[] { PlayerClass.Support }, events);
@@ -254,8 +191,7 @@ namespace Game.Tests.Lobby
                 Restart();
                 Boot("MainMenu");
                 Assert.Equal(PlayerClass.Support, bl_ClassManager.Instance.CurrentPlayerClass);
-                (d, _) = Dropdown();
-                Assert.Equal((int)PlayerClass.Support, d.value);
+                Assert.Equal((int)PlayerClass.Support, Find<TMP_Dropdown>(Lobby(), "Windows/Room List/Class Dropdown").value);
                 Assert.Equal(PlayerClass.Support, bl_Extensions.GetSavePlayerClass());
             }
             finally { bl_EventHandler.onPlayerClassChange -= onChange; }
@@ -264,11 +200,11 @@ namespace Game.Tests.Lobby
         [Fact]
         public void LeftNotifierShowsATextAndHidesItAfterItsOwnTime()
         {
-            var go = Ui("Notifier");
-            var text = Ui("Text", go.transform).AddComponent<TextMeshProUGUI>();
+            var go = new GameObject("Notifier");
+            var text = Ui<TextMeshProUGUI>("Text", go.transform);
             go.SetActive(false);
             var n = go.AddComponent<bl_UILeftNotifier>();
-            typeof(bl_UILeftNotifier).GetField("m_Text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(n, text);
+            Set(n, "m_Text", text);
             go.SetActive(true);
 
             n.SetInfo("Ana saiu da partida", 1f);

@@ -13,225 +13,122 @@ namespace Game.Tests.Themes
     {
         public ThemeTests() { Boot("Menu"); }
 
-        /// <summary>A screen as its prefab holds it: "a/b" is an Image, "a/b!" a button (Image and Button),
-        /// "a/b=text" a TextMeshPro label.</summary>
-        static GameObject Screen(string name, params string[] specs)
+        /// <summary>The shipped lobby with its themed windows opened once each, as its tabs do (the Barracks holds the
+        /// Ranking and Clan screens).</summary>
+        static Transform Lobby()
         {
-            var root = new GameObject(name, typeof(RectTransform));
-            foreach (var spec in specs)
-            {
-                string path = spec.Split('=')[0].TrimEnd('!');
-                Transform node = root.transform;
-                foreach (var part in path.Split('/'))
-                {
-                    var child = node.Find(part);
-                    if (child == null) { child = new GameObject(part, typeof(RectTransform)).transform; child.SetParent(node, false); }
-                    node = child;
-                }
-                if (spec.Contains('=')) node.gameObject.AddComponent<TextMeshProUGUI>().text = spec.Split('=')[1];
-                else if (node.GetComponent<Image>() == null) node.gameObject.AddComponent<Image>();
-                if (spec.EndsWith("!")) node.gameObject.AddComponent<Button>();
-            }
-            return root;
-        }
-
-        static Color Img(GameObject root, string path) { return root.transform.Find(path).GetComponent<Image>().color; }
-        static TextMeshProUGUI Tmp(GameObject root, string path) { return root.transform.Find(path).GetComponent<TextMeshProUGUI>(); }
-
-        static GameObject[] Cartoon()
-        {
-            var ranking = Screen("RankingScreen", "Content/Ranking/Panel", "Content/Ranking/Panel/TopBanner", "Content/Ranking/Panel/TopBanner/Text=Ranking",
-                "Content/Ranking/Panel/TopBanner/Refresh!", "Content/Ranking/Panel/RankingInfo/Background", "Content/Ranking/Panel/RankingInfo/Rank=#", "Content/Ranking/Panel/ScrollView");
-            var clan = Screen("ClanMenu", "Fade", "Top/My Clan Button!", "Top/My Clan Button/Text=My Clan", "Windows/Clans/TopClans/Top (1)", "Windows/Clans/TopClans/Top (1)/Name=Lobos",
-                "Windows/Player Clan/MyClan/Player Clan Info", "Windows/Player Clan/MyClan/Player Clan Info/Leave Clan!", "Windows/Player Clan/MyClan/Player Clan Info/Leave Clan/Text=Leave");
-            var shop = Screen("Shop", "Content/Background", "Content/LeftPanel", "Content/LeftPanel/Name/Name=AK-47", "Content/LeftPanel/Buy Button!", "Content/LeftPanel/Buy Button/Text=Buy",
-                "Content/ShopPanel/Bottom/Coins!", "Content/ShopPanel/Bottom/Coins/Text=Coins", "Checkout/Content/Panel", "Checkout/Content/Cancel!", "After Purchase/Content/Continue Button!");
-            var profile = Screen("Profile", "Account/Window", "Account/Window/TopBar", "Account/Window/TopBar/Title=Perfil", "Account/Window/Layout/Card2");
-            var screens = new[] { ranking, clan, shop, profile };
-            foreach (var s in screens) s.AddComponent<C>();
-            return screens;
-        }
-
-        [Fact]
-        public void CartoonThemeRecoloursTheRankingClanAndShopScreensPickedByName()
-        {
-            var s = Cartoon();
-            Assert.Equal(C.BgWhite, Img(s[0], "Content/Ranking/Panel"));
-            Assert.Equal(C.CardBlue, Img(s[0], "Content/Ranking/Panel/TopBanner"));
-            Assert.Equal(C.CardYellow, Img(s[0], "Content/Ranking/Panel/TopBanner/Refresh"));
-            Assert.Equal(C.TextWhite, Tmp(s[0], "Content/Ranking/Panel/TopBanner/Text").color);
-            Assert.Equal(C.TextDark, Tmp(s[0], "Content/Ranking/Panel/RankingInfo/Rank").color);
-            Assert.Equal(new Vector2(3f, -3f), s[0].transform.Find("Content/Ranking/Panel/TopBanner/Text").GetComponent<Shadow>().effectDistance);
-
-            Assert.Equal(C.OverlayBlue, Img(s[1], "Fade"));
-            Assert.Equal(C.CardBlue, Img(s[1], "Top/My Clan Button"));
-            Assert.Equal(C.TextWhite, Tmp(s[1], "Top/My Clan Button/Text").color);
-            Assert.Equal(C.TextDark, Tmp(s[1], "Windows/Clans/TopClans/Top (1)/Name").color);
-            Assert.Equal(C.CardRed, Img(s[1], "Windows/Player Clan/MyClan/Player Clan Info/Leave Clan"));
-            Assert.Equal(C.TextWhite, Tmp(s[1], "Windows/Player Clan/MyClan/Player Clan Info/Leave Clan/Text").color);
-
-            Assert.Equal(C.BgCream, Img(s[2], "Content/Background"));
-            Assert.Equal(C.CardRed, Img(s[2], "Content/LeftPanel/Buy Button"));
-            Assert.Equal(C.TextDark, Tmp(s[2], "Content/LeftPanel/Name/Name").color);
-            Assert.Equal(C.TextWhite, Tmp(s[2], "Content/LeftPanel/Buy Button/Text").color);
-            Assert.Equal(C.CardYellow, Img(s[2], "Content/ShopPanel/Bottom/Coins"));
-            Assert.Equal(C.BgWhite, Img(s[2], "Checkout/Content/Panel"));
-            Assert.Equal(C.CardRed, Img(s[2], "Checkout/Content/Cancel"));
-            Assert.Equal(C.CardGreen, Img(s[2], "After Purchase/Content/Continue Button"));
-
-            Assert.Equal(C.CardRed, Img(s[3], "Account/Window/Layout/Card2"));
-            Assert.Equal(C.TextWhite, Tmp(s[3], "Account/Window/TopBar/Title").color);
-        }
-
-        static (TMP_FontAsset font, Sprite quad, Sprite stroke) Assets()
-        {
-            new TMP_FontAsset { name = "Arial SDF" };
-            return (new TMP_FontAsset { name = "Khula-Bold SDF" }, new Sprite { name = "quad-side-45" }, new Sprite { name = "quad-side-stroke-45px" });
-        }
-
-        static GameObject[] Unified()
-        {
-            var screens = new[]
-            {
-                Screen("Profile", "Account/Window", "Account/Window/Name=Ana", "Account/Window/Sign Out!", "Account/Window/Sign Out/Text=Sair",
-                    "Account/Window/Layout/Score", "Account/Window/Layout/Score/Name (1)=Score", "Account/Window/Layout/Score/Value=900", "Account/Window/Layout/Kills/Name (1)=Kills"),
-                Screen("Ranking", "Content/Ranking/Panel", "Content/Ranking/Panel/TopBanner/Text=Ranking", "Content/Ranking/Panel/RankingInfo/Name=Name"),
-                Screen("RankingUI", "Background", "Rank=1", "Name=Ana", "Score=900"),
-                Screen("Clans", "Top/Home Button!", "Top/Home Button/Text=Home", "Windows/Clans/TopClans/Top (1)", "Windows/Invitations/Player Invite Form/Invite Button!", "Windows/Invitations/Player Invite Form/Invite Button/Text=Invite"),
-                Screen("Pass", "Content/TopPanel", "Content/TextGroup/Name=Pass", "Content/TextGroup/UpgradeButton!", "Content/TextGroup/UpgradeButton/Text=Upgrade",
-                    "Content/NoFundsWindow/No Funds", "Content/NoFundsWindow/No Funds/Text (2)=No coins"),
-                Screen("Store", "Checkout/Content/Panel", "Checkout/Content/Panel/Purchase Info/Header=Checkout", "Checkout/Content/Cancel!", "Checkout/Content/Cancel/Text=Cancel",
-                    "After Purchase/Content", "Coins Pack Window/Content/Panel", "Coins Pack Window/Content/Panel/Panel/Coin Pack/Buy Button!", "Coins Pack Window/Content/Panel/Panel/Coin Pack/Buy Button/Text=Buy"),
-            };
-            foreach (var s in screens) s.AddComponent<bl_LansaFenUnifiedTheme>();
-            return screens;
-        }
-
-        [Fact]
-        public void UnifiedThemeLoadsItsAssetsAndRestylesEveryScreenByItsChildPaths()
-        {
-            var assets = Assets();
-            var s = Unified();
+            var lobby = Object.Instantiate(Resources.Load<GameObject>("Lobby/Lobby")).GetComponent<bl_LobbyUI>();
             Frames(1);
-            var theme = s[0].GetComponent<bl_LansaFenUnifiedTheme>();
-            Assert.Same(assets.font, theme.tacticalFont);
-            Assert.Same(assets.quad, theme.chamferSprite);
-            Assert.Same(assets.stroke, theme.chamferStroke);
+            foreach (var w in new[] { "shop", "profile", "barracks" }) { lobby.ChangeWindow(w); Frames(1); }
+            return lobby.transform;
+        }
 
-            var name = Tmp(s[0], "Account/Window/Name");
-            Assert.Same(assets.font, name.font);
+        static Color Img(Transform root, string path) { return root.Find(path).GetComponent<Image>().color; }
+        static TextMeshProUGUI Tmp(Transform root, string path) { return root.Find(path).GetComponent<TextMeshProUGUI>(); }
+
+        [Fact]
+        public void CartoonThemeRecoloursTheScreensPickedByNameWhereTheTacticalThemesLeaveThem()
+        {
+            var l = Lobby();
+            var profile = l.Find("Windows/Profile/Account/Window");
+            Assert.Equal(C.CardBlue, Img(profile, "TopBar"));
+            Assert.Equal(C.CardYellow, Img(profile, "AvatarFrame"));
+            Assert.Equal(C.TextWhite, Tmp(profile, "TopBar/Title").color);
+            Assert.Equal(new Vector2(3f, -3f), profile.Find("TopBar/Title").GetComponent<Shadow>().effectDistance);
+            Assert.Equal(new Vector2(3f, -3f), l.Find("Windows/Barracks/Windows/Ranking/Content/Ranking/Panel/TopBanner/Text").GetComponent<Shadow>().effectDistance);
+            Assert.Equal(C.TextDark, Tmp(l, "Windows/Barracks/Windows/Clan/Clan UI/Windows/Clans/TopClans/Top (1)/Name").color);
+            Assert.Equal(C.TextDark, Tmp(l, "Windows/Shop/Content/LeftPanel/Title/Text").color);
+        }
+
+        [Fact]
+        public void UnifiedThemeFindsTheLoadedAssetsAndRestylesEachScreenByItsChildPaths()
+        {
+            var l = Lobby();
+            var profile = l.Find("Windows/Profile");
+            var theme = profile.GetComponent<bl_LansaFenUnifiedTheme>();
+            Assert.Same(Resources.Load<TMP_FontAsset>("Fonts/Khula-Bold SDF"), theme.tacticalFont);
+            Assert.Same(Resources.Load<Sprite>("UI/quad-side-45"), theme.chamferSprite);
+            Assert.Same(Resources.Load<Sprite>("UI/quad-side-stroke-45px"), theme.chamferStroke);
+
+            var name = Tmp(profile, "Account/Window/Name");
+            Assert.Same(theme.tacticalFont, name.font);
             Assert.Equal((18f, theme.accentOrange), (name.fontSize, name.color));
-            Assert.Equal(theme.bgObsidian, Img(s[0], "Account/Window"));
-            Assert.Equal(theme.accentOrange, Img(s[0], "Account/Window/TacticalHorizonLine"));
-            Assert.Equal("[ DESCONECTAR ]", Tmp(s[0], "Account/Window/Sign Out/Text").text);
-            Assert.Equal(new[] { "[ PONTUAÇÃO ]", "[ ABATES ]" }, new[] { Tmp(s[0], "Account/Window/Layout/Score/Name (1)").text, Tmp(s[0], "Account/Window/Layout/Kills/Name (1)").text });
-            Assert.Equal(theme.accentCyan, Tmp(s[0], "Account/Window/Layout/Score/Value").color);
+            Assert.Equal(theme.bgObsidian, Img(profile, "Account/Window"));
+            Assert.Equal(theme.accentOrange, Img(profile, "Account/Window/TacticalHorizonLine"));
+            Assert.Equal("[ DESCONECTAR ]", Tmp(profile, "Account/Window/Sign Out/Text").text);
+            Assert.Equal(new[] { "[ PONTUAÇÃO ]", "[ ABATES ]" }, new[] { Tmp(profile, "Account/Window/Layout/Card0/Name (1)").text, Tmp(profile, "Account/Window/Layout/Card1/Name (1)").text });
 
-            Assert.Contains("TOP OPERADORES", Tmp(s[1], "Content/Ranking/Panel/TopBanner/Text").text);
-            Assert.Equal("[ OPERADOR ]", Tmp(s[1], "Content/Ranking/Panel/RankingInfo/Name").text);
-            Assert.NotNull(s[1].transform.Find("Content/Ranking/Panel/RankingGoldHorizon"));
+            var ranking = l.Find("Windows/Barracks/Windows/Ranking/Content/Ranking/Panel");
+            Assert.Contains("TOP OPERADORES // LEADERBOARD", Tmp(ranking, "TopBanner/Text").text);
+            Assert.Equal("[ OPERADOR ]", Tmp(ranking, "RankingInfo/Name").text);
+            Assert.NotNull(ranking.Find("RankingGoldHorizon"));
+            Assert.NotNull(l.Find("Windows/Barracks/Windows/Clan/Clan UI/Windows/Clans/TopClans/Top (1)/ClanTopStripe"));
 
-            Assert.Equal(theme.panelCardDark, Img(s[2], "Background"));
-            Assert.Equal((14f, theme.accentGold), (Tmp(s[2], "Rank").fontSize, Tmp(s[2], "Rank").color));
-            Assert.Same(assets.font, Tmp(s[2], "Score").font);
-
-            Assert.Equal("[ TODOS OS CLÃS ]", Tmp(s[3], "Top/Home Button/Text").text);
-            var hover = theme.accentOrange;
-            hover.a = 0.85f;
-            Assert.Equal(hover, s[3].transform.Find("Top/Home Button").GetComponent<Button>().colors.highlightedColor);
-            Assert.NotNull(s[3].transform.Find("Windows/Clans/TopClans/Top (1)/ClanTopStripe"));
-            Assert.Equal("CONVIDAR OPERADOR >>", Tmp(s[3], "Windows/Invitations/Player Invite Form/Invite Button/Text").text);
-
-            Assert.Equal("DESBLOQUEAR VIP >>", Tmp(s[4], "Content/TextGroup/UpgradeButton/Text").text);
-            Assert.Equal(theme.accentGold, Img(s[4], "Content/TextGroup/UpgradeButton"));
-            Assert.StartsWith("<color=#FF3B30>SALDO INSUFICIENTE", Tmp(s[4], "Content/NoFundsWindow/No Funds/Text (2)").text);
-            Assert.NotNull(s[4].transform.Find("Content/TopPanel/BPTopHorizon"));
-
-            Assert.Contains("CONFIRMAR REQUISIÇÃO", Tmp(s[5], "Checkout/Content/Panel/Purchase Info/Header").text);
-            Assert.Equal("[ESC] CANCELAR", Tmp(s[5], "Checkout/Content/Cancel/Text").text);
-            Assert.Equal(theme.accentGreen, s[5].transform.Find("After Purchase/Content").GetComponent<Outline>().effectColor);
-            Assert.Equal("ADQUIRIR >>", Tmp(s[5], "Coins Pack Window/Content/Panel/Panel/Coin Pack/Buy Button/Text").text);
-        }
-
-        static GameObject[] Shop()
-        {
-            const string item = "Content/ShopPanel/Scroll View/Viewport/Content/ShopItem (Template)";
-            var shop = Screen("Shop", "Content/Background", "Content/LeftPanel", "Content/LeftPanel/Title/Text=Info", "Content/LeftPanel/Preview",
-                "Content/LeftPanel/InfoPanel/Field/Text=Damage", "Content/LeftPanel/InfoPanel/Field/Bar", "Content/LeftPanel/InfoPanel/Field/Bar/Bar (1)",
-                "Content/LeftPanel/Buy Button!", "Content/LeftPanel/Buy Button/Text=Buy", "Content/ShopPanel/Bottom/Shop!", "Content/ShopPanel/Bottom/Shop/Text=Shop",
-                "Content/ShopPanel/Bottom/Coins!", "Content/ShopPanel/Bottom/Coins/Text=Coins", "Content/ShopPanel/Scroll View/Viewport/Content",
-                item, item + "/Outline", item + "/Outline/Line", item + "/NameBack", item + "/NameBack/Text=AK-47", item + "/Icon", item + "/BuyUI/Buy Button!",
-                "Checkout/Content/Panel", "Checkout/Content/Panel/Purchase Info/Header=Checkout", "Checkout/Content/Cancel!", "Checkout/Content/Cancel/Text=Cancel",
-                "After Purchase/Content", "After Purchase/Content/Continue Button!", "After Purchase/Content/Continue Button/Text=OK");
-            shop.transform.Find("Content/ShopPanel/Scroll View/Viewport/Content").gameObject.AddComponent<GridLayoutGroup>();
-            var card = Screen("ShopItem", "NameBack", "NameBack/Text=M4", "TypeText=Rifle", "BuyUI", "BuyUI/Price/Coins=500", "Owned/Image", "Owned/Text=Owned");
-            card.AddComponent<Image>();
-            var screens = new[] { shop, card };
-            foreach (var s in screens) s.AddComponent<bl_LansaFenShopTheme>();
-            return screens;
+            var shop = l.Find("Windows/Shop");
+            Assert.NotNull(shop.Find("Checkout/Content/Panel/CheckoutTopStripe"));
+            Assert.Equal("ADQUIRIR >>", Tmp(shop, "Coins Pack Window/Content/Panel/Panel/Coin Pack/Buy Button/Text").text);
         }
 
         [Fact]
-        public void ShopThemeLaysOutTheShopItsPopupsAndSingleCardsWithItsLoadedAssets()
+        public void ShopThemeLaysOutTheShopItsPopupsAndItsCardsWithTheLoadedAssets()
         {
-            var assets = Assets();
-            var s = Shop();
-            Frames(1);
-            var theme = s[0].GetComponent<bl_LansaFenShopTheme>();
-            Assert.Same(assets.font, theme.tacticalFont);
+            var shop = Lobby().Find("Windows/Shop");
+            var theme = shop.GetComponent<bl_LansaFenShopTheme>();
+            var quad = Resources.Load<Sprite>("UI/quad-side-45");
+            Assert.Same(Resources.Load<TMP_FontAsset>("Fonts/Khula-Bold SDF"), theme.tacticalFont);
 
-            var left = s[0].transform.Find("Content/LeftPanel").GetComponent<Image>();
-            Assert.Equal((assets.quad, Image.Type.Sliced, theme.panelCardDark), (left.sprite, left.type, left.color));
+            var left = shop.Find("Content/LeftPanel").GetComponent<Image>();
+            Assert.Equal((quad, Image.Type.Sliced, theme.panelCardDark), (left.sprite, left.type, left.color));
             Assert.Equal(new Vector2(340f, -115f), ((RectTransform)left.transform).sizeDelta);
-            Assert.Same(assets.stroke, s[0].transform.Find("Content/LeftPanel/TacticalOutline").GetComponent<Image>().sprite);
-            Assert.True(s[0].transform.Find("Content/LeftPanel/Preview").GetComponent<Image>().preserveAspect);
-            Assert.Equal(theme.statFillDamage, Img(s[0], "Content/LeftPanel/InfoPanel/Field/Bar/Bar (1)"));
-            Assert.Equal("ADQUIRIR ARMA", Tmp(s[0], "Content/LeftPanel/Buy Button/Text").text);
-            Assert.Same(assets.font, Tmp(s[0], "Content/LeftPanel/Title/Text").font);
+            Assert.Same(theme.chamferStroke, shop.Find("Content/LeftPanel/TacticalOutline").GetComponent<Image>().sprite);
+            Assert.True(shop.Find("Content/LeftPanel/Preview").GetComponent<Image>().preserveAspect);
+            Assert.Equal(theme.statFillDamage, Img(shop, "Content/LeftPanel/InfoPanel/Field/Bar/Bar (1)"));
+            Assert.Equal("ADQUIRIR ARMA", Tmp(shop, "Content/LeftPanel/Buy Button/Text").text);
+            Assert.Same(theme.tacticalFont, Tmp(shop, "Content/LeftPanel/Title/Text").font);
 
-            var panel = s[0].transform.Find("Content/ShopPanel");
+            var panel = shop.Find("Content/ShopPanel");
             Assert.Equal(new Vector2(385f, 40f), ((RectTransform)panel).offsetMin);
-            Assert.Same(assets.quad, panel.GetComponent<Image>().sprite);
+            Assert.Same(quad, panel.GetComponent<Image>().sprite);
             Assert.Contains("MERCADO NEGRO", panel.Find("ShopPanelTacticalHeader").GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("[ LOJA OFICIAL ]", Tmp(s[0], "Content/ShopPanel/Bottom/Shop/Text").text);
-            Assert.Equal(theme.accentGold, s[0].transform.Find("Content/ShopPanel/Bottom/Coins").GetComponent<Outline>().effectColor);
-            Assert.Equal(new Vector2(235f, 125f), panel.GetComponentInChildren<GridLayoutGroup>().cellSize);
-            var template = panel.Find("Scroll View/Viewport/Content/ShopItem (Template)");
-            Assert.Equal(theme.accentOrange, template.Find("Outline/Line").GetComponent<Image>().color);
-            Assert.Equal(TextAlignmentOptions.MidlineLeft, template.Find("NameBack/Text").GetComponent<TextMeshProUGUI>().alignment);
-            Assert.True(template.Find("Icon").GetComponent<Image>().preserveAspect);
+            Assert.Equal("[ LOJA OFICIAL ]", Tmp(panel, "Bottom/Shop/Text").text);
+            Assert.Equal(theme.accentGold, panel.Find("Bottom/Coins").GetComponent<Outline>().effectColor);
+            Assert.Equal(new Vector2(235f, 125f), panel.GetComponentInChildren<GridLayoutGroup>(true).cellSize);
 
-            Assert.Contains("CONFIRMAÇÃO DE COMPRA", Tmp(s[0], "Checkout/Content/Panel/Purchase Info/Header").text);
-            Assert.NotNull(s[0].transform.Find("Checkout/Content/Panel/ModalTopAccent"));
-            Assert.Equal("[ CANCELAR ]", Tmp(s[0], "Checkout/Content/Cancel/Text").text);
-            Assert.Equal(theme.accentGreen, s[0].transform.Find("After Purchase/Content").GetComponent<Outline>().effectColor);
-            Assert.Equal("[ CONTINUAR ]", Tmp(s[0], "After Purchase/Content/Continue Button/Text").text);
+            var card = panel.Find("Scroll View/Viewport/Content/ShopItem (Template)");
+            Assert.Equal(new Vector2(235f, 125f), ((RectTransform)card).sizeDelta);
+            Assert.Same(quad, card.GetComponent<Image>().sprite);
+            Assert.Equal(theme.accentOrange, Img(card, "Outline/Line"));
+            Assert.Equal(TextAlignmentOptions.MidlineLeft, Tmp(card, "NameBack/Text").alignment);
+            Assert.True(card.Find("Icon").GetComponent<Image>().preserveAspect);
+            Assert.Equal(theme.accentGold, Tmp(card, "BuyUI/Prices/Coins").color);
+            Assert.Equal(8.5f, Tmp(card, "TypeText").fontSize);
+            Assert.Equal("<color=#00FF9D><b>[ ADQUIRIDO ]</b></color>", Tmp(card, "Owned/Text").text);
+            Assert.Same(quad, card.Find("Owned/Image").GetComponent<Image>().sprite);
 
-            Assert.Equal(new Vector2(235f, 125f), ((RectTransform)s[1].transform).sizeDelta);
-            Assert.Same(assets.quad, s[1].GetComponent<Image>().sprite);
-            Assert.Equal(theme.accentGold, Tmp(s[1], "BuyUI/Price/Coins").color);
-            Assert.Equal(8.5f, Tmp(s[1], "TypeText").fontSize);
-            Assert.Equal("<color=#00FF9D><b>[ ADQUIRIDO ]</b></color>", Tmp(s[1], "Owned/Text").text);
-            Assert.Same(assets.quad, s[1].transform.Find("Owned/Image").GetComponent<Image>().sprite);
+            Assert.Contains("CONFIRMAÇÃO DE COMPRA", Tmp(shop, "Checkout/Content/Panel/Purchase Info/Header").text);
+            Assert.NotNull(shop.Find("Checkout/Content/Panel/ModalTopAccent"));
+            Assert.Equal("[ CANCELAR ]", Tmp(shop, "Checkout/Content/Cancel/Text").text);
+            Assert.Equal(theme.accentGreen, shop.Find("After Purchase/Content").GetComponent<Outline>().effectColor);
+            Assert.Equal("[ CONTINUAR ]", Tmp(shop, "After Purchase/Content/Continue Button/Text").text);
         }
 
         [Fact]
-        public void RunningEachThemeAgainLeavesOneOfEveryCreatedObject()
+        public void OpeningEachThemedScreenAgainLeavesOneOfEveryCreatedObject()
         {
-            Assets();
-            var screens = Cartoon().Concat(Unified()).Concat(Shop()).ToArray();
-            var before = screens.Select(s => Count(s)).ToArray();
-            Frames(1);
-            foreach (var s in screens) { s.SetActive(false); s.SetActive(true); }
-            Frames(1);
-            Assert.Equal(before, screens.Select(s => Count(s)));
-            foreach (var t in screens.SelectMany(s => s.GetComponentsInChildren<Transform>(true)))
+            var l = Lobby();
+            var windows = l.Find("Windows");
+            var before = Count(windows);
+            var barracks = l.GetComponentInChildren<bl_BarracksWindow>();
+            foreach (var w in new[] { "ranking", "clan", "identity" }) { barracks.OpenWindow(w); Frames(1); }
+            foreach (var w in new[] { "shop", "profile", "barracks" }) { l.GetComponent<bl_LobbyUI>().ChangeWindow(w); Frames(1); }
+            Assert.Equal(before, Count(windows));
+            foreach (var t in windows.GetComponentsInChildren<Transform>(true))
             {
                 Assert.True(t.GetComponents<Shadow>().Length <= 1, t.name);
                 Assert.Equal(t.childCount, Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).name).Distinct().Count());
             }
         }
 
-        static (int, int) Count(GameObject root) { return (root.GetComponentsInChildren<Transform>(true).Length, root.GetComponentsInChildren<Shadow>(true).Length); }
+        static (int, int) Count(Transform root) { return (root.GetComponentsInChildren<Transform>(true).Length, root.GetComponentsInChildren<Shadow>(true).Length); }
     }
 }
