@@ -51,7 +51,7 @@ namespace TMPro
             }
         }
 
-        public void Hide()
+        void Hide()
         {
             if (shownList != null) Destroy(shownList);
             shownList = null;
