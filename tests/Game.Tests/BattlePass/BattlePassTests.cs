@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests.BattlePass
 {
-    /// <summary>The lobby's battle pass window (the prefab Lobby/BattlePass) against the backend, with Season.json's
+    /// <summary>The lobby's battle pass window (the prefab Lobby/BattlePass in Lobby/Lobby) against the backend, with Season.json's
     /// six levels: 1 free 500 credits (0 XP), 2 free M4A1 (100), 3 premium camo (200), 4 free 50 low-coins (300),
     /// 5 premium 1200 credits (400), 6 premium AWP (500).</summary>
     public class BattlePassTests : EngineTest
@@ -40,7 +40,7 @@ namespace Game.Tests.BattlePass
         JsonNode StoredSeason(string user) { return JsonNode.Parse(Store.Find(user).MetaData)["rawData"]?["SeasonData"]; }
 
         /// <summary>Makes the account the first time (with its stored pass progress and credits), signs in as the host
-        /// does and opens the lobby, waiting for the track.</summary>
+        /// does and opens the lobby's battle pass window, waiting for the track.</summary>
         void Open(string user, string seasonData = null, int credits = 0)
         {
             if (Store.Find(user) == null)
@@ -50,19 +50,10 @@ namespace Game.Tests.BattlePass
                 a.Coins[0] = credits;
             }
             Assert.True(HostSignIn.SignIn(user, "pw"));
-            Boot("MainMenu", typeof(Lobby), "Lobby/BattlePass");
+            Boot("MainMenu", "Lobby/Lobby");
+            Frames(1);
+            Assert.True(UiInput.Click(GameObject.Find("Lobby/TopBar/Buttons/BattlePass")));
             Assert.True(Wait(() => Tiles().Count == Season.Items.Count));
-        }
-
-        /// <summary>The part of the lobby (Lobby/Lobby, issue 20, not shipped yet) that the window uses: bl_LobbyUI's loading overlay.</summary>
-        class Lobby : MonoBehaviour
-        {
-            void Awake()
-            {
-                var ui = gameObject.AddComponent<bl_LobbyUI>();
-                ui.overAllEmptyLoading = new GameObject("Loading");
-                ui.overAllEmptyLoading.SetActive(false);
-            }
         }
 
         [Fact]
