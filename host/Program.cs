@@ -67,8 +67,8 @@ static class Program
         return 0;
     }
 
-    /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas).</summary>
-    public static Type FindType(Assembly game, string name) { return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name); }
+    /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas) or the match stand-in (StandIn.Match).</summary>
+    public static Type FindType(Assembly game, string name) { return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(Match).Assembly.GetType(name); }
 
     /// <summary>One frame, then sleeps so frames go at the engine's fixed step in real time.</summary>
     static void Step()

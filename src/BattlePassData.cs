@@ -33,6 +33,24 @@ public class BattlePassData : ScriptableObject
         return metaData != null && metaData.rawData != null && metaData.rawData.SeasonData.Pass == 1;
     }
 
+    /// <summary>The pass XP grows by the score the signed-in player made in each match, saved with the account.</summary>
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void ListenForMatchEnd()
+    {
+        bl_EventHandler.onRoundEnd -= OnMatchEnd;
+        bl_EventHandler.onRoundEnd += OnMatchEnd;
+    }
+
+    private static void OnMatchEnd()
+    {
+        // With the ranked round controller every round ends with onRoundEnd; only its match end counts.
+        if (ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance != null && !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance.IsMatchOver) return;
+        var metaData = bl_DataBase.GetLocalUserMetaData();
+        if (metaData == null || !Photon.Pun.PhotonNetwork.InRoom) return;
+        metaData.rawData.SeasonData.PassXP += Photon.Pun.PhotonNetwork.LocalPlayer.CustomProperties[bl_Extensions.PlayerScoreKey] is int score ? score : 0;
+        bl_DataBase.Instance.SaveUserMetaData(null);
+    }
+
     /// <summary>Takes the shop's catalogue for the rewards' previews.</summary>
     public void FetchItems()
     {

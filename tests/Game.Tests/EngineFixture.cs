@@ -32,6 +32,15 @@ namespace Game.Tests
 
         protected static void Frames(int n) { EngineLoop.Frames(n); }
 
+        /// <summary>The match (StandIn.Match) played by its keys: the deaths (each waiting for the respawn), the kills, then its end.</summary>
+        protected static void PlayMatch(int kills, int deaths = 0)
+        {
+            for (int i = 0; i < deaths; i++) { InputFeed.Tap(KeyCode.J); Frames(200); }
+            for (int i = 0; i < kills; i++) InputFeed.Tap(KeyCode.K);
+            InputFeed.Tap(KeyCode.L);
+            Frames(1);
+        }
+
         /// <summary>A new UI object (with a RectTransform) holding T, under parent when given.</summary>
         protected static T Ui<T>(string name, Transform parent = null) where T : Component
         {

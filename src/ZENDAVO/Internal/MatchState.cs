@@ -5,4 +5,5 @@ public enum MatchState
 {
     Waiting,
     Playing,
+    Finished,
 }

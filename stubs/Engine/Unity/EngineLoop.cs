@@ -161,6 +161,14 @@ namespace StandIn
         /// <summary>Runs an action on the frame loop's thread at the start of the next frame.</summary>
         public static void Post(Action a) { lock (mainThreadQueue) mainThreadQueue.Add(a); }
 
+        /// <summary>Runs the actions posted so far: at the start of each frame, or at once where a stand-in must have the answers now.</summary>
+        public static void RunPosted()
+        {
+            Action[] posted;
+            lock (mainThreadQueue) { posted = mainThreadQueue.ToArray(); mainThreadQueue.Clear(); }
+            foreach (var a in posted) try { a(); } catch (Exception ex) { Report(ex); }
+        }
+
         // ---------------------------------------------------------------- frames
         public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
@@ -184,9 +192,7 @@ namespace StandIn
             {
                 Time.Advance();
                 InputFeed.BeginFrame();
-                Action[] posted;
-                lock (mainThreadQueue) { posted = mainThreadQueue.ToArray(); mainThreadQueue.Clear(); }
-                foreach (var a in posted) try { a(); } catch (Exception ex) { Report(ex); }
+                RunPosted();
                 Physics.Simulate(Time.deltaTime);
                 RunInvokes();
                 RunCoroutines(false);

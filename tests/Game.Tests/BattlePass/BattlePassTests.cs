@@ -56,6 +56,19 @@ namespace Game.Tests.BattlePass
         }
 
         [Fact]
+        public void TheScoreOfAMatchIsAddedToThePassXpAndSaved()
+        {
+            Store.Create("ana", "pw").MetaData = "{\"rawData\":{\"SeasonData\":" + Pass(40, 0) + "}}";
+            Assert.True(HostSignIn.SignIn("ana", "pw"));
+            Boot("Map", typeof(Match));
+            Frames(2);
+            for (int i = 0; i < 3; i++) InputFeed.Tap(KeyCode.K);
+            InputFeed.Tap(KeyCode.L);
+            Assert.Equal(190, Progress.PassXP);
+            Assert.True(Wait(() => (int)StoredSeason("ana")["PassXP"] == 190));
+        }
+
+        [Fact]
         public void ANewerSeasonResetsThePassAndTheTrackIsBuilt()
         {
             Season.Number = 2;

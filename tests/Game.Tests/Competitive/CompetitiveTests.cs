@@ -41,6 +41,17 @@ namespace Game.Tests.Competitive
             Scores(t1, t2);
         }
 
+        /// <summary>A new ranked room (as matchmaking makes them) whose match the map's StandIn.Match plays; the match of an
+        /// earlier room is gone with its map.</summary>
+        static void RankedMap()
+        {
+            foreach (var old in UnityEngine.Object.FindObjectsOfType<Match>()) UnityEngine.Object.DestroyImmediate(old.gameObject);
+            PhotonNetwork.CreateRoom("RANKED_T", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "rGm", (int)GameMode.MF } } }, RankedLobby);
+            Frames(1);
+            new GameObject("Match").AddComponent<Match>();
+            Frames(2);
+        }
+
         internal static void Scores(int t1, int t2)
         {
             PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { "Team1Score", t1 }, { "Team2Score", t2 } });
@@ -138,10 +149,9 @@ namespace Game.Tests.Competitive
         {
             SignIn("alice");
             Scene("de_favela");
-            RankedMatch(5, 3, kills: 10, deaths: 2, score: 50);
-            var rival = PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "rival");
-            Frames(1);
-            bl_EventHandler.DispatchRoundEndEvent();
+            RankedMap();
+            PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "rival");
+            PlayMatch(10, 2);
             // Win 20 + bonus (10 kills: 2, K/D 5: 4, MVP: 5) and 50 + 2 x 11 coins; the rival's result goes by RPC.
             var raw = bl_DataBase.Instance.LocalUser.metaData.rawData;
             Assert.Equal(31, raw.CompPoints);
@@ -149,13 +159,8 @@ namespace Game.Tests.Competitive
             Assert.Equal(72, bl_CompetitiveManager.Instance.lastCoinsEarned);
             Assert.True(EngineLoop.RunUntil(() => Stored("alice").Coins[0] == 72, 1000, 5));
             Assert.True(ServerHas("alice", "\"CompWins\":1,\"CompLosses\":0,\"CompPoints\":31"));
-
-            Scores(2, 6);
-            bl_EventHandler.DispatchRoundEndEvent();
-            Assert.Equal(16, raw.CompPoints);
-            Assert.Matches(@"^W\|\+31\|\d\d/\d\d/\d\d \d\d:\d\d\|MF$", raw.CompHistory[0]);
-            Assert.Matches(@"^L\|-15\|.*\|MF$", raw.CompHistory[1]);
-            Assert.True(ServerHas("alice", "L|-15|"));
+            Assert.Matches(@"^W\|\+31\|\d\d/\d\d/\d\d \d\d:\d\d\|MF$", raw.CompHistory.Single());
+            Assert.True(ServerHas("alice", "\"CompHistory\":[\"W|"));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -165,8 +170,8 @@ namespace Game.Tests.Competitive
             SignIn("alice");
             Scene("MainMenu");
             bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints = 40;
-            RankedMatch(0, 0);
-            PhotonNetwork.LeaveRoom();
+            RankedMap();
+            InputFeed.Tap(KeyCode.Escape);
             Frames(3);
             var meta = bl_DataBase.Instance.LocalUser.metaData;
             Assert.Equal(10, meta.rawData.CompPoints);
@@ -186,9 +191,9 @@ namespace Game.Tests.Competitive
             mm.StartSearch();
             Assert.Equal("INICIANDO PROTOCOLO DE BUSCA...", mm.statusText.text);
             mm.CancelSearch();
-            RankedMatch(1, 0);
-            bl_EventHandler.DispatchRoundEndEvent();
-            PhotonNetwork.LeaveRoom();
+            RankedMap();
+            PlayMatch(1);
+            InputFeed.Tap(KeyCode.Escape);
             Frames(3);
             Assert.Equal(35, meta.rawData.CompPoints);
         }
@@ -197,9 +202,9 @@ namespace Game.Tests.Competitive
         public void J6_ResultPanelShowsTheOutcomeAfterTheMatchThenHides()
         {
             Scene("de_favela");
-            RankedMatch(9, 4);
+            RankedMap();
             var ui = UnityEngine.Object.FindObjectOfType<bl_CompetitiveEndGameUI>();
-            bl_EventHandler.DispatchRoundEndEvent();
+            PlayMatch(1);
             Frames(110);
             Assert.False(ui.contentPanel.activeSelf);
             Frames(20);

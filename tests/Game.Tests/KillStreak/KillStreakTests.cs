@@ -11,29 +11,19 @@ using ZENDAVO.Addon.KillStreak;
 
 namespace Game.Tests.KillStreak
 {
-    /// <summary>Kill streaks in a match: the map scene holds the game manager with the local player's character,
-    /// the kill-streak handler and the HUD prefab; kills and deaths come as the game raises them (bl_EventHandler).</summary>
+    /// <summary>Kill streaks in a match: the map scene holds the match (StandIn.Match, whose keys make the kills, deaths and
+    /// bots), the kill-streak handler and the HUD prefab.</summary>
     public class KillStreakTests : EngineTest
     {
-        readonly bl_GameManager manager;
         readonly bl_KillStreakHandler handler;
         readonly Transform hud;
 
         public KillStreakTests()
         {
-            Boot("Map");
-            Frames(2);
-            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Team", (int)Team.Team1 } });
-            PhotonNetwork.CreateRoom("match");
-            Frames(2);
-            manager = new GameObject("GameManager").AddComponent<bl_GameManager>();
-            var player = new GameObject("LocalPlayer");
-            player.AddComponent<PhotonView>().ViewID = 1001;
-            manager.LocalPlayer = player;
-            manager.LocalActor = new ZENDAVOPlayer { Actor = player.transform, AimPosition = player.transform, isAlive = true, isRealPlayer = true };
-            handler = new GameObject("KillStreakHandler").AddComponent<bl_KillStreakHandler>();
+            Boot("Map", typeof(StandIn.Match), typeof(bl_KillStreakHandler));
             hud = Object.Instantiate(Resources.Load<GameObject>("KillStreak/KillStreakHUD")).transform;
             Frames(2);
+            handler = bl_KillStreakHandler.Instance;
         }
 
         public override void Dispose()
@@ -44,7 +34,9 @@ namespace Game.Tests.KillStreak
             base.Dispose();
         }
 
-        static void Kills(int n) { for (int i = 0; i < n; i++) bl_EventHandler.DispatchLocalKillEvent(new KillInfo()); }
+        static void Kills(int n) { for (int i = 0; i < n; i++) InputFeed.Tap(KeyCode.K); Frames(1); }
+        /// <summary>The local player dies and respawns.</summary>
+        static void Death() { Press(KeyCode.J); Frames(180); }
         static bl_KillstreakAbilityInfo Ability(AbilityType id) { return bl_KillStreakData.Instance.GetAbility(id); }
         string Text(string path) { var t = hud.Find(path); return t.gameObject.activeInHierarchy ? t.GetComponent<TextMeshProUGUI>().text : null; }
         string Banner { get { return Text("AbilityUI/ExecuterNotifier/Text"); } }
@@ -74,7 +66,7 @@ namespace Game.Tests.KillStreak
             // A death resets the streak and lets spent abilities be earned again; unspent ones stay.
             Press(KeyCode.Alpha4);
             Assert.True(Ability(AbilityType.UAV).Used);
-            bl_EventHandler.DispatchLocalPlayerDeath();
+            Death();
             Assert.Equal(0, handler.currentStreak);
             Assert.False(Ability(AbilityType.UAV).Used);
             Assert.False(Ability(AbilityType.UAV).Available);
@@ -171,7 +163,7 @@ namespace Game.Tests.KillStreak
             // One UAV per player: a UAV earned again while the first flies waits until it ends.
             Frames(121);
             Press(KeyCode.Alpha4);
-            bl_EventHandler.DispatchLocalPlayerDeath();
+            Death();
             Kills(3);
             Frames(121);
             Press(KeyCode.Alpha4);
@@ -187,25 +179,20 @@ namespace Game.Tests.KillStreak
         [Fact]
         public void UavShowsEnemiesOnTheMinimapForItsTime()
         {
-            ZENDAVOPlayer Actor(string name, Team team, bool alive = true)
-            {
-                var go = new GameObject(name);
-                go.AddComponent<bl_PlayerSettings>().PlayerTeam = team;
-                go.AddComponent<bl_MiniMapItem>();
-                var actor = new ZENDAVOPlayer { Actor = go.transform, AimPosition = go.transform, isAlive = true, isRealPlayer = true };
-                bl_EventHandler.DispatchRemoteActorChange(new bl_EventHandler.PlayerChangeData { ZENDAVOActor = actor, IsAlive = alive });
-                return actor;
-            }
-            var marker = Actor("Enemy", Team.Team2).Actor.GetComponent<bl_MiniMapItem>();
-            var mate = Actor("Mate", Team.Team1).Actor.GetComponent<bl_MiniMapItem>();
-            var dead = Actor("Dead", Team.Team2);
-            bl_EventHandler.DispatchRemoteActorChange(new bl_EventHandler.PlayerChangeData { ZENDAVOActor = dead, IsAlive = false });
-            Assert.Same(marker, handler.enemysMiniMapItems.Values.Single());
+            var mate = new GameObject("Mate");
+            mate.AddComponent<bl_PlayerSettings>().PlayerTeam = Team.Team1;
+            var mateMarker = mate.AddComponent<bl_MiniMapItem>();
+            bl_EventHandler.DispatchRemoteActorChange(new bl_EventHandler.PlayerChangeData { ZENDAVOActor = new ZENDAVOPlayer { Actor = mate.transform, isAlive = true, isRealPlayer = true }, IsAlive = true });
+            Press(KeyCode.B);
+            Assert.Single(handler.enemysMiniMapItems);
+            Kills(3); // the bot dies at the first
+            Assert.Empty(handler.enemysMiniMapItems);
+            Press(KeyCode.B);
+            var marker = handler.enemysMiniMapItems.Values.Single();
 
-            Kills(3);
             Press(KeyCode.Alpha4);
             Assert.True(marker.IsVisible);
-            Assert.False(mate.IsVisible);
+            Assert.False(mateMarker.IsVisible);
             Assert.Equal(1, handler.activeAUVs);
             Frames(30 * 60);
             Assert.False(marker.IsVisible);
@@ -264,26 +251,16 @@ namespace Game.Tests.KillStreak
         [Fact]
         public void HelicopterComesToThePlayerFiresAtTheEnemyAndFliesBack()
         {
-            var pool = new GameObject("Pool").AddComponent<bl_ObjectPoolingBase>();
-            var bullet = new GameObject("Bullet");
-            bullet.AddComponent<bl_ProjectileBase>();
-            bullet.SetActive(false);
-            pool.pooledObjects.Add(new bl_ObjectPoolingBase.PooledObject { Name = "bullet", Prefab = bullet });
-            manager.LocalPlayer.transform.position = new Vector3(300, 0, -200);
-            var enemy = new GameObject("Enemy");
-            enemy.transform.position = new Vector3(310, 0, -190);
-            enemy.AddComponent<bl_PlayerSettings>().PlayerTeam = Team.Team2;
-            manager.OthersActorsInScene.Add(new ZENDAVOPlayer { Actor = enemy.transform, AimPosition = enemy.transform, isAlive = true, isRealPlayer = true });
-
             Kills(7);
+            Press(KeyCode.B);
             Press(KeyCode.Alpha6);
             Assert.Equal("FRIENDLY HELICOPTER SUPPORT IN COMING", Banner);
             var heli = Object.FindObjectOfType<bl_HelicopterSupportAI>();
-            Assert.InRange(Vector3.Distance(heli.transform.position, new Vector3(300, 75, 450)), 0f, 6f);
+            Assert.InRange(Vector3.Distance(heli.transform.position, new Vector3(0, 75, 650)), 0f, 6f);
             Assert.True(heli.photonView.IsMine);
             Frames(16 * 60);
-            Assert.InRange(Vector3.Distance(heli.transform.position, new Vector3(300, 35, -200)), 0f, 45f);
-            var shots = pool.GetComponentsInChildren<bl_ProjectileBase>(true).Where(p => p.Data != null).ToList();
+            Assert.InRange(Vector3.Distance(heli.transform.position, new Vector3(0, 35, 0)), 0f, 45f);
+            var shots = bl_ObjectPoolingBase.Instance.GetComponentsInChildren<bl_ProjectileBase>(true).Where(p => p.Data != null).ToList();
             Assert.NotEmpty(shots);
             Assert.All(shots, s => { Assert.Equal("Helicopter", s.Data.WeaponName); Assert.Equal(-3, s.Data.WeaponID); Assert.Equal(20, s.Data.Damage); });
 
@@ -291,7 +268,7 @@ namespace Game.Tests.KillStreak
             Frames(48 * 60);
             Assert.True(heli.drawBack);
             Frames(6 * 60);
-            var back = new Vector3(300, 75, 450) - heli.transform.position;
+            var back = new Vector3(0, 75, 650) - heli.transform.position;
             Assert.InRange(Vector3.Angle(new Vector3(heli.transform.forward.x, 0, heli.transform.forward.z), new Vector3(back.x, 0, back.z)), 0f, 10f);
             Frames(10 * 60);
             Assert.True(heli == null);

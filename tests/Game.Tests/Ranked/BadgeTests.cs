@@ -84,8 +84,7 @@ namespace Game.Tests.Ranked
         [Fact]
         public void MatchEndSyncsBadgeXpAndScoreThenHudNoticeAndSummaryShowTheGradesGained()
         {
-            SignInAndBoot("alice", "Arena", typeof(Canvas));
-            JoinRoom();
+            SignInAndBoot("alice", "Arena", typeof(StandIn.Match), typeof(Canvas));
             var canvas = Object.FindObjectOfType<Canvas>().transform;
             var notice = new GameObject("LevelUpPanel", typeof(RectTransform), typeof(Text));
             notice.transform.SetParent(canvas, false);
@@ -108,7 +107,7 @@ namespace Game.Tests.Ranked
             bl_LansaFenRankManager.OnPlayerLeveledUp += onLevel;
             try
             {
-                EndMatch(10, 2, 7, 0);
+                PlayMatch(7, 0);
                 Assert.True(summaryPanel.activeSelf);
                 Until(() => leveled != null && notice.activeSelf);
             }

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests.Ranked
 {
-    /// <summary>The LansaFen tests' start: the backend in-process, a signed-in player, rooms and match ends.</summary>
+    /// <summary>The LansaFen tests' start: the backend in-process, a signed-in player and matches.</summary>
     public abstract class LansaFenTest : EngineTest
     {
         protected LansaFenTest()
@@ -44,22 +44,6 @@ namespace Game.Tests.Ranked
                 for (int i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
                 return http.PostAsync(BackendUrl + "api_lansafen.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
             }
-        }
-
-        protected static void JoinRoom(Hashtable props = null)
-        {
-            Until(() => PhotonNetwork.IsConnectedAndReady);
-            PhotonNetwork.CreateRoom("Arena", new Photon.Realtime.RoomOptions { MaxPlayers = 10, CustomRoomProperties = props });
-            Until(() => PhotonNetwork.InRoom);
-        }
-
-        /// <summary>The local player (team 1) ends the match with these team scores, kills and deaths.</summary>
-        protected static void EndMatch(int own, int other, int kills, int deaths)
-        {
-            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { ["Team"] = 1, ["Kills"] = kills, ["Deaths"] = deaths, ["Score"] = kills * 50 });
-            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { ["Team1Score"] = own, ["Team2Score"] = other });
-            Frames(2);
-            bl_EventHandler.DispatchRoundEndEvent();
         }
 
         protected static T Find<T>(string path) where T : Component

@@ -52,17 +52,25 @@ namespace Game.Tests.Ranked
         }
 
         [Fact]
+        public void AStartWithoutSignInShowsNoEarlierAccountsRank()
+        {
+            Assert.True(HostSignIn.SignIn("alice", "secret"));
+            Api("action", "submit_ranked_match", "user_id", Stored("alice").ID.ToString(), "result", "win");
+            Restart();
+            Boot("MainMenu", typeof(Canvas));
+            Assert.False(StandIn.EngineLoop.RunUntil(() => bl_LansaFenRankedManager.Instance.CurrentRanked != null, 200, 5));
+            Assert.False(PlayerPrefs.HasKey("lansafen_user_id"));
+        }
+
+        [Fact]
         public void FinishedMatchShowsTheResultPanelAndTheHudBadgeComesBackAtTheNextSpawn()
         {
-            SignInAndBoot("alice", "Arena", typeof(bl_GameManager), typeof(bl_GameFinish), typeof(Canvas));
-            JoinRoom();
-            bl_GameManager.Instance.GameMatchState = MatchState.Playing;
+            SignInAndBoot("alice", "Arena", typeof(StandIn.Match), typeof(Canvas));
             const string hud = "Canvas/LansaFen_Ranked_HUD_Badge/";
             Until(() => GameObject.Find(hud + "Score") != null && Text(hud + "Title") == "CALIBRANDO (0/5)");
             Assert.Equal("1200 RP", Text(hud + "Score"));
 
-            bl_GameManager.Instance.GameMatchState = MatchState.Waiting;
-            EndMatch(10, 5, 12, 2);
+            PlayMatch(12, 2);
             const string panel = "Canvas/RankedEndGamePanel/";
             Until(() => GameObject.Find(panel + "CurrentScore") != null && Text(panel + "CurrentScore") == "1235 RP");
             Frames(2);
@@ -76,8 +84,7 @@ namespace Game.Tests.Ranked
             Frames(30);
             lock (Gate) Assert.Single(LansaFen.Of(Stored("alice")).History);
 
-            bl_GameManager.Instance.GameMatchState = MatchState.Playing;
-            bl_EventHandler.DispatchLocalPlayerSpawn();
+            new GameObject("Next Match").AddComponent<StandIn.Match>();
             Frames(2);
             Assert.Equal("1235 RP", Text(hud + "Score"));
             Assert.Null(GameObject.Find(panel.TrimEnd('/')));
@@ -91,10 +98,9 @@ namespace Game.Tests.Ranked
             string id = Stored("alice").ID.ToString();
             foreach (var result in new[] { "win", "win", "draw", "win" })
                 Api("action", "submit_ranked_match", "user_id", id, "result", result, "kills", "20", "deaths", "1");
-            Boot("Arena", typeof(bl_GameManager), typeof(bl_GameFinish), typeof(Canvas));
-            JoinRoom();
+            Boot("Arena", typeof(StandIn.Match), typeof(Canvas));
             Frames(40);
-            EndMatch(3, 1, 16, 1);
+            PlayMatch(16, 1);
 
             const string panel = "Canvas/RankedEndGamePanel/";
             Until(() => GameObject.Find(panel + "PromotionBanner") != null);
@@ -124,15 +130,14 @@ namespace Game.Tests.Ranked
         }
 
         [Fact]
-        public void MasterReportsTheRoomByModeNameKeepsItAliveAndClosesItOnLeaving()
+        public void MasterReportsTheRoomByModeNameUnderTheAccountsNameKeepsItAliveAndClosesItOnLeaving()
         {
-            Boot("Arena");
-            PhotonNetwork.NickName = "Host1";
-            JoinRoom(new Hashtable { ["rGm"] = (int)GameMode.SND, ["rLn"] = "Favela" });
-            LansaFenRoom Room() { lock (Gate) return LansaFen.Rooms.TryGetValue("Arena", out var r) ? r : null; }
+            SignInAndBoot("host1", "Favela", typeof(StandIn.Match));
+            string name = PhotonNetwork.CurrentRoom.Name;
+            LansaFenRoom Room() { lock (Gate) return LansaFen.Rooms.TryGetValue(name, out var r) ? r : null; }
             Until(() => Room() != null);
             var room = Room();
-            Assert.Equal(("SND", "Favela", "Host1", 1, 10, "Em Partida"), (room.Mode, room.Map, room.Host, room.Players, room.MaxPlayers, room.Status));
+            Assert.Equal(("TDM", "Favela", "host1", 1, 10, "Em Partida"), (room.Mode, room.Map, room.Host, room.Players, room.MaxPlayers, room.Status));
 
             StandIn.PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "bob");
             Until(() => Room().Players == 2);
@@ -140,7 +145,7 @@ namespace Game.Tests.Ranked
             lock (Gate) LansaFen.Rooms.Clear();
             Until(() => Room() != null, 1400);
 
-            PhotonNetwork.LeaveRoom();
+            StandIn.InputFeed.Tap(KeyCode.Escape);
             Until(() => Room() == null);
         }
 

@@ -62,6 +62,7 @@ public class bl_DataBase : MonoBehaviour
                 db.LocalUser = JsonUtility.FromJson<LoginUserInfo>(result.RawText);
                 // The LansaFen web parts (rank, ranked, badges) know the player by the web account id.
                 PlayerPrefs.SetInt("lansafen_user_id", db.LocalUser.ID);
+                Photon.Pun.PhotonNetwork.NickName = db.LocalUser.LoginName;
                 OnUpdateData?.Invoke(db.LocalUser);
             }
             else
@@ -70,6 +71,13 @@ public class bl_DataBase : MonoBehaviour
             }
             callback?.Invoke(result);
         }
+    }
+
+    /// <summary>A start in which nobody has signed in yet forgets the id an earlier run's sign-in left.</summary>
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void ForgetEarlierUser()
+    {
+        if (!IsUserLogged) PlayerPrefs.DeleteKey("lansafen_user_id");
     }
 
     [Serializable]

@@ -1,0 +1,124 @@
+// Stand-in of the rest of the FPS game (players, weapons, damage, match flow), which is not in this repository: the
+// match that the add-ons plug into, played plainly and driven by keys. It writes the Photon properties the game keeps
+// (bl_Extensions keys) and raises the bl_EventHandler events: K the local player kills an enemy, J the local player
+// dies (respawns a few seconds later), B an enemy bot spawns (it dies on the next kill), L ends the match, Escape
+// leaves the room.
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using Photon.Realtime;
+using UnityEngine;
+
+namespace StandIn
+{
+    public class Match : MonoBehaviour
+    {
+        /// <summary>The mode of a room this match makes; a room the player is in keeps its own.</summary>
+        public GameMode mode = GameMode.TDM;
+        public Team team = Team.Team1;
+        /// <summary>Seconds a match lasts.</summary>
+        public float duration = 300;
+        public int scorePerKill = 50;
+        public float respawnTime = 3;
+
+        bl_GameManager manager;
+        bl_GameFinish finish;
+        ZENDAVOPlayer bot;
+        int kills, deaths, score, bots;
+        float endTime;
+
+        /// <summary>Before the scene's other parts wake: the room (made now when the player is in none, the server answering
+        /// at once as the lobby's join did before the map loaded), the game manager, the end screen and the bullet pool.</summary>
+        void Awake()
+        {
+            if (!PhotonNetwork.InRoom)
+            {
+                if (!PhotonNetwork.IsConnected) PhotonNetwork.ConnectUsingSettings();
+                EngineLoop.RunPosted();
+                PhotonNetwork.CreateRoom(gameObject.scene.name + " " + Random.Range(1000, 10000), new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { bl_Extensions.GameModeKey, (int)mode }, { "rLn", gameObject.scene.name } } });
+                EngineLoop.RunPosted();
+            }
+            manager = bl_GameManager.Instance != null ? bl_GameManager.Instance : new GameObject("GameManager").AddComponent<bl_GameManager>();
+            finish = FindObjectOfType<bl_GameFinish>();
+            if (finish == null) finish = new GameObject("GameFinish").AddComponent<bl_GameFinish>();
+            if (bl_ObjectPoolingBase.Instance == null)
+                new GameObject("ObjectPooling").AddComponent<bl_ObjectPoolingBase>().pooledObjects.Add(new bl_ObjectPoolingBase.PooledObject { Name = "bullet", Prefab = Resources.Load<GameObject>("Bullet") });
+        }
+
+        void Start()
+        {
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { bl_Extensions.PlayerTeamKey, (int)team }, { "Kills", 0 }, { "Deaths", 0 }, { bl_Extensions.PlayerScoreKey, 0 } });
+            endTime = Time.time + duration;
+            manager.GameMatchState = MatchState.Playing;
+            bl_EventHandler.DispatchMatchStartEvent();
+            Spawn();
+        }
+
+        void Spawn()
+        {
+            if (manager.GameMatchState != MatchState.Playing || !PhotonNetwork.InRoom) return;
+            GameObject player = PhotonNetwork.Instantiate("Player", Vector3.zero, Quaternion.identity);
+            player.GetComponent<bl_PlayerSettings>().PlayerTeam = team;
+            manager.LocalPlayer = player;
+            manager.LocalActor = new ZENDAVOPlayer { Actor = player.transform, AimPosition = player.transform, isAlive = true, isRealPlayer = true };
+            bl_EventHandler.DispatchLocalPlayerSpawn();
+        }
+
+        void Update()
+        {
+            if (!PhotonNetwork.InRoom) return;
+            if (Input.GetKeyDown(KeyCode.Escape)) PhotonNetwork.LeaveRoom();
+            if (manager == null || manager.GameMatchState != MatchState.Playing) return;
+            if (Input.GetKeyDown(KeyCode.L) || Time.time >= endTime) { Finish(); return; }
+            if (Input.GetKeyDown(KeyCode.B) && bot == null) SpawnBot();
+            if (manager.LocalPlayer == null) return;
+            if (Input.GetKeyDown(KeyCode.K)) Kill();
+            else if (Input.GetKeyDown(KeyCode.J)) Die();
+        }
+
+        void Kill()
+        {
+            kills++;
+            score += scorePerKill;
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Kills", kills }, { bl_Extensions.PlayerScoreKey, score } });
+            string teamKey = team == Team.Team2 ? bl_Extensions.Team2ScoreKey : bl_Extensions.Team1ScoreKey;
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { teamKey, PhotonNetwork.CurrentRoom.GetRoomScore(team) + 1 } });
+            bl_EventHandler.DispatchLocalKillEvent(new KillInfo());
+            if (bot == null) return;
+            bot.isAlive = false;
+            manager.OthersActorsInScene.Remove(bot);
+            bl_EventHandler.DispatchRemoteActorChange(new bl_EventHandler.PlayerChangeData { ZENDAVOActor = bot, IsAlive = false });
+            Destroy(bot.Actor.gameObject);
+            bot = null;
+        }
+
+        void Die()
+        {
+            deaths++;
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Deaths", deaths } });
+            bl_EventHandler.DispatchLocalPlayerDeath();
+            PhotonNetwork.Destroy(manager.LocalPlayer);
+            manager.LocalPlayer = null;
+            manager.LocalActor.isAlive = false;
+            Invoke(nameof(Spawn), respawnTime);
+        }
+
+        /// <summary>An enemy bot with its minimap marker, a little ahead of the spawn point.</summary>
+        void SpawnBot()
+        {
+            var go = new GameObject("Bot " + ++bots);
+            go.transform.position = new Vector3(10, 0, 10);
+            go.AddComponent<bl_AIShooter>().AITeam = team == Team.Team1 ? Team.Team2 : Team.Team1;
+            go.AddComponent<bl_MiniMapItem>();
+            bot = new ZENDAVOPlayer { Actor = go.transform, AimPosition = go.transform, isAlive = true, isRealPlayer = false };
+            manager.OthersActorsInScene.Add(bot);
+            bl_EventHandler.DispatchRemoteActorChange(new bl_EventHandler.PlayerChangeData { ZENDAVOActor = bot, IsAlive = true });
+        }
+
+        void Finish()
+        {
+            manager.GameMatchState = MatchState.Finished;
+            bl_EventHandler.DispatchRoundEndEvent();
+            finish.gameObject.SetActive(true);
+        }
+    }
+}
