@@ -1,21 +1,23 @@
 // Stand-in for TextMeshPro: TMP_Dropdown keeps its options and chosen index, raises onValueChanged when the index
-// changes.
+// changes; a click opens the option list, a click on an item there chooses it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
         {
+            [SerializeField] string m_Text;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public string text { get; set; }
+            public string text { get { return m_Text; } set { m_Text = value; } }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
@@ -34,6 +36,22 @@ namespace TMPro
             if (input == index || list.Count == 0) return;
             index = Mathf.Clamp(input, 0, list.Count - 1);
             if (sendCallback) changed.Invoke(index);
+        }
+
+        /// <summary>Opens the list as TMP does: "Dropdown List" under the dropdown with an item "Item N: text" per option;
+        /// clicking an item chooses it and closes the list.</summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable() || transform.Find("Dropdown List") != null) return;
+            var panel = new GameObject("Dropdown List", typeof(RectTransform));
+            panel.transform.SetParent(transform, false);
+            for (int i = 0; i < list.Count; i++)
+            {
+                int item = i;
+                var button = new GameObject("Item " + i + ": " + list[i].text, typeof(RectTransform)).AddComponent<Button>();
+                button.transform.SetParent(panel.transform, false);
+                button.onClick.AddListener(() => { value = item; Destroy(panel); });
+            }
         }
     }
 }

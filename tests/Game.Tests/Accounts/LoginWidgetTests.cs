@@ -1,193 +1,137 @@
-using System;
-using System.Globalization;
-using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
 using StandIn;
 using TMPro;
-using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using ZENDAVO.ULogin;
-using ZENDAVO.ULogin.UI;
-using HeaderParts = ZENDAVO.ULogin.bl_ULoginUIBase.MenuWindow.HeaderParts;
 
 namespace Game.Tests.Accounts
 {
-    /// <summary>The login screen's widgets, with their objects made as the login scene holds them.</summary>
+    /// <summary>The login screen as the game ships it: the prefab Resources/Login/LoginScreen in the Login scene.</summary>
     public class LoginWidgetTests : EngineTest
     {
-        public LoginWidgetTests() { Boot("Login"); }
+        readonly Transform screen;
 
-        static Button ButtonCalling(string name, UnityEngine.Events.UnityAction call)
+        public LoginWidgetTests()
         {
-            var b = Ui<Button>(name);
-            UnityEventTools.AddPersistentListener(b.onClick, call);
-            return b;
-        }
-
-        [Fact]
-        public void PasswordButtonShowsAndHidesThePassword()
-        {
-            var field = Ui<TMP_InputField>("Password");
-            field.textComponent = Ui<TextMeshProUGUI>("Text", field.transform);
-            field.contentType = TMP_InputField.ContentType.Password;
-            field.text = "secret";
-            var widget = field.gameObject.AddComponent<bl_PasswordField>();
-            widget.iconImg = Ui<Image>("Eye", field.transform);
-            widget.HideIcon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-            widget.VisibleIcon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-            widget.inputField = field;
-            var eye = ButtonCalling("EyeButton", widget.Switch);
-            Assert.Equal("******", field.textComponent.text);
-
-            Assert.True(UiInput.Click(eye.gameObject));
-            Assert.Equal(TMP_InputField.ContentType.Standard, field.contentType);
-            Assert.Equal("secret", field.textComponent.text);
-            Assert.Same(widget.VisibleIcon, widget.iconImg.sprite);
-
-            UiInput.Click(eye.gameObject);
-            Assert.Equal(TMP_InputField.ContentType.Password, field.contentType);
-            Assert.Equal("******", field.textComponent.text);
-            Assert.Same(widget.HideIcon, widget.iconImg.sprite);
-        }
-
-        /// <summary>Writes the lock-out end as the login does: key and value encrypted, the date in en-US form.
-        /// The end is a whole second, so the first tick shows one second less than the whole seconds left.</summary>
-        static void LockFor(int seconds)
-        {
-            if (DateTime.Now.Millisecond > 500) System.Threading.Thread.Sleep(1010 - DateTime.Now.Millisecond);
-            var now = DateTime.Now;
-            var end = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond)).AddSeconds(seconds + 1);
-            PlayerPrefs.SetString(bl_DataBaseUtils.Encrypt("ulsp.ll.time"), bl_DataBaseUtils.Encrypt(end.ToString(new CultureInfo("en-US"))));
-        }
-
-        static bl_LoginBlockScreen BlockScreen(out Button guest)
-        {
-            var ui = Ui<bl_ULoginUIBase>("LoginUI");
-            guest = Ui<Button>("PlayAsGuest", ui.transform);
-            guest.gameObject.SetActive(false);
-            ui.playAsGuestButton = guest;
-            var window = new GameObject("BlockWindow", typeof(RectTransform));
-            window.SetActive(false);
-            window.transform.SetParent(ui.transform, false);
-            var screen = window.AddComponent<bl_LoginBlockScreen>();
-            screen.countText = Ui<TextMeshProUGUI>("Count", window.transform);
-            screen.continueButton = Ui<Button>("Continue", window.transform);
-            return screen;
-        }
-
-        [Fact]
-        public void LockOutCountsDownThenLetsTheUserContinue()
-        {
-            var key = bl_DataBaseUtils.Encrypt("ulsp.ll.time");
-            LockFor(90);
-            var screen = BlockScreen(out var guest);
-            screen.gameObject.SetActive(true);
-            Assert.False(screen.continueButton.interactable);
+            StartBackend();
+            Boot("Login");
+            screen = Object.Instantiate(Resources.Load<GameObject>("Login/LoginScreen")).transform;
             Frames(1);
-            Assert.Equal("01m:29s", screen.countText.text);
-            Assert.True(EngineLoop.RunUntil(() => screen.countText.text == "01m:28s", 70));
-            Assert.True(EngineLoop.RunUntil(() => screen.continueButton.interactable, 90 * 60));
-            Assert.Equal("00m:00s", screen.countText.text);
-            Assert.False(PlayerPrefs.HasKey(key));
-            Assert.True(guest.gameObject.activeSelf);
+        }
 
-            // With no lock-out stored the button is on at once.
-            screen.gameObject.SetActive(false);
-            screen.gameObject.SetActive(true);
-            Assert.True(screen.continueButton.interactable);
+        GameObject At(string path) { return screen.Find(path).gameObject; }
+        string Text(string path) { return screen.Find(path).GetComponent<TextMeshProUGUI>().text; }
+        void Click(string path) { Assert.True(UiInput.Click(At(path))); }
+        void Type(string path, string text) { UiInput.Type(At(path), text); }
+
+        [Fact]
+        public void SignInLoadsTheLobbySignedInAndAnEmptyFieldIsRefusedBeforeAnyRequest()
+        {
+            Type("Windows/Login/Name", "alice");
+            Click("Windows/Login/SignIn");
+            Assert.Equal("Enter your user name and password.", Text("Windows/Login/Message"));
+            Assert.Equal(0, UnityWebRequest.InFlight);
+
+            Type("Windows/Login/Password", "secret");
+            Click("Windows/Login/SignIn");
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 4000, 5));
+            Assert.Equal("alice", bl_DataBase.Instance.LocalUser.LoginName);
+        }
+
+        /// <summary>Refuses the settings' number of sign-ins of alice; the last one locks the screen.</summary>
+        void SignInWrongUntilLocked()
+        {
+            Backend.Services.GetRequiredService<Store>().Create("alice", "secret");
+            Type("Windows/Login/Name", "alice");
+            Type("Windows/Login/Password", "wrong");
+            for (int i = 0; i < bl_LoginProDataBase.Instance.MaxLoginAttempts; i++)
+            {
+                Assert.True(At("Windows/Login").activeSelf);
+                Click("Windows/Login/SignIn");
+                Assert.True(EngineLoop.RunUntil(() => Text("Windows/Login/Message") == "wrong password", 4000, 5));
+            }
+            Assert.True(At("Windows/Block").activeSelf && !At("Windows/Login").activeSelf);
+            Assert.False(At("PlayAsGuest").activeSelf);
+            Frames(1);
+        }
+
+        [Fact]
+        public void WrongPasswordsLockTheScreenUntilTheCountdownEnds()
+        {
+            SignInWrongUntilLocked();
+            Assert.Equal("TOO MANY ATTEMPTS", Text("Header/Content/Title"));
+            Assert.Matches("^01m:2[89]s$", Text("Windows/Block/Count"));
+            var proceed = At("Windows/Block/Continue").GetComponent<Button>();
+            Assert.False(proceed.interactable);
+            Assert.True(EngineLoop.RunUntil(() => proceed.interactable, 91 * 60));
+            Assert.Equal("00m:00s", Text("Windows/Block/Count"));
+            Assert.False(PlayerPrefs.HasKey(bl_DataBaseUtils.Encrypt("ulsp.ll.time")));
+            Assert.True(At("PlayAsGuest").activeSelf);
+            Click("Windows/Block/Continue");
+            Assert.True(At("Windows/Login").activeSelf);
         }
 
         [Fact]
         public void LockOutOfMoreThanAnHourKeepsCountingPastTheHour()
         {
-            LockFor(3630);
-            var screen = BlockScreen(out var guest);
-            screen.gameObject.SetActive(true);
-            Frames(1);
-            Assert.Equal("60m:29s", screen.countText.text);
-            Assert.True(EngineLoop.RunUntil(() => screen.countText.text == "59m:59s", 31 * 60 + 30));
+            bl_LoginProDataBase.Instance.LockOutSeconds = 3630;
+            SignInWrongUntilLocked();
+            Assert.Matches("^60m:2[89]s$", Text("Windows/Block/Count"));
+            Assert.True(EngineLoop.RunUntil(() => Text("Windows/Block/Count") == "59m:59s", 31 * 60 + 30));
             Frames(2);
-            Assert.False(screen.continueButton.interactable);
-            Assert.False(guest.gameObject.activeSelf);
+            Assert.False(At("Windows/Block/Continue").GetComponent<Button>().interactable);
             Assert.True(PlayerPrefs.HasKey(bl_DataBaseUtils.Encrypt("ulsp.ll.time")));
         }
 
         [Fact]
-        public void HeaderFollowsTheWindowFlagsAndBackAction()
+        public void PasswordEyeShowsAndHidesThePassword()
         {
-            var header = Ui<bl_HeaderUI>("Header");
-            var content = new GameObject("Content", typeof(RectTransform));
-            content.transform.SetParent(header.transform, false);
-            var title = Ui<TextMeshProUGUI>("Title", content.transform);
-            var gameTitle = Ui<TextMeshProUGUI>("GameTitle", content.transform);
-            var back = Ui<Button>("Back", content.transform);
-            Set(header, "content", content);
-            Set(header, "title", title);
-            Set(header, "gameTitle", gameTitle);
-            Set(header, "backButton", back);
+            Type("Windows/Login/Password", "secret");
+            var eye = At("Windows/Login/Password/Eye").GetComponent<Image>();
+            Assert.Equal("******", Text("Windows/Login/Password/Text"));
+            Click("Windows/Login/Password/Eye");
+            Assert.Equal(("secret", "EyeVisible"), (Text("Windows/Login/Password/Text"), eye.sprite.name));
+            Click("Windows/Login/Password/Eye");
+            Assert.Equal(("******", "EyeHidden"), (Text("Windows/Login/Password/Text"), eye.sprite.name));
+        }
 
-            int signInBacks = 0, registerBacks = 0;
-            var signIn = new bl_ULoginUIBase.MenuWindow { DisplayName = "Sign in", HeaderToShow = HeaderParts.Title };
-            UnityEventTools.AddPersistentListener(signIn.onBack, () => signInBacks++);
-            var register = new bl_ULoginUIBase.MenuWindow { DisplayName = "Register", HeaderToShow = HeaderParts.Title | HeaderParts.GameTitle };
-            UnityEventTools.AddPersistentListener(register.onBack, () => registerBacks++);
-
-            header.SetupFor(signIn);
-            Assert.True(content.activeSelf);
-            Assert.Equal("SIGN IN", title.text);
-            Assert.True(title.gameObject.activeSelf);
-            Assert.False(gameTitle.gameObject.activeSelf);
-            Assert.True(back.gameObject.activeSelf);
-
-            header.SetupFor(register);
-            Assert.True(gameTitle.gameObject.activeSelf);
-            UiInput.Click(back.gameObject);
-            Assert.Equal((0, 1), (signInBacks, registerBacks));
-
-            // Only listeners set in the scene show the back button; an Empty header hides it all.
-            var menu = new bl_ULoginUIBase.MenuWindow { HeaderToShow = HeaderParts.GameTitle };
-            menu.onBack.AddListener(() => signInBacks++);
-            header.SetupFor(menu);
-            Assert.Equal("REGISTER", title.text);
-            Assert.False(title.gameObject.activeSelf);
-            Assert.False(back.gameObject.activeSelf);
-            header.SetupFor(new bl_ULoginUIBase.MenuWindow { HeaderToShow = HeaderParts.Empty | HeaderParts.Title });
-            Assert.False(content.activeSelf);
+        [Fact]
+        public void HeaderFollowsTheWindowAndBackReturnsToThePreviousOne()
+        {
+            Assert.Equal("SIGN IN", Text("Header/Content/Title"));
+            Assert.True(At("Header/Content/GameTitle").activeSelf);
+            Assert.False(At("Header/Content/Back").activeSelf);
+            Click("Windows/Login/Register");
+            Assert.Equal("CREATE ACCOUNT", Text("Header/Content/Title"));
+            Assert.False(At("Header/Content/GameTitle").activeSelf);
+            Click("Header/Content/Back");
+            Assert.True(At("Windows/Login").activeSelf && !At("Windows/Register").activeSelf);
+            Assert.Equal("SIGN IN", Text("Header/Content/Title"));
+            Assert.False(At("Header/Content/Back").activeSelf);
         }
 
         [Fact]
         public void RegisterMessageFollowsTheEmailVerificationSetting()
         {
-            var go = new GameObject("SucceedRegister", typeof(RectTransform));
-            go.SetActive(false);
-            var window = go.AddComponent<bl_SucceedRegisterWindow>();
-            window.emailVerificationMessage = "Check your email to verify the account.";
-            window.allSetMessage = "All set, you can sign in.";
-            window.indicationText = Ui<TextMeshProUGUI>("Indication", go.transform);
-
-            go.SetActive(true);
-            Assert.Equal("All set, you can sign in.", window.indicationText.text);
-            go.SetActive(false);
+            Click("Windows/Login/Register");
+            Assert.StartsWith("All set", Text("Windows/Register/Indication"));
+            Click("Header/Content/Back");
             bl_LoginProDataBase.Instance.RequiredEmailVerification = true;
-            go.SetActive(true);
-            Assert.Equal("Check your email to verify the account.", window.indicationText.text);
+            Click("Windows/Login/Register");
+            Assert.Contains("check your email", Text("Windows/Register/Indication"));
         }
 
         [Fact]
-        public void AuthButtonRequestsItsService()
+        public void GoogleAndFacebookSignInAreRefusedOnTheScreen()
         {
-            var auth = Ui<bl_AuthButton>("GoogleSignIn");
-            auth.authenticationType = AuthenticationType.Google;
-            var button = ButtonCalling("GoogleButton", auth.Auth);
-            AuthenticationType? requested = null;
-            bl_LoginPro.onRequestAuth = t => requested = t;
-            try
-            {
-                UiInput.Click(button.gameObject);
-                Assert.Equal(AuthenticationType.Google, requested);
-            }
-            finally { bl_LoginPro.onRequestAuth = null; }
+            Click("Windows/Login/Google");
+            Assert.Equal("Google sign-in is not available.", Text("Windows/Login/Message"));
+            Click("Windows/Login/Facebook");
+            Assert.Equal("Facebook sign-in is not available.", Text("Windows/Login/Message"));
+            Assert.Equal("Login", SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -20,6 +20,13 @@ public class bl_LoginProDataBase : ScriptableObject
     public bool RequiredEmailVerification = false;
     public bool FullLogs = false;
 
+    /// <summary>Refused sign-ins in a row after which the login screen locks.</summary>
+    public int MaxLoginAttempts = 3;
+    /// <summary>Seconds the login screen stays locked after that.</summary>
+    public int LockOutSeconds = 90;
+    /// <summary>The scene loaded once the user has signed in: the lobby.</summary>
+    public string LobbyScene = "MainMenu";
+
     public enum URLType
     {
         Login,
