@@ -150,7 +150,7 @@ static class Program
         return true;
     }
 
-    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text.</summary>
+    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text (a filled Image's fill).</summary>
     public static string Dump(string path)
     {
         var sb = new StringBuilder();
@@ -178,6 +178,7 @@ static class Program
         if (t.localScale != Vector3.one) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " scale ({0:0.00}, {1:0.00}, {2:0.00})", t.localScale.x, t.localScale.y, t.localScale.z));
         if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name))).Append(']');
         foreach (var g in comps.OfType<UnityEngine.UI.Graphic>()) if (g.color != Color.white) sb.Append(" #").Append(ColorUtility.ToHtmlStringRGBA(g.color));
+        foreach (var i in comps.OfType<UnityEngine.UI.Image>()) if (i.type == UnityEngine.UI.Image.Type.Filled) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill {0:0.00}", i.fillAmount));
         foreach (var c in comps)
         {
             var prop = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);
