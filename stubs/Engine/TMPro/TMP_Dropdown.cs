@@ -1,5 +1,5 @@
 // Stand-in for TextMeshPro: TMP_Dropdown keeps its options and chosen index, raises onValueChanged when the index
-// changes; a click opens the option list, a click on an item there chooses it.
+// changes; a click shows the options as a list whose items choose one.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,9 +14,9 @@ namespace TMPro
         [Serializable]
         public class OptionData
         {
-            [SerializeField] string m_Text;
             public OptionData() { }
-            public OptionData(string text) { this.text = text; }
+            public OptionData(string text) { m_Text = text; }
+            [SerializeField] string m_Text;
             public string text { get { return m_Text; } set { m_Text = value; } }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -30,28 +30,39 @@ namespace TMPro
         public int value { get { return index; } set { SetValue(value, true); } }
         public void SetValueWithoutNotify(int input) { SetValue(input, false); }
 
+        GameObject shownList;
+
+        /// <summary>As TMP does on a click: shows the options under a "Dropdown List", one "Item i: text" each, whose click
+        /// chooses that option and hides the list.</summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (!isActiveAndEnabled || !IsInteractable() || shownList != null) return;
+            shownList = new GameObject("Dropdown List", typeof(RectTransform));
+            shownList.transform.SetParent(transform, false);
+            for (int i = 0; i < list.Count; i++)
+            {
+                int option = i;
+                var item = new GameObject("Item " + i + ": " + list[i].text, typeof(RectTransform));
+                item.transform.SetParent(shownList.transform, false);
+                var label = new GameObject("Item Label", typeof(RectTransform));
+                label.transform.SetParent(item.transform, false);
+                label.AddComponent<TextMeshProUGUI>().text = list[i].text;
+                item.AddComponent<Button>().onClick.AddListener(() => { value = option; Hide(); });
+            }
+        }
+
+        void Hide()
+        {
+            if (shownList != null) Destroy(shownList);
+            shownList = null;
+        }
+
         /// <summary>As TMP does: with no options, or the same index, nothing changes.</summary>
         void SetValue(int input, bool sendCallback)
         {
             if (input == index || list.Count == 0) return;
             index = Mathf.Clamp(input, 0, list.Count - 1);
             if (sendCallback) changed.Invoke(index);
-        }
-
-        /// <summary>Opens the list as TMP does: "Dropdown List" under the dropdown with an item "Item N: text" per option;
-        /// clicking an item chooses it and closes the list.</summary>
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable() || transform.Find("Dropdown List") != null) return;
-            var panel = new GameObject("Dropdown List", typeof(RectTransform));
-            panel.transform.SetParent(transform, false);
-            for (int i = 0; i < list.Count; i++)
-            {
-                int item = i;
-                var button = new GameObject("Item " + i + ": " + list[i].text, typeof(RectTransform)).AddComponent<Button>();
-                button.transform.SetParent(panel.transform, false);
-                button.onClick.AddListener(() => { value = item; Destroy(panel); });
-            }
         }
     }
 }
