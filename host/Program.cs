@@ -150,7 +150,7 @@ static class Program
         return true;
     }
 
-    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text.</summary>
+    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text (a filled Image's fill).</summary>
     public static string Dump(string path)
     {
         var sb = new StringBuilder();
@@ -180,6 +180,7 @@ static class Program
         if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name + (c is Behaviour b && !b.enabled ? " (off)" : "")))).Append(']');
         foreach (var g in comps.OfType<UnityEngine.UI.Graphic>()) if (g.color != Color.white) sb.Append(" #").Append(ColorUtility.ToHtmlStringRGBA(g.color));
         foreach (var x in comps.OfType<TMPro.TMP_Text>()) if (x.font.name != "LiberationSans SDF") sb.Append(" font ").Append(x.font.name);
+        foreach (var i in comps.OfType<UnityEngine.UI.Image>()) if (i.type == UnityEngine.UI.Image.Type.Filled) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill {0:0.00}", i.fillAmount));
         foreach (var c in comps)
         {
             var prop = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);
