@@ -85,8 +85,8 @@ static class Program
         while (UnityEngine.Networking.UnityWebRequest.InFlight > 0 && clock.Elapsed < until) Thread.Sleep(10);
     }
 
-    /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas).</summary>
-    public static Type FindType(Assembly game, string name) { return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name); }
+    /// <summary>A type of the game, else of the engine (e.g. UnityEngine.Canvas) or the match stand-in (StandIn.Match).</summary>
+    public static Type FindType(Assembly game, string name) { return game.GetType(name) ?? typeof(GameObject).Assembly.GetType(name) ?? typeof(Match).Assembly.GetType(name); }
 
     /// <summary>One frame, then sleeps so frames go at the engine's fixed step in real time.</summary>
     static void Step()
@@ -150,7 +150,7 @@ static class Program
         return true;
     }
 
-    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text.</summary>
+    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text (a filled Image's fill).</summary>
     public static string Dump(string path)
     {
         var sb = new StringBuilder();
@@ -180,6 +180,7 @@ static class Program
         if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name + (c is Behaviour b && !b.enabled ? " (off)" : "")))).Append(']');
         foreach (var g in comps.OfType<UnityEngine.UI.Graphic>()) if (g.color != Color.white) sb.Append(" #").Append(ColorUtility.ToHtmlStringRGBA(g.color));
         foreach (var x in comps.OfType<TMPro.TMP_Text>()) if (x.font.name != "LiberationSans SDF") sb.Append(" font ").Append(x.font.name);
+        foreach (var i in comps.OfType<UnityEngine.UI.Image>()) if (i.type == UnityEngine.UI.Image.Type.Filled) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill {0:0.00}", i.fillAmount));
         foreach (var c in comps)
         {
             var prop = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);

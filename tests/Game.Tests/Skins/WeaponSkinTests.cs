@@ -17,7 +17,7 @@ namespace Game.Tests.Skins
         public WeaponSkinTests() { Boot("Game"); }
         public override void Dispose() { var thrown = EngineLoop.Exceptions.ToArray(); base.Dispose(); Assert.Empty(thrown); }
 
-        /// <summary>A player as its prefab holds it: the root with its view, a first-person AK47 with its applier and the third-person copy.</summary>
+        /// <summary>A player from its prefab (Resources/Player): the root with its view, a first-person AK47 with its applier and the third-person copy.</summary>
         class PlayerObject
         {
             public GameObject Root;
@@ -27,26 +27,17 @@ namespace Game.Tests.Skins
 
             public PlayerObject(Player owner)
             {
-                Root = new GameObject("Player");
-                Root.SetActive(false);
-                View = Root.AddComponent<PhotonView>();
+                var prefab = Resources.Load<GameObject>("Player");
+                prefab.SetActive(false);
+                Root = Object.Instantiate(prefab);
+                prefab.SetActive(true);
+                View = Root.GetComponent<PhotonView>();
                 if (owner != null) PhotonServer.GiveView(View, owner);
-                Root.AddComponent<bl_PlayerReferences>();
-                Root.AddComponent<bl_WeaponSkinNetwork>();
+                Applier = Root.GetComponentInChildren<bl_WeaponSkinApplier>(true);
+                Fpv = Applier.GetComponent<MeshRenderer>();
+                Tpv = Root.GetComponentInChildren<bl_NetworkGun>(true).GetComponent<MeshRenderer>();
                 // Another player's copy shows only the third-person gun.
-                var weapon = new GameObject("AK47");
-                weapon.transform.SetParent(Root.transform);
-                weapon.SetActive(owner == null || owner.IsLocal);
-                weapon.AddComponent<bl_Gun>().GunID = AK47;
-                Fpv = weapon.AddComponent<MeshRenderer>();
-                Fpv.sharedMaterials = new Material[2];
-                Applier = weapon.AddComponent<bl_WeaponSkinApplier>();
-                Applier.Targets = new Renderer[] { Fpv };
-                var tp = new GameObject("AK47 (TP)");
-                tp.transform.SetParent(Root.transform);
-                tp.AddComponent<bl_NetworkGun>().LocalGun = weapon.GetComponent<bl_Gun>();
-                Tpv = tp.AddComponent<MeshRenderer>();
-                Tpv.sharedMaterials = new Material[1];
+                Applier.gameObject.SetActive(owner == null || owner.IsLocal);
                 Root.SetActive(true);
             }
         }
@@ -88,7 +79,7 @@ namespace Game.Tests.Skins
         {
             bl_WeaponSkins.SetEquippedIndex(AK47, 2);
             var player = new PlayerObject(null);
-            Assert.Equal(Camo(AK47, 2), player.Fpv.sharedMaterials[1]);
+            Assert.Same(Camo(AK47, 2), player.Fpv.sharedMaterial);
 
             player.Applier.SelectSkin("ak47_sh_alien");
             Assert.Equal(1, bl_WeaponSkins.GetEquippedIndex(AK47));
@@ -161,7 +152,7 @@ namespace Game.Tests.Skins
             var alien = Db.GetSkinsForGun(AK47)[1];
             Assert.NotSame(alien.Camo, alien.CamoThirdPerson);
             Assert.Same(alien.CamoThirdPerson, bobs.Tpv.sharedMaterial);
-            Assert.Null(bobs.Fpv.sharedMaterial);
+            Assert.Equal("AK47_Default", bobs.Fpv.sharedMaterial.name); // his hidden first-person gun is left alone
             PhotonServer.ReceiveRpc(bob, bobs.View, "RPCApplySkin", AK47, 99); // clamped to the last skin
             Assert.Same(Camo(AK47, 2), bobs.Tpv.sharedMaterial);
 

@@ -74,6 +74,13 @@ public class bl_DataBase : MonoBehaviour
         }
     }
 
+    /// <summary>A start in which nobody has signed in yet forgets the id an earlier run's sign-in left.</summary>
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void ForgetEarlierUser()
+    {
+        if (!IsUserLogged) PlayerPrefs.DeleteKey("lansafen_user_id");
+    }
+
     [Serializable]
     private class SessionAnswer
     {
