@@ -180,6 +180,7 @@ static class Program
         if (comps.Count > 0) sb.Append(" [").Append(string.Join(", ", comps.Select(c => c.GetType().Name + (c is Behaviour b && !b.enabled ? " (off)" : "")))).Append(']');
         foreach (var g in comps.OfType<UnityEngine.UI.Graphic>()) if (g.color != Color.white) sb.Append(" #").Append(ColorUtility.ToHtmlStringRGBA(g.color));
         foreach (var x in comps.OfType<TMPro.TMP_Text>()) if (x.font.name != "LiberationSans SDF") sb.Append(" font ").Append(x.font.name);
+        foreach (var r in comps.OfType<Renderer>()) if (r.sharedMaterial != null) sb.Append(" material ").Append(r.sharedMaterial.name);
         foreach (var i in comps.OfType<UnityEngine.UI.Image>()) if (i.type == UnityEngine.UI.Image.Type.Filled) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill {0:0.00}", i.fillAmount));
         foreach (var c in comps)
         {
