@@ -62,11 +62,11 @@ namespace Game.Tests.News
 
         static Transform Load(string prefab) { return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(prefab)).transform; }
 
-        // ---- the lobby banner (Resources/News/NewsBanner) ----
+        // ---- the lobby banner (Resources/News/NewsBanner, in the lobby's room list) ----
 
         class Banner
         {
-            public GameObject Canvas, Content, Pages;
+            public GameObject Canvas, Root, Content, Pages;
             public TextMeshProUGUI Title, Body;
             public RawImage Image;
             public Image Progress;
@@ -76,11 +76,12 @@ namespace Game.Tests.News
 
         static Banner ShowBanner()
         {
-            var r = Load("News/NewsBanner");
+            var lobby = Load("Lobby/Lobby");
+            var r = lobby.Find("Windows/Room List/NewsBanner");
             T C<T>(string path) => r.Find(path).GetComponent<T>();
             return new Banner
             {
-                Canvas = r.gameObject, Content = r.Find("News/Content").gameObject, Pages = r.Find("News/Pages").gameObject,
+                Canvas = lobby.gameObject, Root = r.gameObject, Content = r.Find("News/Content").gameObject, Pages = r.Find("News/Pages").gameObject,
                 Title = C<TextMeshProUGUI>("News/Content/Title"), Body = C<TextMeshProUGUI>("News/Content/Body"),
                 Image = C<RawImage>("News/Content/Image"), Progress = C<Image>("News/Content/Progress"),
             };
@@ -128,7 +129,7 @@ namespace Game.Tests.News
             Create("Event", action: 2, data: "giveaway");
             Create("Message", action: 3, data: "Double XP all weekend.");
             var b = ShowBanner();
-            var viewerContent = b.Canvas.transform.Find("Viewer/Content").gameObject;
+            var viewerContent = b.Root.transform.Find("Viewer/Content").gameObject;
             var viewerTitle = viewerContent.transform.Find("Title").GetComponent<TextMeshProUGUI>();
             var viewerBody = viewerContent.transform.Find("Body").GetComponent<TextMeshProUGUI>();
             string raised = null;
@@ -163,8 +164,8 @@ namespace Game.Tests.News
             var b = ShowBanner();
             Until(() => b.Title.text == "Host a match");
             UiInput.Click(b.Content.transform.Find("Click").gameObject);
-            Assert.True(b.Canvas.transform.Find("Lobby/Host").gameObject.activeSelf);
-            Assert.False(b.Canvas.transform.Find("Lobby/Home").gameObject.activeSelf);
+            Assert.True(b.Canvas.transform.Find("Windows/Host").gameObject.activeSelf);
+            Assert.False(b.Canvas.transform.Find("Windows/Room List").gameObject.activeSelf);
         }
 
         // ---- the admin panel (Resources/News/NewsAdmin) ----

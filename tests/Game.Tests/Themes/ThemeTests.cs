@@ -125,7 +125,9 @@ namespace Game.Tests.Themes
             foreach (var t in windows.GetComponentsInChildren<Transform>(true))
             {
                 Assert.True(t.GetComponents<Shadow>().Length <= 1, t.name);
-                Assert.Equal(t.childCount, Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).name).Distinct().Count());
+                // Rows that a list makes from its template are clones; a theme's own objects are made once.
+                var names = Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).name).Where(n => !n.EndsWith("(Clone)")).ToList();
+                Assert.Equal(names.Count, names.Distinct().Count());
             }
         }
 
