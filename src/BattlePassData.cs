@@ -43,8 +43,8 @@ public class BattlePassData : ScriptableObject
 
     private static void OnMatchEnd()
     {
-        // With the ranked round controller every round ends with onRoundEnd; only its match end counts.
-        if (ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance != null && !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance.IsMatchOver) return;
+        // With the ranked round controller every round of a ranked room ends with onRoundEnd; only its match end counts.
+        if (ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance != null && !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance.IsMatchOver && ZENDAVO.Addons.Competitive.bl_CompetitiveManager.Instance?.IsCurrentRoomRanked() == true) return;
         var metaData = bl_DataBase.GetLocalUserMetaData();
         if (metaData == null || !Photon.Pun.PhotonNetwork.InRoom) return;
         metaData.rawData.SeasonData.PassXP += Photon.Pun.PhotonNetwork.LocalPlayer.CustomProperties[bl_Extensions.PlayerScoreKey] is int score ? score : 0;

@@ -1,8 +1,8 @@
 // Stand-in of the rest of the FPS game (players, weapons, damage, match flow), which is not in this repository: the
 // match that the add-ons plug into, played plainly and driven by keys. It writes the Photon properties the game keeps
 // (bl_Extensions keys) and raises the bl_EventHandler events: K the local player kills an enemy, J the local player
-// dies (respawns a few seconds later), B an enemy bot spawns (it dies on the next kill), L ends the match, Escape
-// leaves the room.
+// dies (respawns a few seconds later), B an enemy bot spawns (it dies on the next kill), R ends a round (the next one
+// starts a few seconds later), L ends the match, Escape leaves the room.
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
@@ -27,7 +27,7 @@ namespace StandIn
         float endTime;
 
         /// <summary>Before the scene's other parts wake: the room (made now when the player is in none, the server answering
-        /// at once as the lobby's join did before the map loaded), the game manager, the end screen and the bullet pool.</summary>
+        /// at once as the lobby's join did before the map loaded), the game manager and the bullet pool.</summary>
         void Awake()
         {
             if (!PhotonNetwork.InRoom)
@@ -38,14 +38,16 @@ namespace StandIn
                 EngineLoop.RunPosted();
             }
             manager = bl_GameManager.Instance != null ? bl_GameManager.Instance : new GameObject("GameManager").AddComponent<bl_GameManager>();
-            finish = FindObjectOfType<bl_GameFinish>();
-            if (finish == null) finish = new GameObject("GameFinish").AddComponent<bl_GameFinish>();
             if (bl_ObjectPoolingBase.Instance == null)
                 new GameObject("ObjectPooling").AddComponent<bl_ObjectPoolingBase>().pooledObjects.Add(new bl_ObjectPoolingBase.PooledObject { Name = "bullet", Prefab = Resources.Load<GameObject>("Bullet") });
         }
 
+        /// <summary>Once every part is in: the scene's end screen (a bare one when it has none; kept active, as parts add theirs
+        /// to it and it shows what it holds at the match end), then the match starts.</summary>
         void Start()
         {
+            finish = FindObjectOfType<bl_GameFinish>();
+            if (finish == null) finish = new GameObject("GameFinish").AddComponent<bl_GameFinish>();
             PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { bl_Extensions.PlayerTeamKey, (int)team }, { "Kills", 0 }, { "Deaths", 0 }, { bl_Extensions.PlayerScoreKey, 0 } });
             endTime = Time.time + duration;
             manager.GameMatchState = MatchState.Playing;
@@ -69,10 +71,17 @@ namespace StandIn
             if (Input.GetKeyDown(KeyCode.Escape)) PhotonNetwork.LeaveRoom();
             if (manager == null || manager.GameMatchState != MatchState.Playing) return;
             if (Input.GetKeyDown(KeyCode.L) || Time.time >= endTime) { Finish(); return; }
+            if (Input.GetKeyDown(KeyCode.R)) { bl_EventHandler.DispatchRoundEndEvent(); Invoke(nameof(NextRound), respawnTime); }
             if (Input.GetKeyDown(KeyCode.B) && bot == null) SpawnBot();
             if (manager.LocalPlayer == null) return;
             if (Input.GetKeyDown(KeyCode.K)) Kill();
             else if (Input.GetKeyDown(KeyCode.J)) Die();
+        }
+
+        /// <summary>The next round of the match starts.</summary>
+        void NextRound()
+        {
+            if (manager.GameMatchState == MatchState.Playing) bl_EventHandler.DispatchMatchStartEvent();
         }
 
         void Kill()
@@ -118,7 +127,7 @@ namespace StandIn
         {
             manager.GameMatchState = MatchState.Finished;
             bl_EventHandler.DispatchRoundEndEvent();
-            finish.gameObject.SetActive(true);
+            foreach (Transform screen in finish.transform) screen.gameObject.SetActive(true);
         }
     }
 }

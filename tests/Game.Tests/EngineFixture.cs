@@ -24,10 +24,16 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        /// <summary>Loads the scene as the host does, with one new object holding each component.</summary>
-        protected static void Boot(string scene, params Type[] components)
+        /// <summary>Loads the scene as the host does, with one new object holding each component type and an instance of each
+        /// prefab path.</summary>
+        protected static void Boot(string scene, params object[] parts)
         {
-            EngineLoop.Boot(scene, () => { foreach (var t in components) new GameObject(t.Name).AddComponent(t); }, typeof(FavelaBombDefuse.FavelaBombDefuseMain).Assembly);
+            EngineLoop.Boot(scene, () =>
+            {
+                foreach (var p in parts)
+                    if (p is Type t) new GameObject(t.Name).AddComponent(t);
+                    else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)p)).name = Path.GetFileName((string)p);
+            }, typeof(FavelaBombDefuse.FavelaBombDefuseMain).Assembly);
         }
 
         protected static void Frames(int n) { EngineLoop.Frames(n); }

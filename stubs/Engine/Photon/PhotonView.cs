@@ -66,11 +66,12 @@ namespace Photon.Pun
     {
         int viewIdField;
 
-        /// <summary>Setting an id registers the view under it (scene views get theirs this way; PhotonNetwork.Instantiate allocates them).</summary>
+        /// <summary>Setting an id registers the view under it (scene views get theirs this way, a prefab's view only in its
+        /// instances; PhotonNetwork.Instantiate allocates them).</summary>
         public int ViewID
         {
             get { return viewIdField; }
-            set { int old = viewIdField; viewIdField = value; PhotonNetwork.ChangeViewId(this, old); }
+            set { int old = viewIdField; viewIdField = value; if (!gameObject.isAsset) PhotonNetwork.ChangeViewId(this, old); }
         }
 
         public int OwnerActorNr { get; internal set; }
@@ -109,7 +110,8 @@ namespace Photon.Pun
         internal override void ResetForClone()
         {
             base.ResetForClone();
-            viewIdField = 0;
+            // The id of a prefab's view is the scene view id that a scene holding an instance of it gives.
+            PhotonNetwork.ChangeViewId(this, 0);
             OwnerActorNr = 0;
             InstantiationId = 0;
             InstantiationData = null;

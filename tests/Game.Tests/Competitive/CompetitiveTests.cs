@@ -218,23 +218,15 @@ namespace Game.Tests.Competitive
             Assert.False(ui.contentPanel.activeSelf);
         }
 
-        /// <summary>A ranked match with the round controller (with its PhotonView, as a map scene holds it) and a HUD with its texts.</summary>
+        /// <summary>A ranked match in a map scene holding the match HUD prefab (the round controller with its PhotonView, the
+        /// HUD and the result panel).</summary>
         internal static (bl_RankedGamemodeController controller, bl_CompetitiveHUD hud) RoundScene()
         {
-            Scene("de_favela");
+            Boot("de_favela", "Match/MatchHUD");
+            Frames(1);
             RankedMatch(0, 0);
-            var go = new GameObject("Ranked");
-            go.AddComponent<PhotonView>().ViewID = 10;
-            var controller = go.AddComponent<bl_RankedGamemodeController>();
-            controller.roundNumberText = Text("Round", go.transform);
-            controller.roundResultText = Text("Result", go.transform);
-            var hud = new GameObject("HUD").AddComponent<bl_CompetitiveHUD>();
-            hud.team1ScoreText = Text("T1", hud.transform);
-            hud.team2ScoreText = Text("T2", hud.transform);
-            hud.roundLabelText = Text("Label", hud.transform);
-            hud.roundTimerText = Text("Timer", hud.transform);
             Frames(2);
-            return (controller, hud);
+            return (bl_RankedGamemodeController.Instance, UnityEngine.Object.FindObjectOfType<bl_CompetitiveHUD>());
         }
 
         internal static void Round(int t1, int t2)

@@ -12,7 +12,7 @@ using ZENDAVO.Addon.KillStreak;
 namespace Game.Tests.KillStreak
 {
     /// <summary>Kill streaks in a match: the map scene holds the match (StandIn.Match, whose keys make the kills, deaths and
-    /// bots), the kill-streak handler and the HUD prefab.</summary>
+    /// bots) and the match HUD prefab (the kill-streak handler, its HUD and the minimap).</summary>
     public class KillStreakTests : EngineTest
     {
         readonly bl_KillStreakHandler handler;
@@ -20,8 +20,8 @@ namespace Game.Tests.KillStreak
 
         public KillStreakTests()
         {
-            Boot("Map", typeof(StandIn.Match), typeof(bl_KillStreakHandler));
-            hud = Object.Instantiate(Resources.Load<GameObject>("KillStreak/KillStreakHUD")).transform;
+            Boot("Map", typeof(StandIn.Match), "Match/MatchHUD");
+            hud = GameObject.Find("MatchHUD/KillStreakHUD").transform;
             Frames(2);
             handler = bl_KillStreakHandler.Instance;
         }
@@ -203,9 +203,7 @@ namespace Game.Tests.KillStreak
         [Fact]
         public void MissileGustFallsOnThePointPickedOnTheMinimap()
         {
-            var map = new GameObject("MiniMap").AddComponent<bl_MiniMap>();
-            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
-            ground.size = new Vector3(500, 1, 500);
+            var map = Object.FindObjectOfType<bl_MiniMap>();
             Kills(5);
             Press(KeyCode.Alpha5);
             Assert.True(map.isFullScreen);
@@ -229,8 +227,8 @@ namespace Game.Tests.KillStreak
                 Assert.Equal("Missile Gust", e.Data.WeaponName);
                 Assert.Equal(-2, e.Data.WeaponID);
                 Assert.False(e.Data.isNetwork);
-                Assert.InRange(e.transform.position.y, 0.4f, 0.6f);
-                Assert.InRange(Vector3.Distance(e.transform.position, new Vector3(10, 0.5f, 0)), 0f, 7.1f);
+                Assert.InRange(e.transform.position.y, -0.1f, 0.1f); // on the minimap's ground
+                Assert.InRange(Vector3.Distance(e.transform.position, new Vector3(10, 0, 0)), 0f, 7.1f);
             });
             Assert.Empty(Object.FindObjectsOfType<bl_Missile>());
             Assert.Empty(EngineLoop.Exceptions);
@@ -239,6 +237,7 @@ namespace Game.Tests.KillStreak
         [Fact]
         public void MissileGustWithoutAMinimapLeavesTheOtherAbilitiesFree()
         {
+            Object.DestroyImmediate(Object.FindObjectOfType<bl_MiniMap>().gameObject);
             Kills(5);
             Press(KeyCode.Alpha5);
             Assert.False(handler.isExecutingAbility);
@@ -285,10 +284,13 @@ namespace Game.Tests.KillStreak
             Assert.Same(announcer, bl_KillNotifierUtils.GetManager);
             Assert.NotNull(handler.GetComponent<bl_CFKillMarks>());
 
-            var image = new GameObject("Pattern").AddComponent<UnityEngine.UI.RawImage>();
-            image.gameObject.AddComponent<bl_PatternScroller>();
-            Frames(61);
-            Assert.InRange(image.uvRect.x, 4.9f, 5.1f);
+            // The banner's pattern scrolls while it shows.
+            var image = hud.Find("AbilityUI/ExecuterNotifier/Pattern").GetComponent<UnityEngine.UI.RawImage>();
+            Kills(3);
+            Press(KeyCode.Alpha4);
+            float x = image.uvRect.x;
+            Frames(60);
+            Assert.InRange(image.uvRect.x - x, 4.9f, 5.1f);
         }
     }
 }

@@ -24,18 +24,6 @@ namespace Game.Tests.Ranked
 
         static Image NewImage() { return new GameObject("Icon", typeof(RectTransform), typeof(Image)).GetComponent<Image>(); }
 
-        /// <summary>A component on a new object under the parent, its fields set before it wakes (as a scene holds it).</summary>
-        static T Placed<T>(Transform parent, System.Action<T> set) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            var c = go.AddComponent<T>();
-            set(c);
-            go.SetActive(true);
-            return c;
-        }
-
         [Fact]
         public void BadgeCacheServesBundledBadgesAtOnceAndDownloadsTheOthersOnce()
         {
@@ -84,23 +72,12 @@ namespace Game.Tests.Ranked
         [Fact]
         public void MatchEndSyncsBadgeXpAndScoreThenHudNoticeAndSummaryShowTheGradesGained()
         {
-            SignInAndBoot("alice", "Arena", typeof(StandIn.Match), typeof(Canvas));
-            var canvas = Object.FindObjectOfType<Canvas>().transform;
-            var notice = new GameObject("LevelUpPanel", typeof(RectTransform), typeof(Text));
-            notice.transform.SetParent(canvas, false);
-            notice.SetActive(false);
-            var hud = Placed<bl_LansaFenBadgeHUD>(canvas, h => { h.LevelUpPanel = notice; h.LevelUpText = notice.GetComponent<Text>(); });
-            var icons = new Image[5];
-            var labels = new Text[5];
-            var summaryPanel = new GameObject("BadgeSummary", typeof(RectTransform));
-            summaryPanel.transform.SetParent(canvas, false);
-            for (int i = 0; i < 5; i++)
-            {
-                icons[i] = NewImage();
-                labels[i] = new GameObject("Label" + i, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
-            }
-            summaryPanel.SetActive(false);
-            Placed<bl_LansaFenMatchEndIntegrator>(canvas, m => { m.BadgeSummaryPanel = summaryPanel; m.BadgeSummaryIcons = icons; m.BadgeSummaryLabels = labels; });
+            // The match HUD is in the first scene, as the host puts it.
+            SignInAndBoot("alice", "Arena", typeof(StandIn.Match), "Match/MatchHUD");
+            var hud = Find<bl_LansaFenBadgeHUD>("MatchHUD/BadgeHUD");
+            var notice = hud.LevelUpPanel;
+            var summary = Find<bl_LansaFenMatchEndIntegrator>("MatchHUD/GameFinish");
+            var (icons, labels) = (summary.BadgeSummaryIcons, summary.BadgeSummaryLabels);
             Until(() => bl_LansaFenBadgeSync.Instance.SelectedBadge == "ASSAULT");
             ZENDAVO.Runtime.Rank.LansaFenScoreSyncResponse leveled = null;
             System.Action<LansaFenScoreSyncResponse> onLevel = r => leveled = r;
@@ -108,7 +85,7 @@ namespace Game.Tests.Ranked
             try
             {
                 PlayMatch(7, 0);
-                Assert.True(summaryPanel.activeSelf);
+                Assert.True(summary.BadgeSummaryPanel.activeInHierarchy);
                 Until(() => leveled != null && notice.activeSelf);
             }
             finally { bl_LansaFenRankManager.OnPlayerLeveledUp -= onLevel; }

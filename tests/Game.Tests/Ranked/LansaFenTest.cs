@@ -27,11 +27,11 @@ namespace Game.Tests.Ranked
 
         protected static void Until(Func<bool> condition, int frames = 1000) { Assert.True(EngineLoop.RunUntil(condition, frames, 5)); }
 
-        /// <summary>Signs in as the host's --user does (before the scene), then loads the scene with the components.</summary>
-        protected void SignInAndBoot(string name, string scene, params Type[] components)
+        /// <summary>Signs in as the host's --user does (before the scene), then loads the scene with the parts.</summary>
+        protected void SignInAndBoot(string name, string scene, params object[] parts)
         {
             Assert.True(HostSignIn.SignIn(name, "secret"));
-            Boot(scene, components);
+            Boot(scene, parts);
             Frames(2);
         }
 

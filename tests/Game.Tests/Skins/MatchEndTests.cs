@@ -28,99 +28,58 @@ namespace Game.Tests.Skins
             return table.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name != "Header").Select(t => t.name).ToArray();
         }
 
-        [Fact]
-        public void ScoreboardMakesATablePerTeamOrOneForAll()
+        /// <summary>A match (StandIn.Match) of the signed-in ana (all-time score 1500: level 3) with Carla on her team and Bob
+        /// on the other, in the mode given, played to its end with two kills: the match HUD's end-of-match screen.</summary>
+        Transform EndScreen(GameMode mode)
         {
-            Frames(1);
-            PhotonServer.AddRoom("Match", new RoomOptions(), null, "Bob", "Ana");
-            PhotonNetwork.JoinRoom("Match");
-            Frames(1);
+            if (Backend == null) StartBackend();
+            Restart();
+            Assert.True(HostSignIn.SignIn("ana", "segredo1"));
+            Boot("Map", typeof(Match), "Match/MatchHUD");
+            Frames(2);
+            bl_DataBase.GetLocalUserMetaData().rawData.Score = 1500;
             var room = PhotonNetwork.CurrentRoom;
-            var bob = room.Players.Values.First(p => p.NickName == "Bob");
-            var ana = room.Players.Values.First(p => p.NickName == "Ana");
-            bob.CustomProperties["Team"] = 2;
-            ana.CustomProperties["Team"] = 1;
-            ana.CustomProperties["Score"] = 300;
-            PhotonNetwork.NickName = "Eu";
-            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Team", 1 }, { "Score", 100 } });
+            room.SetCustomProperties(new Hashtable { { "rGm", (int)mode } });
+            PhotonServer.AddPlayer(room, "Carla").SetCustomProperties(new Hashtable { { "Team", 1 }, { "Score", 300 } });
+            PhotonServer.AddPlayer(room, "Bob").SetCustomProperties(new Hashtable { { "Team", 2 } });
             Frames(1);
+            var screen = GameObject.Find("MatchHUD/GameFinish").transform.Find("Resume");
+            Assert.False(screen.gameObject.activeSelf);
+            PlayMatch(2);
+            return screen;
+        }
 
-            var tables = new GameObject("Tables").transform;
-            var template = Ui<bl_PlayerScoreboardTableBase>("Table", tables);
-            var header = Ui<bl_GraphicTeamColor>("Header", template.transform);
-            var row = new GameObject("Row");
-            Ui<TextMeshProUGUI>("Name", row.transform);
-            Ui<TextMeshProUGUI>("Score", row.transform);
-            var manager = new GameObject("Scoreboard").AddComponent<bl_PlayerScoreboard>();
-            manager.playerscoreboardUIBinding = row;
-            var resume = new GameObject("Resume");
-            resume.SetActive(false);
-            var board = resume.AddComponent<bl_GMScoreboard>();
-            board.scoreboardManager = manager;
-            board.scoreboardTemplate = template;
-            resume.SetActive(true);
+        [Fact]
+        public void EndScreenShowsATablePerTeamOrOneForAllTheLevelReachedAndTheUnlocks()
+        {
+            var screen = EndScreen(GameMode.TDM);
+            Assert.Equal(100, bl_DataBase.GetLocalUserMetaData().rawData.SeasonData.PassXP); // the round rules rule ranked rooms only
+            var board = screen.GetComponentInChildren<bl_PlayerScoreboard>();
+            Assert.False(board.playerscoreboardUIBinding.activeSelf);
+            var (teamA, teamB) = (board.TwoTeamScoreboards[0], board.TwoTeamScoreboards[1]);
+            Assert.Same(teamA.transform.parent, teamB.transform.parent);
+            Assert.Equal(Team.TeamA, teamA.GetComponentInChildren<bl_GraphicTeamColor>().team);
+            Assert.Equal(Team.TeamB, teamB.GetComponentInChildren<bl_GraphicTeamColor>().team);
+            Assert.Equal(new[] { "Carla", "ana" }, Rows(teamA));
+            Assert.Equal(new[] { "Bob" }, Rows(teamB));
+            var texts = teamA.transform.Find("ana").GetComponentsInChildren<TextMeshProUGUI>();
+            Assert.Equal(("ana", "100"), (texts[0].text, texts[1].text));
 
-            Assert.False(row.activeSelf);
-            Assert.Equal(2, manager.TwoTeamScoreboards.Length);
-            var clone = manager.TwoTeamScoreboards[1];
-            Assert.Same(template, manager.TwoTeamScoreboards[0]);
-            Assert.Same(tables, clone.transform.parent);
-            Assert.Equal(Team.TeamA, header.team);
-            Assert.Equal(Team.TeamB, clone.GetComponentInChildren<bl_GraphicTeamColor>().team);
-            Assert.Equal(new[] { "Ana", "Eu" }, Rows(template));
-            Assert.Equal(new[] { "Bob" }, Rows(clone));
-            var texts = template.transform.Find("Ana").GetComponentsInChildren<TextMeshProUGUI>();
-            Assert.Equal(("Ana", "300"), (texts[0].text, texts[1].text));
+            var box = screen.GetComponentInChildren<bl_GRLevelBox>();
+            Assert.Equal(("Cabo", "3", true), (box.levelNameText.text, box.levelNumberText.text, box.effectUI.activeSelf));
+            var cards = screen.GetComponentsInChildren<bl_GMUnlockItem>().Select(c => c.unlockLevelText.text + (c.blockUI.activeSelf ? " locked" : ""));
+            Assert.Equal(new[] { "LEVEL 3", "LEVEL 5 locked", "LEVEL 8 locked", "LEVEL 10 locked" }, cards);
 
-            // Enabled again it keeps its tables.
-            resume.SetActive(false);
-            resume.SetActive(true);
-            Assert.Equal(2, tables.childCount);
+            // Shown again it keeps its tables.
+            screen.gameObject.SetActive(false);
+            screen.gameObject.SetActive(true);
+            Assert.Equal(2, teamA.transform.parent.childCount);
 
             // Deathmatch: one table of every player, for all teams.
-            room.SetCustomProperties(new Hashtable { { "rGm", (int)GameMode.DM } });
-            Frames(1);
-            var dmTemplate = Ui<bl_PlayerScoreboardTableBase>("DM Table");
-            var dmHeader = Ui<bl_GraphicTeamColor>("Header", dmTemplate.transform);
-            resume = new GameObject("DM Resume");
-            resume.SetActive(false);
-            board = resume.AddComponent<bl_GMScoreboard>();
-            board.scoreboardManager = manager;
-            board.scoreboardTemplate = dmTemplate;
-            resume.SetActive(true);
-            Assert.Same(dmTemplate, manager.OneTeamScoreboard);
-            Assert.Equal(Team.All, dmHeader.team);
-            Assert.Equal(new[] { "Ana", "Eu", "Bob" }, Rows(dmTemplate));
+            board = EndScreen(GameMode.DM).GetComponentInChildren<bl_PlayerScoreboard>();
+            Assert.Equal(Team.All, board.OneTeamScoreboard.GetComponentInChildren<bl_GraphicTeamColor>().team);
+            Assert.Equal(new[] { "Carla", "ana", "Bob" }, Rows(board.OneTeamScoreboard));
         }
-
-        [Fact]
-        public void UnlockCardAndLevelBoxShowTheirItem()
-        {
-            var card = new GameObject("Card").AddComponent<bl_GMUnlockItem>();
-            card.iconImg = Ui<Image>("Icon", card.transform);
-            card.unlockLevelText = Ui<TextMeshProUGUI>("Level", card.transform);
-            card.blockUI = new GameObject("Lock");
-            card.blockUI.transform.SetParent(card.transform);
-            var preview = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-            card.Set(new bl_GameResumeProUnlocks.UnlockItemInfo { Preview = preview, Level = 8, Unlocked = false });
-            Assert.Same(preview, card.iconImg.sprite);
-            Assert.Equal("LEVEL 8", card.unlockLevelText.text);
-            Assert.True(card.blockUI.activeSelf);
-            card.Set(new bl_GameResumeProUnlocks.UnlockItemInfo { Level = 3, Unlocked = true });
-            Assert.False(card.blockUI.activeSelf);
-
-            var box = new GameObject("Level Box").AddComponent<bl_GRLevelBox>();
-            box.levelNameText = Ui<TextMeshProUGUI>("Name", box.transform);
-            box.levelNumberText = Ui<TextMeshProUGUI>("Number", box.transform);
-            box.effectUI = new GameObject("Effect");
-            var effect = box.effectUI.AddComponent<EnableCounter>();
-            box.Set(Levels.Levels[2]);
-            Assert.Equal(("Cabo", "3"), (box.levelNameText.text, box.levelNumberText.text));
-            box.Set(Levels.Levels[3]);
-            Assert.Equal(3, effect.Enabled); // replayed on every Set
-        }
-
-        class EnableCounter : MonoBehaviour { public int Enabled; void OnEnable() { Enabled++; } }
 
         [Fact]
         public void LevelRowsShowReachedAndCurrentLevelAndUnlockListShowsLocks()

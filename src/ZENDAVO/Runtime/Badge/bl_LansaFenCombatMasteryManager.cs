@@ -5,7 +5,8 @@ namespace ZENDAVO.Runtime.Badge
     /// <summary>
     /// Combat mastery: the EXP/GP bonus in percent that the player's badge grades give, as the server
     /// reports it with each badge sync (the server applies it to the EXP of each score sync).
-    /// Instanciado de forma automática após o carregamento da primeira cena.
+    /// Instanciado de forma automática antes do carregamento da primeira cena: its badge handler comes
+    /// before those of the scene's HUDs, which read the bonus.
     /// </summary>
     public class bl_LansaFenCombatMasteryManager : MonoBehaviour
     {
@@ -14,7 +15,7 @@ namespace ZENDAVO.Runtime.Badge
 
         public int ExpBonusPercent { get; private set; }
 
-        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void AutoInitialize()
         {
             if (instance == null)
