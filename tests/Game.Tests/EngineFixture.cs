@@ -24,15 +24,16 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        /// <summary>Loads the scene as the host does, with one new object holding each component type and an instance of each
-        /// prefab path.</summary>
+        /// <summary>Loads the scene as the host does: one new object holding each component type, an instance of each prefab path of Resources.</summary>
         protected static void Boot(string scene, params object[] parts)
         {
             EngineLoop.Boot(scene, () =>
             {
                 foreach (var p in parts)
+                {
                     if (p is Type t) new GameObject(t.Name).AddComponent(t);
                     else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)p)).name = Path.GetFileName((string)p);
+                }
             }, typeof(FavelaBombDefuse.FavelaBombDefuseMain).Assembly);
         }
 
