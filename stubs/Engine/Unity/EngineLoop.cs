@@ -195,9 +195,10 @@ namespace StandIn
                 InputFeed.BeginFrame();
                 RunPosted();
                 Physics.Simulate(Time.deltaTime);
+                // As in Unity, a behaviour's Start comes before the frame's coroutines and invokes resume.
+                RunStarts();
                 RunInvokes();
                 RunCoroutines(false);
-                RunStarts();
                 // The player's window has focus from the first frame on.
                 if (!focused) { focused = true; foreach (var b in Behaviours()) if (b is MonoBehaviour mb) Messages.Call(mb, "OnApplicationFocus", true); }
                 foreach (var b in Behaviours()) if (b.started && b.isActiveAndEnabled && b is MonoBehaviour mb) Messages.Call(mb, "Update");
