@@ -33,7 +33,7 @@ public class BattlePassData : ScriptableObject
         return metaData != null && metaData.rawData != null && metaData.rawData.SeasonData.Pass == 1;
     }
 
-    /// <summary>The pass XP grows by the score the signed-in player made in each match, saved with the account.</summary>
+    /// <summary>The pass XP (and the all-time score) grows by the score the signed-in player made in each match, saved with the account.</summary>
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     private static void ListenForMatchEnd()
     {
@@ -47,7 +47,10 @@ public class BattlePassData : ScriptableObject
         if (ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance != null && !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance.IsMatchOver && ZENDAVO.Addons.Competitive.bl_CompetitiveManager.Instance?.IsCurrentRoomRanked() == true) return;
         var metaData = bl_DataBase.GetLocalUserMetaData();
         if (metaData == null || !Photon.Pun.PhotonNetwork.InRoom) return;
-        metaData.rawData.SeasonData.PassXP += Photon.Pun.PhotonNetwork.LocalPlayer.CustomProperties[bl_Extensions.PlayerScoreKey] is int score ? score : 0;
+        int score = Photon.Pun.PhotonNetwork.LocalPlayer.CustomProperties[bl_Extensions.PlayerScoreKey] is int matchScore ? matchScore : 0;
+        metaData.rawData.SeasonData.PassXP += score;
+        // The same score adds to the account's all-time score (the level system's XP), saved with it in one go.
+        metaData.rawData.Score += score;
         bl_DataBase.Instance.SaveUserMetaData(null);
     }
 

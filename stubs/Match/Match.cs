@@ -70,7 +70,10 @@ namespace StandIn
             if (!PhotonNetwork.InRoom) return;
             if (Input.GetKeyDown(KeyCode.Escape)) PhotonNetwork.LeaveRoom();
             if (manager == null || manager.GameMatchState != MatchState.Playing) return;
-            if (Input.GetKeyDown(KeyCode.L) || Time.time >= endTime) { Finish(); return; }
+            if (Input.GetKeyDown(KeyCode.L) || Time.time >= endTime) { Finish(true); return; }
+            // The ranked round rules end their match themselves, with their own round end event.
+            var rounds = ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance;
+            if (rounds != null && rounds.IsMatchOver) { Finish(false); return; }
             if (Input.GetKeyDown(KeyCode.R)) { bl_EventHandler.DispatchRoundEndEvent(); Invoke(nameof(NextRound), respawnTime); }
             if (Input.GetKeyDown(KeyCode.B) && bot == null) SpawnBot();
             if (manager.LocalPlayer == null) return;
@@ -123,10 +126,10 @@ namespace StandIn
             bl_EventHandler.DispatchRemoteActorChange(new bl_EventHandler.PlayerChangeData { ZENDAVOActor = bot, IsAlive = true });
         }
 
-        void Finish()
+        void Finish(bool raiseRoundEnd)
         {
             manager.GameMatchState = MatchState.Finished;
-            bl_EventHandler.DispatchRoundEndEvent();
+            if (raiseRoundEnd) bl_EventHandler.DispatchRoundEndEvent();
             foreach (Transform screen in finish.transform) screen.gameObject.SetActive(true);
         }
     }

@@ -57,7 +57,7 @@ namespace Game.Tests.BattlePass
         }
 
         [Fact]
-        public void TheScoreOfAMatchIsAddedToThePassXpAndSaved()
+        public void TheScoreOfAMatchIsAddedToThePassXpAndTheAllTimeScoreAndSaved()
         {
             Store.Create("ana", "pw").MetaData = "{\"rawData\":{\"SeasonData\":" + Pass(40, 0) + "}}";
             Assert.True(HostSignIn.SignIn("ana", "pw"));
@@ -67,6 +67,7 @@ namespace Game.Tests.BattlePass
             InputFeed.Tap(KeyCode.L);
             Assert.Equal(190, Progress.PassXP);
             Assert.True(Wait(() => (int)StoredSeason("ana")["PassXP"] == 190));
+            Assert.Equal(150, (int)JsonNode.Parse(Store.Find("ana").MetaData)["rawData"]["Score"]);
         }
 
         [Fact]
