@@ -200,23 +200,20 @@ namespace Game.Tests.Lobby
         [Fact]
         public void LeftNotifierShowsATextAndHidesItAfterItsOwnTime()
         {
-            var go = new GameObject("Notifier");
-            var text = Ui<TextMeshProUGUI>("Text", go.transform);
-            go.SetActive(false);
-            var n = go.AddComponent<bl_UILeftNotifier>();
-            Set(n, "m_Text", text);
-            go.SetActive(true);
+            Boot("Map", "KillStreak/KillStreakHUD");
+            var n = Object.FindObjectOfType<bl_UILeftNotifier>(true);
+            var text = n.transform.Find("Text").GetComponent<TextMeshProUGUI>();
 
-            n.SetInfo("Ana saiu da partida", 1f);
+            new ZENDAVOLocalNotification("Ana saiu da partida");
             Assert.Equal("Ana saiu da partida", text.text);
-            Frames(30);
-            n.SetInfo("Bia saiu da partida", 1f);
-            Frames(40);
-            // The first notice's timer has run out; the second notice stays for its full second.
-            Assert.True(go.activeSelf);
+            Frames(120);
+            new ZENDAVOLocalNotification("Bia saiu da partida");
+            Frames(130);
+            // The first notice's timer has run out; the second notice stays for its full time.
+            Assert.True(n.gameObject.activeSelf);
             Assert.Equal("Bia saiu da partida", text.text);
-            Frames(25);
-            Assert.False(go.activeSelf);
+            Frames(120);
+            Assert.False(n.gameObject.activeSelf);
         }
     }
 }

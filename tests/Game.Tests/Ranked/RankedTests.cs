@@ -123,8 +123,7 @@ namespace Game.Tests.Ranked
         public void ProfileRowReadsTheResultSpellings(string result, string shown)
         {
             Boot("MainMenu");
-            var row = new GameObject("Row").AddComponent<bl_LansaFenProfileHistoryRow>();
-            row.ResultText = new GameObject("Result", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            var row = Object.Instantiate(Resources.Load<GameObject>("Lobby/Lobby").transform.Find("Ranked History/Window/Row")).GetComponent<bl_LansaFenProfileHistoryRow>();
             row.Setup(new LansaFenRankedHistoryItem { result = result });
             Assert.Equal(shown, row.ResultText.text);
         }
