@@ -23,35 +23,14 @@ namespace UnityEngine
             return material;
         }
 
-        /// <summary>Sets the asset fields that JsonUtility leaves out, from the paths the file names.</summary>
-        static void LinkReferences(JObject data, object target)
+        /// <summary>Sets the asset fields that JsonUtility leaves out, from the paths the file names: each serialized field
+        /// the file holds is read as a prefab's field is (PrefabLoad.cs), with resource paths for references.</summary>
+        static void LinkReferences(JObject data, ScriptableObject target)
         {
-            for (var t = target.GetType(); t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
-                    if (!data.TryGetValue(f.Name, out var token)) continue;
-                    var type = f.FieldType;
-                    var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-                    if (typeof(Object).IsAssignableFrom(type))
-                    {
-                        if (token.Type == JTokenType.String) f.SetValue(target, LoadReference((string)token, type));
-                    }
-                    else if (element != null && token is JArray items)
-                    {
-                        if (typeof(Object).IsAssignableFrom(element))
-                        {
-                            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
-                            foreach (var item in items) list.Add(item.Type == JTokenType.String ? LoadReference((string)item, element) : null);
-                            if (type.IsArray) { var array = Array.CreateInstance(element, list.Count); list.CopyTo(array, 0); f.SetValue(target, array); }
-                            else f.SetValue(target, list);
-                        }
-                        else if (f.GetValue(target) is IList values && !element.IsValueType && element != typeof(string))
-                            for (int i = 0; i < items.Count && i < values.Count; i++)
-                                if (items[i] is JObject o && values[i] != null) LinkReferences(o, values[i]);
-                    }
-                    else if (token is JObject inner && !type.IsValueType && f.GetValue(target) is object value) LinkReferences(inner, value);
-                }
+                    if (data.TryGetValue(f.Name, out var token) && SerializedField(t, f.Name) == f)
+                        f.SetValue(target, Read(token, f.FieldType, f.GetValue(target), LoadReference));
         }
 
         static Object LoadReference(string path, Type type)
