@@ -67,14 +67,7 @@ static class Program
     static Action Parts(System.Collections.Generic.IEnumerable<string> names)
     {
         var types = names.Select(n => (object)FindType(game, n) ?? (System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", n + ".prefab.json")) ? n : throw new ArgumentException("no type or prefab " + n + " in the game"))).ToList();
-        return () =>
-        {
-            foreach (var t in types)
-            {
-                if (t is Type type) new GameObject(type.Name).AddComponent(type);
-                else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)t)).name = System.IO.Path.GetFileName((string)t);
-            }
-        };
+        return () => EngineLoop.Place(types);
     }
 
     /// <summary>The player quits: OnApplicationQuit everywhere, then the requests already sent are let finish.</summary>

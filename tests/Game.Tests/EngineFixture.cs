@@ -27,14 +27,7 @@ namespace Game.Tests
         /// <summary>Loads the scene as the host does: one new object holding each component type, an instance of each prefab path of Resources.</summary>
         protected static void Boot(string scene, params object[] parts)
         {
-            EngineLoop.Boot(scene, () =>
-            {
-                foreach (var p in parts)
-                {
-                    if (p is Type t) new GameObject(t.Name).AddComponent(t);
-                    else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)p)).name = Path.GetFileName((string)p);
-                }
-            }, typeof(FavelaBombDefuse.FavelaBombDefuseMain).Assembly);
+            EngineLoop.Boot(scene, () => EngineLoop.Place(parts), typeof(FavelaBombDefuse.FavelaBombDefuseMain).Assembly);
         }
 
         protected static void Frames(int n) { EngineLoop.Frames(n); }

@@ -308,6 +308,17 @@ namespace StandIn
             return op;
         }
 
+        /// <summary>Puts parts in the scene as a scene file holding them would: each component type on a new GameObject of its
+        /// name, an instance of each prefab path of Resources.</summary>
+        public static void Place(IEnumerable<object> parts)
+        {
+            foreach (var p in parts)
+            {
+                if (p is Type t) new GameObject(t.Name).AddComponent(t);
+                else UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)p)).name = System.IO.Path.GetFileName((string)p);
+            }
+        }
+
         /// <summary>Loads the scene at the end of the frame as SceneManager.LoadScene does, with the scene's own objects (populate).</summary>
         public static void LoadScene(string name, Action populate) { sceneLoads.Add((name, -1, LoadSceneMode.Single, new AsyncOperation(), populate)); }
 
