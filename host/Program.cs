@@ -143,7 +143,7 @@ static class Program
         return true;
     }
 
-    /// <summary>The stand-in of the screen: the active hierarchy with each component and its text (a filled Image's fill).</summary>
+    /// <summary>The stand-in of the screen: the active hierarchy with each component, its text and the values a player sees (colour, font, fill, ...).</summary>
     public static string Dump(string path)
     {
         var sb = new StringBuilder();
