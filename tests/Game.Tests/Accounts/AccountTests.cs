@@ -51,6 +51,15 @@ namespace Game.Tests.Accounts
             db.UpdateUserCoins(500, 0, ULoginCoinsOp.Add, () => added = true);
             Assert.True(EngineLoop.RunUntil(() => saved && added, 4000, 5));
             Assert.Equal(500, db.LocalUser.Coins[0]);
+            // Saves go one at a time, so the server keeps the data of the last one.
+            Assert.True(EngineLoop.RunUntil(() => UnityWebRequest.InFlight == 0, 4000, 5));
+            db.LocalUser.metaData.rawData.Score = 1;
+            db.SaveUserMetaData(null);
+            db.LocalUser.metaData.rawData.Score = 2;
+            db.SaveUserMetaData(() => saved = false);
+            Assert.Equal(1, UnityWebRequest.InFlight);
+            Assert.True(EngineLoop.RunUntil(() => !saved, 4000, 5));
+            Assert.Contains("\"Score\":2,", Stored("alice").MetaData);
             db.SubtractCoins(120, 0);
             // One change at a time: the answers of two at once can come back in either order.
             Assert.True(EngineLoop.RunUntil(() => db.LocalUser.Coins[0] == 380, 1000, 5));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -15,6 +16,7 @@ public class bl_DataBase : MonoBehaviour
 
     private string userToken = string.Empty;
     private bl_ULoginWebRequest webRequest;
+    private List<Action> metaDataWaiting;
 
     private static bl_DataBase _instance;
     public static bl_DataBase Instance
@@ -114,12 +116,22 @@ public class bl_DataBase : MonoBehaviour
             callback?.Invoke();
             return;
         }
+        // One save at a time, so that the server keeps the latest data: a save asked for meanwhile sends the data as it is then.
+        if (metaDataWaiting != null)
+        {
+            metaDataWaiting.Add(callback);
+            return;
+        }
+        metaDataWaiting = new List<Action>();
         var form = AccountForm(1);
         bl_DataBaseUtils.AddSecureField(form, "data", JsonUtility.ToJson(LocalUser.metaData));
         WebRequest.POST(bl_LoginProDataBase.Instance.GetUrl(bl_LoginProDataBase.URLType.Account), form, (result) =>
         {
+            var waiting = metaDataWaiting;
+            metaDataWaiting = null;
             if (result.isError) result.PrintError();
             callback?.Invoke();
+            if (waiting.Count > 0) SaveUserMetaData(() => waiting.ForEach(x => x?.Invoke()));
         });
     }
 
