@@ -115,8 +115,12 @@ static class Program
                 case "mouse":
                     {
                         var a = arg.Split(' ');
-                        InputFeed.Axis("Mouse X", float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture));
-                        InputFeed.Axis("Mouse Y", a.Length > 1 ? float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture) : 0f);
+                        float dx = float.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture), dy = a.Length > 1 ? float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture) : 0f;
+                        InputFeed.Axis("Mouse X", dx);
+                        InputFeed.Axis("Mouse Y", dy);
+                        // The pointer moves with the mouse and stays on the screen.
+                        var p = Input.mousePosition;
+                        InputFeed.MoveMouse(new Vector3(Mathf.Clamp(p.x + dx, 0, Screen.width), Mathf.Clamp(p.y + dy, 0, Screen.height), 0));
                         Step();
                         break;
                     }
@@ -132,6 +136,13 @@ static class Program
                     {
                         var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                         EngineLoop.LoadScene(a[0], Parts(a.Skip(1))); Step();
+                        break;
+                    }
+                case "join":
+                    {
+                        // Another client enters the local player's room (its OnPlayerEnteredRoom handlers run).
+                        var room = Photon.Pun.PhotonNetwork.CurrentRoom ?? throw new InvalidOperationException("not in a room");
+                        PhotonServer.AddPlayer(room, arg); Step();
                         break;
                     }
                 case "dump": Console.Write(Dump(arg)); break;
@@ -151,6 +162,7 @@ static class Program
         sb.AppendLine("scene " + scene.name);
         var room = Photon.Pun.PhotonNetwork.CurrentRoom;
         if (room != null) sb.AppendLine("photon room " + room.Name + " {" + string.Join(", ", room.CustomProperties.Select(e => e.Key + "=" + e.Value)) + "}");
+        if (room != null) foreach (var rpc in PhotonServer.SentRpcs) sb.AppendLine("  rpc " + rpc.Method + "(" + string.Join(", ", rpc.Args) + ")" + (rpc.To != null ? " to " + rpc.To.NickName : " to others"));
         else if (Photon.Pun.PhotonNetwork.IsConnected) sb.AppendLine("photon region " + Photon.Pun.PhotonNetwork.CloudRegion);
         if (path.Length > 0)
         {
@@ -175,6 +187,7 @@ static class Program
         foreach (var x in comps.OfType<TMPro.TMP_Text>()) if (x.font.name != "LiberationSans SDF") sb.Append(" font ").Append(x.font.name);
         foreach (var s in comps.OfType<UnityEngine.UI.Slider>()) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " value {0:0.00}", s.value));
         foreach (var r in comps.OfType<Renderer>()) if (r.sharedMaterial != null) sb.Append(" material ").Append(r.sharedMaterial.name);
+        foreach (var r in comps.OfType<UnityEngine.UI.RawImage>()) if (r.uvRect != new Rect(0, 0, 1, 1)) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " uvRect ({0:0.00}, {1:0.00}, {2:0.00}, {3:0.00})", r.uvRect.x, r.uvRect.y, r.uvRect.width, r.uvRect.height));
         foreach (var i in comps.OfType<UnityEngine.UI.Image>()) if (i.type == UnityEngine.UI.Image.Type.Filled) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill {0:0.00}", i.fillAmount));
         foreach (var c in comps)
         {
