@@ -162,8 +162,8 @@ static class Program
         sb.AppendLine("scene " + scene.name);
         var room = Photon.Pun.PhotonNetwork.CurrentRoom;
         if (room != null) sb.AppendLine("photon room " + room.Name + " {" + string.Join(", ", room.CustomProperties.Select(e => e.Key + "=" + e.Value)) + "}");
-        if (room != null) foreach (var rpc in PhotonServer.SentRpcs) sb.AppendLine("  rpc " + rpc.Method + "(" + string.Join(", ", rpc.Args) + ")" + (rpc.To != null ? " to " + rpc.To.NickName : " to others"));
         else if (Photon.Pun.PhotonNetwork.IsConnected) sb.AppendLine("photon region " + Photon.Pun.PhotonNetwork.CloudRegion);
+        if (room != null) foreach (var rpc in PhotonServer.SentRpcs) sb.AppendLine("  rpc " + rpc.Method + "(" + string.Join(", ", rpc.Args) + ")" + (rpc.To != null ? " to " + rpc.To.NickName : " to others"));
         if (path.Length > 0)
         {
             var go = HostUi.Find(path);
