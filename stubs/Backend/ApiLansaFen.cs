@@ -8,7 +8,8 @@
 //                next_rank,next_score}}, the rank (patente) the account's EXP score reaches.
 //   sync_score: `user_id`, `add_score`, `add_kills`, `add_deaths` (>= 0); the score grows by add_score plus
 //                the badges' EXP bonus; each rank reached pays its coins_bonus into the account's coins
-//                (type 0). Answers new_score, new_level, rank_name, level_up, coins_bonus, rank_url.
+//                (type 0); the account's clan's Score grows by add_score. Answers new_score, new_level, rank_name,
+//                level_up, coins_bonus, rank_url.
 //   get_player_ranked: `user_id` (or, when 0, `nick`: the account name); answers {"data":{...}}, the ranked
 //                record (the fields of LansaFenPlayerRankedData, history newest first).
 //   submit_ranked_match: `user_id`/`nick`, `result` (win, loss or draw), `kills`, `deaths`, `headshots`,
@@ -130,6 +131,7 @@ public static class ApiLansaFen
         p.Score += add * (100 + ExpBonus(lf, p)) / 100;
         p.Kills += kills;
         p.Deaths += deaths;
+        if (a.Clan != null) a.Clan.Score += add;
         var rank = LansaFenTables.Reached(lf.Tables.Ranks, p.Score, r => r.score);
         int coins = lf.Tables.Ranks.Where(r => r.level > oldLevel && r.level <= rank.level).Sum(r => r.coins_bonus);
         a.Coins[0] += coins;

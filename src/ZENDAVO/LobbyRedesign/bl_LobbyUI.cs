@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The lobby's menu: its named windows, one shown at a time.
@@ -25,7 +26,8 @@ public partial class bl_LobbyUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the window with that name and hides the others; an unknown name changes nothing.
+    /// Shows the window with that name and hides the others; an unknown name changes nothing. The open
+    /// window's button is made non-interactable, which is how the top bar tells the open one.
     /// </summary>
     public void ChangeWindow(string windowName)
     {
@@ -39,6 +41,7 @@ public partial class bl_LobbyUI : MonoBehaviour
         for (int i = 0; i < windows.Count; i++)
         {
             if (windows[i].UIRoot != null) windows[i].UIRoot.SetActive(i == index);
+            if (windows[i].OpenButton != null) windows[i].OpenButton.interactable = i != index;
         }
     }
 
@@ -85,5 +88,6 @@ public partial class bl_LobbyUI : MonoBehaviour
     {
         public string Name;
         public GameObject UIRoot;
+        public Button OpenButton;
     }
 }

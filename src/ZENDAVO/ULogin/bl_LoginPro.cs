@@ -32,6 +32,15 @@ namespace ZENDAVO.ULogin
             onRequestAuth -= OnRequestAuth;
         }
 
+        private void Start()
+        {
+            // A lock-out saved by an earlier run holds until its end: the block screen counts down the rest.
+            string time = PlayerPrefs.GetString(bl_DataBaseUtils.Encrypt("ulsp.ll.time"), string.Empty);
+            if (string.IsNullOrEmpty(time) || DateTime.Parse(bl_DataBaseUtils.Decrypt(time), new CultureInfo("en-US")) <= DateTime.Now.AddSeconds(1)) return;
+            bl_ULoginUIBase.Instance.SetPlayAsGuestButtonActive(false);
+            bl_ULoginUIBase.Instance.ChangeWindow("block");
+        }
+
         void OnRequestAuth(AuthenticationType authenticationType)
         {
             if (authenticationType == AuthenticationType.ULogin)

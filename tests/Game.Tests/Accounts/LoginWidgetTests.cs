@@ -133,5 +133,17 @@ namespace Game.Tests.Accounts
             Assert.Equal("Facebook sign-in is not available.", Text("Windows/Login/Message"));
             Assert.Equal("Login", SceneManager.GetActiveScene().name);
         }
+
+        [Fact]
+        public void ARestartInsideTheLockOutOpensTheBlockScreenCountingDown()
+        {
+            SignInWrongUntilLocked();
+            Restart();
+            Boot("Login");
+            var again = Object.Instantiate(Resources.Load<GameObject>("Login/LoginScreen")).transform;
+            Frames(2);
+            Assert.True(again.Find("Windows/Block").gameObject.activeSelf && !again.Find("PlayAsGuest").gameObject.activeSelf);
+            Assert.Matches("^01m:2[89]s$", again.Find("Windows/Block/Count").GetComponent<TextMeshProUGUI>().text);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Photon.Pun;
 using StandIn;
 using TMPro;
@@ -140,7 +141,7 @@ namespace Game.Tests.Barracks
             StartBackend();
             Assert.True(HostSignIn.SignIn("bia", "segredo"));
             using (var http = new HttpClient())
-                foreach (var form in new[] { "action=sync_score&add_score=900", "action=submit_ranked_match&result=win&kills=9&deaths=3&map=Favela" })
+                foreach (var form in new[] { "action=sync_score&add_score=1200", "action=submit_ranked_match&result=win&kills=9&deaths=3&map=Favela" })
                     Assert.True(http.PostAsync(BackendUrl + "api_lansafen.php", new StringContent(form + "&user_id=" + bl_DataBase.Instance.LocalUser.ID,
                         System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.IsSuccessStatusCode);
             // A new start as the host makes it: sign-in, then the lobby scene.
@@ -161,6 +162,31 @@ namespace Game.Tests.Barracks
             Assert.Equal("Favela", window.transform.Find("History").GetChild(0).Find("MapText").GetComponent<TextMeshProUGUI>().text);
             Assert.True(UiInput.Click(bar.rankIcon.gameObject));
             Assert.False(window.activeSelf);
+        }
+
+        [Fact]
+        public void AMatchsScoreNamesTheSameRankInTheTopBarAndTheLevelList()
+        {
+            // A new account's 20-kill match: 1000 points.
+            StartBackend();
+            Assert.True(HostSignIn.SignIn("caio", "segredo"));
+            Boot("Map", typeof(StandIn.Match), "Match/MatchHUD");
+            Frames(2);
+            PlayMatch(20);
+            var caio = Backend.Services.GetRequiredService<Store>().Find("caio");
+            Assert.True(EngineLoop.RunUntil(() => caio.MetaData.Contains("\"Score\":1000") && Backend.Services.GetRequiredService<LansaFenStore>().Of(caio).Score > 0, 1000, 5));
+            Restart();
+            Assert.True(HostSignIn.SignIn("caio", "segredo"));
+            Boot("MainMenu", "Lobby/Lobby");
+            var lobby = GameObject.Find("Lobby").transform;
+            var bar = lobby.GetComponentInChildren<bl_LobbyTopBar>();
+            Assert.True(EngineLoop.RunUntil(() => bar.rankNameText.text != "", 1000, 5));
+            Assert.True(UiInput.Click(lobby.Find("Header/Tabs/Quartel").gameObject));
+            Frames(2);
+            Assert.True(UiInput.Click(lobby.Find("Windows/Barracks/Buttons/Level Button").gameObject));
+            Frames(2);
+            var current = lobby.GetComponentsInChildren<ZENDAVO.Addon.LevelManager.bl_LevelListRender>().Single(r => r.CurrentMarkUI.activeSelf);
+            Assert.Equal(("LEVEL 2", "SOLDADO", "SOLDADO"), (bar.playerLevelText.text, bar.rankNameText.text, current.name.ToUpper()));
         }
     }
 }

@@ -199,12 +199,18 @@ namespace Game.Tests.Clans
             Assert.NotEqual("NoClanEmblem", Layer(screen.emblem, "Mark_BG").sprite.name);
             Frames(1);
             Assert.Equal("COBRE", screen.tier.rankNameText.text);
+            // A 1,000-point match's score sync adds to the clan.
+            ZENDAVO.Runtime.Rank.bl_LansaFenRankManager.Instance.SyncMatchScore(user.ID, 1000, 20, 0);
+            Assert.True(EngineLoop.RunUntil(() => Accounts.Find("alice").Clan.Score == 1000, 4000, 5));
 
-            // The next sign-in brings the clan back.
+            // The next sign-in brings the clan back, at the next tier.
             Restart();
             Assert.True(HostSignIn.SignIn("alice", "secret"));
             Assert.Equal("LDS", bl_DataBase.Instance.LocalUser.Clan.Tag);
             Assert.Equal(1, bl_DataBase.Instance.LocalUser.Clan.MarkLayer01);
+            Boot("MainMenu");
+            screen = ClanScreen();
+            Assert.True(EngineLoop.RunUntil(() => screen.tier.rankNameText.text == "BRONZE", 1000, 5));
         }
 
         [Fact]

@@ -389,7 +389,13 @@ namespace Game.Tests.Competitive
             raw.CompPoints = 1250; raw.CompWins = 9; raw.CompPlaced = true; raw.CompHistory.Add("W|+20|01/01/25 10:00|MF");
             bl_DataBase.Instance.SaveUserMetaData(null);
             Assert.True(ServerHas("alice", "\"CompPoints\":1250"));
-            var season = Season(2);
+            // The first start on this device, in season 1, keeps the record; then the operator raises the season.
+            var season = Season(1);
+            Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
+            Assert.Equal((1250, 9), (raw.CompPoints, raw.CompWins));
+            UnityEngine.Object.Destroy(season.gameObject);
+            Frames(1);
+            season = Season(2);
             Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
             Assert.Equal(750, raw.CompPoints);
             Assert.Equal(0, raw.CompWins);

@@ -126,7 +126,6 @@ namespace Game.Tests.Lobby
             bar.playerNameText.text = "Bob <color=#00FF00>(Admin)</color>";
             bar.creditsText.text = "1234567";
             bar.coinsText.text = "12 COINS";
-            tabs[1].interactable = false;
             Frames(2);
 
             Assert.True(tabs[1].transform.Find("ActiveIndicator").gameObject.activeSelf);
@@ -139,9 +138,7 @@ namespace Game.Tests.Lobby
             foreach (var w in lobby.windows)
                 Assert.Equal(-bar.topBarHeight, ((RectTransform)w.UIRoot.transform).offsetMax.y);
 
-            tabs[1].interactable = true;
-            tabs[0].interactable = false;
-            Frames(1);
+            Click(tabs[0]);
             Assert.True(tabs[0].transform.Find("ActiveIndicator").gameObject.activeSelf);
             Assert.False(tabs[1].transform.Find("ActiveIndicator").gameObject.activeSelf);
             Assert.Equal(bar.activeTextColor, Label(tabs[0]).color);

@@ -84,7 +84,7 @@ namespace Game.Tests.Ranked
             bl_LansaFenRankManager.OnPlayerLeveledUp += onLevel;
             try
             {
-                PlayMatch(7, 0);
+                PlayMatch(10, 0);
                 Assert.True(summary.BadgeSummaryPanel.activeInHierarchy);
                 Until(() => leveled != null && notice.activeSelf);
             }

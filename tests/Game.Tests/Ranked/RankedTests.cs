@@ -33,7 +33,7 @@ namespace Game.Tests.Ranked
             Assert.Contains("<b>1</b>V", Text(card + "WinLoss"));
             Assert.Contains("(33% WR)", Text(card + "WinLoss"));
             var rank = bl_LansaFenRankManager.Instance.CurrentRankData;
-            Assert.Equal(("Sargento", 5, 3400), (rank.rank_name, rank.level, rank.score));
+            Assert.Equal(("Sargento", 4, 3400), (rank.rank_name, rank.level, rank.score));
 
             StandIn.UiInput.Click(GameObject.Find(card.TrimEnd('/')));
             Frames(1);

@@ -100,6 +100,8 @@ namespace Game.Tests.Skins
             Assert.Equal(new[] { 1f, 1f, 1f, 0.3f }, rows.Take(4).Select(r => r.GetComponent<CanvasGroup>().alpha));
             Assert.Equal(new[] { cabo }, rows.Where(r => r.CurrentMarkUI.activeSelf));
             Assert.Equal(new Color(1, 1, 1, 0), cabo.transform.Find("Icon").GetComponent<Image>().color);
+            var progress = screen.Find("Level Progression/Progress");
+            Assert.Equal(("1500 / 2500 XP", 0.6f), (Text(progress, "Text"), progress.Find("Background/Fill").GetComponent<Image>().fillAmount));
 
             // The current row is scrolled to the top of the view.
             ((RectTransform)cabo.transform).anchoredPosition = new Vector2(0, -300);
@@ -113,6 +115,7 @@ namespace Game.Tests.Skins
             list.gameObject.SetActive(true);
             Frames(1);
             Assert.Equal("Sargento", Rows().Single(r => r.CurrentMarkUI.activeSelf).name);
+            Assert.Equal("2600 / 4500 XP", Text(progress, "Text"));
             Assert.Equal(Levels.Levels.Count, Rows().Length);
 
             // The unlocks, as the screen opened at level 3: those of levels 3 and below are open, the others locked.

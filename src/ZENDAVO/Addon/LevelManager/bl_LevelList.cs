@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using ZENDAVO.Internal;
@@ -12,10 +13,14 @@ namespace ZENDAVO.Addon.LevelManager
         public ScrollRect scrollRect;
         /// <summary>The row template (a bl_LevelListRender) and the panel the rows go in.</summary>
         public UIListHandler listHandler;
+        /// <summary>The "N / M XP" text and the fill of the progress toward the next level.</summary>
+        public TextMeshProUGUI progressText;
+        public Image progressFill;
 
         /// <summary>
         /// Builds one row per level of the level manager, each showing whether the player's all-time
-        /// score reaches it; the row of the current level is marked and scrolled to.
+        /// score reaches it; the row of the current level is marked and scrolled to. The progress shows the
+        /// score against the next level's (the last level's own at the top).
         /// </summary>
         private void OnEnable()
         {
@@ -25,6 +30,10 @@ namespace ZENDAVO.Addon.LevelManager
             {
                 listHandler.InstatiateAndGet<bl_LevelListRender>().Set(level, score, this);
             }
+            var levels = bl_LevelManager.Instance.Levels;
+            int next = levels[Mathf.Min(bl_LevelManager.Instance.GetLevelID(score) + 1, levels.Count - 1)].ScoreNeeded;
+            progressText.text = $"{score} / {next} XP";
+            progressFill.fillAmount = Mathf.Clamp01((float)score / next);
         }
 
         /// <summary>

@@ -88,9 +88,10 @@ namespace ZENDAVO.Addons.Competitive
             // this session.
             if (!bl_DataBase.IsUserLogged) yield break;
 
-            // A missing key reads as season 0, so a first login on any device counts as a new
-            // season and triggers the soft reset.
-            int lastKnownSeason = PlayerPrefs.GetInt(PP_LAST_SEASON, 0);
+            // A missing key reads as the configured season, so a first login on a device is no new
+            // season; the device keeps that season to tell the next one.
+            int lastKnownSeason = PlayerPrefs.GetInt(PP_LAST_SEASON, currentSeason);
+            if (!PlayerPrefs.HasKey(PP_LAST_SEASON)) PlayerPrefs.SetInt(PP_LAST_SEASON, currentSeason);
 
             // Atualiza label da temporada
             if (seasonLabel != null)
