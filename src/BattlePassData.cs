@@ -43,8 +43,7 @@ public class BattlePassData : ScriptableObject
 
     private static void OnMatchEnd()
     {
-        // With the ranked round controller every round of a ranked room ends with onRoundEnd; only its match end counts.
-        if (ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance != null && !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance.IsMatchOver && ZENDAVO.Addons.Competitive.bl_CompetitiveManager.Instance?.IsCurrentRoomRanked() == true) return;
+        if (!ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.RoundEndEndsMatch) return;
         var metaData = bl_DataBase.GetLocalUserMetaData();
         if (metaData == null || !Photon.Pun.PhotonNetwork.InRoom) return;
         int score = Photon.Pun.PhotonNetwork.LocalPlayer.CustomProperties[bl_Extensions.PlayerScoreKey] is int matchScore ? matchScore : 0;

@@ -58,11 +58,11 @@ public class bl_LansaFenMatchEndIntegrator : MonoBehaviour {
     private bool _matchEnded;
 
     /// <summary>
-    /// The match end (the game's round end, once per map scene): hands on the local player's totals of the match.
+    /// The match end (the game's round end that ends the match, once per map scene): hands on the local player's totals of the match.
     /// </summary>
     private void OnRoundEnd()
     {
-        if (_matchEnded || !PhotonNetwork.InRoom) return;
+        if (_matchEnded || !PhotonNetwork.InRoom || !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.RoundEndEndsMatch) return;
         _matchEnded = true;
         var props = PhotonNetwork.LocalPlayer.CustomProperties;
         OnMatchEnd(0, props["Score"] is int score ? score : 0, props["Kills"] is int kills ? kills : 0, props["Deaths"] is int deaths ? deaths : 0);

@@ -1,12 +1,14 @@
 // Stand-in of the rest of the FPS game (players, weapons, damage, match flow), which is not in this repository: the
 // match that the add-ons plug into, played plainly and driven by keys. It writes the Photon properties the game keeps
-// (bl_Extensions keys) and raises the bl_EventHandler events: K the local player kills an enemy, J the local player
-// dies (respawns a few seconds later), B an enemy bot spawns (it dies on the next kill), R ends a round (the next one
-// starts a few seconds later), L ends the match, Escape leaves the room.
+// (bl_Extensions keys) and raises the bl_EventHandler events: K the local player kills an enemy, J an enemy kills the
+// local player (that team scores; respawns a few seconds later), B an enemy bot spawns (it dies on the next kill), R
+// ends a round where the ranked round rules run (the next one starts a few seconds later), L ends the match, Escape
+// leaves the room.
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
+using ZENDAVO.Addons.Competitive;
 
 namespace StandIn
 {
@@ -26,15 +28,18 @@ namespace StandIn
         int kills, deaths, score, bots;
         float endTime;
 
-        /// <summary>Before the scene's other parts wake: the room (made now when the player is in none, the server answering
-        /// at once as the lobby's join did before the map loaded), the game manager and the bullet pool.</summary>
+        /// <summary>Before the scene's other parts wake: the room (made now when the player is in none, with the options the
+        /// game's create-room gives, the server answering at once as the lobby's join did before the map loaded), the game
+        /// manager and the bullet pool.</summary>
         void Awake()
         {
             if (!PhotonNetwork.InRoom)
             {
                 if (!PhotonNetwork.IsConnected) PhotonNetwork.ConnectUsingSettings();
                 EngineLoop.RunPosted();
-                PhotonNetwork.CreateRoom(gameObject.scene.name + " " + Random.Range(1000, 10000), new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { bl_Extensions.GameModeKey, (int)mode }, { "rLn", gameObject.scene.name } } });
+                var options = new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { bl_Extensions.GameModeKey, (int)mode }, { "rLn", gameObject.scene.name } } };
+                bl_CompetitiveRoomFilter.ApplyToRoomOptions(options);
+                PhotonNetwork.CreateRoom(gameObject.scene.name + " " + Random.Range(1000, 10000), options);
                 EngineLoop.RunPosted();
             }
             manager = bl_GameManager.Instance != null ? bl_GameManager.Instance : new GameObject("GameManager").AddComponent<bl_GameManager>();
@@ -55,6 +60,16 @@ namespace StandIn
             Spawn();
         }
 
+        void OnEnable() { bl_EventHandler.onRoundEnd += OnRoundEnd; }
+
+        void OnDisable() { bl_EventHandler.onRoundEnd -= OnRoundEnd; }
+
+        /// <summary>The round end that ends the match (the ranked round rules raise theirs) finishes it.</summary>
+        void OnRoundEnd()
+        {
+            if (manager != null && manager.GameMatchState == MatchState.Playing && bl_RankedGamemodeController.RoundEndEndsMatch) Finish(false);
+        }
+
         void Spawn()
         {
             if (manager.GameMatchState != MatchState.Playing || !PhotonNetwork.InRoom) return;
@@ -71,20 +86,23 @@ namespace StandIn
             if (Input.GetKeyDown(KeyCode.Escape)) PhotonNetwork.LeaveRoom();
             if (manager == null || manager.GameMatchState != MatchState.Playing) return;
             if (Input.GetKeyDown(KeyCode.L) || Time.time >= endTime) { Finish(true); return; }
-            // The ranked round rules end their match themselves, with their own round end event.
-            var rounds = ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.Instance;
-            if (rounds != null && rounds.IsMatchOver) { Finish(false); return; }
-            if (Input.GetKeyDown(KeyCode.R)) { bl_EventHandler.DispatchRoundEndEvent(); Invoke(nameof(NextRound), respawnTime); }
+            // A round end that does not end the match is one of the round rules' rounds; elsewhere R does nothing.
+            if (Input.GetKeyDown(KeyCode.R) && !bl_RankedGamemodeController.RoundEndEndsMatch) { bl_EventHandler.DispatchRoundEndEvent(); Invoke(nameof(NextRound), respawnTime); }
             if (Input.GetKeyDown(KeyCode.B) && bot == null) SpawnBot();
             if (manager.LocalPlayer == null) return;
             if (Input.GetKeyDown(KeyCode.K)) Kill();
             else if (Input.GetKeyDown(KeyCode.J)) Die();
         }
 
-        /// <summary>The next round of the match starts.</summary>
+        /// <summary>The next round of the match starts: the teams' round scores from 0 and the local player spawned anew.</summary>
         void NextRound()
         {
-            if (manager.GameMatchState == MatchState.Playing) bl_EventHandler.DispatchMatchStartEvent();
+            if (manager.GameMatchState != MatchState.Playing) return;
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { bl_Extensions.Team1ScoreKey, 0 }, { bl_Extensions.Team2ScoreKey, 0 } });
+            CancelInvoke(nameof(Spawn));
+            if (manager.LocalPlayer != null) PhotonNetwork.Destroy(manager.LocalPlayer);
+            bl_EventHandler.DispatchMatchStartEvent();
+            Spawn();
         }
 
         void Kill()
@@ -107,6 +125,9 @@ namespace StandIn
         {
             deaths++;
             PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Deaths", deaths } });
+            Team enemy = team == Team.Team2 ? Team.Team1 : Team.Team2;
+            string teamKey = enemy == Team.Team2 ? bl_Extensions.Team2ScoreKey : bl_Extensions.Team1ScoreKey;
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { teamKey, PhotonNetwork.CurrentRoom.GetRoomScore(enemy) + 1 } });
             bl_EventHandler.DispatchLocalPlayerDeath();
             PhotonNetwork.Destroy(manager.LocalPlayer);
             manager.LocalPlayer = null;

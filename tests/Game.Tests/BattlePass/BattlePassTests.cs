@@ -64,6 +64,8 @@ namespace Game.Tests.BattlePass
             Boot("Map", typeof(Match));
             Frames(2);
             for (int i = 0; i < 3; i++) InputFeed.Tap(KeyCode.K);
+            // Outside the ranked round rules R ends no round; the match end counts the score once.
+            InputFeed.Tap(KeyCode.R);
             InputFeed.Tap(KeyCode.L);
             Assert.Equal(190, Progress.PassXP);
             Assert.True(Wait(() => (int)StoredSeason("ana")["PassXP"] == 190));

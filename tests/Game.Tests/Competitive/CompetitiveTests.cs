@@ -434,7 +434,8 @@ namespace Game.Tests.Competitive
             var options = new RoomOptions { CustomRoomPropertiesForLobby = new[] { "rLn", "isComp" } };
             bl_CompetitiveRoomFilter.ApplyToRoomOptions(options);
             Assert.Equal(new[] { "rLn", "isComp" }, options.CustomRoomPropertiesForLobby);
-            PhotonNetwork.CreateRoom("Mine", options);
+            // The match makes its room as the game's create-room does.
+            new GameObject("Match").AddComponent<Match>();
             Frames(1);
             Assert.True(bl_CompetitiveManager.Instance.IsCurrentRoomRanked());
             UiInput.Click(toggle);

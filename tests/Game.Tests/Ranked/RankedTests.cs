@@ -63,15 +63,28 @@ namespace Game.Tests.Ranked
         }
 
         [Fact]
-        public void FinishedMatchShowsTheResultPanelAndTheHudBadgeComesBackAtTheNextSpawn()
+        public void RankedMatchEndShowsTheResultPanelAndTheHudBadgeComesBackAtEachSpawn()
         {
-            SignInAndBoot("alice", "Arena", typeof(StandIn.Match), typeof(Canvas));
-            const string hud = "Canvas/LansaFen_Ranked_HUD_Badge/";
+            // The ranked room is joined before the map, as matchmaking does; the match HUD holds the round rules.
+            SignInAndBoot("alice", "Arena", "Match/MatchHUD");
+            PhotonNetwork.CreateRoom("RANKED_T", new Photon.Realtime.RoomOptions { CustomRoomProperties = new Hashtable { { "isComp", 1 } } });
+            new GameObject("Match").AddComponent<StandIn.Match>();
+            const string hud = "MatchHUD/LansaFen_Ranked_HUD_Badge/";
             Until(() => GameObject.Find(hud + "Score") != null && Text(hud + "Title") == "CALIBRANDO (0/5)");
             Assert.Equal("1200 RP", Text(hud + "Score"));
 
-            PlayMatch(12, 2);
-            const string panel = "Canvas/RankedEndGamePanel/";
+            // A kill in every round (two in the first) but the second, which is won by neither team; the ninth won round
+            // ends the match.
+            StandIn.InputFeed.Tap(KeyCode.K);
+            for (int round = 1; round <= 10; round++)
+            {
+                if (round != 2) StandIn.InputFeed.Tap(KeyCode.K);
+                StandIn.InputFeed.Tap(KeyCode.R);
+                Frames(200);
+                if (round < 10) Assert.Equal("1200 RP", Text(hud + "Score"));
+                if (round == 2) Assert.Equal(1, PhotonNetwork.CurrentRoom.CustomProperties["RndT1"]);
+            }
+            const string panel = "MatchHUD/RankedEndGamePanel/";
             Until(() => GameObject.Find(panel + "CurrentScore") != null && Text(panel + "CurrentScore") == "1235 RP");
             Frames(2);
             Assert.Equal("CALIBRANDO (1/5)", Text(panel + "RankTitle"));
@@ -82,7 +95,7 @@ namespace Game.Tests.Ranked
 
             bl_EventHandler.DispatchRoundEndEvent();
             Frames(30);
-            lock (Gate) Assert.Single(LansaFen.Of(Stored("alice")).History);
+            lock (Gate) Assert.Equal(10, LansaFen.Of(Stored("alice")).History.Single().Kills);
 
             new GameObject("Next Match").AddComponent<StandIn.Match>();
             Frames(2);

@@ -105,8 +105,7 @@ namespace ZENDAVO.Addons.Competitive
             // Só trata se a sala era competitiva
             if (bl_CompetitiveManager.Instance == null || !bl_CompetitiveManager.Instance.IsCurrentRoomRanked())
                 return;
-            // With the ranked round controller every round ends with onRoundEnd; only its match end counts.
-            if (bl_RankedGamemodeController.Instance != null && !bl_RankedGamemodeController.Instance.IsMatchOver)
+            if (!bl_RankedGamemodeController.RoundEndEndsMatch)
                 return;
 
             // Every round end starts a new sequence; sequences already running are not stopped, so

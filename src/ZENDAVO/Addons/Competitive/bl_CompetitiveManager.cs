@@ -125,8 +125,7 @@ namespace ZENDAVO.Addons.Competitive
 
         private void OnRoundEnd()
         {
-            // With the ranked round controller every round ends with onRoundEnd; only its match end counts.
-            if (bl_RankedGamemodeController.Instance != null && !bl_RankedGamemodeController.Instance.IsMatchOver) return;
+            if (!bl_RankedGamemodeController.RoundEndEndsMatch) return;
             _matchFinished = true;
 
             if (PhotonNetwork.CurrentRoom == null) return;

@@ -58,6 +58,12 @@ namespace ZENDAVO.Addons.Competitive
         private bool _matchOver = false;
         public bool IsMatchOver => _matchOver;
 
+        /// <summary>
+        /// Whether the round end being raised ends the match: in a ranked room with these round rules only the one
+        /// they raise when they end it, elsewhere every round end.
+        /// </summary>
+        public static bool RoundEndEndsMatch => Instance == null || !Instance.IsRankedRoom() || Instance._matchOver;
+
         // Rastreia jogadores que estavam na sala no início
         private HashSet<int> _playersAtStart = new HashSet<int>();
 

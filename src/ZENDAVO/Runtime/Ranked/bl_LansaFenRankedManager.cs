@@ -11,8 +11,8 @@ namespace ZENDAVO.Runtime.Ranked
 {
     /// <summary>
     /// LansaFen Ranked — the player's competitive record (ranked points, medal, calibration and match history)
-    /// from the web backend (api_lansafen.php). Every match is ranked: when a match ends (bl_EventHandler.onRoundEnd
-    /// inside a room) the local player's result is submitted once per map scene, CurrentRanked is refreshed,
+    /// from the web backend (api_lansafen.php). Every match is ranked: when a match ends (the bl_EventHandler.onRoundEnd
+    /// that ends it, inside a room) the local player's result is submitted once per map scene, CurrentRanked is refreshed,
     /// then OnRankedMatchSynced (and OnRankedPromoted on a promotion) are raised.
     /// Instanciado de forma automática após o carregamento da primeira cena e mantido entre cenas.
     /// </summary>
@@ -123,7 +123,7 @@ namespace ZENDAVO.Runtime.Ranked
 
         private void OnMatchEnd()
         {
-            if (matchSubmitted || !PhotonNetwork.InRoom) return;
+            if (matchSubmitted || !PhotonNetwork.InRoom || !ZENDAVO.Addons.Competitive.bl_RankedGamemodeController.RoundEndEndsMatch) return;
             int userId = PlayerPrefs.GetInt("lansafen_user_id", 0);
             string nick = PhotonNetwork.NickName;
             if (userId <= 0 && string.IsNullOrEmpty(nick)) return;
