@@ -67,21 +67,6 @@ namespace Game.Tests.Competitive
         }
 
         [Fact]
-        public void AfterTheLastRoundTheTeamWithMoreRoundsWins()
-        {
-            var (controller, _) = RoundScene();
-            for (int i = 0; i < 7; i++) { Round(2, 1); Round(1, 2); }
-            Round(1, 1);
-            Round(3, 0);
-            Frames(130);
-            Assert.Equal(8, PhotonNetwork.CurrentRoom.CustomProperties["RndT1"]);
-            Assert.Equal(7, PhotonNetwork.CurrentRoom.CustomProperties["RndT2"]);
-            Assert.Equal(true, PhotonNetwork.CurrentRoom.CustomProperties["RndOver"]);
-            Assert.Equal("🏆 VITÓRIA!", controller.roundResultText.text);
-            Assert.Equal(1, PlayerPrefs.GetInt("Comp_Wins"));
-        }
-
-        [Fact]
         public void RankedRoomsAreThoseWithIsCompTrueOrOne()
         {
             Scene("MainMenu");

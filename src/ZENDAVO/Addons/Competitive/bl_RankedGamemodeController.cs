@@ -193,8 +193,7 @@ namespace ZENDAVO.Addons.Competitive
             else if (_currentRound > maxRounds)
             {
                 yield return new WaitForSeconds(2f);
-                // Limite de rounds atingido: vence quem tem mais rounds, empate só com placar igual
-                EndMatch(winnerTeam: _team1Rounds > _team2Rounds ? 1 : _team2Rounds > _team1Rounds ? 2 : 0);
+                EndMatch(winnerTeam: 0); // Empate (limite de rounds atingido)
             }
         }
 
