@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using ZENDAVO.Runtime.Ranked;
 
 /// <summary>
 /// Janela de perfil do jogador com o histórico de partidas ranqueadas: uma linha
 /// (bl_LansaFenProfileHistoryRow, copiada de RowTemplate) por partida, a mais recente primeiro.
-/// A barra do lobby (bl_LobbyTopBar) abre e fecha a janela com Toggle. Sem Window atribuída,
-/// uma janela simples é criada sob este objeto.
+/// A barra do lobby (bl_LobbyTopBar) abre e fecha a janela com Toggle.
 /// </summary>
 public class bl_LansaFenProfileUI : MonoBehaviour
 {
@@ -33,7 +31,6 @@ public class bl_LansaFenProfileUI : MonoBehaviour
 
     private void Awake()
     {
-        if (Window == null) BuildDefaultUI();
         Window.SetActive(false);
     }
 
@@ -86,53 +83,5 @@ public class bl_LansaFenProfileUI : MonoBehaviour
             }
         }
         if (EmptyText != null) EmptyText.gameObject.SetActive(rows.Count == 0);
-    }
-
-    private void BuildDefaultUI()
-    {
-        Window = NewUI("ProfileWindow", transform, new Vector2(620f, 450f), Vector2.zero);
-        Window.AddComponent<Image>().color = new Color(0.06f, 0.08f, 0.12f, 0.98f);
-        NewText("Title", Window.transform, new Vector2(560f, 30f), new Vector2(0f, 195f), 15f).text = "// PERFIL — HISTÓRICO RANQUEADO //";
-
-        GameObject list = NewUI("History", Window.transform, new Vector2(590f, 360f), new Vector2(0f, -20f));
-        VerticalLayoutGroup layout = list.AddComponent<VerticalLayoutGroup>();
-        layout.childControlHeight = false;
-        layout.spacing = 3f;
-        HistoryContainer = list.transform;
-
-        EmptyText = NewText("EmptyText", Window.transform, new Vector2(560f, 40f), Vector2.zero, 12f);
-        EmptyText.text = "Nenhuma partida ranqueada encontrada nesta temporada.";
-        EmptyText.gameObject.SetActive(false);
-
-        GameObject template = NewUI("HistoryRowTemplate", Window.transform, new Vector2(580f, 36f), Vector2.zero);
-        template.AddComponent<Image>().color = new Color(0.08f, 0.1f, 0.15f, 0.85f);
-        RowTemplate = template.AddComponent<bl_LansaFenProfileHistoryRow>();
-        RowTemplate.ResultIcon = NewUI("ResultIcon", template.transform, new Vector2(24f, 24f), new Vector2(-272f, 0f)).AddComponent<Image>();
-        RowTemplate.ResultText = NewText("ResultText", template.transform, new Vector2(90f, 26f), new Vector2(-200f, 0f), 11f);
-        RowTemplate.RPChangeText = NewText("RPChangeText", template.transform, new Vector2(70f, 26f), new Vector2(-115f, 0f), 11f);
-        RowTemplate.KDText = NewText("KDText", template.transform, new Vector2(60f, 26f), new Vector2(-50f, 0f), 11f);
-        RowTemplate.MapText = NewText("MapText", template.transform, new Vector2(110f, 26f), new Vector2(40f, 0f), 10f);
-        RowTemplate.ModeText = NewText("ModeText", template.transform, new Vector2(60f, 26f), new Vector2(130f, 0f), 10f);
-        RowTemplate.DateText = NewText("DateText", template.transform, new Vector2(100f, 26f), new Vector2(225f, 0f), 10f);
-        template.SetActive(false);
-    }
-
-    private static GameObject NewUI(string name, Transform parent, Vector2 size, Vector2 position)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        RectTransform rt = go.GetComponent<RectTransform>();
-        rt.sizeDelta = size;
-        rt.anchoredPosition = position;
-        return go;
-    }
-
-    private static TextMeshProUGUI NewText(string name, Transform parent, Vector2 size, Vector2 position, float fontSize)
-    {
-        TextMeshProUGUI text = NewUI(name, parent, size, position).AddComponent<TextMeshProUGUI>();
-        text.fontSize = fontSize;
-        text.alignment = TextAlignmentOptions.MidlineLeft;
-        text.color = new Color(0.9f, 0.9f, 0.9f);
-        return text;
     }
 }

@@ -16,7 +16,7 @@ namespace Game.Tests.Ranked
         static string Text(string path) { return Find<TextMeshProUGUI>(path).text; }
 
         [Fact]
-        public void LobbyGetsTheRankCardPatenteHistoryModalAndProfileRowsFromTheBackend()
+        public void LobbyGetsTheRankCardPatenteAndHistoryModalFromTheBackend()
         {
             Assert.True(HostSignIn.SignIn("alice", "secret"));
             string id = Stored("alice").ID.ToString();
@@ -26,7 +26,7 @@ namespace Game.Tests.Ranked
             Api("action", "submit_ranked_match", "user_id", id, "result", "draw", "kills", "4", "deaths", "4");
             Api("action", "sync_score", "user_id", id, "add_score", "3400", "add_kills", "30", "add_deaths", "12");
 
-            Boot("MainMenu", typeof(Canvas), typeof(bl_LansaFenProfileUI));
+            Boot("MainMenu", typeof(Canvas));
             const string card = "Canvas/LansaFen_Ranked_Lobby_Widget/";
             Until(() => GameObject.Find(card + "RankName") != null && Text(card + "RankName") == "CALIBRANDO (3/5)");
             Assert.Equal($"<b>{1212:N0}</b> <size=10><color=#AAAAAA>RP</color></size>", Text(card + "RankScore"));
@@ -41,14 +41,6 @@ namespace Game.Tests.Ranked
             Assert.Equal(new[] { "EMPATE", "DERROTA", "VITÓRIA" }, Enumerable.Range(0, 3).Select(i => rows.GetChild(i).Find("ResultText").GetComponent<TextMeshProUGUI>().text));
             Assert.Equal("-18 RP", rows.GetChild(1).Find("RPText").GetComponent<TextMeshProUGUI>().text);
             Assert.Equal("TDM • Favela", rows.GetChild(2).Find("MapText").GetComponent<TextMeshProUGUI>().text);
-
-            bl_LansaFenProfileUI.Instance.Toggle();
-            Frames(1);
-            var profile = GameObject.Find("bl_LansaFenProfileUI/ProfileWindow/History").transform;
-            Assert.Equal(new[] { "= Empate", "✘ Derrota", "✔ Vitória" }, Enumerable.Range(0, profile.childCount).Select(i => profile.GetChild(i).Find("ResultText").GetComponent<TextMeshProUGUI>().text));
-            Assert.Equal("+30 RP", profile.GetChild(2).Find("RPChangeText").GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("2.67", profile.GetChild(2).Find("KDText").GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("—", profile.GetChild(0).Find("MapText").GetComponent<TextMeshProUGUI>().text);
         }
 
         [Fact]
