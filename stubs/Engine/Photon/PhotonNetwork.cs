@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN 2 (Photon.Pun.PhotonNetwork): the client and the Photon server in one process. One
 // local player (actor 1), master client of every room it creates or joins. Answers come on the next frame through
-// StandIn.EngineLoop.Post, as PUN dispatches them; in offline mode at once, as PUN does.
+// StandIn.EngineLoop.Post, as PUN dispatches them.
 using System;
 using System.Collections;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
@@ -22,7 +22,6 @@ namespace Photon.Pun
 
         static ClientState state;
         static int session;
-        static bool offlineMode;
         static Room currentRoom;
         static TypedLobby currentLobby;
         internal static int ping;
@@ -44,7 +43,6 @@ namespace Photon.Pun
         {
             session++;
             state = ClientState.PeerCreated;
-            offlineMode = false;
             currentRoom = null;
             currentLobby = null;
             ping = 30;
@@ -68,18 +66,14 @@ namespace Photon.Pun
         public static string NickName { get { return LocalPlayer.NickName; } set { LocalPlayer.NickName = value; } }
         public static string CloudRegion { get; private set; }
 
-        public static ClientState NetworkClientState
-        {
-            get { return offlineMode ? (currentRoom != null ? ClientState.Joined : ClientState.ConnectedToMasterServer) : state; }
-        }
+        public static ClientState NetworkClientState { get { return state; } }
 
-        public static bool IsConnected { get { return offlineMode || (state != ClientState.PeerCreated && state != ClientState.Disconnected); } }
+        public static bool IsConnected { get { return state != ClientState.PeerCreated && state != ClientState.Disconnected; } }
 
         public static bool IsConnectedAndReady
         {
             get
             {
-                if (offlineMode) return true;
                 switch (state)
                 {
                     case ClientState.ConnectedToMasterServer: case ClientState.JoinedLobby: case ClientState.Joined: return true;
@@ -89,10 +83,10 @@ namespace Photon.Pun
         }
 
         public static bool InRoom { get { return NetworkClientState == ClientState.Joined; } }
-        public static bool InLobby { get { return !offlineMode && state == ClientState.JoinedLobby; } }
+        public static bool InLobby { get { return state == ClientState.JoinedLobby; } }
         public static Room CurrentRoom { get { return currentRoom; } }
-        public static bool IsMasterClient { get { return offlineMode || (currentRoom != null && currentRoom.MasterClientId == LocalPlayer.ActorNumber); } }
-        public static Player MasterClient { get { return offlineMode ? LocalPlayer : currentRoom == null ? null : FindPlayer(currentRoom.MasterClientId); } }
+        public static bool IsMasterClient { get { return currentRoom != null && currentRoom.MasterClientId == LocalPlayer.ActorNumber; } }
+        public static Player MasterClient { get { return currentRoom == null ? null : FindPlayer(currentRoom.MasterClientId); } }
 
         public static Player[] PlayerList
         {
@@ -110,19 +104,6 @@ namespace Photon.Pun
         /// <summary>Server time in milliseconds, from the engine clock.</summary>
         public static int ServerTimestamp { get { return (int)(long)(UnityEngine.Time.realtimeSinceStartupAsDouble * 1000d); } }
         public static double Time { get { return (uint)ServerTimestamp / 1000d; } }
-
-        public static bool OfflineMode
-        {
-            get { return offlineMode; }
-            set
-            {
-                if (value == offlineMode) return;
-                if (value && IsConnected) { Debug.LogError("Can't start OFFLINE mode while connected!"); return; }
-                offlineMode = value;
-                if (value) { Raise<IConnectionCallbacks>(t => t.OnConnectedToMaster()); return; }
-                if (currentRoom != null) { LeaveCurrentRoom(); Raise<IMatchmakingCallbacks>(t => t.OnLeftRoom()); }
-            }
-        }
 
         public static void LoadLevel(string levelName) { SceneManager.LoadScene(levelName); }
         public static void LoadLevel(int levelNumber) { SceneManager.LoadScene(levelNumber); }
@@ -153,7 +134,6 @@ namespace Photon.Pun
         /// <summary>The server's answer: on the next frame, dropped if the client disconnected or was reset meanwhile.</summary>
         static void Answer(Action a)
         {
-            if (offlineMode) { a(); return; }
             int s = session;
             StandIn.EngineLoop.Post(() => { if (s == session) a(); });
         }
@@ -164,7 +144,6 @@ namespace Photon.Pun
 
         static bool Connect(string region)
         {
-            if (offlineMode) { offlineMode = false; Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline."); }
             if (IsConnected) { Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'. Current state: " + state); return false; }
             state = ClientState.ConnectingToMasterServer;
             if (LocalPlayer.UserId == null) LocalPlayer.UserId = Guid.NewGuid().ToString();
@@ -180,12 +159,6 @@ namespace Photon.Pun
 
         public static void Disconnect()
         {
-            if (offlineMode)
-            {
-                OfflineMode = false;
-                Raise<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
-                return;
-            }
             if (!IsConnected || state == ClientState.Disconnecting) return;
             state = ClientState.Disconnecting;
             session++;
@@ -212,7 +185,7 @@ namespace Photon.Pun
 
         public static bool JoinLobby(TypedLobby typedLobby)
         {
-            if (offlineMode || !OnMaster("JoinLobby")) return false;
+            if (!OnMaster("JoinLobby")) return false;
             var lobby = typedLobby ?? TypedLobby.Default;
             state = ClientState.JoiningLobby;
             Answer(() =>
@@ -220,28 +193,13 @@ namespace Photon.Pun
                 state = ClientState.JoinedLobby;
                 currentLobby = lobby;
                 Raise<ILobbyCallbacks>(t => t.OnJoinedLobby());
-                // SQL lobbies send no room list, as on Photon.
-                if (lobby.Type != LobbyType.SqlLobby)
-                {
-                    var list = rooms.Where(r => r.Lobby.Key == lobby.Key && r.IsVisible).Select(r => RoomInfo.Listing(r, false)).ToList();
-                    Raise<ILobbyCallbacks>(t => t.OnRoomListUpdate(list));
-                }
             });
             return true;
-        }
-
-        /// <summary>Tells the client's lobby (if it lists that room) that the room was added, changed or removed.</summary>
-        internal static void RoomListingChanged(Room room)
-        {
-            if (room.IsOffline || !InLobby || currentLobby.Type == LobbyType.SqlLobby || currentLobby.Key != room.Lobby.Key) return;
-            var info = RoomInfo.Listing(room, !rooms.Contains(room) || !room.IsVisible);
-            Answer(() => Raise<ILobbyCallbacks>(t => t.OnRoomListUpdate(new List<RoomInfo> { info })));
         }
 
         // ---------------------------------------------------------------- rooms
         public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null)
         {
-            if (offlineMode) return EnterOfflineRoom(roomName, roomOptions);
             if (!OnMaster("CreateRoom")) return false;
             var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
             Answer(() =>
@@ -251,7 +209,7 @@ namespace Photon.Pun
                     Raise<IMatchmakingCallbacks>(t => t.OnCreateRoomFailed(ErrorCode.GameIdAlreadyExists, "A game with the specified id already exist."));
                     return;
                 }
-                var room = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, roomOptions, lobby, false);
+                var room = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, roomOptions, lobby);
                 rooms.Add(room);
                 Enter(room);
                 Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
@@ -262,7 +220,6 @@ namespace Photon.Pun
 
         public static bool JoinRoom(string roomName)
         {
-            if (offlineMode) return EnterOfflineRoom(roomName, null);
             if (!OnMaster("JoinRoom")) return false;
             if (string.IsNullOrEmpty(roomName)) { Debug.LogError("JoinRoom failed. A roomname is required. If you don't know one, how will you join?"); return false; }
             Answer(() => JoinExisting(FindRoom(roomName)));
@@ -271,7 +228,6 @@ namespace Photon.Pun
 
         public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
         {
-            if (offlineMode) return EnterOfflineRoom(roomName, roomOptions);
             if (!OnMaster("JoinOrCreateRoom")) return false;
             if (string.IsNullOrEmpty(roomName)) { Debug.LogError("JoinOrCreateRoom failed. A roomname is required. If you don't know one, how will you join?"); return false; }
             var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
@@ -279,7 +235,7 @@ namespace Photon.Pun
             {
                 var existing = FindRoom(roomName);
                 if (existing != null) { JoinExisting(existing); return; }
-                var room = new Room(roomName, roomOptions, lobby, false);
+                var room = new Room(roomName, roomOptions, lobby);
                 rooms.Add(room);
                 Enter(room);
                 Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
@@ -311,7 +267,6 @@ namespace Photon.Pun
         /// (e.g. "isComp = 1 AND roomMMR >= 900") is evaluated over them. None: OnJoinRandomFailed(32760).</summary>
         public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType, TypedLobby typedLobby, string sqlLobbyFilter)
         {
-            if (offlineMode) return EnterOfflineRoom("offline room", null);
             if (!OnMaster("JoinRandomRoom")) return false;
             var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
             var expected = expectedCustomRoomProperties == null ? null : (Hashtable)Transfer(expectedCustomRoomProperties);
@@ -322,7 +277,7 @@ namespace Photon.Pun
                 {
                     found = rooms.Where(r => r.Lobby.Key == lobby.Key && r.IsOpen && r.IsVisible && !r.IsFull
                         && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
-                        && (expected == null || expected.All(e => r.PropertiesListedInLobby.Contains(e.Key as string) && StandIn.SqlLobbyFilter.SameValue(r.CustomProperties[e.Key], e.Value)))
+                        && (expected == null || expected.All(e => r.PropertiesListedInLobby.Contains(e.Key as string) && Equals(r.CustomProperties[e.Key], e.Value)))
                         && (lobby.Type != LobbyType.SqlLobby || string.IsNullOrEmpty(sqlLobbyFilter) || StandIn.SqlLobbyFilter.Matches(sqlLobbyFilter, r))).ToList();
                 }
                 catch (FormatException ex)
@@ -339,13 +294,6 @@ namespace Photon.Pun
 
         public static bool LeaveRoom(bool becomeInactive = true)
         {
-            if (offlineMode)
-            {
-                if (currentRoom == null) return false;
-                LeaveCurrentRoom();
-                Raise<IMatchmakingCallbacks>(t => t.OnLeftRoom());
-                return true;
-            }
             if (currentRoom == null || state != ClientState.Joined)
             {
                 Debug.LogWarning("PhotonNetwork.CurrentRoom is null. You don't have to call LeaveRoom() when you're not in one. State: " + NetworkClientState);
@@ -366,18 +314,9 @@ namespace Photon.Pun
             return true;
         }
 
-        static bool EnterOfflineRoom(string roomName, RoomOptions roomOptions)
-        {
-            if (currentRoom != null) { Debug.LogError("In offline mode you still have to leave a room to enter another."); return false; }
-            Enter(new Room(roomName ?? "offline room", roomOptions, null, true));
-            Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
-            Raise<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
-            return true;
-        }
-
         static void Enter(Room room)
         {
-            if (!room.IsOffline) state = ClientState.Joined;
+            state = ClientState.Joined;
             currentLobby = null;
             currentRoom = room;
             room.Players[LocalPlayer.ActorNumber] = LocalPlayer;
@@ -414,7 +353,7 @@ namespace Photon.Pun
         {
             if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
             var changed = StringKeys(propertiesToSet);
-            if (room != currentRoom) { Merge(room.CustomProperties, changed); RoomListingChanged(room); return true; }
+            if (room != currentRoom) { Merge(room.CustomProperties, changed); return true; }
             Answer(() =>
             {
                 if (room != currentRoom) return;
@@ -481,7 +420,7 @@ namespace Photon.Pun
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
             var options = raiseEventOptions ?? RaiseEventOptions.Default;
-            if (!offlineMode && (!InRoom || eventCode >= 200))
+            if (!InRoom || eventCode >= 200)
             {
                 Debug.LogWarning("RaiseEvent(" + eventCode + ") failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
                 return false;
@@ -582,7 +521,7 @@ namespace Photon.Pun
         internal static void RPC(PhotonView view, string methodName, RpcTarget target, Player player, object[] parameters)
         {
             if (string.IsNullOrEmpty(methodName)) { Debug.LogError("RPC method name cannot be null or empty."); return; }
-            if (!IsConnected) { Debug.LogError("Cannot send messages when not connected. Either connect to Photon OR use offline mode!"); return; }
+            if (!IsConnected) { Debug.LogError("Cannot send messages when not connected."); return; }
             if (currentRoom == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all."); return; }
             if (view.ViewID < 1) { Debug.LogError("Illegal view ID:" + view.ViewID + " method: " + methodName + " GO:" + view.gameObject.name); return; }
             bool toLocal, viaServer = false;
@@ -661,7 +600,6 @@ namespace Photon.Pun
         {
             var player = NewRemotePlayer(room, nickName);
             if (room == currentRoom) Answer(() => Raise<IInRoomCallbacks>(t => t.OnPlayerEnteredRoom(player)));
-            else RoomListingChanged(room);
             return player;
         }
 
@@ -682,15 +620,13 @@ namespace Photon.Pun
             if (room == currentRoom) { Answer(() => Raise<IInRoomCallbacks>(t => t.OnPlayerLeftRoom(player))); return; }
             if (room.MasterClientId == player.ActorNumber) room.MasterClientId = room.Players.Count == 0 ? 0 : room.Players.Keys.Min();
             if (room.Players.Count == 0) rooms.Remove(room);
-            RoomListingChanged(room);
         }
 
         internal static Room AddRemoteRoom(string name, RoomOptions options, TypedLobby lobby, string[] playerNickNames)
         {
-            var room = new Room(name, options, lobby, false);
+            var room = new Room(name, options, lobby);
             rooms.Add(room);
             foreach (var nick in playerNickNames) NewRemotePlayer(room, nick);
-            RoomListingChanged(room);
             return room;
         }
     }

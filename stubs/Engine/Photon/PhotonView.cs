@@ -81,7 +81,7 @@ namespace Photon.Pun
         /// <summary>Room views (owner 0) are controlled by the master client, which the local player always is.</summary>
         public bool IsMine
         {
-            get { return PhotonNetwork.OfflineMode || OwnerActorNr == 0 || OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber; }
+            get { return OwnerActorNr == 0 || OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber; }
         }
 
         public Player Owner { get { return OwnerActorNr == 0 ? null : PhotonNetwork.FindPlayer(OwnerActorNr); } }

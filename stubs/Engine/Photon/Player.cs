@@ -25,7 +25,7 @@ namespace Photon.Realtime
 
         public bool IsMasterClient
         {
-            get { return RoomReference != null ? RoomReference.MasterClientId == ActorNumber : IsLocal && PhotonNetwork.OfflineMode; }
+            get { return RoomReference != null && RoomReference.MasterClientId == ActorNumber; }
         }
 
         /// <summary>In a room the new values (null removes a key) arrive with OnPlayerPropertiesUpdate; outside one they are set at once.</summary>

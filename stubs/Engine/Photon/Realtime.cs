@@ -87,7 +87,6 @@ namespace Photon.Realtime
     public interface ILobbyCallbacks
     {
         void OnJoinedLobby();
-        void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 
     public interface IMatchmakingCallbacks

@@ -1,46 +1,33 @@
-// Stand-in for Photon PUN 2 (Photon.Realtime.Room, RoomInfo): a room on the server and its lobby listing.
+// Stand-in for Photon PUN 2 (Photon.Realtime.Room, RoomInfo): a room on the server.
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 
 namespace Photon.Realtime
 {
-    /// <summary>A room as a lobby lists it: only the properties listed for the lobby.</summary>
     public class RoomInfo
     {
-        public bool RemovedFromList;
         protected string name;
         protected byte maxPlayers;
         protected bool isOpen = true;
         protected bool isVisible = true;
         protected Hashtable customProperties = new Hashtable();
-        int playerCount;
 
         internal RoomInfo(string roomName) { name = roomName; }
 
         public string Name { get { return name; } }
-        public int PlayerCount { get { return playerCount; } }
         public byte MaxPlayers { get { return maxPlayers; } }
         public bool IsOpen { get { return isOpen; } }
         public bool IsVisible { get { return isVisible; } }
         public Hashtable CustomProperties { get { return customProperties; } }
-
-        internal static RoomInfo Listing(Room room, bool removed)
-        {
-            var info = new RoomInfo(room.Name) { RemovedFromList = removed, maxPlayers = room.MaxPlayers, isOpen = room.IsOpen, isVisible = room.IsVisible, playerCount = room.PlayerCount };
-            foreach (var key in room.PropertiesListedInLobby)
-                if (room.CustomProperties.ContainsKey(key)) info.customProperties[key] = room.CustomProperties[key];
-            return info;
-        }
     }
 
     public class Room : RoomInfo
     {
         internal readonly TypedLobby Lobby;
-        internal readonly bool IsOffline;
         internal int nextActorNumber = 2;
 
-        internal Room(string roomName, RoomOptions options, TypedLobby lobby, bool offline) : base(roomName)
+        internal Room(string roomName, RoomOptions options, TypedLobby lobby) : base(roomName)
         {
             options = options ?? new RoomOptions();
             isOpen = options.IsOpen;
@@ -49,14 +36,13 @@ namespace Photon.Realtime
             PropertiesListedInLobby = options.CustomRoomPropertiesForLobby ?? new string[0];
             if (options.CustomRoomProperties != null) PhotonNetwork.Merge(customProperties, options.CustomRoomProperties);
             Lobby = lobby ?? TypedLobby.Default;
-            IsOffline = offline;
             Players = new Dictionary<int, Player>();
         }
 
-        public new int PlayerCount { get { return Players.Count; } }
-        public new byte MaxPlayers { get { return maxPlayers; } set { maxPlayers = value; PhotonNetwork.RoomListingChanged(this); } }
-        public new bool IsOpen { get { return isOpen; } set { isOpen = value; PhotonNetwork.RoomListingChanged(this); } }
-        public new bool IsVisible { get { return isVisible; } set { isVisible = value; PhotonNetwork.RoomListingChanged(this); } }
+        public int PlayerCount { get { return Players.Count; } }
+        public new byte MaxPlayers { get { return maxPlayers; } set { maxPlayers = value; } }
+        public new bool IsOpen { get { return isOpen; } set { isOpen = value; } }
+        public new bool IsVisible { get { return isVisible; } set { isVisible = value; } }
         public Dictionary<int, Player> Players { get; private set; }
         public int MasterClientId { get; internal set; }
         public string[] PropertiesListedInLobby { get; private set; }
