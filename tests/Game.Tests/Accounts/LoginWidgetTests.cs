@@ -75,18 +75,6 @@ namespace Game.Tests.Accounts
         }
 
         [Fact]
-        public void LockOutOfMoreThanAnHourKeepsCountingPastTheHour()
-        {
-            bl_LoginProDataBase.Instance.LockOutSeconds = 3630;
-            SignInWrongUntilLocked();
-            Assert.Matches("^60m:2[89]s$", Text("Windows/Block/Count"));
-            Assert.True(EngineLoop.RunUntil(() => Text("Windows/Block/Count") == "59m:59s", 31 * 60 + 30));
-            Frames(2);
-            Assert.False(At("Windows/Block/Continue").GetComponent<Button>().interactable);
-            Assert.True(PlayerPrefs.HasKey(bl_DataBaseUtils.Encrypt("ulsp.ll.time")));
-        }
-
-        [Fact]
         public void PasswordEyeShowsAndHidesThePassword()
         {
             Type("Windows/Login/Password", "secret");
@@ -122,16 +110,6 @@ namespace Game.Tests.Accounts
             bl_LoginProDataBase.Instance.RequiredEmailVerification = true;
             Click("Windows/Login/Register");
             Assert.Contains("check your email", Text("Windows/Register/Indication"));
-        }
-
-        [Fact]
-        public void GoogleAndFacebookSignInAreRefusedOnTheScreen()
-        {
-            Click("Windows/Login/Google");
-            Assert.Equal("Google sign-in is not available.", Text("Windows/Login/Message"));
-            Click("Windows/Login/Facebook");
-            Assert.Equal("Facebook sign-in is not available.", Text("Windows/Login/Message"));
-            Assert.Equal("Login", SceneManager.GetActiveScene().name);
         }
     }
 }

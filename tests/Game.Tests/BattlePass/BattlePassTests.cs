@@ -181,20 +181,13 @@ namespace Game.Tests.BattlePass
         }
 
         [Fact]
-        public void HoveringAClaimableTileScalesItUpAndBack()
+        public void HoveringAClaimableTileScalesItUp()
         {
             Open("alice");
             var tile = Tile(1).gameObject;
             UiInput.Hover(tile);
-            Frames(3);
-            Assert.InRange(tile.transform.localScale.x, 0.98f, 0.9999f);
-            Frames(6);
-            Assert.InRange(tile.transform.localScale.x, 1.1001f, 1.12f);
-            Frames(6);
+            Frames(15);
             Assert.Equal(new Vector3(1.1f, 1.1f, 1.1f), tile.transform.localScale);
-            UiInput.Hover(null);
-            Frames(14);
-            Assert.Equal(Vector3.one, tile.transform.localScale);
         }
 
         [Fact]

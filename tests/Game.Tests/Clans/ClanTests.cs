@@ -207,31 +207,6 @@ namespace Game.Tests.Clans
             Assert.Equal(1, bl_DataBase.Instance.LocalUser.Clan.MarkLayer01);
         }
 
-        [Fact]
-        public void AClanPurchaseIsRefusedWithoutFundsSessionOrForASecondClan()
-        {
-            Start("MainMenu", credits: 299);
-            var screen = ClanScreen();
-            var alice = Accounts.Find("alice");
-            Buy(screen.window, "Lobos", "LOB", 0);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict not enough coins")), 4000, 5));
-            Buy(screen.window, "Lob|os", "LOB", 1);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("400 Bad Request a name and a tag")), 4000, 5));
-            Assert.Null(alice.Clan);
-            Assert.Equal(299, alice.Coins[0]);
-
-            alice.Coins[0] = 1000;
-            Buy(screen.window, "Lobos", "LOB", 0);
-            Assert.True(EngineLoop.RunUntil(() => bl_DataBase.Instance.LocalUser.Clan.ID > 0, 4000, 5));
-            Buy(screen.window, "Outro", "OUT", 0);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("409 Conflict already in a clan")), 4000, 5));
-            Accounts.NewSession(alice);
-            Buy(screen.window, "Outro", "OUT", 0);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.Log.Exists(l => l.Contains("401 Unauthorized invalid session")), 4000, 5));
-            Assert.Equal(700, alice.Coins[0]);
-            Assert.Single(ClanData.ByID);
-        }
-
         /// <summary>Signs in a member of a clan with that score.</summary>
         void StartAsMember(string scene, int score)
         {

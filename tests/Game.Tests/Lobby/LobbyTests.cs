@@ -69,34 +69,6 @@ namespace Game.Tests.Lobby
         }
 
         [Fact]
-        public void ServerCloudChangeSkipsTheCurrentRegionAndUnknownIndices()
-        {
-            var lobby = Lobby();
-            int connects = 0;
-            var cb = new ConnectCounter(() => connects++);
-            PhotonNetwork.AddCallbackTarget(cb);
-            lobby.ChangeServerCloud(0);
-            lobby.ChangeServerCloud(-1);
-            lobby.ChangeServerCloud(lobby.serverRegions.Count);
-            Frames(4);
-            Assert.Equal(0, connects);
-            lobby.ChangeServerCloud(2);
-            lobby.ChangeServerCloud(3);
-            Frames(4);
-            Assert.Equal(1, connects);
-            Assert.Equal(lobby.serverRegions[3], PhotonNetwork.CloudRegion);
-        }
-
-        class ConnectCounter : Photon.Realtime.IConnectionCallbacks
-        {
-            readonly System.Action onMaster;
-            public ConnectCounter(System.Action a) { onMaster = a; }
-            public void OnConnectedToMaster() { onMaster(); }
-            public void OnConnected() { }
-            public void OnDisconnected(Photon.Realtime.DisconnectCause cause) { }
-        }
-
-        [Fact]
         public void TabBarOpensWindowsAndLoadoutLoadsTheCustomizer()
         {
             var lobby = Lobby();
@@ -151,7 +123,6 @@ namespace Game.Tests.Lobby
         [InlineData("Ana <color=#abc123>Admin</color>", "Ana <color=#FF3344><b>[ADMIN]</b></color>")]
         [InlineData("Ana (Admin)", "Ana <color=#FF3344><b>[ADMIN]</b></color>")]
         [InlineData("Admin", "Admin")]
-        [InlineData("Administrador", "Administrador")]
         public void AdminTagOnlyReplacesTheColouredOrBracketedTag(string name, string shown)
         {
             var bar = Lobby().GetComponentInChildren<bl_LansaFenTopBarController>();

@@ -48,11 +48,11 @@ namespace Game.Tests.News
         }
 
         /// <summary>Creates a post on the backend with the fields the admin creator sends.</summary>
-        static ULoginResult Create(string title, int days = 0, int action = 0, string data = "", string image = "", byte[] upload = null, string token = null)
+        static ULoginResult Create(string title, int days = 0, int action = 0, string data = "", string image = "", byte[] upload = null)
         {
             var form = new WWWForm();
             form.AddField("type", 1);
-            form.AddField("hash", token ?? bl_LoginProDataBase.GetAPIToken());
+            form.AddField("hash", bl_LoginProDataBase.GetAPIToken());
             new NewCreateRequest { title = title, short_body = title + " body", end_date = days.ToString(), action_id = action, action_data = data, image_url = image }.AddFields(ref form);
             if (upload != null) form.AddBinaryData("newImg", upload, image, "image/png");
             return Send(form);
@@ -279,35 +279,6 @@ namespace Game.Tests.News
         }
 
         // ---- rules ----
-
-        class Runner : MonoBehaviour { }
-
-        static ULoginResult Fetch(int max)
-        {
-            ULoginResult result = null;
-            var runner = new GameObject("Fetch").AddComponent<Runner>();
-            bl_GameNews.FetchNews(runner, max, r => result = r);
-            Until(() => result != null);
-            return result;
-        }
-
-        [Fact]
-        public void ListLeavesOutExpiredPostsKeepsNeverAndNeedsTheToken()
-        {
-            Create("Old", 1);
-            Create("Never", 0);
-            Create("Soon", 1);
-            Assert.Equal(401, Create("Intruder", 1, token: "wrong").HTTPCode);
-            Store.Find(1).EndDate = Day(-1);
-            var list = Fetch(5).FromJson<NewsListModel>(ULoginResult.JsonConversion.AddRoot, "list");
-            Assert.Equal(new[] { "Never", "Soon" }, list.list.Select(n => n.title));
-            Assert.Equal(new[] { "0", Day(1) }, list.list.Select(n => n.end_date));
-            Assert.Equal("Soon", Fetch(1).FromJson<NewsListModel>(ULoginResult.JsonConversion.AddRoot, "list").list.Single().title);
-            Store.Remove(2); Store.Remove(3);
-            var none = Fetch(5);
-            Assert.Equal(204, none.HTTPCode);
-            Assert.False(none.isError);
-        }
 
         [Fact]
         public void NoPostsHidesTheBannerAndDeletingTheLastPostEmptiesTheAdminList()

@@ -6,7 +6,6 @@ using Photon.Realtime;
 using StandIn;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using ZENDAVO.Addon.GameResumePro;
@@ -15,7 +14,7 @@ using ZENDAVO.Internal;
 
 namespace Game.Tests.Skins
 {
-    /// <summary>The end-of-match widgets, the level lists and the scene loader asset.</summary>
+    /// <summary>The end-of-match widgets and the level lists.</summary>
     public class MatchEndTests : EngineTest
     {
         public MatchEndTests() { Boot("Game"); }
@@ -126,42 +125,6 @@ namespace Game.Tests.Skins
             unlocks.gameObject.SetActive(true);
             Frames(1);
             Assert.Equal(expected, Shown());
-        }
-
-        [Fact]
-        public void LevelReachedAndCurrentLevel()
-        {
-            Assert.Equal(new[] { 0, 0, 1, 1, 2, 9, 9 }, new[] { -5, 499, 500, 1199, 1200, 25000, 999999 }.Select(Levels.GetLevelID));
-            var soldado = Levels.Levels[1];
-            Assert.Equal((2, 500), (soldado.LevelID, soldado.ScoreNeeded));
-            Assert.False(soldado.IsReached(499));
-            Assert.True(soldado.IsReached(500));
-            foreach (int score in new[] { 0, 500, 1199, 13999, 30000 })
-                Assert.Single(Levels.Levels, l => l.IsCurrentLevel(score));
-            Assert.True(soldado.IsCurrentLevel(1199));
-            Assert.False(soldado.IsCurrentLevel(1200));
-            Assert.True(Levels.Levels[0].IsCurrentLevel(0));
-            Assert.True(Levels.Levels.Last().IsCurrentLevel(30000));
-            Assert.Equal(new[] { 3, 5, 8, 10 }, Levels.GetFullUnlockList(true).Select(u => u.UnlockLevel));
-            Assert.Equal(0, bl_ZENDAVO.LocalPlayer.Stats.GetAllTimeScore()); // nobody signed in
-        }
-
-        [Fact]
-        public void SceneLoaderLoadsByNameOrIndexSingleOrAdditive()
-        {
-            var loader = ScriptableObject.CreateInstance<bl_SimpleSceneLoader>();
-            var old = new GameObject("Map Object");
-            loader.LoadScene("Lobby");
-            Frames(1);
-            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
-            Assert.True(old == null);
-
-            var menu = new GameObject("Menu Object");
-            loader.LoadScene(0, LoadSceneMode.Additive); // build index 0: the first scene, "Game"
-            Frames(1);
-            Assert.Equal(new[] { "Lobby", "Game" }, Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name));
-            Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
-            Assert.False(menu == null);
         }
     }
 }

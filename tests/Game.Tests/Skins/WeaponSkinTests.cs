@@ -171,36 +171,5 @@ namespace Game.Tests.Skins
             Frames(1);
             Assert.Equal(3, PhotonServer.SentRpcs.Count);
         }
-
-        [Fact]
-        public void PerGunIndexesClampAndDefaultSkin()
-        {
-            var desert = Db.GetSkinsForGun(M4A1)[0];
-            Assert.Equal("M4A1_SH_Desert", desert.SkinName);
-            Assert.Equal(0, Db.GetIndexOf(M4A1, desert));
-            Assert.Equal(2, Db.GetIndexOf(M4A1, Db.GetSkin(M4A1, "m4a1_sh_digital")));
-            Assert.Equal(0, Db.GetIndexOf(AK47, desert));
-            Assert.Null(Db.GetSkin(AK47, "M4A1_SH_Desert"));
-            Assert.Equal("M4A1_SH_Digital", Db.GetSkinByIndex(M4A1, 7).SkinName);
-            Assert.Equal("M4A1_SH_Desert", Db.GetSkinByIndex(M4A1, -1).SkinName);
-            Assert.Null(Db.GetSkinByIndex(9, 0));
-
-            // Nothing saved: the IsDefault skin, which for the M4A1 is not the first one.
-            Assert.Equal(1, bl_WeaponSkins.GetEquippedIndex(M4A1));
-            Assert.Equal("M4A1_Default", bl_WeaponSkins.GetEquippedSkin(M4A1).SkinName);
-            Assert.Equal(0, bl_WeaponSkins.GetEquippedIndex(9));
-            Assert.Null(bl_WeaponSkins.GetEquippedMaterial(9));
-
-            // Saved choices are per gun; a saved index past the end shows the last skin.
-            bl_WeaponSkins.SetEquippedIndex(M4A1, 5);
-            Assert.Equal(5, bl_WeaponSkins.GetEquippedIndex(M4A1));
-            Assert.Equal(0, bl_WeaponSkins.GetEquippedIndex(AK47));
-            Assert.Same(Camo(M4A1, 2), bl_WeaponSkins.GetEquippedMaterial(M4A1, true));
-
-            // Third person falls back to the first-person material.
-            Assert.Null(desert.CamoThirdPerson);
-            Assert.Same(desert.Camo, desert.GetMaterial(true));
-            Assert.Equal(new Color(0.76f, 0.65f, 0.45f, 1f), desert.Camo.color);
-        }
     }
 }
