@@ -50,7 +50,7 @@ public static class Clans
         {
             if (!req.HasFormContentType) return Results.Text("form expected", statusCode: 400);
             var form = await req.ReadFormAsync();
-            var a = store.BySession(form["hash"]);
+            var a = store.Authorize(form);
             if (a == null) return Results.Text("invalid session", statusCode: 401);
             switch ((string)form["type"])
             {

@@ -32,11 +32,10 @@ public static class CompSeason
         {
             if (!req.HasFormContentType) return Results.Text("form expected", statusCode: 400);
             var form = await req.ReadFormAsync();
-            string hash = form["hash"];
             if (!int.TryParse(form["userID"], out int id) || !int.TryParse(form["season"], out int season) || season < 1)
                 return Results.Text("bad request", statusCode: 400);
-            var a = store.All().FirstOrDefault(x => x.ID == id);
-            if (a == null || string.IsNullOrEmpty(hash) || hash != a.Token) return Results.Text("invalid session", statusCode: 401);
+            var a = store.Authorize(form);
+            if (a == null) return Results.Text("invalid session", statusCode: 401);
             lock (seasons)
             {
                 int ended = season - 1;

@@ -71,25 +71,18 @@ public class Store
         }
     }
 
-    /// <summary>The account whose session token this is; null for none.</summary>
-    public Account BySession(string token)
-    {
-        lock (Gate) return !string.IsNullOrEmpty(token) && byToken.TryGetValue(token, out var a) ? a : null;
-    }
-
     /// <summary>
-    /// The account whose session the form carries: `hash` is the session token and `hashparm` names
-    /// the form field ("id" or "name", sent encrypted) that must be that account's; null otherwise.
+    /// The account whose session the form carries (`hash` is the session token); null otherwise. A form that
+    /// names its account must name that one: `hashparm` names the form field ("id" or "name", sent encrypted)
+    /// holding it, else a plain `userID` field.
     /// </summary>
     public Account Authorize(IFormCollection form)
     {
         string token = form["hash"];
         Account a;
         lock (Gate) if (string.IsNullOrEmpty(token) || !byToken.TryGetValue(token, out a)) return null;
-        string parm = form["hashparm"];
-        string value = Secure.Field(form, parm ?? "");
-        if (parm == "id") return value == a.ID.ToString() ? a : null;
-        if (parm == "name") return value == a.Name ? a : null;
-        return null;
+        string parm = form["hashparm"], userID = form["userID"];
+        if (parm != null) return (parm == "id" || parm == "name") && Secure.Field(form, parm) == (parm == "id" ? a.ID.ToString() : a.Name) ? a : null;
+        return userID == null || userID == a.ID.ToString() ? a : null;
     }
 }

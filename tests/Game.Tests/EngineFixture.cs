@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -31,6 +34,9 @@ namespace Game.Tests
         }
 
         protected static void Frames(int n) { EngineLoop.Frames(n); }
+
+        /// <summary>Runs frames (5 ms apart, so web answers come) until the condition holds; the test fails when it never does.</summary>
+        protected static void Until(Func<bool> condition, int frames = 4000) { Assert.True(EngineLoop.RunUntil(condition, frames, 5)); }
 
         /// <summary>The match (StandIn.Match) played by its keys: the deaths (each waiting for the respawn), the kills, then its end.</summary>
         protected static void PlayMatch(int kills, int deaths = 0)
@@ -70,6 +76,20 @@ namespace Game.Tests
             Backend = global::Backend.Start("http://127.0.0.1:0");
             BackendUrl = Backend.Urls.First().TrimEnd('/') + "/php/";
             bl_LoginProDataBase.Instance.PhpHostPath = BackendUrl;
+        }
+
+        /// <summary>The backend's account of that name; null for none.</summary>
+        protected Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
+
+        /// <summary>Posts the fields (name, value, …) to api_lansafen.php, as another client would.</summary>
+        protected void Api(params string[] fields)
+        {
+            using (var http = new HttpClient())
+            {
+                var form = new List<KeyValuePair<string, string>>();
+                for (int i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
+                Assert.True(http.PostAsync(BackendUrl + "api_lansafen.php", new FormUrlEncodedContent(form)).Result.IsSuccessStatusCode);
+            }
         }
 
         /// <summary>A new start of the game: a fresh engine, still pointed at the test's backend.</summary>

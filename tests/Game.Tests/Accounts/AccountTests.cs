@@ -1,4 +1,3 @@
-using Microsoft.Extensions.DependencyInjection;
 using StandIn;
 using UnityEngine.Networking;
 using Xunit;
@@ -8,8 +7,6 @@ namespace Game.Tests.Accounts
     public class AccountTests : EngineTest
     {
         public AccountTests() { StartBackend(); }
-
-        Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
 
         static ULoginResult SignIn(string name, string password)
         {

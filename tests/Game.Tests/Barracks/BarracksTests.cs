@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using Photon.Pun;
 using StandIn;
 using TMPro;
@@ -91,15 +89,8 @@ namespace Game.Tests.Barracks
             StartBackend();
             Assert.True(HostSignIn.SignIn("ana", "segredo"));
             int id = bl_DataBase.Instance.LocalUser.ID;
-            using (var http = new HttpClient())
-            {
-                foreach (var (result, kills, map) in new[] { ("win", 12, "Favela"), ("loss", 3, "Docas") })
-                {
-                    var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["action"] = "submit_ranked_match", ["user_id"] = id.ToString(),
-                        ["result"] = result, ["kills"] = kills.ToString(), ["deaths"] = "5", ["headshots"] = "2", ["mode"] = "TDM", ["map"] = map });
-                    Assert.True(http.PostAsync(BackendUrl + "api_lansafen.php", form).Result.IsSuccessStatusCode);
-                }
-            }
+            foreach (var (result, kills, map) in new[] { ("win", "12", "Favela"), ("loss", "3", "Docas") })
+                Api("action", "submit_ranked_match", "user_id", id.ToString(), "result", result, "kills", kills, "deaths", "5", "headshots", "2", "mode", "TDM", "map", map);
             var c = Barracks();
             bl_LansaFenRankedManager.Instance.FetchPlayerRanked(id, "ana");
             Assert.True(EngineLoop.RunUntil(() => bl_LansaFenRankedManager.Instance.CurrentRanked != null, 1000, 5));
@@ -139,10 +130,9 @@ namespace Game.Tests.Barracks
         {
             StartBackend();
             Assert.True(HostSignIn.SignIn("bia", "segredo"));
-            using (var http = new HttpClient())
-                foreach (var form in new[] { "action=sync_score&add_score=900", "action=submit_ranked_match&result=win&kills=9&deaths=3&map=Favela" })
-                    Assert.True(http.PostAsync(BackendUrl + "api_lansafen.php", new StringContent(form + "&user_id=" + bl_DataBase.Instance.LocalUser.ID,
-                        System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.IsSuccessStatusCode);
+            string id = bl_DataBase.Instance.LocalUser.ID.ToString();
+            Api("action", "sync_score", "add_score", "900", "user_id", id);
+            Api("action", "submit_ranked_match", "result", "win", "kills", "9", "deaths", "3", "map", "Favela", "user_id", id);
             // A new start as the host makes it: sign-in, then the lobby scene.
             Restart();
             Assert.True(HostSignIn.SignIn("bia", "segredo"));

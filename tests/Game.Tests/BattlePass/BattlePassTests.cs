@@ -21,7 +21,6 @@ namespace Game.Tests.BattlePass
         static BattlePassManager Manager => BattlePassManager.Instance;
         static SeasonInfo Progress => bl_DataBase.Instance.LocalUser.metaData.rawData.SeasonData;
         static GameObject Loading => bl_LobbyUI.Instance.overAllEmptyLoading;
-        static bool Wait(Func<bool> condition) { return EngineLoop.RunUntil(condition, 4000, 5); }
 
         static List<BPItemUI> Tiles()
         {
@@ -53,7 +52,7 @@ namespace Game.Tests.BattlePass
             Boot("MainMenu", "Lobby/Lobby");
             Frames(1);
             Assert.True(UiInput.Click(GameObject.Find("Lobby/TopBar/Buttons/BattlePass")));
-            Assert.True(Wait(() => Tiles().Count == Season.Items.Count));
+            Until(() => Tiles().Count == Season.Items.Count);
         }
 
         [Fact]
@@ -66,7 +65,7 @@ namespace Game.Tests.BattlePass
             for (int i = 0; i < 3; i++) InputFeed.Tap(KeyCode.K);
             InputFeed.Tap(KeyCode.L);
             Assert.Equal(190, Progress.PassXP);
-            Assert.True(Wait(() => (int)StoredSeason("ana")["PassXP"] == 190));
+            Until(() => (int)StoredSeason("ana")["PassXP"] == 190);
             Assert.Equal(150, (int)JsonNode.Parse(Store.Find("ana").MetaData)["rawData"]["Score"]);
         }
 
@@ -77,7 +76,7 @@ namespace Game.Tests.BattlePass
             Season.EndDate = DateTime.Now.AddDays(10).AddHours(1);
             Open("alice", Pass(250, 1, "true,true,false,false,false,false"));
 
-            Assert.True(Wait(() => (int?)StoredSeason("alice")["CurrentSeason"] == 2));
+            Until(() => (int?)StoredSeason("alice")["CurrentSeason"] == 2);
             Assert.Equal(0, (int)StoredSeason("alice")["PassXP"]);
             Assert.Equal(0, (int)StoredSeason("alice")["Pass"]);
             Assert.Equal(new[] { false, false, false, false, false, false }, Progress.Claims);
@@ -114,7 +113,7 @@ namespace Game.Tests.BattlePass
             Season.Items.RemoveAt(5);
             Manager.gameObject.SetActive(false);
             Manager.gameObject.SetActive(true);
-            Assert.True(Wait(() => Manager.TimeText.text.EndsWith(" 0 Days")));
+            Until(() => Manager.TimeText.text.EndsWith(" 0 Days"));
             Frames(2);
             Assert.Equal(6, Tiles().Count);
         }
@@ -124,10 +123,10 @@ namespace Game.Tests.BattlePass
         {
             Open("alice", Pass(0, 0, "false,false,false,false,false,false"));
             Assert.True(UiInput.Click(Tile(1).gameObject));
-            Assert.True(Wait(() => (bool)StoredSeason("alice")["Claims"][0]));
+            Until(() => (bool)StoredSeason("alice")["Claims"][0]);
             Assert.Equal(500, Store.Find("alice").Coins[0]);
             Assert.Equal(500, bl_DataBase.Instance.LocalUser.Coins[0]);
-            Assert.True(Wait(() => Manager.ClaimPopup.transform.localScale == Vector3.one));
+            Until(() => Manager.ClaimPopup.transform.localScale == Vector3.one);
             Assert.Single(Manager.GetComponent<AudioSource>().played);
             Assert.False(Tile(1).Highlight.activeSelf);
             Frames(130);
@@ -152,13 +151,13 @@ namespace Game.Tests.BattlePass
             UiInput.Hover(tile.gameObject);
             Assert.True(UiInput.Click(tile.gameObject));
             Assert.True(Loading.activeSelf);
-            Assert.True(Wait(() => !Loading.activeSelf));
+            Until(() => !Loading.activeSelf);
             Assert.Equal(new[] { (7, 1), (3, 0) }, Store.Find("alice").Purchases.Select(p => (p.ID, p.TypeID)));
             Assert.True(bl_DataBase.IsItemPurchased(0, 3));
             Assert.Equal(1, purchased);
             Assert.True(BattlePassData.Instance.BPLevels[1].Claimed);
             Assert.False(tile.Highlight.activeSelf);
-            Assert.True(Wait(() => tile.transform.localScale == Vector3.one));
+            Until(() => tile.transform.localScale == Vector3.one);
             bl_ShopData.onItemPurchased = null;
         }
 
@@ -198,8 +197,8 @@ namespace Game.Tests.BattlePass
             Assert.Equal("1000", price.Cost.text);
             Assert.Equal("Credits", price.Icon.sprite.name);
             Assert.True(UiInput.Click(Manager.ActivateButton));
-            Assert.True(Wait(() => Store.Find("alice").Coins[0] == 500 && (int?)StoredSeason("alice")?["Pass"] == 1 && !Loading.activeSelf));
-            Assert.True(Wait(() => bl_DataBase.Instance.LocalUser.Coins[0] == 500));
+            Until(() => Store.Find("alice").Coins[0] == 500 && (int?)StoredSeason("alice")?["Pass"] == 1 && !Loading.activeSelf);
+            Until(() => bl_DataBase.Instance.LocalUser.Coins[0] == 500);
             Assert.EndsWith("Premium</color>", Manager.BPTypeText.text);
             Assert.False(Manager.ActivateButton.activeSelf);
             Assert.False(Manager.NoFundsWindow.activeSelf);
@@ -227,9 +226,9 @@ namespace Game.Tests.BattlePass
             Assert.Equal(new[] { "500 Credits", "50 Low-Coins" }, Tiles().Select(t => t.NameText.text));
             Assert.Equal(new[] { 1, 2 }, BattlePassData.Instance.BPLevels.Select(l => l.LevelID));
             UiInput.Click(Tile(2).gameObject);
-            Assert.True(Wait(() => (bool)StoredSeason("alice")["Claims"][1]));
+            Until(() => (bool)StoredSeason("alice")["Claims"][1]);
             Assert.Equal(50, Store.Find("alice").Coins[1]);
-            Assert.True(Wait(() => !Tile(2).Highlight.activeSelf));
+            Until(() => !Tile(2).Highlight.activeSelf);
             Assert.True(Tile(1).Highlight.activeSelf);
         }
 
@@ -239,7 +238,7 @@ namespace Game.Tests.BattlePass
             Open("alice", Pass(0, 0, "false,false,false,false,false,false"));
             UiInput.Click(Tile(1).gameObject);
             UiInput.Click(Tile(1).gameObject);
-            Assert.True(Wait(() => (bool)StoredSeason("alice")["Claims"][0]));
+            Until(() => (bool)StoredSeason("alice")["Claims"][0]);
             Frames(60);
             Assert.Equal(500, Store.Find("alice").Coins[0]);
         }
@@ -250,7 +249,7 @@ namespace Game.Tests.BattlePass
             Open("alice", Pass(100, 0));
             Store.NewSession(Store.Find("alice"));
             UiInput.Click(Tile(2).gameObject);
-            Assert.True(Wait(() => !Loading.activeSelf));
+            Until(() => !Loading.activeSelf);
             Assert.Empty(Store.Find("alice").Purchases);
             Assert.False(bl_DataBase.IsItemPurchased(0, 3));
             Assert.False(BattlePassData.Instance.BPLevels[1].Claimed);
@@ -265,7 +264,7 @@ namespace Game.Tests.BattlePass
             Manager.gameObject.SetActive(true);
             UiInput.Click(tile);
             System.Threading.Thread.Sleep(500);
-            Assert.True(Wait(() => !Loading.activeSelf));
+            Until(() => !Loading.activeSelf);
             Assert.Empty(EngineLoop.Exceptions);
             Assert.Single(Store.Find("alice").Purchases);
             Assert.True(BattlePassData.Instance.BPLevels[1].Claimed);

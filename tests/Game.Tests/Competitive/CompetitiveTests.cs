@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ExitGames.Client.Photon;
-using Microsoft.Extensions.DependencyInjection;
 using Photon.Pun;
 using Photon.Realtime;
 using StandIn;
@@ -73,7 +72,6 @@ namespace Game.Tests.Competitive
 
         static void Click(Transform panels, string path) { Assert.True(UiInput.Click(panels.Find(path).gameObject)); }
 
-        Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
 
         void SignIn(string name) { if (Backend == null) StartBackend(); Assert.True(HostSignIn.SignIn(name, "pw")); }
 

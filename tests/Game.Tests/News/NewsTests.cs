@@ -58,8 +58,6 @@ namespace Game.Tests.News
             return Send(form);
         }
 
-        static void Until(Func<bool> done, int frames = 4000) { Assert.True(EngineLoop.RunUntil(done, frames, 2)); }
-
         static Transform Load(string prefab) { return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(prefab)).transform; }
 
         // ---- the lobby banner (Resources/News/NewsBanner, in the lobby's room list) ----

@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using ExitGames.Client.Photon;
 using Microsoft.Extensions.DependencyInjection;
 using Photon.Pun;
@@ -21,11 +18,8 @@ namespace Game.Tests.Ranked
             bl_LoginProDataBase.Instance.AssetsHostPath = BackendUrl.Replace("/php/", "");
         }
 
-        protected Account Stored(string name) { return Backend.Services.GetRequiredService<Store>().Find(name); }
         protected LansaFenStore LansaFen { get { return Backend.Services.GetRequiredService<LansaFenStore>(); } }
         protected object Gate { get { return Backend.Services.GetRequiredService<Store>().Gate; } }
-
-        protected static void Until(Func<bool> condition, int frames = 1000) { Assert.True(EngineLoop.RunUntil(condition, frames, 5)); }
 
         /// <summary>Signs in as the host's --user does (before the scene), then loads the scene with the parts.</summary>
         protected void SignInAndBoot(string name, string scene, params object[] parts)
@@ -33,17 +27,6 @@ namespace Game.Tests.Ranked
             Assert.True(HostSignIn.SignIn(name, "secret"));
             Boot(scene, parts);
             Frames(2);
-        }
-
-        /// <summary>Posts the fields to api_lansafen.php, as another client would; the answer's text.</summary>
-        protected string Api(params string[] fields)
-        {
-            using (var http = new HttpClient())
-            {
-                var form = new List<KeyValuePair<string, string>>();
-                for (int i = 0; i < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-                return http.PostAsync(BackendUrl + "api_lansafen.php", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-            }
         }
 
         protected static T Find<T>(string path) where T : Component
