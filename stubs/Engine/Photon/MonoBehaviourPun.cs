@@ -25,7 +25,7 @@ namespace Photon.Pun
     }
 
     /// <summary>Subclasses that override OnEnable or OnDisable must call the base method, as in PUN.</summary>
-    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IConnectionCallbacks, IMatchmakingCallbacks, IInRoomCallbacks, ILobbyCallbacks
+    public class MonoBehaviourPunCallbacks : MonoBehaviourPun, IConnectionCallbacks, IMatchmakingCallbacks, IInRoomCallbacks
     {
         public virtual void OnEnable() { PhotonNetwork.AddCallbackTarget(this); }
         public virtual void OnDisable() { PhotonNetwork.RemoveCallbackTarget(this); }
@@ -33,7 +33,6 @@ namespace Photon.Pun
         public virtual void OnConnected() { }
         public virtual void OnConnectedToMaster() { }
         public virtual void OnDisconnected(DisconnectCause cause) { }
-        public virtual void OnJoinedLobby() { }
         public virtual void OnCreatedRoom() { }
         public virtual void OnCreateRoomFailed(short returnCode, string message) { }
         public virtual void OnJoinedRoom() { }

@@ -11,7 +11,6 @@ using System.Runtime.ExceptionServices;
 using ExitGames.Client.Photon;
 using Photon.Realtime;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 namespace Photon.Pun
@@ -23,7 +22,6 @@ namespace Photon.Pun
         static ClientState state;
         static int session;
         static Room currentRoom;
-        static TypedLobby currentLobby;
         internal static int ping;
         internal static readonly List<Room> rooms = new List<Room>();
         static readonly List<object> targets = new List<object>();
@@ -44,7 +42,6 @@ namespace Photon.Pun
             session++;
             state = ClientState.PeerCreated;
             currentRoom = null;
-            currentLobby = null;
             ping = 30;
             rooms.Clear(); targets.Clear(); views.Clear(); instantiated.Clear();
             lastViewSubId = 0;
@@ -76,14 +73,13 @@ namespace Photon.Pun
             {
                 switch (state)
                 {
-                    case ClientState.ConnectedToMasterServer: case ClientState.JoinedLobby: case ClientState.Joined: return true;
+                    case ClientState.ConnectedToMasterServer: case ClientState.Joined: return true;
                     default: return false;
                 }
             }
         }
 
         public static bool InRoom { get { return NetworkClientState == ClientState.Joined; } }
-        public static bool InLobby { get { return state == ClientState.JoinedLobby; } }
         public static Room CurrentRoom { get { return currentRoom; } }
         public static bool IsMasterClient { get { return currentRoom != null && currentRoom.MasterClientId == LocalPlayer.ActorNumber; } }
         public static Player MasterClient { get { return currentRoom == null ? null : FindPlayer(currentRoom.MasterClientId); } }
@@ -93,20 +89,8 @@ namespace Photon.Pun
             get { return currentRoom == null ? new Player[0] : currentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray(); }
         }
 
-        public static Player[] PlayerListOthers
-        {
-            get { return PlayerList.Where(p => !p.IsLocal).ToArray(); }
-        }
-
         /// <summary>No network here: a fixed round-trip time (StandIn.PhotonServer.Ping sets it).</summary>
         public static int GetPing() { return ping; }
-
-        /// <summary>Server time in milliseconds, from the engine clock.</summary>
-        public static int ServerTimestamp { get { return (int)(long)(UnityEngine.Time.realtimeSinceStartupAsDouble * 1000d); } }
-        public static double Time { get { return (uint)ServerTimestamp / 1000d; } }
-
-        public static void LoadLevel(string levelName) { SceneManager.LoadScene(levelName); }
-        public static void LoadLevel(int levelNumber) { SceneManager.LoadScene(levelNumber); }
 
         // ---------------------------------------------------------------- callbacks
         public static void AddCallbackTarget(object target)
@@ -166,7 +150,6 @@ namespace Photon.Pun
             {
                 bool wasInRoom = LeaveCurrentRoom();
                 state = ClientState.Disconnected;
-                currentLobby = null;
                 CloudRegion = null;
                 if (wasInRoom) Raise<IMatchmakingCallbacks>(t => t.OnLeftRoom());
                 Raise<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
@@ -175,33 +158,16 @@ namespace Photon.Pun
 
         static bool OnMaster(string operation)
         {
-            if (state == ClientState.ConnectedToMasterServer || state == ClientState.JoinedLobby) return true;
-            Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations (State: " + NetworkClientState + "). Wait for callback: OnJoinedLobby or OnConnectedToMaster.");
+            if (state == ClientState.ConnectedToMasterServer) return true;
+            Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations (State: " + NetworkClientState + "). Wait for callback: OnConnectedToMaster.");
             return false;
-        }
-
-        // ---------------------------------------------------------------- lobby
-        public static bool JoinLobby() { return JoinLobby(null); }
-
-        public static bool JoinLobby(TypedLobby typedLobby)
-        {
-            if (!OnMaster("JoinLobby")) return false;
-            var lobby = typedLobby ?? TypedLobby.Default;
-            state = ClientState.JoiningLobby;
-            Answer(() =>
-            {
-                state = ClientState.JoinedLobby;
-                currentLobby = lobby;
-                Raise<ILobbyCallbacks>(t => t.OnJoinedLobby());
-            });
-            return true;
         }
 
         // ---------------------------------------------------------------- rooms
         public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null)
         {
             if (!OnMaster("CreateRoom")) return false;
-            var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
+            var lobby = typedLobby ?? TypedLobby.Default;
             Answer(() =>
             {
                 if (!string.IsNullOrEmpty(roomName) && FindRoom(roomName) != null)
@@ -226,24 +192,6 @@ namespace Photon.Pun
             return true;
         }
 
-        public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
-        {
-            if (!OnMaster("JoinOrCreateRoom")) return false;
-            if (string.IsNullOrEmpty(roomName)) { Debug.LogError("JoinOrCreateRoom failed. A roomname is required. If you don't know one, how will you join?"); return false; }
-            var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
-            Answer(() =>
-            {
-                var existing = FindRoom(roomName);
-                if (existing != null) { JoinExisting(existing); return; }
-                var room = new Room(roomName, roomOptions, lobby);
-                rooms.Add(room);
-                Enter(room);
-                Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
-                Raise<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
-            });
-            return true;
-        }
-
         static void JoinExisting(Room room)
         {
             short code = 0;
@@ -256,19 +204,12 @@ namespace Photon.Pun
             Raise<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
         }
 
-        public static bool JoinRandomRoom() { return JoinRandomRoom(null, 0); }
-
-        public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-        {
-            return JoinRandomRoom(expectedCustomRoomProperties, expectedMaxPlayers, MatchmakingMode.FillRoom, null, null);
-        }
-
         /// <summary>Joins an open, visible, not full room of the lobby whose lobby-listed properties match; in an SQL lobby the filter
         /// (e.g. "isComp = 1 AND roomMMR >= 900") is evaluated over them. None: OnJoinRandomFailed(32760).</summary>
         public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType, TypedLobby typedLobby, string sqlLobbyFilter)
         {
             if (!OnMaster("JoinRandomRoom")) return false;
-            var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
+            var lobby = typedLobby ?? TypedLobby.Default;
             var expected = expectedCustomRoomProperties == null ? null : (Hashtable)Transfer(expectedCustomRoomProperties);
             Answer(() =>
             {
@@ -317,7 +258,6 @@ namespace Photon.Pun
         static void Enter(Room room)
         {
             state = ClientState.Joined;
-            currentLobby = null;
             currentRoom = room;
             room.Players[LocalPlayer.ActorNumber] = LocalPlayer;
             room.MasterClientId = LocalPlayer.ActorNumber;
@@ -536,7 +476,7 @@ namespace Photon.Pun
             if (player != null ? !player.IsLocal : target != RpcTarget.MasterClient) StandIn.PhotonServer.SentRpc(view, methodName, player, parameters ?? new object[0]);
             if (!toLocal) return;
             var args = parameters ?? new object[0];
-            var info = new PhotonMessageInfo(LocalPlayer, ServerTimestamp, view);
+            var info = new PhotonMessageInfo(LocalPlayer, view);
             if (viaServer) Answer(() => ExecuteRpc(view, methodName, args, info));
             else ExecuteRpc(view, methodName, args, info);
         }
@@ -609,17 +549,6 @@ namespace Photon.Pun
             room.Players[player.ActorNumber] = player;
             if (room.MasterClientId == 0) room.MasterClientId = player.ActorNumber;
             return player;
-        }
-
-        internal static void RemoveRemotePlayer(Player player)
-        {
-            var room = player.RoomReference;
-            if (room == null || player.IsLocal) return;
-            room.Players.Remove(player.ActorNumber);
-            player.RoomReference = null;
-            if (room == currentRoom) { Answer(() => Raise<IInRoomCallbacks>(t => t.OnPlayerLeftRoom(player))); return; }
-            if (room.MasterClientId == player.ActorNumber) room.MasterClientId = room.Players.Count == 0 ? 0 : room.Players.Keys.Min();
-            if (room.Players.Count == 0) rooms.Remove(room);
         }
 
         internal static Room AddRemoteRoom(string name, RoomOptions options, TypedLobby lobby, string[] playerNickNames)

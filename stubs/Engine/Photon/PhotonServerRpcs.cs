@@ -44,7 +44,7 @@ namespace StandIn
         /// <summary>Another player's RPC reaches this client: the view's [PunRPC] method runs with that player as sender.</summary>
         public static void ReceiveRpc(Player sender, PhotonView view, string method, params object[] args)
         {
-            PhotonNetwork.ExecuteRpc(view, method, args ?? new object[0], new PhotonMessageInfo(sender, PhotonNetwork.ServerTimestamp, view));
+            PhotonNetwork.ExecuteRpc(view, method, args ?? new object[0], new PhotonMessageInfo(sender, view));
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Photon PUN 2 (Photon.Pun): PhotonView with its RPCs, the PunRPC attribute, RpcTarget,
 // PhotonMessageInfo, and IPunObservable with its PhotonStream.
 using System;
-using System.Collections.Generic;
 using Photon.Realtime;
 using UnityEngine;
 
@@ -15,19 +14,14 @@ namespace Photon.Pun
 
     public struct PhotonMessageInfo
     {
-        readonly int timeInt;
         public readonly Player Sender;
         public readonly PhotonView photonView;
 
-        public PhotonMessageInfo(Player player, int timestamp, PhotonView view)
+        public PhotonMessageInfo(Player player, PhotonView view)
         {
             Sender = player;
-            timeInt = timestamp;
             photonView = view;
         }
-
-        public double SentServerTime { get { return (uint)timeInt / 1000d; } }
-        public int SentServerTimestamp { get { return timeInt; } }
     }
 
     public interface IPunObservable
@@ -35,31 +29,13 @@ namespace Photon.Pun
         void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
     }
 
-    /// <summary>The values an observed component writes or reads, in order. With no other client in the room, PUN serializes nothing.</summary>
+    /// <summary>The values an observed component writes or reads. With no other client in the room, PUN serializes nothing,
+    /// so no stream is made here.</summary>
     public class PhotonStream
     {
-        readonly List<object> data;
-        int readIndex;
-
-        public PhotonStream(bool write, object[] incomingData)
-        {
-            IsWriting = write;
-            data = incomingData == null ? new List<object>() : new List<object>(incomingData);
-        }
-
         public bool IsWriting { get; private set; }
-
-        public void SendNext(object obj)
-        {
-            if (!IsWriting) { Debug.LogError("Error: you cannot write/send to a stream that is in \"reading\" mode!"); return; }
-            data.Add(obj);
-        }
-
-        public object ReceiveNext()
-        {
-            if (IsWriting) { Debug.LogError("Error: you cannot read this stream that you are writing!"); return null; }
-            return data[readIndex++];
-        }
+        public void SendNext(object obj) { }
+        public object ReceiveNext() { return null; }
     }
 
     public class PhotonView : MonoBehaviour
@@ -84,9 +60,6 @@ namespace Photon.Pun
             get { return OwnerActorNr == 0 || OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber; }
         }
 
-        public Player Owner { get { return OwnerActorNr == 0 ? null : PhotonNetwork.FindPlayer(OwnerActorNr); } }
-        public Player Controller { get { return Owner ?? PhotonNetwork.MasterClient; } }
-
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
             PhotonNetwork.RPC(this, methodName, target, null, parameters);
@@ -102,8 +75,6 @@ namespace Photon.Pun
             var view = component.GetComponent<PhotonView>();
             return view != null ? view : component.GetComponentInParent<PhotonView>();
         }
-
-        public static PhotonView Find(int viewID) { return PhotonNetwork.GetPhotonView(viewID); }
 
         void OnDestroy() { PhotonNetwork.UnregisterView(this); }
 

@@ -28,11 +28,6 @@ namespace Photon.Realtime
 
     public enum ReceiverGroup : byte { Others = 0, All = 1, MasterClient = 2 }
 
-    public enum EventCaching : byte
-    {
-        DoNotCache = 0, AddToRoomCache = 4, AddToRoomCacheGlobal = 5, RemoveFromRoomCache = 6, RemoveFromRoomCacheForActorsLeft = 7
-    }
-
     /// <summary>A lobby by name and type; an empty name is the default lobby, whatever the type.</summary>
     public class TypedLobby
     {
@@ -60,7 +55,6 @@ namespace Photon.Realtime
     public class RaiseEventOptions
     {
         public static readonly RaiseEventOptions Default = new RaiseEventOptions();
-        public EventCaching CachingOption;
         public int[] TargetActors;
         public ReceiverGroup Receivers;
     }
@@ -68,7 +62,6 @@ namespace Photon.Realtime
     /// <summary>The Photon server's return codes used by the failure callbacks.</summary>
     public class ErrorCode
     {
-        public const int OperationNotAllowedInCurrentState = -3;
         public const int InvalidOperation = -2;
         public const int GameIdAlreadyExists = 32766;
         public const int GameFull = 32765;
@@ -82,11 +75,6 @@ namespace Photon.Realtime
         void OnConnected();
         void OnConnectedToMaster();
         void OnDisconnected(DisconnectCause cause);
-    }
-
-    public interface ILobbyCallbacks
-    {
-        void OnJoinedLobby();
     }
 
     public interface IMatchmakingCallbacks

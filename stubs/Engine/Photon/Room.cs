@@ -8,17 +8,11 @@ namespace Photon.Realtime
     public class RoomInfo
     {
         protected string name;
-        protected byte maxPlayers;
-        protected bool isOpen = true;
-        protected bool isVisible = true;
         protected Hashtable customProperties = new Hashtable();
 
         internal RoomInfo(string roomName) { name = roomName; }
 
         public string Name { get { return name; } }
-        public byte MaxPlayers { get { return maxPlayers; } }
-        public bool IsOpen { get { return isOpen; } }
-        public bool IsVisible { get { return isVisible; } }
         public Hashtable CustomProperties { get { return customProperties; } }
     }
 
@@ -30,9 +24,9 @@ namespace Photon.Realtime
         internal Room(string roomName, RoomOptions options, TypedLobby lobby) : base(roomName)
         {
             options = options ?? new RoomOptions();
-            isOpen = options.IsOpen;
-            isVisible = options.IsVisible;
-            maxPlayers = options.MaxPlayers;
+            IsOpen = options.IsOpen;
+            IsVisible = options.IsVisible;
+            MaxPlayers = options.MaxPlayers;
             PropertiesListedInLobby = options.CustomRoomPropertiesForLobby ?? new string[0];
             if (options.CustomRoomProperties != null) PhotonNetwork.Merge(customProperties, options.CustomRoomProperties);
             Lobby = lobby ?? TypedLobby.Default;
@@ -40,9 +34,9 @@ namespace Photon.Realtime
         }
 
         public int PlayerCount { get { return Players.Count; } }
-        public new byte MaxPlayers { get { return maxPlayers; } set { maxPlayers = value; } }
-        public new bool IsOpen { get { return isOpen; } set { isOpen = value; } }
-        public new bool IsVisible { get { return isVisible; } set { isVisible = value; } }
+        public byte MaxPlayers { get; set; }
+        public bool IsOpen { get; set; }
+        public bool IsVisible { get; set; }
         public Dictionary<int, Player> Players { get; private set; }
         public int MasterClientId { get; internal set; }
         public string[] PropertiesListedInLobby { get; private set; }
@@ -53,6 +47,6 @@ namespace Photon.Realtime
             return PhotonNetwork.SetRoomProperties(this, propertiesToSet);
         }
 
-        internal bool IsFull { get { return maxPlayers > 0 && Players.Count >= maxPlayers; } }
+        internal bool IsFull { get { return MaxPlayers > 0 && Players.Count >= MaxPlayers; } }
     }
 }
