@@ -2,7 +2,6 @@
 // that slides along colliders, climbs steps up to stepOffset and lands on what is below it.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,53 +9,33 @@ namespace UnityEngine
     public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public struct Ray
-    {
-        Vector3 o, d;
-        public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
-        public Vector3 origin { get { return o; } set { o = value; } }
-        public Vector3 direction { get { return d; } set { d = value.normalized; } }
-        public Vector3 GetPoint(float distance) { return o + d * distance; }
-    }
-
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public struct LayerMask
     {
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public int value { get; set; }
         public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-        public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 
     public class Collision
     {
         public Collider collider { get; internal set; }
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        /// <summary>World-space box of the collider.</summary>
-        public Bounds bounds { get { return Box(); } }
         internal virtual Bounds LocalBox() { return default; }
         internal Bounds Box() { return transform.TransformBounds(LocalBox()); }
         internal bool Solid { get { return enabled && !isTrigger && !destroyed && gameObject.activeInHierarchy; } }
-        public Vector3 ClosestPoint(Vector3 position) { var b = Box(); return b.ClosestPoint(position); }
     }
 
     public class BoxCollider : Collider
@@ -90,7 +69,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds LocalBox() { return sharedMesh != null ? sharedMesh.bounds : default; }
     }
 
@@ -144,17 +122,11 @@ namespace UnityEngine
             }
             return any;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Raycast(origin, direction, out _, maxDistance, layerMask); }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { return Linecast(start, end, out _, layerMask); }
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
         {
             var d = end - start;
             return Raycast(start, d, out hitInfo, d.magnitude, layerMask);
-        }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
-        {
-            return Solids(layerMask).Where(c => (c.Box().ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
         }
 
         internal static List<(Collider c, Bounds b)> Boxes(Collider except)

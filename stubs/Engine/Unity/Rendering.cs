@@ -53,8 +53,6 @@ namespace UnityEngine
             if (!found.TryGetValue(name, out var s) || s == null) found[name] = s = new Shader { name = name, properties = props };
             return s;
         }
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
-        public bool isSupported { get { return true; } }
     }
 
     public class Material : Object
@@ -75,26 +73,15 @@ namespace UnityEngine
         public void SetColor(string nameID, Color value) { values[nameID] = value; }
         public Color GetColor(string nameID) { return Get(nameID, nameID == "_Color" ? Color.white : Color.clear); }
         public void SetFloat(string nameID, float value) { values[nameID] = value; }
-        public float GetFloat(string nameID) { return Get(nameID, 0f); }
-        public void SetInt(string nameID, int value) { values[nameID] = (float)value; }
-        public int GetInt(string nameID) { return (int)GetFloat(nameID); }
-        public void SetVector(string nameID, Vector4 value) { values[nameID] = value; }
-        public Vector4 GetVector(string nameID) { return Get(nameID, Vector4.zero); }
         public void SetTexture(string nameID, Texture value) { values[nameID] = value; }
         public Texture GetTexture(string nameID) { return Get<Texture>(nameID, null); }
         public void SetTextureScale(string nameID, Vector2 value) { values[nameID + "_ST_scale"] = value; }
         public Vector2 GetTextureScale(string nameID) { return Get(nameID + "_ST_scale", Vector2.one); }
-        public void SetTextureOffset(string nameID, Vector2 value) { values[nameID + "_ST_offset"] = value; }
-        public Vector2 GetTextureOffset(string nameID) { return Get(nameID + "_ST_offset", Vector2.zero); }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
         public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public string[] shaderKeywords { get { return keywords.ToArray(); } set { keywords.Clear(); foreach (var k in value) keywords.Add(k); } }
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m.values) values[kv.Key] = kv.Value; }
         internal override Object ShallowCopy() { return new Material(this); }
     }
 
@@ -112,7 +99,6 @@ namespace UnityEngine
     {
         Color[] pixels;
         public TextureFormat format { get; private set; }
-        public bool isReadable { get { return true; } }
         public int appliedCount { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -122,27 +108,11 @@ namespace UnityEngine
             mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             pixels = Enumerable.Repeat(new Color(0.804f, 0.804f, 0.804f, 1f), width * height).ToArray();
         }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
-
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(new Color(0, 0, 0, 0), 16).ToArray()); return t; } }
 
         public void SetPixels(Color[] colors) { if (colors.Length != pixels.Length) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data available"); Array.Copy(colors, pixels, pixels.Length); }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
-        }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-        public void SetPixels32(Color32[] colors) { SetPixels(colors.Select(c => (Color)c).ToArray()); }
-        public Color32[] GetPixels32() { return pixels.Select(c => (Color32)c).ToArray(); }
-        public void SetPixel(int x, int y, Color color) { pixels[Wrap(y, height) * width + Wrap(x, width)] = color; }
-        public Color GetPixel(int x, int y) { return pixels[Wrap(y, height) * width + Wrap(x, width)]; }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * width), (int)(v * height)); }
-        int Wrap(int v, int size) { return wrapMode == TextureWrapMode.Repeat ? ((v % size) + size) % size : Math.Max(0, Math.Min(size - 1, v)); }
-        public void Apply() { appliedCount++; }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { appliedCount++; }
         public bool Reinitialize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
-        public bool Resize(int w, int h) { return Reinitialize(w, h); }
 
         /// <summary>Reads a PNG's size from its header; the pixels stay blank (nothing is drawn here).</summary>
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
@@ -163,15 +133,12 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0)); } }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
         }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) { return Create(texture, rect, pivot, pixelsPerUnit); }
     }
-    public enum SpriteMeshType { FullRect, Tight }
 
     public struct CombineInstance
     {
@@ -186,16 +153,13 @@ namespace UnityEngine
     {
         Vector3[] verts = new Vector3[0];
         Vector3[] norms = new Vector3[0];
-        Vector4[] tans = new Vector4[0];
         Vector2[] uvs = new Vector2[0];
-        Vector2[] uvs2 = new Vector2[0];
         Color[] cols = new Color[0];
         List<int[]> subMeshes = new List<int[]> { new int[0] };
 
         public Mesh() { name = ""; }
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Bounds bounds { get; set; }
-        public int vertexCount { get { return verts.Length; } }
         public Vector3[] vertices
         {
             get { return (Vector3[])verts.Clone(); }
@@ -206,10 +170,7 @@ namespace UnityEngine
             }
         }
         public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = (Vector3[])value.Clone(); } }
-        public Vector4[] tangents { get { return (Vector4[])tans.Clone(); } set { tans = (Vector4[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
-        public Vector2[] uv2 { get { return (Vector2[])uvs2.Clone(); } set { uvs2 = (Vector2[])value.Clone(); } }
-        public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = (Color[])value.Clone(); } }
         public int[] triangles
         {
             get { return subMeshes.SelectMany(s => s).ToArray(); }
@@ -220,18 +181,6 @@ namespace UnityEngine
                 RecalculateBounds();
             }
         }
-        public int subMeshCount { get { return subMeshes.Count; } set { while (subMeshes.Count < value) subMeshes.Add(new int[0]); while (subMeshes.Count > value) subMeshes.RemoveAt(subMeshes.Count - 1); } }
-        public void SetTriangles(int[] tris, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); subMeshes[submesh] = (int[])tris.Clone(); }
-        public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
-        public int[] GetTriangles(int submesh) { return (int[])subMeshes[submesh].Clone(); }
-        public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
-        public void SetNormals(List<Vector3> v) { normals = v.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); else uv2 = v.ToArray(); }
-        public void SetColors(List<Color> v) { colors = v.ToArray(); }
-        public void Clear() { Clear(true); }
-        public void Clear(bool keepVertexLayout) { verts = new Vector3[0]; norms = new Vector3[0]; tans = new Vector4[0]; uvs = new Vector2[0]; uvs2 = new Vector2[0]; cols = new Color[0]; subMeshes = new List<int[]> { new int[0] }; bounds = default; }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
         public void RecalculateBounds()
         {
             if (verts.Length == 0) { bounds = default; return; }
@@ -251,10 +200,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             norms = n;
         }
-        public void RecalculateTangents() { tans = new Vector4[verts.Length]; }
-
-        public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true, false); }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true, false); }
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) { CombineMeshes(combine, mergeSubMeshes, useMatrices, false); }
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)
         {
@@ -328,19 +273,14 @@ namespace UnityEngine
     {
         Mesh shared;
         public Mesh sharedMesh { get { return shared; } set { shared = value; } }
-        public Mesh mesh { get { return shared; } set { shared = value; } }
     }
 
     public class Renderer : Component
     {
         Material[] mats = new Material[0];
         bool instanced;
-        public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { if (mats.Length == 0) mats = new Material[1]; else mats = (Material[])mats.Clone(); mats[0] = value; instanced = false; } }
         public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = (Material[])value.Clone(); instanced = false; } }
         public Material material
@@ -348,7 +288,6 @@ namespace UnityEngine
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; instanced = true; }
         }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; instanced = true; } }
         void Instance()
         {
             if (instanced) return;
@@ -359,7 +298,6 @@ namespace UnityEngine
 
         /// <summary>World-space box around what this renderer would draw.</summary>
         public virtual Bounds bounds { get { return transform.TransformBounds(LocalBounds()); } }
-        public Bounds localBounds { get { return LocalBounds(); } }
         internal virtual Bounds LocalBounds()
         {
             var mf = GetComponent<MeshFilter>();
@@ -390,15 +328,9 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
         public int positionCount { get { return points.Length; } set { Array.Resize(ref points, Math.Max(0, value)); } }
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
-        public Vector3 GetPosition(int index) { return points[index]; }
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
         internal override void ResetForClone() { base.ResetForClone(); points = (Vector3[])points.Clone(); }
         public override Bounds bounds
         {
@@ -418,7 +350,6 @@ namespace UnityEngine
         public static event Action<Font> textureRebuilt;
         public Material material { get; set; }
         public int fontSize { get; set; } = 16;
-        public bool dynamic { get { return true; } }
         public Font() { }
         public Font(string name) { this.name = name; }
         internal static Font Builtin(string name)
@@ -434,7 +365,6 @@ namespace UnityEngine
             if (grew && known.Count > 1) { material.mainTexture = new Texture2D(256, 256, TextureFormat.Alpha8, false) { name = "Font Texture" }; textureRebuilt?.Invoke(this); }
         }
         readonly HashSet<char> known = new HashSet<char>();
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return Builtin(fontname); }
     }
 
     [RequireComponent(typeof(MeshRenderer))]
@@ -445,11 +375,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float characterSize { get; set; } = 1f;
         public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
         public float lineSpacing { get; set; } = 1f;
-        public float offsetZ { get; set; }
-        public float tabSize { get; set; } = 4f;
-        public bool richText { get; set; } = true;
         public TextAnchor anchor { get; set; } = TextAnchor.UpperLeft;
         public TextAlignment alignment { get; set; }
         public Font font { get; set; }
@@ -473,44 +399,9 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public bool allowHDR { get; set; }
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public float aspect { get { return (float)pixelWidth / pixelHeight; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         public static Camera main { get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); } }
-        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            var l = transform.InverseTransformPoint(p);
-            if (orthographic) return new Vector3(l.x / (orthographicSize * aspect * 2f) + 0.5f, l.y / (orthographicSize * 2f) + 0.5f, l.z);
-            float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            if (Mathf.Abs(l.z) < 1e-6f) l.z = 1e-6f;
-            return new Vector3(l.x / (l.z * t * aspect) * 0.5f + 0.5f, l.y / (l.z * t) * 0.5f + 0.5f, l.z);
-        }
-        public Vector3 WorldToScreenPoint(Vector3 p) { var v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            if (orthographic) return transform.TransformPoint(new Vector3((v.x - 0.5f) * orthographicSize * aspect * 2f, (v.y - 0.5f) * orthographicSize * 2f, v.z));
-            float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2f * v.z * t * aspect, (v.y - 0.5f) * 2f * v.z * t, v.z));
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z)); }
-        public Vector3 ScreenToViewportPoint(Vector3 s) { return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Ray ViewportPointToRay(Vector3 v)
-        {
-            var far = ViewportToWorldPoint(new Vector3(v.x, v.y, 1f));
-            var origin = orthographic ? ViewportToWorldPoint(new Vector3(v.x, v.y, 0f)) : transform.position;
-            return new Ray(origin, (far - origin).normalized);
-        }
-        public Ray ScreenPointToRay(Vector3 s) { return ViewportPointToRay(ScreenToViewportPoint(s)); }
     }
 
     public class Light : Behaviour
@@ -518,11 +409,8 @@ namespace UnityEngine
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
     }
 
     public static class RenderSettings
@@ -530,28 +418,19 @@ namespace UnityEngine
         public static bool fog { get; set; }
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
         public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
         public static AmbientMode ambientMode { get; set; }
-        public static Color ambientLight { get; set; }
         public static Color ambientSkyColor { get; set; }
         public static Color ambientEquatorColor { get; set; }
         public static Color ambientGroundColor { get; set; }
         public static float ambientIntensity { get; set; } = 1f;
         public static Material skybox { get; set; }
-        public static Light sun { get; set; }
     }
 
     public static class QualitySettings
     {
         public static float shadowDistance { get; set; } = 150f;
-        public static int vSyncCount { get; set; }
-        public static int antiAliasing { get; set; }
-        static int level;
-        public static string[] names { get { return new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" }; } }
-        public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { level = index; }
     }
 
     public static class GL
@@ -610,34 +489,19 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public class AudioSource : Behaviour
     {
         float endsAt = -1f;
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public float time { get; set; }
         /// <summary>Clips played, in order, for tests to read.</summary>
         public readonly List<AudioClip> played = new List<AudioClip>();
         public bool isPlaying { get { return endsAt >= 0f && (loop || Time.time < endsAt); } }
         public void Play() { if (clip == null) return; played.Add(clip); endsAt = Time.time + clip.length; }
-        public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); }
-        public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
         public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) played.Add(c); }
         public void Stop() { endsAt = -1f; }
-        public void Pause() { endsAt = -1f; }
-        public void UnPause() { if (clip != null) endsAt = Time.time + clip.length; }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1f) { }
     }
 }
