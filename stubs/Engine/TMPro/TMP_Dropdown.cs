@@ -15,7 +15,6 @@ namespace TMPro
         public class OptionData
         {
             public OptionData() { }
-            public OptionData(string text) { m_Text = text; }
             [SerializeField] string m_Text;
             public string text { get { return m_Text; } set { m_Text = value; } }
         }

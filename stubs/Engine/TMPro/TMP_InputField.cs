@@ -1,5 +1,5 @@
-// Stand-in for TextMeshPro: TMP_InputField holds its text, raises onValueChanged when it changes and onEndEdit when
-// editing ends (StandIn.UiInput.Type), and shows the text in its text component (masked for passwords).
+// Stand-in for TextMeshPro: TMP_InputField holds its text, raises onValueChanged when it changes (StandIn.UiInput.Type
+// types into it), and shows the text in its text component (masked for passwords).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,16 +11,13 @@ namespace TMPro
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         string value = "";
         OnChangeEvent changed = new OnChangeEvent();
-        SubmitEvent endEdit = new SubmitEvent();
 
         public TMP_Text textComponent { get; set; }
         public ContentType contentType { get; set; }
         public OnChangeEvent onValueChanged { get { return changed; } set { changed = value; } }
-        public SubmitEvent onEndEdit { get { return endEdit; } set { endEdit = value; } }
 
         public string text { get { return value; } set { SetText(value, true); } }
         public void SetTextWithoutNotify(string input) { SetText(input, false); }
@@ -42,11 +39,7 @@ namespace TMPro
             if (textComponent != null) textComponent.text = hidden ? new string('*', value.Length) : value;
         }
 
-        /// <summary>What typing does: the text becomes the typed one, then editing ends.</summary>
-        internal void TypeText(string input)
-        {
-            text = input;
-            endEdit.Invoke(value);
-        }
+        /// <summary>What typing does: the text becomes the typed one.</summary>
+        internal void TypeText(string input) { text = input; }
     }
 }

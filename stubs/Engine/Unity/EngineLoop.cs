@@ -47,13 +47,6 @@ namespace StandIn
             }
             catch (TargetInvocationException ex) { EngineLoop.Report(ex.InnerException ?? ex); return null; }
         }
-
-        internal static bool Send(MonoBehaviour mb, string name, object value)
-        {
-            if (Find(mb.GetType(), name) == null) return false;
-            Call(mb, name, value);
-            return true;
-        }
     }
 
     public static class EngineLoop
@@ -284,7 +277,6 @@ namespace StandIn
             invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.time + Math.Max(0f, time), repeat = repeat });
         }
         internal static void CancelInvokes(MonoBehaviour owner, string method) { invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour owner, string method) { return invokes.Any(i => i.owner == (object)owner && (method == null || i.method == method)); }
 
         static void RunInvokes()
         {
@@ -298,7 +290,6 @@ namespace StandIn
         }
 
         // ---------------------------------------------------------------- scenes
-        internal static IReadOnlyList<Scene> LoadedScenes { get { return loadedScenes; } }
         internal static Scene ActiveScene { get { return activeScene; } set { activeScene = value; } }
 
         internal static AsyncOperation QueueSceneLoad(string name, int index, LoadSceneMode mode)
@@ -358,7 +349,6 @@ namespace StandIn
             loadedScenes.Add(scene);
             var old = activeScene;
             if (mode == LoadSceneMode.Single || !old.IsValid()) { activeScene = scene; SceneManager.RaiseActiveChanged(old, scene); }
-            Time.OnSceneLoaded();
             if (populate != null) try { populate(); } catch (Exception ex) { Report(ex); }
             SceneManager.RaiseLoaded(scene, mode);
         }
@@ -380,28 +370,20 @@ namespace UnityEngine
     public static class Time
     {
         public const float Step = 1f / 60f;
-        static float scale = 1f;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static double realtimeSinceStartupAsDouble { get { return realtimeSinceStartup; } }
-        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return time; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static int frameCount { get; private set; }
-        public static float timeScale { get { return scale; } set { scale = Math.Max(0f, value); } }
-        static float levelLoadTime;
 
-        internal static void Reset() { scale = 1f; time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = levelLoadTime = 0f; frameCount = 0; fixedDeltaTime = 0.02f; }
-        internal static void OnSceneLoaded() { levelLoadTime = time; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f; frameCount = 0; fixedDeltaTime = 0.02f; }
         internal static void Advance()
         {
             frameCount++;
             unscaledDeltaTime = Step;
-            deltaTime = Step * scale;
+            deltaTime = Step;
             time += deltaTime;
             unscaledTime += Step;
             realtimeSinceStartup += Step;
@@ -468,7 +450,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -476,21 +457,6 @@ namespace UnityEngine
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
@@ -504,11 +470,7 @@ namespace UnityEngine
     {
         volatile bool finished;
         public bool isDone { get { return finished; } }
-        public float progress { get { return finished ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { finished = true; completed?.Invoke(this); }
-        protected void MarkDone() { Complete(); }
     }
 }

@@ -27,18 +27,9 @@ namespace UnityEngine
     {
         public static bool GetKey(KeyCode key) { return StandIn.InputFeed.held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return StandIn.InputFeed.down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return StandIn.InputFeed.up.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(StandIn.InputFeed.ParseKey(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(StandIn.InputFeed.ParseKey(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(StandIn.InputFeed.ParseKey(name)); }
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static bool anyKey { get { return StandIn.InputFeed.held.Count > 0; } }
-        public static bool anyKeyDown { get { return StandIn.InputFeed.down.Count > 0; } }
-        public static string inputString { get { return StandIn.InputFeed.typed; } }
         public static Vector3 mousePosition { get { return StandIn.InputFeed.mousePosition; } }
-        public static Vector2 mouseScrollDelta { get { return new Vector2(0, GetAxisRaw("Mouse ScrollWheel")); } }
         public static float GetAxisRaw(string axis)
         {
             switch (axis)
@@ -48,7 +39,6 @@ namespace UnityEngine
             }
             return StandIn.InputFeed.axes.TryGetValue(axis, out var v) ? v : 0f;
         }
-        public static float GetAxis(string axis) { return GetAxisRaw(axis); }
         static float Pair(KeyCode p1, KeyCode p2, KeyCode n1, KeyCode n2)
         {
             float v = 0f;
@@ -56,9 +46,6 @@ namespace UnityEngine
             if (GetKey(n1) || GetKey(n2)) v -= 1f;
             return v;
         }
-        public static bool GetButton(string button) { return StandIn.InputFeed.ButtonKeys(button).Exists(GetKey); }
-        public static bool GetButtonDown(string button) { return StandIn.InputFeed.ButtonKeys(button).Exists(GetKeyDown); }
-        public static bool GetButtonUp(string button) { return StandIn.InputFeed.ButtonKeys(button).Exists(GetKeyUp); }
     }
 }
 
@@ -86,7 +73,6 @@ namespace StandIn
         /// <summary>An axis such as "Mouse X" has this value for the next frame only.</summary>
         public static void Axis(string name, float value) { pending.Add(() => axes[name] = value); }
         public static void MoveMouse(Vector3 position) { pending.Add(() => mousePosition = position); }
-        public static void Type(string text) { pending.Add(() => typed = text); }
 
         /// <summary>Presses the key for one frame: runs that frame and releases it.</summary>
         public static void Tap(KeyCode key) { Press(key); EngineLoop.Frame(); Release(key); }
@@ -121,19 +107,6 @@ namespace StandIn
             }
             if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
             throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
-
-        internal static List<KeyCode> ButtonKeys(string button)
-        {
-            switch (button)
-            {
-                case "Fire1": return new List<KeyCode> { KeyCode.Mouse0, KeyCode.LeftControl };
-                case "Fire2": return new List<KeyCode> { KeyCode.Mouse1, KeyCode.LeftAlt };
-                case "Jump": return new List<KeyCode> { KeyCode.Space };
-                case "Submit": return new List<KeyCode> { KeyCode.Return, KeyCode.KeypadEnter };
-                case "Cancel": return new List<KeyCode> { KeyCode.Escape };
-            }
-            try { return new List<KeyCode> { ParseKey(button) }; } catch (ArgumentException) { return new List<KeyCode>(); }
         }
     }
 }

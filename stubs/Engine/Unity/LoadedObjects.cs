@@ -48,6 +48,5 @@ namespace UnityEngine
     {
         /// <summary>Every object of the type loaded so far, including inactive objects' components.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return StandIn.LoadedObjects.Find(typeof(T)).Cast<T>().ToArray(); }
-        public static Object[] FindObjectsOfTypeAll(Type type) { return StandIn.LoadedObjects.Find(type); }
     }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && IsNull(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -35,7 +34,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return !IsNull(o); }
 
         /// <summary>Called by the engine when the object is really destroyed.</summary>
         internal virtual void DestroyNow() { destroyed = true; }
@@ -69,7 +67,6 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) { return FindObjectsOfType(type, includeInactive).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType<T>(false); }
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object { return FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var list = new List<Object>();
@@ -86,8 +83,6 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-        public static T FindFirstObjectByType<T>() where T : Object { return FindObjectOfType<T>(); }
-        public static T FindAnyObjectByType<T>() where T : Object { return FindObjectOfType<T>(); }
 
         // ---------------------------------------------------------------- cloning
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
@@ -100,13 +95,7 @@ namespace UnityEngine
         {
             return (T)CloneInto(original, null, true, position, rotation);
         }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)CloneInto(original, parent, true, position, rotation);
-        }
         public static Object Instantiate(Object original) { return CloneInto(original, null, true, null, null); }
-        public static Object Instantiate(Object original, Transform parent) { return CloneInto(original, parent, false, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return CloneInto(original, null, true, position, rotation); }
 
         static Object CloneInto(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
         {

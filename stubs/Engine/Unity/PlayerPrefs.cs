@@ -58,11 +58,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { lock (gate) Set(Data.ints, key, value); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(s => s.ints, key, defaultValue); }
-        public static void SetFloat(string key, float value) { lock (gate) Set(Data.floats, key, value); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Get(s => s.floats, key, defaultValue); }
         public static void SetString(string key, string value) { lock (gate) Set(Data.strings, key, value ?? ""); }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(s => s.strings, key, defaultValue); }
 
         public static bool HasKey(string key)
@@ -78,8 +74,6 @@ namespace UnityEngine
                 if (d.ints.Remove(key) | d.floats.Remove(key) | d.strings.Remove(key)) Write();
             }
         }
-
-        public static void DeleteAll() { lock (gate) { store = new Store(); file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); Write(); } }
 
         public static void Save() { lock (gate) { if (Data != null) Write(); } }
     }

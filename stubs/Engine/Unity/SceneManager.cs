@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: scenes. A load makes an empty scene of that name at the end of the frame.
 using System;
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -17,10 +16,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return sceneName; } }
         public int buildIndex { get { return index; } }
-        public int handle { get { return sceneHandle; } }
-        public string path { get { return "Assets/Scenes/" + sceneName + ".unity"; } }
-        public bool isLoaded { get { return StandIn.EngineLoop.LoadedScenes.Contains(this) || this == StandIn.EngineLoop.DontDestroyScene; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public bool IsValid() { return sceneHandle != 0; }
         public GameObject[] GetRootGameObjects() { return StandIn.EngineLoop.RootObjects(this); }
 
@@ -41,30 +36,11 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseLoaded(Scene s, LoadSceneMode m) { sceneLoaded?.Invoke(s, m); }
         internal static void RaiseUnloaded(Scene s) { sceneUnloaded?.Invoke(s); }
         internal static void RaiseActiveChanged(Scene a, Scene b) { activeSceneChanged?.Invoke(a, b); }
-
-        public static int sceneCount { get { return StandIn.EngineLoop.LoadedScenes.Count; } }
-        public static int sceneCountInBuildSettings { get { return StandIn.EngineLoop.BuildScenes.Count; } }
         public static Scene GetActiveScene() { return StandIn.EngineLoop.ActiveScene; }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!StandIn.EngineLoop.LoadedScenes.Contains(scene)) return false;
-            var old = StandIn.EngineLoop.ActiveScene;
-            StandIn.EngineLoop.ActiveScene = scene;
-            RaiseActiveChanged(old, scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) { return StandIn.EngineLoop.LoadedScenes[index]; }
-        public static Scene GetSceneByName(string name) { return StandIn.EngineLoop.LoadedScenes.FirstOrDefault(s => s.name == name); }
-        public static Scene GetSceneByBuildIndex(int index) { return StandIn.EngineLoop.LoadedScenes.FirstOrDefault(s => s.buildIndex == index); }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { StandIn.EngineLoop.QueueSceneLoad(sceneName, -1, mode); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { StandIn.EngineLoop.QueueSceneLoad(null, sceneBuildIndex, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return StandIn.EngineLoop.QueueSceneLoad(sceneName, -1, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return StandIn.EngineLoop.QueueSceneLoad(null, sceneBuildIndex, mode); }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.scene = scene; }
     }
 }
 
@@ -73,6 +49,4 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 }

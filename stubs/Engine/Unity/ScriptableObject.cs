@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: ScriptableObject, a data asset. CreateInstance runs Awake and OnEnable
-// as Unity does.
+// Stand-in for the Unity engine: ScriptableObject, a data asset (made by Resources, which calls its Awake and
+// OnEnable once it is filled).
 using System;
 using System.Reflection;
 
@@ -7,24 +7,6 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                var t = a.GetType(className);
-                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            }
-            return null;
-        }
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = Create(type);
-            so.Message("Awake");
-            so.Message("OnEnable");
-            return so;
-        }
-
         /// <summary>A new instance without messages: Resources fills it first, then calls them.</summary>
         internal static ScriptableObject Create(Type type)
         {

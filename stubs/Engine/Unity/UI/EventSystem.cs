@@ -17,7 +17,6 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject { get { return selected; } }
-        internal bool alreadySelecting { get { return selecting; } }
 
         void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         void OnDisable() { systems.Remove(this); }

@@ -37,13 +37,6 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void Select()
-        {
-            var system = EventSystem.current;
-            if (system == null || system.alreadySelecting) return;
-            system.SetSelectedGameObject(gameObject);
-        }
-
         void Awake() { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>(); }
         void OnEnable() { UpdateState(); }
         void OnDisable() { pointerInside = pointerDown = hasSelection = false; Tint(Color.white); }

@@ -97,8 +97,7 @@ namespace StandIn
             return list;
         }
 
-        /// <summary>Types into the input field on the object: its text becomes TEXT (onValueChanged), then editing ends
-        /// (onEndEdit).</summary>
+        /// <summary>Types into the input field on the object: its text becomes TEXT (onValueChanged).</summary>
         public static void Type(GameObject go, string text)
         {
             var field = go != null ? go.GetComponent<TMPro.TMP_InputField>() : null;
