@@ -187,7 +187,7 @@ static class Program
         foreach (var x in comps.OfType<TMPro.TMP_Text>()) if (x.font.name != "LiberationSans SDF") sb.Append(" font ").Append(x.font.name);
         foreach (var s in comps.OfType<UnityEngine.UI.Slider>()) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " value {0:0.00}", s.value));
         foreach (var r in comps.OfType<Renderer>()) if (r.sharedMaterial != null) sb.Append(" material ").Append(r.sharedMaterial.name);
-        foreach (var r in comps.OfType<UnityEngine.UI.RawImage>()) if (r.uvRect != new Rect(0, 0, 1, 1)) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " uvRect ({0:0.00}, {1:0.00}, {2:0.00}, {3:0.00})", r.uvRect.x, r.uvRect.y, r.uvRect.width, r.uvRect.height));
+        foreach (var r in comps.OfType<UnityEngine.UI.RawImage>()) if (!r.uvRect.Equals(new Rect(0, 0, 1, 1))) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " uvRect ({0:0.00}, {1:0.00}, {2:0.00}, {3:0.00})", r.uvRect.x, r.uvRect.y, r.uvRect.width, r.uvRect.height));
         foreach (var i in comps.OfType<UnityEngine.UI.Image>()) if (i.type == UnityEngine.UI.Image.Type.Filled) sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill {0:0.00}", i.fillAmount));
         foreach (var c in comps)
         {

@@ -1,6 +1,6 @@
 // Stand-in for Photon PUN 2 (Photon.Pun.PhotonNetwork): the client and the Photon server in one process. One
 // local player (actor 1), master client of every room it creates or joins. Answers come on the next frame through
-// StandIn.EngineLoop.Post, as PUN dispatches them; in offline mode at once, as PUN does.
+// StandIn.EngineLoop.Post, as PUN dispatches them.
 using System;
 using System.Collections;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
@@ -11,7 +11,6 @@ using System.Runtime.ExceptionServices;
 using ExitGames.Client.Photon;
 using Photon.Realtime;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 namespace Photon.Pun
@@ -22,9 +21,7 @@ namespace Photon.Pun
 
         static ClientState state;
         static int session;
-        static bool offlineMode;
         static Room currentRoom;
-        static TypedLobby currentLobby;
         internal static int ping;
         internal static readonly List<Room> rooms = new List<Room>();
         static readonly List<object> targets = new List<object>();
@@ -44,9 +41,7 @@ namespace Photon.Pun
         {
             session++;
             state = ClientState.PeerCreated;
-            offlineMode = false;
             currentRoom = null;
-            currentLobby = null;
             ping = 30;
             rooms.Clear(); targets.Clear(); views.Clear(); instantiated.Clear();
             lastViewSubId = 0;
@@ -68,64 +63,34 @@ namespace Photon.Pun
         public static string NickName { get { return LocalPlayer.NickName; } set { LocalPlayer.NickName = value; } }
         public static string CloudRegion { get; private set; }
 
-        public static ClientState NetworkClientState
-        {
-            get { return offlineMode ? (currentRoom != null ? ClientState.Joined : ClientState.ConnectedToMasterServer) : state; }
-        }
+        public static ClientState NetworkClientState { get { return state; } }
 
-        public static bool IsConnected { get { return offlineMode || (state != ClientState.PeerCreated && state != ClientState.Disconnected); } }
+        public static bool IsConnected { get { return state != ClientState.PeerCreated && state != ClientState.Disconnected; } }
 
         public static bool IsConnectedAndReady
         {
             get
             {
-                if (offlineMode) return true;
                 switch (state)
                 {
-                    case ClientState.ConnectedToMasterServer: case ClientState.JoinedLobby: case ClientState.Joined: return true;
+                    case ClientState.ConnectedToMasterServer: case ClientState.Joined: return true;
                     default: return false;
                 }
             }
         }
 
         public static bool InRoom { get { return NetworkClientState == ClientState.Joined; } }
-        public static bool InLobby { get { return !offlineMode && state == ClientState.JoinedLobby; } }
         public static Room CurrentRoom { get { return currentRoom; } }
-        public static bool IsMasterClient { get { return offlineMode || (currentRoom != null && currentRoom.MasterClientId == LocalPlayer.ActorNumber); } }
-        public static Player MasterClient { get { return offlineMode ? LocalPlayer : currentRoom == null ? null : FindPlayer(currentRoom.MasterClientId); } }
+        public static bool IsMasterClient { get { return currentRoom != null && currentRoom.MasterClientId == LocalPlayer.ActorNumber; } }
+        public static Player MasterClient { get { return currentRoom == null ? null : FindPlayer(currentRoom.MasterClientId); } }
 
         public static Player[] PlayerList
         {
             get { return currentRoom == null ? new Player[0] : currentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray(); }
         }
 
-        public static Player[] PlayerListOthers
-        {
-            get { return PlayerList.Where(p => !p.IsLocal).ToArray(); }
-        }
-
         /// <summary>No network here: a fixed round-trip time (StandIn.PhotonServer.Ping sets it).</summary>
         public static int GetPing() { return ping; }
-
-        /// <summary>Server time in milliseconds, from the engine clock.</summary>
-        public static int ServerTimestamp { get { return (int)(long)(UnityEngine.Time.realtimeSinceStartupAsDouble * 1000d); } }
-        public static double Time { get { return (uint)ServerTimestamp / 1000d; } }
-
-        public static bool OfflineMode
-        {
-            get { return offlineMode; }
-            set
-            {
-                if (value == offlineMode) return;
-                if (value && IsConnected) { Debug.LogError("Can't start OFFLINE mode while connected!"); return; }
-                offlineMode = value;
-                if (value) { Raise<IConnectionCallbacks>(t => t.OnConnectedToMaster()); return; }
-                if (currentRoom != null) { LeaveCurrentRoom(); Raise<IMatchmakingCallbacks>(t => t.OnLeftRoom()); }
-            }
-        }
-
-        public static void LoadLevel(string levelName) { SceneManager.LoadScene(levelName); }
-        public static void LoadLevel(int levelNumber) { SceneManager.LoadScene(levelNumber); }
 
         // ---------------------------------------------------------------- callbacks
         public static void AddCallbackTarget(object target)
@@ -153,7 +118,6 @@ namespace Photon.Pun
         /// <summary>The server's answer: on the next frame, dropped if the client disconnected or was reset meanwhile.</summary>
         static void Answer(Action a)
         {
-            if (offlineMode) { a(); return; }
             int s = session;
             StandIn.EngineLoop.Post(() => { if (s == session) a(); });
         }
@@ -164,7 +128,6 @@ namespace Photon.Pun
 
         static bool Connect(string region)
         {
-            if (offlineMode) { offlineMode = false; Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline."); }
             if (IsConnected) { Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'. Current state: " + state); return false; }
             state = ClientState.ConnectingToMasterServer;
             if (LocalPlayer.UserId == null) LocalPlayer.UserId = Guid.NewGuid().ToString();
@@ -180,12 +143,6 @@ namespace Photon.Pun
 
         public static void Disconnect()
         {
-            if (offlineMode)
-            {
-                OfflineMode = false;
-                Raise<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
-                return;
-            }
             if (!IsConnected || state == ClientState.Disconnecting) return;
             state = ClientState.Disconnecting;
             session++;
@@ -193,7 +150,6 @@ namespace Photon.Pun
             {
                 bool wasInRoom = LeaveCurrentRoom();
                 state = ClientState.Disconnected;
-                currentLobby = null;
                 CloudRegion = null;
                 if (wasInRoom) Raise<IMatchmakingCallbacks>(t => t.OnLeftRoom());
                 Raise<IConnectionCallbacks>(t => t.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
@@ -202,48 +158,16 @@ namespace Photon.Pun
 
         static bool OnMaster(string operation)
         {
-            if (state == ClientState.ConnectedToMasterServer || state == ClientState.JoinedLobby) return true;
-            Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations (State: " + NetworkClientState + "). Wait for callback: OnJoinedLobby or OnConnectedToMaster.");
+            if (state == ClientState.ConnectedToMasterServer) return true;
+            Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations (State: " + NetworkClientState + "). Wait for callback: OnConnectedToMaster.");
             return false;
-        }
-
-        // ---------------------------------------------------------------- lobby
-        public static bool JoinLobby() { return JoinLobby(null); }
-
-        public static bool JoinLobby(TypedLobby typedLobby)
-        {
-            if (offlineMode || !OnMaster("JoinLobby")) return false;
-            var lobby = typedLobby ?? TypedLobby.Default;
-            state = ClientState.JoiningLobby;
-            Answer(() =>
-            {
-                state = ClientState.JoinedLobby;
-                currentLobby = lobby;
-                Raise<ILobbyCallbacks>(t => t.OnJoinedLobby());
-                // SQL lobbies send no room list, as on Photon.
-                if (lobby.Type != LobbyType.SqlLobby)
-                {
-                    var list = rooms.Where(r => r.Lobby.Key == lobby.Key && r.IsVisible).Select(r => RoomInfo.Listing(r, false)).ToList();
-                    Raise<ILobbyCallbacks>(t => t.OnRoomListUpdate(list));
-                }
-            });
-            return true;
-        }
-
-        /// <summary>Tells the client's lobby (if it lists that room) that the room was added, changed or removed.</summary>
-        internal static void RoomListingChanged(Room room)
-        {
-            if (room.IsOffline || !InLobby || currentLobby.Type == LobbyType.SqlLobby || currentLobby.Key != room.Lobby.Key) return;
-            var info = RoomInfo.Listing(room, !rooms.Contains(room) || !room.IsVisible);
-            Answer(() => Raise<ILobbyCallbacks>(t => t.OnRoomListUpdate(new List<RoomInfo> { info })));
         }
 
         // ---------------------------------------------------------------- rooms
         public static bool CreateRoom(string roomName, RoomOptions roomOptions = null, TypedLobby typedLobby = null)
         {
-            if (offlineMode) return EnterOfflineRoom(roomName, roomOptions);
             if (!OnMaster("CreateRoom")) return false;
-            var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
+            var lobby = typedLobby ?? TypedLobby.Default;
             Answer(() =>
             {
                 if (!string.IsNullOrEmpty(roomName) && FindRoom(roomName) != null)
@@ -251,7 +175,7 @@ namespace Photon.Pun
                     Raise<IMatchmakingCallbacks>(t => t.OnCreateRoomFailed(ErrorCode.GameIdAlreadyExists, "A game with the specified id already exist."));
                     return;
                 }
-                var room = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, roomOptions, lobby, false);
+                var room = new Room(string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName, roomOptions, lobby);
                 rooms.Add(room);
                 Enter(room);
                 Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
@@ -262,29 +186,9 @@ namespace Photon.Pun
 
         public static bool JoinRoom(string roomName)
         {
-            if (offlineMode) return EnterOfflineRoom(roomName, null);
             if (!OnMaster("JoinRoom")) return false;
             if (string.IsNullOrEmpty(roomName)) { Debug.LogError("JoinRoom failed. A roomname is required. If you don't know one, how will you join?"); return false; }
             Answer(() => JoinExisting(FindRoom(roomName)));
-            return true;
-        }
-
-        public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
-        {
-            if (offlineMode) return EnterOfflineRoom(roomName, roomOptions);
-            if (!OnMaster("JoinOrCreateRoom")) return false;
-            if (string.IsNullOrEmpty(roomName)) { Debug.LogError("JoinOrCreateRoom failed. A roomname is required. If you don't know one, how will you join?"); return false; }
-            var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
-            Answer(() =>
-            {
-                var existing = FindRoom(roomName);
-                if (existing != null) { JoinExisting(existing); return; }
-                var room = new Room(roomName, roomOptions, lobby, false);
-                rooms.Add(room);
-                Enter(room);
-                Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
-                Raise<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
-            });
             return true;
         }
 
@@ -300,20 +204,12 @@ namespace Photon.Pun
             Raise<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
         }
 
-        public static bool JoinRandomRoom() { return JoinRandomRoom(null, 0); }
-
-        public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-        {
-            return JoinRandomRoom(expectedCustomRoomProperties, expectedMaxPlayers, MatchmakingMode.FillRoom, null, null);
-        }
-
         /// <summary>Joins an open, visible, not full room of the lobby whose lobby-listed properties match; in an SQL lobby the filter
         /// (e.g. "isComp = 1 AND roomMMR >= 900") is evaluated over them. None: OnJoinRandomFailed(32760).</summary>
         public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType, TypedLobby typedLobby, string sqlLobbyFilter)
         {
-            if (offlineMode) return EnterOfflineRoom("offline room", null);
             if (!OnMaster("JoinRandomRoom")) return false;
-            var lobby = typedLobby ?? currentLobby ?? TypedLobby.Default;
+            var lobby = typedLobby ?? TypedLobby.Default;
             var expected = expectedCustomRoomProperties == null ? null : (Hashtable)Transfer(expectedCustomRoomProperties);
             Answer(() =>
             {
@@ -322,7 +218,7 @@ namespace Photon.Pun
                 {
                     found = rooms.Where(r => r.Lobby.Key == lobby.Key && r.IsOpen && r.IsVisible && !r.IsFull
                         && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
-                        && (expected == null || expected.All(e => r.PropertiesListedInLobby.Contains(e.Key as string) && StandIn.SqlLobbyFilter.SameValue(r.CustomProperties[e.Key], e.Value)))
+                        && (expected == null || expected.All(e => r.PropertiesListedInLobby.Contains(e.Key as string) && Equals(r.CustomProperties[e.Key], e.Value)))
                         && (lobby.Type != LobbyType.SqlLobby || string.IsNullOrEmpty(sqlLobbyFilter) || StandIn.SqlLobbyFilter.Matches(sqlLobbyFilter, r))).ToList();
                 }
                 catch (FormatException ex)
@@ -339,13 +235,6 @@ namespace Photon.Pun
 
         public static bool LeaveRoom(bool becomeInactive = true)
         {
-            if (offlineMode)
-            {
-                if (currentRoom == null) return false;
-                LeaveCurrentRoom();
-                Raise<IMatchmakingCallbacks>(t => t.OnLeftRoom());
-                return true;
-            }
             if (currentRoom == null || state != ClientState.Joined)
             {
                 Debug.LogWarning("PhotonNetwork.CurrentRoom is null. You don't have to call LeaveRoom() when you're not in one. State: " + NetworkClientState);
@@ -366,19 +255,9 @@ namespace Photon.Pun
             return true;
         }
 
-        static bool EnterOfflineRoom(string roomName, RoomOptions roomOptions)
-        {
-            if (currentRoom != null) { Debug.LogError("In offline mode you still have to leave a room to enter another."); return false; }
-            Enter(new Room(roomName ?? "offline room", roomOptions, null, true));
-            Raise<IMatchmakingCallbacks>(t => t.OnCreatedRoom());
-            Raise<IMatchmakingCallbacks>(t => t.OnJoinedRoom());
-            return true;
-        }
-
         static void Enter(Room room)
         {
-            if (!room.IsOffline) state = ClientState.Joined;
-            currentLobby = null;
+            state = ClientState.Joined;
             currentRoom = room;
             room.Players[LocalPlayer.ActorNumber] = LocalPlayer;
             room.MasterClientId = LocalPlayer.ActorNumber;
@@ -414,7 +293,7 @@ namespace Photon.Pun
         {
             if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
             var changed = StringKeys(propertiesToSet);
-            if (room != currentRoom) { Merge(room.CustomProperties, changed); RoomListingChanged(room); return true; }
+            if (room != currentRoom) { Merge(room.CustomProperties, changed); return true; }
             Answer(() =>
             {
                 if (room != currentRoom) return;
@@ -481,7 +360,7 @@ namespace Photon.Pun
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
             var options = raiseEventOptions ?? RaiseEventOptions.Default;
-            if (!offlineMode && (!InRoom || eventCode >= 200))
+            if (!InRoom || eventCode >= 200)
             {
                 Debug.LogWarning("RaiseEvent(" + eventCode + ") failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
                 return false;
@@ -582,7 +461,7 @@ namespace Photon.Pun
         internal static void RPC(PhotonView view, string methodName, RpcTarget target, Player player, object[] parameters)
         {
             if (string.IsNullOrEmpty(methodName)) { Debug.LogError("RPC method name cannot be null or empty."); return; }
-            if (!IsConnected) { Debug.LogError("Cannot send messages when not connected. Either connect to Photon OR use offline mode!"); return; }
+            if (!IsConnected) { Debug.LogError("Cannot send messages when not connected."); return; }
             if (currentRoom == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all."); return; }
             if (view.ViewID < 1) { Debug.LogError("Illegal view ID:" + view.ViewID + " method: " + methodName + " GO:" + view.gameObject.name); return; }
             bool toLocal, viaServer = false;
@@ -597,7 +476,7 @@ namespace Photon.Pun
             if (player != null ? !player.IsLocal : target != RpcTarget.MasterClient) StandIn.PhotonServer.SentRpc(view, methodName, player, parameters ?? new object[0]);
             if (!toLocal) return;
             var args = parameters ?? new object[0];
-            var info = new PhotonMessageInfo(LocalPlayer, ServerTimestamp, view);
+            var info = new PhotonMessageInfo(LocalPlayer, view);
             if (viaServer) Answer(() => ExecuteRpc(view, methodName, args, info));
             else ExecuteRpc(view, methodName, args, info);
         }
@@ -661,7 +540,6 @@ namespace Photon.Pun
         {
             var player = NewRemotePlayer(room, nickName);
             if (room == currentRoom) Answer(() => Raise<IInRoomCallbacks>(t => t.OnPlayerEnteredRoom(player)));
-            else RoomListingChanged(room);
             return player;
         }
 
@@ -673,24 +551,11 @@ namespace Photon.Pun
             return player;
         }
 
-        internal static void RemoveRemotePlayer(Player player)
-        {
-            var room = player.RoomReference;
-            if (room == null || player.IsLocal) return;
-            room.Players.Remove(player.ActorNumber);
-            player.RoomReference = null;
-            if (room == currentRoom) { Answer(() => Raise<IInRoomCallbacks>(t => t.OnPlayerLeftRoom(player))); return; }
-            if (room.MasterClientId == player.ActorNumber) room.MasterClientId = room.Players.Count == 0 ? 0 : room.Players.Keys.Min();
-            if (room.Players.Count == 0) rooms.Remove(room);
-            RoomListingChanged(room);
-        }
-
         internal static Room AddRemoteRoom(string name, RoomOptions options, TypedLobby lobby, string[] playerNickNames)
         {
-            var room = new Room(name, options, lobby, false);
+            var room = new Room(name, options, lobby);
             rooms.Add(room);
             foreach (var nick in playerNickNames) NewRemotePlayer(room, nick);
-            RoomListingChanged(room);
             return room;
         }
     }
