@@ -163,7 +163,7 @@ namespace Game.Tests.Barracks
             Boot("Map", typeof(StandIn.Match), "Match/MatchHUD");
             Frames(2);
             PlayMatch(20);
-            var caio = Backend.Services.GetRequiredService<Store>().Find("caio");
+            var caio = Stored("caio");
             Assert.True(EngineLoop.RunUntil(() => caio.MetaData.Contains("\"Score\":1000") && Backend.Services.GetRequiredService<LansaFenStore>().Of(caio).Score > 0, 1000, 5));
             Restart();
             Assert.True(HostSignIn.SignIn("caio", "segredo"));
