@@ -110,8 +110,7 @@ namespace StandIn
             kills++;
             score += scorePerKill;
             PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Kills", kills }, { bl_Extensions.PlayerScoreKey, score } });
-            string teamKey = team == Team.Team2 ? bl_Extensions.Team2ScoreKey : bl_Extensions.Team1ScoreKey;
-            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { teamKey, PhotonNetwork.CurrentRoom.GetRoomScore(team) + 1 } });
+            AddRoomScore(team);
             bl_EventHandler.DispatchLocalKillEvent(new KillInfo());
             if (bot == null) return;
             bot.isAlive = false;
@@ -125,9 +124,7 @@ namespace StandIn
         {
             deaths++;
             PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Deaths", deaths } });
-            Team enemy = team == Team.Team2 ? Team.Team1 : Team.Team2;
-            string teamKey = enemy == Team.Team2 ? bl_Extensions.Team2ScoreKey : bl_Extensions.Team1ScoreKey;
-            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { teamKey, PhotonNetwork.CurrentRoom.GetRoomScore(enemy) + 1 } });
+            AddRoomScore(Enemy);
             bl_EventHandler.DispatchLocalPlayerDeath();
             PhotonNetwork.Destroy(manager.LocalPlayer);
             manager.LocalPlayer = null;
@@ -135,12 +132,21 @@ namespace StandIn
             Invoke(nameof(Spawn), respawnTime);
         }
 
+        Team Enemy => team == Team.Team2 ? Team.Team1 : Team.Team2;
+
+        /// <summary>The team's room score +1.</summary>
+        static void AddRoomScore(Team scorer)
+        {
+            string key = scorer == Team.Team2 ? bl_Extensions.Team2ScoreKey : bl_Extensions.Team1ScoreKey;
+            PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { key, PhotonNetwork.CurrentRoom.GetRoomScore(scorer) + 1 } });
+        }
+
         /// <summary>An enemy bot with its minimap marker, a little ahead of the spawn point.</summary>
         void SpawnBot()
         {
             var go = new GameObject("Bot " + ++bots);
             go.transform.position = new Vector3(10, 0, 10);
-            go.AddComponent<bl_AIShooter>().AITeam = team == Team.Team1 ? Team.Team2 : Team.Team1;
+            go.AddComponent<bl_AIShooter>().AITeam = Enemy;
             go.AddComponent<bl_MiniMapItem>();
             bot = new ZENDAVOPlayer { Actor = go.transform, AimPosition = go.transform, isAlive = true, isRealPlayer = false };
             manager.OthersActorsInScene.Add(bot);

@@ -32,13 +32,13 @@ namespace Game.Tests.Accounts
             Assert.True(EngineLoop.RunUntil(() => saved && added, 4000, 5));
             Assert.Equal(500, db.LocalUser.Coins[0]);
             // Saves go one at a time, so the server keeps the data of the last one.
-            Assert.True(EngineLoop.RunUntil(() => UnityWebRequest.InFlight == 0, 4000, 5));
+            Until(() => UnityWebRequest.InFlight == 0);
             db.LocalUser.metaData.rawData.Score = 1;
             db.SaveUserMetaData(null);
             db.LocalUser.metaData.rawData.Score = 2;
             db.SaveUserMetaData(() => saved = false);
             Assert.Equal(1, UnityWebRequest.InFlight);
-            Assert.True(EngineLoop.RunUntil(() => !saved, 4000, 5));
+            Until(() => !saved);
             Assert.Contains("\"Score\":2,", Stored("alice").MetaData);
             db.SubtractCoins(120, 0);
             // One change at a time: the answers of two at once can come back in either order.

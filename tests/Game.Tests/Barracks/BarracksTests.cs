@@ -164,13 +164,13 @@ namespace Game.Tests.Barracks
             Frames(2);
             PlayMatch(20);
             var caio = Stored("caio");
-            Assert.True(EngineLoop.RunUntil(() => caio.MetaData.Contains("\"Score\":1000") && Backend.Services.GetRequiredService<LansaFenStore>().Of(caio).Score > 0, 1000, 5));
+            Until(() => caio.MetaData.Contains("\"Score\":1000") && Backend.Services.GetRequiredService<LansaFenStore>().Of(caio).Score > 0, 1000);
             Restart();
             Assert.True(HostSignIn.SignIn("caio", "segredo"));
             Boot("MainMenu", "Lobby/Lobby");
             var lobby = GameObject.Find("Lobby").transform;
             var bar = lobby.GetComponentInChildren<bl_LobbyTopBar>();
-            Assert.True(EngineLoop.RunUntil(() => bar.rankNameText.text != "", 1000, 5));
+            Until(() => bar.rankNameText.text != "", 1000);
             Assert.True(UiInput.Click(lobby.Find("Header/Tabs/Quartel").gameObject));
             Frames(2);
             Assert.True(UiInput.Click(lobby.Find("Windows/Barracks/Buttons/Level Button").gameObject));

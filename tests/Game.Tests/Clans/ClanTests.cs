@@ -201,7 +201,7 @@ namespace Game.Tests.Clans
             Assert.Equal("COBRE", screen.tier.rankNameText.text);
             // A 1,000-point match's score sync adds to the clan.
             ZENDAVO.Runtime.Rank.bl_LansaFenRankManager.Instance.SyncMatchScore(user.ID, 1000, 20, 0);
-            Assert.True(EngineLoop.RunUntil(() => Accounts.Find("alice").Clan.Score == 1000, 4000, 5));
+            Until(() => Accounts.Find("alice").Clan.Score == 1000);
 
             // The next sign-in brings the clan back, at the next tier.
             Restart();
@@ -210,7 +210,7 @@ namespace Game.Tests.Clans
             Assert.Equal(1, bl_DataBase.Instance.LocalUser.Clan.MarkLayer01);
             Boot("MainMenu");
             screen = ClanScreen();
-            Assert.True(EngineLoop.RunUntil(() => screen.tier.rankNameText.text == "BRONZE", 1000, 5));
+            Until(() => screen.tier.rankNameText.text == "BRONZE", 1000);
         }
 
         /// <summary>Signs in a member of a clan with that score.</summary>

@@ -389,7 +389,7 @@ namespace Game.Tests.Competitive
             Assert.True(ServerHas("alice", "\"CompPoints\":1250"));
             // The first start on this device, in season 1, keeps the record; then the operator raises the season.
             var season = Season(1);
-            Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
+            Until(() => season.rewardStatusText.text != "", 1000);
             Assert.Equal((1250, 9), (raw.CompPoints, raw.CompWins));
             UnityEngine.Object.Destroy(season.gameObject);
             Frames(1);

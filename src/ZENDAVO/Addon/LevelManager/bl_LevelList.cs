@@ -26,11 +26,11 @@ namespace ZENDAVO.Addon.LevelManager
         {
             listHandler.Clear();
             int score = bl_ZENDAVO.LocalPlayer.Stats.GetAllTimeScore();
-            foreach (LevelInfo level in bl_LevelManager.Instance.Levels)
+            var levels = bl_LevelManager.Instance.Levels;
+            foreach (LevelInfo level in levels)
             {
                 listHandler.InstatiateAndGet<bl_LevelListRender>().Set(level, score, this);
             }
-            var levels = bl_LevelManager.Instance.Levels;
             int next = levels[Mathf.Min(bl_LevelManager.Instance.GetLevelID(score) + 1, levels.Count - 1)].ScoreNeeded;
             progressText.text = $"{score} / {next} XP";
             progressFill.fillAmount = Mathf.Clamp01((float)score / next);
