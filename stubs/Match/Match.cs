@@ -1,9 +1,9 @@
 // Stand-in of the rest of the FPS game (players, weapons, damage, match flow), which is not in this repository: the
 // match that the add-ons plug into, played plainly and driven by keys. It writes the Photon properties the game keeps
 // (bl_Extensions keys) and raises the bl_EventHandler events: K the local player kills an enemy, J an enemy kills the
-// local player (that team scores; respawns a few seconds later), B an enemy bot spawns (it dies on the next kill), R
-// ends a round where the ranked round rules run (the next one starts a few seconds later), L ends the match, Escape
-// leaves the room.
+// local player (that team scores; respawns a few seconds later), B an enemy bot spawns (it dies on the next kill). Where
+// the ranked round rules run, R, L and the round's time limit end a round (the next one starts a few seconds later) and
+// the rules end the match; elsewhere L and the time limit end the match. Escape leaves the room.
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
@@ -17,7 +17,7 @@ namespace StandIn
         /// <summary>The mode of a room this match makes; a room the player is in keeps its own.</summary>
         public GameMode mode = GameMode.TDM;
         public Team team = Team.Team1;
-        /// <summary>Seconds a match lasts.</summary>
+        /// <summary>Seconds a match (a round where the round rules run) lasts.</summary>
         public float duration = 300;
         public int scorePerKill = 50;
         public float respawnTime = 3;
@@ -85,19 +85,30 @@ namespace StandIn
             if (!PhotonNetwork.InRoom) return;
             if (Input.GetKeyDown(KeyCode.Escape)) PhotonNetwork.LeaveRoom();
             if (manager == null || manager.GameMatchState != MatchState.Playing) return;
-            if (Input.GetKeyDown(KeyCode.L) || Time.time >= endTime) { Finish(true); return; }
+            bool end = Input.GetKeyDown(KeyCode.L) || Time.time >= endTime;
             // A round end that does not end the match is one of the round rules' rounds; elsewhere R does nothing.
-            if (Input.GetKeyDown(KeyCode.R) && !bl_RankedGamemodeController.RoundEndEndsMatch) { bl_EventHandler.DispatchRoundEndEvent(); Invoke(nameof(NextRound), respawnTime); }
+            if (!bl_RankedGamemodeController.RoundEndEndsMatch) { if (end || Input.GetKeyDown(KeyCode.R)) EndRound(); }
+            else if (end) { Finish(true); return; }
             if (Input.GetKeyDown(KeyCode.B) && bot == null) SpawnBot();
             if (manager.LocalPlayer == null) return;
             if (Input.GetKeyDown(KeyCode.K)) Kill();
             else if (Input.GetKeyDown(KeyCode.J)) Die();
         }
 
-        /// <summary>The next round of the match starts: the teams' round scores from 0 and the local player spawned anew.</summary>
+        /// <summary>One of the round rules' rounds ends; its time limit stops until the next round starts.</summary>
+        void EndRound()
+        {
+            endTime = float.MaxValue;
+            bl_EventHandler.DispatchRoundEndEvent();
+            Invoke(nameof(NextRound), respawnTime);
+        }
+
+        /// <summary>The next round of the match starts (none once the player has left the room): the teams' round scores
+        /// from 0, its own time limit and the local player spawned anew.</summary>
         void NextRound()
         {
-            if (manager.GameMatchState != MatchState.Playing) return;
+            if (manager.GameMatchState != MatchState.Playing || !PhotonNetwork.InRoom) return;
+            endTime = Time.time + duration;
             PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { bl_Extensions.Team1ScoreKey, 0 }, { bl_Extensions.Team2ScoreKey, 0 } });
             CancelInvoke(nameof(Spawn));
             if (manager.LocalPlayer != null) PhotonNetwork.Destroy(manager.LocalPlayer);

@@ -55,7 +55,7 @@ namespace Game.Tests.Ranked
         }
 
         [Fact]
-        public void RankedMatchEndShowsTheResultPanelAndTheHudBadgeComesBackAtEachSpawn()
+        public void RankedMatchInRoundsIsCountedOnceAtItsEndShowsTheResultPanelAndTheHudBadgeComesBackAtEachSpawn()
         {
             // The ranked room is joined before the map, as matchmaking does; the match HUD holds the round rules.
             SignInAndBoot("alice", "Arena", "Match/MatchHUD");
@@ -66,12 +66,12 @@ namespace Game.Tests.Ranked
             Assert.Equal("1200 RP", Text(hud + "Score"));
 
             // A kill in every round (two in the first) but the second, which is won by neither team; the ninth won round
-            // ends the match.
+            // ends the match. L ends a round as R does.
             StandIn.InputFeed.Tap(KeyCode.K);
             for (int round = 1; round <= 10; round++)
             {
                 if (round != 2) StandIn.InputFeed.Tap(KeyCode.K);
-                StandIn.InputFeed.Tap(KeyCode.R);
+                StandIn.InputFeed.Tap(round % 2 == 0 ? KeyCode.L : KeyCode.R);
                 Frames(200);
                 if (round < 10) Assert.Equal("1200 RP", Text(hud + "Score"));
                 if (round == 2) Assert.Equal(1, PhotonNetwork.CurrentRoom.CustomProperties["RndT1"]);
@@ -84,10 +84,13 @@ namespace Game.Tests.Ranked
             Assert.Equal("70% para próxima divisão", Text(panel + "ProgressText"));
             Assert.True(Cursor.visible);
             Assert.Null(GameObject.Find(hud.TrimEnd('/')));
+            // The pass XP and the match-end totals count the whole match once, none of its rounds.
+            Assert.Equal(500, bl_DataBase.GetLocalUserMetaData().rawData.SeasonData.PassXP);
+            Until(() => { lock (Gate) return LansaFen.Of(Stored("alice")).Kills == 10; });
 
             bl_EventHandler.DispatchRoundEndEvent();
             Frames(30);
-            lock (Gate) Assert.Equal(10, LansaFen.Of(Stored("alice")).History.Single().Kills);
+            lock (Gate) Assert.Equal((10, 10), (LansaFen.Of(Stored("alice")).History.Single().Kills, LansaFen.Of(Stored("alice")).Kills));
 
             new GameObject("Next Match").AddComponent<StandIn.Match>();
             Frames(2);

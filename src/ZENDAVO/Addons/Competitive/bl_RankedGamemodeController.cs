@@ -154,6 +154,8 @@ namespace ZENDAVO.Addons.Competitive
         {
             // Pequena espera para garantir que os scores de round foram sincronizados
             yield return new WaitForSeconds(0.5f);
+            // Quem saiu da sala nesse meio-tempo não tem round a processar
+            if (!PhotonNetwork.InRoom) yield break;
 
             int t1Score = bl_Extensions.GetRoomScore(PhotonNetwork.CurrentRoom, Team.Team1);
             int t2Score = bl_Extensions.GetRoomScore(PhotonNetwork.CurrentRoom, Team.Team2);
