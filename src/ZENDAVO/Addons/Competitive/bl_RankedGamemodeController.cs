@@ -56,7 +56,6 @@ namespace ZENDAVO.Addons.Competitive
         private int _team2Rounds = 0;
         private int _currentRound = 1;
         private bool _matchOver = false;
-        public bool IsMatchOver => _matchOver;
 
         /// <summary>
         /// Whether the round end being raised ends the match: in a ranked room with these round rules only the one
