@@ -189,7 +189,7 @@ namespace FavelaBombDefuse
             ci.transform = Matrix4x4.TRS(pos, rot, scale);
             // A scale of one and an offset of zero leave lightmap UVs as they are when
             // CombineMeshes applies this offset.
-            ci.lightmapScaleOffset = Vector4.one;
+            ci.lightmapScaleOffset = new Vector4(1f, 1f, 0f, 0f);
             list.Add(ci);
             instanceCount++;
         }
@@ -407,9 +407,8 @@ namespace FavelaBombDefuse
                 // Seven cloth pieces go 9 m apart along the centre street, at z = -40, -31 and so
                 // on up to 14.
                 float z = -40f + t * 9f;
-                // The terrace offset passed in is dropped, because GroundAt returns top + 2.4 and
-                // the extra 2.4 then raises the line to twice that above the ground.
-                float y = GroundAt(new Vector2(0f, z), 2.4f) + 2.4f;
+                // GroundAt returns the terrace top + 2.4, the line's height above the ground.
+                float y = GroundAt(new Vector2(0f, z), 2.4f);
                 Vector3 a = new Vector3(-1.4f, y, z);
                 Vector3 b = new Vector3(1.4f, y - 0.2f, z);
                 string clothKey = i % 2 == 0 ? "clothA" : "clothC";
@@ -557,7 +556,7 @@ namespace FavelaBombDefuse
                 ci[i].mesh = meshes[i];
                 // Meshes beyond the offsets array are placed at the origin rather than throwing.
                 ci[i].transform = Matrix4x4.Translate(i < offsets.Length ? offsets[i] : Vector3.zero);
-                ci[i].lightmapScaleOffset = Vector4.one;
+                ci[i].lightmapScaleOffset = new Vector4(1f, 1f, 0f, 0f);
             }
 
             Mesh merged = new Mesh();

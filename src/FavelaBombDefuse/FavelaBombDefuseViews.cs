@@ -281,7 +281,7 @@ namespace FavelaBombDefuse {
       go.transform.localScale = Vector3.one * size;
       // Rotation is set after the world position, so the label lies in the horizontal plane
       // regardless of the overlay's parenting.
-      go.transform.rotation = Quaternion.Euler(-90f, 0f, 0f);   // lie flat, readable from above
+      go.transform.rotation = Quaternion.Euler(90f, 0f, 0f);   // lie flat, readable from above
     }
 
     static Material OverlayMaterial(Color color, float alpha) {
@@ -291,10 +291,10 @@ namespace FavelaBombDefuse {
       m.color = c;
       if (m.HasProperty("_Color")) m.SetColor("_Color", c);
       // For translucent colours a Sprites/Default material is returned instead, since it blends
-      // alpha; the first material is then left unused.
+      // alpha; the first material is then destroyed.
       if (alpha < 1f) {
         var alpha_shader = Shader.Find("Sprites/Default");
-        if (alpha_shader != null) return new Material(alpha_shader) { name = "FavelaBombDefuse_overlay_a", color = c };
+        if (alpha_shader != null) { Destroy(m); return new Material(alpha_shader) { name = "FavelaBombDefuse_overlay_a", color = c }; }
       }
       return m;
     }

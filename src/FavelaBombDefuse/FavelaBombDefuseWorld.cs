@@ -813,9 +813,9 @@ namespace FavelaBombDefuse
             Color[] px = new Color[4 * 128];
             for (int y = 0; y < 128; y++)
             {
-                // t runs from 1 at the bottom row of the texture to 0 at the top. The bands are
+                // t runs from 0 at the bottom row of the texture to 1 at the top. The bands are
                 // 0–0.30, 0.30–0.495, 0.495–0.53, 0.53–0.66, and 0.66–1.
-                float t = 1f - y / 127f;
+                float t = y / 127f;
                 Color col;
                 if (t < 0.30f) col = Color.Lerp(FavelaBombDefuseConfig.Hex("a98a6a"), FavelaBombDefuseConfig.Hex("d3a97e"), t / 0.30f);
                 else if (t < 0.495f) col = Color.Lerp(FavelaBombDefuseConfig.Hex("d3a97e"), FavelaBombDefuseConfig.Fog, (t - 0.30f) / 0.195f);

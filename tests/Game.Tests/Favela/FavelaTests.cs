@@ -41,7 +41,9 @@ namespace Game.Tests.Favela
             Assert.True(brick.IsKeywordEnabled("_NORMALMAP"));
             Assert.Equal(128, world.Materials["concrete"].mainTexture.width);
             Assert.True(RenderSettings.fog);
-            Assert.NotNull(RenderSettings.skybox);
+            // The sky's gradient is blue at the texture's top row and brown at its bottom one.
+            var sky = ((Texture2D)RenderSettings.skybox.GetTexture("_Tex")).GetPixels();
+            Assert.True(sky[sky.Length - 1].b > sky[sky.Length - 1].r && sky[0].r > sky[0].b);
             Assert.Equal(LightType.Directional, world.sun.GetComponent<Light>().type);
             Assert.True(main.props.built);
             Assert.True(main.props.transform.Find("Props/PropMeshes").childCount > 3);
@@ -102,6 +104,9 @@ namespace Game.Tests.Favela
             Assert.True(main.views.aerial);
             Assert.Equal(FavelaBombDefuseViews.AerialPosition, cam.position);
             Assert.True(main.world.builtRoot.Find("Overlay").gameObject.activeSelf);
+            // A site label faces the aerial camera, the right way up.
+            var label = main.world.builtRoot.Find("Overlay").GetComponentInChildren<TextMesh>().transform;
+            Assert.True(Vector3.Dot(label.forward, cam.forward) > 0 && Vector3.Dot(label.rotation * Vector3.up, cam.rotation * Vector3.up) > 0);
             Assert.False(main.player.ControlEnabled);
             InputFeed.Tap(KeyCode.M);
             Frames(2);
