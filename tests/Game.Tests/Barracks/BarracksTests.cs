@@ -127,6 +127,25 @@ namespace Game.Tests.Barracks
         }
 
         [Fact]
+        public void APlayerWithNoRankedMatchesGetsAnEmptyHistoryAndTheirOwnProgressBar()
+        {
+            StartBackend();
+            Assert.True(HostSignIn.SignIn("duda", "segredo"));
+            var c = Barracks();
+            bl_LansaFenRankedManager.Instance.FetchPlayerRanked(bl_DataBase.Instance.LocalUser.ID, "duda");
+            Until(() => bl_LansaFenRankedManager.Instance.CurrentRanked != null, 1000);
+            Frames(1);
+            var data = bl_LansaFenRankedManager.Instance.CurrentRanked;
+            Assert.Equal((0, 0), (data.matches_count, data.progress_percent));
+
+            var fill = (RectTransform)c.transform.Find("Windows/Identity/Profile Template/Ranked_Dossier_Box/MiniProgressBar/Fill");
+            Assert.Equal(0f, fill.anchorMax.x);
+            Click(c, "Buttons/History Button");
+            Assert.Equal(0, c.transform.Find("Windows/MatchHistory/Matches_Scroll_View/Viewport/Content").childCount);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void LobbyTopBarShowsTheSignedInPlayerAndTheirRankAndTogglesTheRankedHistory()
         {
             StartBackend();

@@ -499,7 +499,7 @@ namespace ZENDAVO.Runtime.UI
         public void PopulateMatchHistory(ZENDAVO.Runtime.Ranked.LansaFenPlayerRankedData data)
         {
             if (historyRoot == null) return;
-            // A null argument means sample or manager data. The summary and table never go blank.
+            // A null argument means sample or manager data, so the summary never goes blank.
             if (data == null) data = GetRankedDataFallback();
 
             // 1. Update Summary Bar
@@ -525,8 +525,9 @@ namespace ZENDAVO.Runtime.UI
                 else DestroyImmediate(child);
             }
 
-            // An empty or null history list shows the sample rows in place of an empty table.
-            var matches = (data.history != null && data.history.Count > 0) ? data.history : GetMockMatchHistory();
+            // Only the sample profile brings sample rows; a player with no ranked matches gets an
+            // empty table.
+            var matches = data.history ?? new System.Collections.Generic.List<ZENDAVO.Runtime.Ranked.LansaFenRankedHistoryItem>();
             for (int m = 0; m < matches.Count; m++)
             {
                 CreateMatchRow(content, matches[m], m);
@@ -2043,9 +2044,8 @@ namespace ZENDAVO.Runtime.UI
             {
                 pbar.color = rankCol;
                 float prog = Mathf.Clamp01(data.progress_percent / 100f);
-                // Progress of 5% or less shows the 68% placeholder width, not the real value. For
-                // example, 68 gives 0.68, 3 gives 0.68, and 40 gives 0.40.
-                pbar.rectTransform.anchorMax = new Vector2((prog > 0.05f) ? prog : 0.68f, 1);
+                // The fill's width is the real progress: 68 gives 0.68, 3 gives 0.03.
+                pbar.rectTransform.anchorMax = new Vector2(prog, 1);
             }
         }
 
