@@ -639,7 +639,7 @@ namespace ZENDAVO.Shop
 
         /// <summary>
         /// Tabs get their own fixed colours instead of going through StyleTacticalChamferButton.
-        /// The background colour matches the normal tint, so it is multiplied by itself as well.
+        /// As there, a background that the button tints is left white, so the tints show as given.
         /// </summary>
         private void StyleNavTab(Transform tabTr, string labelText)
         {
@@ -690,6 +690,7 @@ namespace ZENDAVO.Shop
                 cb.pressedColor = new Color(0.05f, 0.065f, 0.09f, 1.0f);
                 cb.selectedColor = new Color(0.14f, 0.18f, 0.25f, 1.0f);
                 btn.colors = cb;
+                if (bg != null && btn.targetGraphic == bg) bg.color = Color.white;
             }
         }
 
@@ -1227,9 +1228,9 @@ namespace ZENDAVO.Shop
         }
 
         /// <summary>
-        /// The image colour and the button's normal tint are both set to "normal". A ColorTint
-        /// transition multiplies the target graphic's colour by the active tint, so the colour on
-        /// screen is the product of the two.
+        /// A ColorTint transition multiplies the target graphic's colour by the active tint, so the
+        /// image the button tints is left white and shows the tint colours as given; an image with
+        /// no button tinting it takes "normal" itself.
         /// </summary>
         private void StyleTacticalChamferButton(GameObject go, Color normal, Color hover, Color press)
         {
@@ -1263,6 +1264,7 @@ namespace ZENDAVO.Shop
                 // A fade of 0.08 s makes state changes almost instant.
                 cb.fadeDuration = 0.08f;
                 btn.colors = cb;
+                if (img != null && btn.targetGraphic == img) img.color = Color.white;
             }
         }
 

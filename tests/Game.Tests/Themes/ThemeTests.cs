@@ -112,6 +112,28 @@ namespace Game.Tests.Themes
             Assert.Equal("[ CONTINUAR ]", Tmp(shop, "After Purchase/Content/Continue Button/Text").text);
         }
 
+        /// <summary>The colour on screen: the graphic's own colour tinted by its button's state.</summary>
+        static Color Drawn(Transform t)
+        {
+            var g = t.GetComponent<Image>();
+            Color a = g.color, b = g.canvasRenderer.GetColor();
+            return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
+        }
+
+        [Fact]
+        public void ShopButtonsAndTabsShowTheirChosenColoursAndTheirHover()
+        {
+            var l = Lobby();
+            l.GetComponent<bl_LobbyUI>().ChangeWindow("shop");
+            Frames(1);
+            var bottom = l.Find("Windows/Shop/Content/ShopPanel/Bottom");
+            Assert.Equal(new Color(0.12f, 0.15f, 0.2f, 0.9f), Drawn(bottom.Find("Coins")));
+            var tab = bottom.Find("Shop");
+            Assert.Equal(new Color(0.09f, 0.115f, 0.155f, 0.9f), Drawn(tab));
+            StandIn.UiInput.Hover(tab.gameObject);
+            Assert.Equal(new Color(0.18f, 0.23f, 0.32f, 0.98f), Drawn(tab));
+        }
+
         [Fact]
         public void OpeningEachThemedScreenAgainLeavesOneOfEveryCreatedObject()
         {

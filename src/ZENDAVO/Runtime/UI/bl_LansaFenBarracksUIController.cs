@@ -1965,6 +1965,7 @@ namespace ZENDAVO.Runtime.UI
                 histBtnColors.highlightedColor = new Color(0.20f, 0.14f, 0.06f, 1f);
                 histBtnColors.pressedColor = new Color(0.05f, 0.06f, 0.08f, 1f);
                 histBt.colors = histBtnColors;
+                if (histBtnBg != null && histBt.targetGraphic == histBtnBg) histBtnBg.color = Color.white;
 
                 histBt.onClick.RemoveListener(OpenHistoryTab);
                 histBt.onClick.AddListener(OpenHistoryTab);

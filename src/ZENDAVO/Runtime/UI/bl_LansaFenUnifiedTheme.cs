@@ -1018,8 +1018,8 @@ namespace ZENDAVO.Runtime.UI
         }
 
         /// <summary>
-        /// Static so any script can style a button without having this component. Colours are
-        /// written to both the Image and the Button's tint block.
+        /// Static so any script can style a button without having this component. Colours go to
+        /// the Button's tint block; the Image it tints is left white, as the tint multiplies it.
         /// </summary>
         public static void StyleTacticalButton(GameObject go, Color normal, Color hover, Color press)
         {
@@ -1054,6 +1054,7 @@ namespace ZENDAVO.Runtime.UI
                 // Changes between states fade over 0.08 seconds.
                 cb.fadeDuration = 0.08f;
                 btn.colors = cb;
+                if (img != null && btn.targetGraphic == img) img.color = Color.white;
             }
         }
 
