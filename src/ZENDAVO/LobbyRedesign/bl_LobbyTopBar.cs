@@ -63,30 +63,34 @@ namespace ZENDAVO.LobbyRedesign
 
             if (playerNameText != null)
             {
-                // Unity null checks do not apply to ??, so a destroyed Button is not replaced;
-                // this only works for components that are present or absent.
-                Button btn = playerNameText.GetComponent<Button>() ?? playerNameText.gameObject.AddComponent<Button>();
+                // Checked with == null, not ??: in the editor a missing Button comes back as a
+                // placeholder that only Unity's == treats as null.
+                Button btn = playerNameText.GetComponent<Button>();
+                if (btn == null) btn = playerNameText.gameObject.AddComponent<Button>();
                 btn.onClick.RemoveListener(openProfile);
                 btn.onClick.AddListener(openProfile);
             }
 
             if (rankIcon != null)
             {
-                Button btn = rankIcon.GetComponent<Button>() ?? rankIcon.gameObject.AddComponent<Button>();
+                Button btn = rankIcon.GetComponent<Button>();
+                if (btn == null) btn = rankIcon.gameObject.AddComponent<Button>();
                 btn.onClick.RemoveListener(openProfile);
                 btn.onClick.AddListener(openProfile);
             }
 
             if (playerLevelText != null)
             {
-                Button btn = playerLevelText.GetComponent<Button>() ?? playerLevelText.gameObject.AddComponent<Button>();
+                Button btn = playerLevelText.GetComponent<Button>();
+                if (btn == null) btn = playerLevelText.gameObject.AddComponent<Button>();
                 btn.onClick.RemoveListener(openProfile);
                 btn.onClick.AddListener(openProfile);
             }
 
             if (rankNameText != null)
             {
-                Button btn = rankNameText.GetComponent<Button>() ?? rankNameText.gameObject.AddComponent<Button>();
+                Button btn = rankNameText.GetComponent<Button>();
+                if (btn == null) btn = rankNameText.gameObject.AddComponent<Button>();
                 btn.onClick.RemoveListener(openProfile);
                 btn.onClick.AddListener(openProfile);
             }

@@ -1202,7 +1202,8 @@ namespace ZENDAVO.Shop
                     oRt.sizeDelta = new Vector2(-16f, 24f);
                 }
                 // Prefers a child named "Image" and only falls back to an Image on "Owned" itself.
-                Image oImg = ownedTr.Find("Image")?.GetComponent<Image>() ?? ownedTr.GetComponent<Image>();
+                Image oImg = ownedTr.Find("Image")?.GetComponent<Image>();
+                if (oImg == null) oImg = ownedTr.GetComponent<Image>();
                 if (oImg != null)
                 {
                     if (chamferSprite != null)

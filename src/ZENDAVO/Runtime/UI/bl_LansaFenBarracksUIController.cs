@@ -984,7 +984,8 @@ namespace ZENDAVO.Runtime.UI
             Transform infoBar = panel.Find("RankingInfo");
             if (infoBar != null)
             {
-                Image infoBg = infoBar.Find("Background")?.GetComponent<Image>() ?? infoBar.GetComponent<Image>();
+                Image infoBg = infoBar.Find("Background")?.GetComponent<Image>();
+                if (infoBg == null) infoBg = infoBar.GetComponent<Image>();
                 if (infoBg != null) infoBg.color = new Color(0.038f, 0.05f, 0.075f, 0.98f);
 
                 var infoBorder = EnsureChild<Image>(infoBar, "InfoOutline");
@@ -1039,7 +1040,8 @@ namespace ZENDAVO.Runtime.UI
         {
             if (rowTr == null) return;
 
-            Image rowBg = rowTr.Find("Background")?.GetComponent<Image>() ?? rowTr.GetComponent<Image>();
+            Image rowBg = rowTr.Find("Background")?.GetComponent<Image>();
+            if (rowBg == null) rowBg = rowTr.GetComponent<Image>();
             if (rowBg != null)
             {
                 if (chamferSprite != null) { rowBg.sprite = chamferSprite; rowBg.type = Image.Type.Sliced; }

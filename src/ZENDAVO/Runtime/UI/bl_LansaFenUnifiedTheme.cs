@@ -376,7 +376,8 @@ namespace ZENDAVO.Runtime.UI
         public void StyleRankingRow()
         {
             // A row without a "Background" child falls back to the Image on the row itself.
-            Image rBg = transform.Find("Background")?.GetComponent<Image>() ?? GetComponent<Image>();
+            Image rBg = transform.Find("Background")?.GetComponent<Image>();
+            if (rBg == null) rBg = GetComponent<Image>();
             if (rBg != null)
             {
                 rBg.color = panelCardDark;
