@@ -609,6 +609,7 @@ namespace ZENDAVO.Shop
             TextMeshProUGUI label = fieldTr.Find("Text")?.GetComponent<TextMeshProUGUI>();
             if (label != null)
             {
+                label.text = defaultLabel;
                 label.font = tacticalFont ?? label.font;
                 label.fontStyle = FontStyles.Bold;
                 label.fontSize = 11f;
