@@ -499,7 +499,7 @@ namespace ZENDAVO.Runtime.UI
         public void PopulateMatchHistory(ZENDAVO.Runtime.Ranked.LansaFenPlayerRankedData data)
         {
             if (historyRoot == null) return;
-            // A null argument means sample or manager data. The summary and table never go blank.
+            // A null argument means sample or manager data, so the summary never goes blank.
             if (data == null) data = GetRankedDataFallback();
 
             // 1. Update Summary Bar
@@ -525,8 +525,9 @@ namespace ZENDAVO.Runtime.UI
                 else DestroyImmediate(child);
             }
 
-            // An empty or null history list shows the sample rows in place of an empty table.
-            var matches = (data.history != null && data.history.Count > 0) ? data.history : GetMockMatchHistory();
+            // Only the sample profile brings sample rows; a player with no ranked matches gets an
+            // empty table.
+            var matches = data.history ?? new System.Collections.Generic.List<ZENDAVO.Runtime.Ranked.LansaFenRankedHistoryItem>();
             for (int m = 0; m < matches.Count; m++)
             {
                 CreateMatchRow(content, matches[m], m);
@@ -983,7 +984,8 @@ namespace ZENDAVO.Runtime.UI
             Transform infoBar = panel.Find("RankingInfo");
             if (infoBar != null)
             {
-                Image infoBg = infoBar.Find("Background")?.GetComponent<Image>() ?? infoBar.GetComponent<Image>();
+                Image infoBg = infoBar.Find("Background")?.GetComponent<Image>();
+                if (infoBg == null) infoBg = infoBar.GetComponent<Image>();
                 if (infoBg != null) infoBg.color = new Color(0.038f, 0.05f, 0.075f, 0.98f);
 
                 var infoBorder = EnsureChild<Image>(infoBar, "InfoOutline");
@@ -1038,7 +1040,8 @@ namespace ZENDAVO.Runtime.UI
         {
             if (rowTr == null) return;
 
-            Image rowBg = rowTr.Find("Background")?.GetComponent<Image>() ?? rowTr.GetComponent<Image>();
+            Image rowBg = rowTr.Find("Background")?.GetComponent<Image>();
+            if (rowBg == null) rowBg = rowTr.GetComponent<Image>();
             if (rowBg != null)
             {
                 if (chamferSprite != null) { rowBg.sprite = chamferSprite; rowBg.type = Image.Type.Sliced; }
@@ -1964,6 +1967,7 @@ namespace ZENDAVO.Runtime.UI
                 histBtnColors.highlightedColor = new Color(0.20f, 0.14f, 0.06f, 1f);
                 histBtnColors.pressedColor = new Color(0.05f, 0.06f, 0.08f, 1f);
                 histBt.colors = histBtnColors;
+                if (histBtnBg != null && histBt.targetGraphic == histBtnBg) histBtnBg.color = Color.white;
 
                 histBt.onClick.RemoveListener(OpenHistoryTab);
                 histBt.onClick.AddListener(OpenHistoryTab);
@@ -2043,9 +2047,8 @@ namespace ZENDAVO.Runtime.UI
             {
                 pbar.color = rankCol;
                 float prog = Mathf.Clamp01(data.progress_percent / 100f);
-                // Progress of 5% or less shows the 68% placeholder width, not the real value. For
-                // example, 68 gives 0.68, 3 gives 0.68, and 40 gives 0.40.
-                pbar.rectTransform.anchorMax = new Vector2((prog > 0.05f) ? prog : 0.68f, 1);
+                // The fill's width is the real progress: 68 gives 0.68, 3 gives 0.03.
+                pbar.rectTransform.anchorMax = new Vector2(prog, 1);
             }
         }
 
