@@ -276,6 +276,41 @@ namespace Game.Tests.KillStreak
         }
 
         [Fact]
+        public void AHelicopterCalledWhileThePlayerIsDeadComesOnceItRespawns()
+        {
+            Kills(7);
+            Press(KeyCode.B);
+            Press(KeyCode.J);
+            Assert.True(UiInput.Click(Button(AbilityType.Helicopter).gameObject));
+            Frames(2);
+            Assert.Empty(EngineLoop.Exceptions);
+            var heli = Object.FindObjectOfType<bl_HelicopterSupportAI>();
+            Frames(16 * 60);
+            Assert.InRange(Vector3.Distance(heli.transform.position, new Vector3(0, 35, 0)), 0f, 45f);
+            Assert.Contains(bl_ObjectPoolingBase.Instance.GetComponentsInChildren<bl_ProjectileBase>(true), p => p.Data != null && p.Data.WeaponName == "Helicopter");
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AnotherPlayersHelicopterPlaysItsGunOnlyWhileItsShotsArrive()
+        {
+            var enemy = PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "enemy");
+            var prefab = Resources.Load<GameObject>("KillStreakHelicopter");
+            prefab.SetActive(false);
+            var copy = Object.Instantiate(prefab);
+            prefab.SetActive(true);
+            var heli = copy.GetComponent<bl_HelicopterSupportAI>();
+            PhotonServer.GiveView(heli.photonView, enemy);
+            copy.SetActive(true);
+            var gun = heli.firePoint.GetComponent<AudioSource>();
+            for (int i = 0; i < 5; i++) { PhotonServer.ReceiveRpc(enemy, heli.photonView, "RPCHeliFire", new Vector3(0, 0, 10)); Frames(6); }
+            Assert.True(gun.isPlaying);
+            Frames(60);
+            Assert.False(gun.isPlaying);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void KillNotifierHelpersAndPatternScroller()
         {
             Assert.Equal(new[] { "1st", "2nd", "3rd", "4th", "11th", "12th", "21st", "102nd", "0" }, new[] { 1, 2, 3, 4, 11, 12, 21, 102, 0 }.Select(bl_KillNotifierUtils.AddOrdinal));

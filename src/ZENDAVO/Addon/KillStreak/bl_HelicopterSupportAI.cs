@@ -58,7 +58,8 @@ namespace ZENDAVO.Addon.KillStreak
             actorPlayer = actor;
             m_Transform = transform;
             startPosition = m_Transform.position;
-            followTarget = bl_GameManager.Instance.LocalPlayer.transform;
+            // With no local player (spawned at the origin) it follows the player from its next spawn.
+            followTarget = bl_GameManager.Instance.LocalPlayer == null ? null : bl_GameManager.Instance.LocalPlayer.transform;
             //When local player respawn update target
             bl_EventHandler.onLocalPlayerSpawn += OnLocalSpawn;
             InvokeRepeating("TargetFinder", 1, 1);
@@ -297,11 +298,11 @@ namespace ZENDAVO.Addon.KillStreak
             bulletInstance.GetComponent<bl_ProjectileBase>().InitProjectile(data);
 
             // The looping gun sound starts on the first shot and is stopped by TargetFinder or
-            // when sight is lost.
+            // when sight is lost; remote copies, which run neither, play it once per replayed shot.
             if (!fireAudioSource.isPlaying)
             {
                 fireAudioSource.clip = fireAudio;
-                fireAudioSource.loop = true;
+                fireAudioSource.loop = !isNetwork;
                 fireAudioSource.Play();
             }
 
