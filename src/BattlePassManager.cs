@@ -137,6 +137,7 @@ public class BattlePassManager : bl_LoginProBase
                 bl_DataBase.Instance.SaveUserMetaData(() =>
                 {
                     PlayClaimSound();
+                    callback?.Invoke();
                     BuildData();
                 });
             });
@@ -182,6 +183,8 @@ public class BattlePassManager : bl_LoginProBase
                     //flag the local data
                     int index = BattlePassData.Instance.BPLevels.FindIndex(x => x.LevelID == item.LevelID);
                     BattlePassData.Instance.BPLevels[index].Claimed = true;
+                    SeasonData.Claims[index] = true;
+                    bl_DataBase.Instance.SaveUserMetaData(null);
                     PlayClaimSound();
                     callback?.Invoke();
                 }

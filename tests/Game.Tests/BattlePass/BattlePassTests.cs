@@ -161,6 +161,14 @@ namespace Game.Tests.BattlePass
             Assert.False(tile.Highlight.activeSelf);
             Until(() => tile.transform.localScale == Vector3.one);
             bl_ShopData.onItemPurchased = null;
+
+            // The claim is kept with the season, so the track read again shows the level claimed.
+            Until(() => (bool)StoredSeason("alice")["Claims"][1]);
+            var claimed = BattlePassData.Instance.BPLevels[1];
+            Manager.gameObject.SetActive(false);
+            Manager.gameObject.SetActive(true);
+            Until(() => BattlePassData.Instance.BPLevels[1] != claimed);
+            Assert.True(BattlePassData.Instance.BPLevels[1].Claimed);
         }
 
         [Fact]
