@@ -153,6 +153,22 @@ namespace Game.Tests.Clans
             }
         }
 
+        [Fact]
+        public void AnEmblemClearedOfItsClanFetchesNoMarkWhenShownAgain()
+        {
+            Start("MainMenu");
+            var ui = new GameObject("Emblem").AddComponent<bl_ClanMarkUI>();
+            ui.autoFetchByClanID = true;
+            var c = NewClan(1, 1, 1);
+            ui.SetClan(c.ID);
+            Until(() => Layer(ui, "Mark_Outline").gameObject.activeSelf);
+            ui.SetClan((bl_ClanInfo)null);
+            ui.gameObject.SetActive(false);
+            ui.gameObject.SetActive(true);
+            Assert.False(EngineLoop.RunUntil(() => Layer(ui, "Mark_Outline").gameObject.activeSelf, 120, 5));
+            Assert.Equal("NoClanEmblem", Layer(ui, "Mark_BG").sprite.name);
+        }
+
         const string Form = "Windows/Player Clan/Create Clan/", Info = "Windows/Player Clan/MyClan/Player Clan Info/";
 
         /// <summary>The clan screen (the prefab Lobby/Clans): the creation form and purchase window, the shown clan's emblem, tag and tier.</summary>

@@ -129,6 +129,7 @@ namespace ZENDAVO.Addon.Clan
         {
             if (info == null || info.ID <= 0)
             {
+                clanID = -1;
                 SetMark(0, 0, 0);
                 return;
             }
