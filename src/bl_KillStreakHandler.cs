@@ -44,9 +44,6 @@ public class bl_KillStreakHandler : bl_MonoBehaviour
 
     protected override void OnDisable()
     {
-        if (bl_PhotonNetwork.IsConnected == false)
-            return;
-
         base.OnDisable();
         bl_EventHandler.onLocalKill -= OnLocalKill;
         bl_EventHandler.onLocalPlayerDeath -= OnLocalPlayerDeath;

@@ -202,7 +202,8 @@ namespace LansaFen.Discord
                         return true;
                     }
                     var pipe = new NamedPipeClientStream(".", $"discord-ipc-{i}", PipeDirection.InOut);
-                    pipe.Connect(250);
+                    try { pipe.Connect(250); }
+                    catch { pipe.Dispose(); throw; }
                     _stream = pipe;
                     _isConnected = true;
                     return true;

@@ -98,7 +98,7 @@ namespace ZENDAVO.Addon.News
                     string type = "image/png";
                     if (ext == ".jpg")
                     {
-                        type = "image/jpg";
+                        type = "image/jpeg";
                     }
                     else if (ext == ".jpeg")
                     {

@@ -28,7 +28,10 @@ namespace ZENDAVO.Addon.News
         private void Start()
         {
             localUrlText.text = "";
+            // Local images can only be picked in the editor.
+#if !UNITY_EDITOR
             selectButton.interactable = false;
+#endif
 
         }
 
