@@ -205,7 +205,7 @@ namespace Photon.Pun
         }
 
         /// <summary>Joins an open, visible, not full room of the lobby whose lobby-listed properties match; in an SQL lobby the filter
-        /// (e.g. "isComp = 1 AND roomMMR >= 900") is evaluated over them. None: OnJoinRandomFailed(32760).</summary>
+        /// (e.g. "C0 = 1 AND C1 >= 900") is evaluated over them. None: OnJoinRandomFailed(32760).</summary>
         public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType, TypedLobby typedLobby, string sqlLobbyFilter)
         {
             if (!OnMaster("JoinRandomRoom")) return false;

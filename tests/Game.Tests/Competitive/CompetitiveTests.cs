@@ -106,7 +106,7 @@ namespace Game.Tests.Competitive
         {
             Scene("MainMenu");
             PhotonServer.AddRoom("RANKED_FAR", Ranked(700), RankedLobby, "far");
-            PhotonServer.AddRoom("CASUAL", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 0 }, { "roomMMR", 250 } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR" } }, RankedLobby, "casual");
+            PhotonServer.AddRoom("CASUAL", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 0 }, { "roomMMR", 250 }, { "C0", 0 }, { "C1", 250 } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "C0", "C1" } }, RankedLobby, "casual");
             PhotonServer.AddRoom("RANKED_NEAR", Ranked(250), RankedLobby, "near");
             float start = Time.time;
             UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
@@ -118,7 +118,7 @@ namespace Game.Tests.Competitive
 
         static RoomOptions Ranked(int mmr)
         {
-            return new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "roomMMR", mmr } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm" } };
+            return new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "roomMMR", mmr }, { "C0", 1 }, { "C1", mmr } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm", "C0", "C1" } };
         }
 
         [Fact]
@@ -135,7 +135,25 @@ namespace Game.Tests.Competitive
             Assert.Equal(1, room.CustomProperties["isComp"]);
             Assert.Equal(400, room.CustomProperties["roomMMR"]);
             Assert.Equal((int)GameMode.MF, room.CustomProperties["rGm"]);
-            Assert.Equal(new[] { "isComp", "roomMMR", "rGm" }, room.PropertiesListedInLobby);
+            Assert.Equal((1, 400), (room.CustomProperties["C0"], room.CustomProperties["C1"]));
+            Assert.Equal(new[] { "isComp", "roomMMR", "rGm", "C0", "C1" }, room.PropertiesListedInLobby);
+        }
+
+        [Fact]
+        public void J2_ASecondSearchJoinsTheRankedRoomTheFirstMade()
+        {
+            Scene("MainMenu");
+            UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 6000));
+            string made = PhotonNetwork.CurrentRoom.Name;
+            PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "bia");
+            PhotonNetwork.LeaveRoom();
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.IsConnectedAndReady, 10));
+            float start = Time.time;
+            UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 6000));
+            Assert.Equal(made, PhotonNetwork.CurrentRoom.Name);
+            Assert.True(Time.time - start < 1f);
         }
 
         [Fact]

@@ -9,8 +9,8 @@ namespace ZENDAVO.Addons.Competitive
     {
         private static bl_CompetitiveMatchmaking _instance;
         /// <summary>
-        /// Rooms must be created and searched in this same SQL lobby, or the isComp/roomMMR filter
-        /// never matches.
+        /// Rooms must be created and searched in this same SQL lobby, or the C0/C1 (isComp/roomMMR)
+        /// filter never matches.
         /// </summary>
         private static readonly TypedLobby RankedSqlLobby = new TypedLobby("RankedLobby", LobbyType.SqlLobby);
 
@@ -276,8 +276,9 @@ namespace ZENDAVO.Addons.Competitive
 
         private void TryJoinRoom(int playerMMR)
         {
-            // Only rooms listing isComp and roomMMR as lobby properties can match this filter.
-            string sqlFilter = $"isComp = 1 AND roomMMR >= {playerMMR - _currentMmrRange} AND roomMMR <= {playerMMR + _currentMmrRange}";
+            // The SQL lobby filters only on the properties named C0 to C9, so isComp and roomMMR are
+            // searched as C0 and C1, which CreateRankedRoom lists as lobby properties.
+            string sqlFilter = $"C0 = 1 AND C1 >= {playerMMR - _currentMmrRange} AND C1 <= {playerMMR + _currentMmrRange}";
             // A failed join goes to OnJoinRandomFailed, which does nothing; the loop simply tries
             // again on the next pass.
             PhotonNetwork.JoinRandomRoom(null, maxPlayers, MatchmakingMode.FillRoom, RankedSqlLobby, sqlFilter);
@@ -293,9 +294,11 @@ namespace ZENDAVO.Addons.Competitive
                 {
                     { "isComp", 1 },
                     { "roomMMR", playerMMR },
-                    { "rGm", (int)preferredMode }
+                    { "rGm", (int)preferredMode },
+                    { "C0", 1 },
+                    { "C1", playerMMR }
                 },
-                CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm" }
+                CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm", "C0", "C1" }
             };
 
             // Six hex characters from a new GUID make the name, e.g. "RANKED_3FA2C1"; a clash
