@@ -405,7 +405,7 @@ namespace Game.Tests.Competitive
             raw.CompPoints = 1250; raw.CompWins = 9; raw.CompPlaced = true; raw.CompHistory.Add("W|+20|01/01/25 10:00|MF");
             bl_DataBase.Instance.SaveUserMetaData(null);
             Assert.True(ServerHas("alice", "\"CompPoints\":1250"));
-            // The first start on this device, in season 1, keeps the record; then the operator raises the season.
+            // The account's first start, in season 1, keeps the record; then the operator raises the season.
             var season = Season(1);
             Until(() => season.rewardStatusText.text != "", 1000);
             Assert.Equal((1250, 9), (raw.CompPoints, raw.CompWins));
@@ -418,10 +418,11 @@ namespace Game.Tests.Competitive
             Assert.False(raw.CompPlaced);
             Assert.Empty(raw.CompHistory);
             Assert.Equal("TEMPORADA 2", season.seasonLabel.text);
-            Assert.Equal(2, PlayerPrefs.GetInt("Comp_LastSeason"));
+            Assert.Equal(2, raw.CompSeason);
             Assert.Equal("🏆 VOCÊ TEM UMA RECOMPENSA SAZONAL!", season.rewardStatusText.text);
             Assert.True(season.collectRewardButton.gameObject.activeSelf);
             Assert.True(ServerHas("alice", "\"CompPoints\":750"));
+            Assert.True(ServerHas("alice", "\"CompSeason\":2"));
 
             Assert.True(UiInput.Click(season.collectRewardButton.gameObject));
             Assert.True(EngineLoop.RunUntil(() => !season.collectRewardButton.gameObject.activeSelf, 1000, 5));
@@ -436,6 +437,28 @@ namespace Game.Tests.Competitive
             Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
             Assert.Equal("✅ Recompensa da temporada coletada.", season.rewardStatusText.text);
             Assert.Equal(750, bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints);
+        }
+
+        [Fact]
+        public void J13_EveryAccountOnADeviceIsSoftResetOnceInTheNewSeason()
+        {
+            // Two accounts play season 1 on this device, then each starts once in season 2, and alice again.
+            foreach (var (name, season, points) in new[] { ("alice", 1, 1000), ("bob", 1, 500), ("alice", 2, 600), ("bob", 2, 300), ("alice", 2, 600) })
+            {
+                Restart();
+                SignIn(name);
+                Boot("MainMenu");
+                var raw = bl_DataBase.Instance.LocalUser.metaData.rawData;
+                if (season == 1)
+                {
+                    raw.CompPoints = points;
+                    bl_DataBase.Instance.SaveUserMetaData(null);
+                }
+                var panel = Season(season);
+                Until(() => panel.rewardStatusText.text != "", 1000);
+                Assert.Equal(points, raw.CompPoints);
+                Assert.True(ServerHas(name, "\"CompPoints\":" + points));
+            }
         }
 
         /// <summary>The season's reward panel (the prefab Lobby/CompetitiveSeason) of a release for that season, pointed at the test's backend.</summary>

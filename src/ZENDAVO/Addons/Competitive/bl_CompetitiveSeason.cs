@@ -13,7 +13,7 @@ namespace ZENDAVO.Addons.Competitive
     ///  Gerencia o ciclo de temporadas do sistema competitivo.
     ///
     ///  ARQUITETURA: Monitora a virada de temporada ao logar:
-    ///   - Verifica se a temporada local (PlayerPrefs) é diferente da atual.
+    ///   - Verifica se a temporada da conta (metadados) é diferente da atual.
     ///   - Aplica Soft Reset aos pontos do jogador e salva os metadados no novo login.
     ///   - Consulta e resgata recompensas da temporada via API PHP.
     /// ============================================================
@@ -48,8 +48,6 @@ namespace ZENDAVO.Addons.Competitive
         public TextMeshProUGUI seasonLabel;
         public TextMeshProUGUI rewardStatusText;
         public Button collectRewardButton;
-
-        private const string PP_LAST_SEASON = "Comp_LastSeason";
 
         private void Awake()
         {
@@ -88,10 +86,12 @@ namespace ZENDAVO.Addons.Competitive
             // this session.
             if (!bl_DataBase.IsUserLogged) yield break;
 
-            // A missing key reads as the configured season, so a first login on a device is no new
-            // season; the device keeps that season to tell the next one.
-            int lastKnownSeason = PlayerPrefs.GetInt(PP_LAST_SEASON, currentSeason);
-            if (!PlayerPrefs.HasKey(PP_LAST_SEASON)) PlayerPrefs.SetInt(PP_LAST_SEASON, currentSeason);
+            // The season is kept with the account, so each account is reset once a season on any
+            // device. A missing one (0) reads as the configured season, so an account's first login
+            // is no new season; the account keeps that season to tell the next one.
+            var raw = bl_DataBase.Instance.LocalUser.metaData.rawData;
+            int lastKnownSeason = raw.CompSeason > 0 ? raw.CompSeason : currentSeason;
+            if (raw.CompSeason <= 0) { raw.CompSeason = currentSeason; bl_DataBase.Instance.SaveUserMetaData(null); }
 
             // Atualiza label da temporada
             if (seasonLabel != null)
@@ -105,8 +105,8 @@ namespace ZENDAVO.Addons.Competitive
                 yield return StartCoroutine(ApplySoftReset());
 
                 // Salva que já processou esta temporada para não resetar novamente
-                PlayerPrefs.SetInt(PP_LAST_SEASON, currentSeason);
-                PlayerPrefs.Save();
+                raw.CompSeason = currentSeason;
+                bl_DataBase.Instance.SaveUserMetaData(null);
 
                 // Consulta se existe recompensa retroativa da temporada que acabou
                 yield return StartCoroutine(FetchSeasonRewards());

@@ -38,6 +38,8 @@ public class bl_UserMetaData
         public int CompPoints;
         public bool CompPlaced;
         public List<string> CompHistory = new List<string>();
+        /// <summary>The last ranked season this account was soft-reset for (0: none yet).</summary>
+        public int CompSeason;
         /// <summary>The player's all-time score, the XP of the level system.</summary>
         public int Score;
         public SeasonInfo SeasonData = new SeasonInfo();
