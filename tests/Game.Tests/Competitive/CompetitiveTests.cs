@@ -312,6 +312,24 @@ namespace Game.Tests.Competitive
         }
 
         [Fact]
+        public void J8_APlayerJoiningARunningMatchGoesOnFromItsRounds()
+        {
+            Scene("de_favela");
+            // Another player's ranked room, its match at 3-2 in round 6, as its round rules stored it.
+            PhotonServer.AddRoom("RANKED_BIA", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "rGm", (int)GameMode.MF }, { "RndT1", 3 }, { "RndT2", 2 }, { "RndCur", 6 }, { "RndOver", false } } }, RankedLobby, "bia");
+            PhotonNetwork.JoinRoom("RANKED_BIA");
+            Frames(1);
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Team", (int)Team.Team1 } });
+            var controller = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Match/MatchHUD")).GetComponentInChildren<bl_RankedGamemodeController>();
+            Frames(2);
+            Assert.Equal(("3", "2", "ROUND 6/16"), (controller.team1RoundsText.text, controller.team2RoundsText.text, controller.roundNumberText.text));
+            // This player is the master now and scores the next round on top of them.
+            Round(1, 0);
+            var room = PhotonNetwork.CurrentRoom.CustomProperties;
+            Assert.Equal((4, 2, 7), (room["RndT1"], room["RndT2"], room["RndCur"]));
+        }
+
+        [Fact]
         public void J9_LeaderboardListsTheRankedAccountsFromTheBackend()
         {
             StartBackend();

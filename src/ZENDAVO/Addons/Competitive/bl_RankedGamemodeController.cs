@@ -92,8 +92,14 @@ namespace ZENDAVO.Addons.Competitive
             foreach (var p in PhotonNetwork.PlayerList)
                 _playersAtStart.Add(p.ActorNumber);
 
+            // A match still running in the room (match-over flag stored as false) goes on from its
+            // stored rounds, for a player joining late and for a later MasterClient; otherwise a new
+            // match starts.
+            var stored = PhotonNetwork.CurrentRoom.CustomProperties;
+            if (stored[KEY_MATCH_OVER] is bool over && !over)
+                OnRoomPropertiesUpdate(stored);
             // Apenas quem é MasterClient gerencia os estados autoritativos da sala
-            if (PhotonNetwork.IsMasterClient)
+            else if (PhotonNetwork.IsMasterClient)
                 InitializeRoundState();
 
             RefreshHUD();
