@@ -304,6 +304,9 @@ namespace Game.Tests.Competitive
             Assert.Equal(1, PlayerPrefs.GetInt("Comp_Wins"));
             Frames(130);
             Assert.True(panel.activeSelf);
+            // The last round's banner has ended, and the match result stays.
+            Assert.True(controller.roundResultText.gameObject.activeSelf);
+            Assert.Equal("🏆 VITÓRIA!", controller.roundResultText.text);
             Assert.Equal(0, PlayerPrefs.GetInt("Comp_Losses"));
             // Leaving after the match is no abandonment.
             PhotonNetwork.LeaveRoom();

@@ -320,6 +320,8 @@ namespace ZENDAVO.Addons.Competitive
             if (roundWinnerBanner != null) roundWinnerBanner.SetActive(true);
 
             yield return new WaitForSeconds(3f);
+            // The match result, shown in the same text while this banner ran, stays on screen.
+            if (_matchOver) yield break;
 
             if (roundResultText != null)   roundResultText.gameObject.SetActive(false);
             if (roundWinnerBanner != null) roundWinnerBanner.SetActive(false);
