@@ -78,11 +78,10 @@ namespace ZENDAVO.Addons.Competitive
         {
             bl_EventHandler.onRoundEnd += OnMatchFinished;
 
-            if (contentPanel != null)
+            // A contentPanel that is this same object stays active: hiding it would disable the
+            // component that just subscribed, and OnDisable would drop the subscription again.
+            if (contentPanel != null && contentPanel != gameObject)
             {
-                // If contentPanel is this same object, as the bootstrapper sets it up, this
-                // disables the component that just subscribed, and OnDisable drops the
-                // subscription again.
                 contentPanel.SetActive(false);
             }
 
