@@ -54,6 +54,9 @@ namespace ZENDAVO.Addons.Competitive
             new Color(0.80f, 0.50f, 0.20f, 1f)  // #3 Bronze
         };
 
+        // A stopped fetch never reaches the end of its using block, so its request is disposed here.
+        private UnityWebRequest pendingRequest;
+
         private void OnEnable()
         {
             if (refreshButton != null)
@@ -66,6 +69,8 @@ namespace ZENDAVO.Addons.Competitive
         private void OnDisable()
         {
             CancelInvoke("FetchLeaderboard");
+            StopAllCoroutines();
+            if (pendingRequest != null) pendingRequest.Dispose();
             if (refreshButton != null)
                 refreshButton.onClick.RemoveListener(FetchLeaderboard);
         }
@@ -73,6 +78,7 @@ namespace ZENDAVO.Addons.Competitive
         public void FetchLeaderboard()
         {
             StopAllCoroutines();
+            if (pendingRequest != null) pendingRequest.Dispose();
             StartCoroutine(DoFetch());
         }
 
@@ -90,7 +96,7 @@ namespace ZENDAVO.Addons.Competitive
             WWWForm form = new WWWForm();
             form.AddField("top", topCount);
 
-            using (UnityWebRequest req = UnityWebRequest.Post(apiURL, form))
+            using (UnityWebRequest req = pendingRequest = UnityWebRequest.Post(apiURL, form))
             {
                 req.timeout = 10;
                 yield return req.SendWebRequest();

@@ -140,9 +140,9 @@ namespace ZENDAVO.Addons.Competitive
                 if (System.DateTime.UtcNow < banTime)
                 {
                     var remaining = banTime - System.DateTime.UtcNow;
-                    // Only Minutes and Seconds are shown, so a ban longer than an hour displays
-                    // without its hours.
-                    SetStatus($"<color=red>❌ SUSPENSO POR ABANDONO!\n(Aguarde {remaining.Minutes:00}:{remaining.Seconds:00} min)</color>");
+                    // The whole minutes are shown, so a ban longer than an hour keeps its hours
+                    // (e.g. 90:00 min).
+                    SetStatus($"<color=red>❌ SUSPENSO POR ABANDONO!\n(Aguarde {(int)remaining.TotalMinutes:00}:{remaining.Seconds:00} min)</color>");
                     return;
                 }
             }

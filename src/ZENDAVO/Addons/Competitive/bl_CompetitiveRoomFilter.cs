@@ -20,6 +20,8 @@ namespace ZENDAVO.Addons.Competitive
         {
             if (rankedToggle != null)
             {
+                // The shared choice follows what the toggle shows when the menu opens.
+                IsRankedChecked = rankedToggle.isOn;
                 rankedToggle.onValueChanged.AddListener(OnToggleChanged);
             }
         }

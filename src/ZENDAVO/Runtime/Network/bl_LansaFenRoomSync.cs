@@ -194,6 +194,8 @@ namespace ZENDAVO.Runtime.Network
                 yield return new WaitForSeconds(20f); // Atualiza a sala a cada 20 segundos
                 SyncRoomToServer("Em Partida");
             }
+            // Cleared so the master role coming back to this client starts a new heartbeat.
+            heartbeatCoroutine = null;
         }
 
         private IEnumerator SendUpdateRoom(string room, string map, string mode, string host, int players, int maxPlayers, string status)

@@ -307,6 +307,12 @@ namespace ZENDAVO.Runtime.Ranked
             slRect.sizeDelta = new Vector2(310, 14);
             ProgressBar = sliderObj.GetComponent<Slider>();
             ProgressBar.interactable = false;
+            // A Slider draws nothing by itself: its value shows through the fill rect's image.
+            GameObject fillObj = new GameObject("Fill", typeof(RectTransform), typeof(Image));
+            fillObj.transform.SetParent(sliderObj.transform, false);
+            fillObj.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+            fillObj.GetComponent<Image>().color = new Color(1f, 0.75f, 0f);
+            ProgressBar.fillRect = fillObj.GetComponent<RectTransform>();
 
             // --- Texto do Progresso ---
             GameObject progTextObj = new GameObject("ProgressText", typeof(RectTransform), typeof(TextMeshProUGUI));

@@ -182,11 +182,10 @@ namespace ZENDAVO.Runtime.Ranked
 
             // Converte a cor hexadecimal da API para a cor Unity
             Color rankColor = new Color(1f, 0.75f, 0.1f); // Default gold
-            // An empty color string keeps the gold default. A non-empty string goes through
-            // TryParseHtmlString, which writes its out value in either case.
-            if (!string.IsNullOrEmpty(data.color))
+            // An empty color string, or one TryParseHtmlString rejects, keeps the gold default.
+            if (!string.IsNullOrEmpty(data.color) && ColorUtility.TryParseHtmlString(data.color, out Color parsedColor))
             {
-                ColorUtility.TryParseHtmlString(data.color, out rankColor);
+                rankColor = parsedColor;
             }
 
             if (RankNameText != null)

@@ -413,14 +413,15 @@ namespace ZENDAVO.Runtime.Ranked
         }
 
         /// <summary>
-        /// The old widget's GameObject is destroyed, but the details modal is a sibling under the
-        /// canvas and is not removed here.
+        /// The old widget's GameObject is destroyed, and its details modal, a sibling under the
+        /// canvas, with it.
         /// </summary>
         void CleanupLobbyWidget()
         {
             bl_LansaFenRankedLobbyWidget[] widgets = FindObjectsOfType<bl_LansaFenRankedLobbyWidget>();
             foreach (var w in widgets)
             {
+                if (w != null && w.DetailsModal != null) Destroy(w.DetailsModal);
                 if (w != null && w.gameObject != null) Destroy(w.gameObject);
             }
         }

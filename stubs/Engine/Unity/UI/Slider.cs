@@ -14,6 +14,8 @@ namespace UnityEngine.UI
         SliderEvent changed = new SliderEvent();
 
         public SliderEvent onValueChanged { get { return changed; } set { changed = value; } }
+        /// <summary>The rect whose image shows the value (its anchors follow it in Unity; nothing is drawn here).</summary>
+        public RectTransform fillRect { get; set; }
         public float maxValue { get { return max; } set { if (max == value) return; max = value; Set(current); } }
         public float value { get { return current; } set { Set(value); } }
 
