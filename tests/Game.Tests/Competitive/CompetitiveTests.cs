@@ -106,7 +106,7 @@ namespace Game.Tests.Competitive
         {
             Scene("MainMenu");
             PhotonServer.AddRoom("RANKED_FAR", Ranked(700), RankedLobby, "far");
-            PhotonServer.AddRoom("CASUAL", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 0 }, { "roomMMR", 250 } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR" } }, RankedLobby, "casual");
+            PhotonServer.AddRoom("CASUAL", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 0 }, { "roomMMR", 250 }, { "C0", 0 }, { "C1", 250 } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "C0", "C1" } }, RankedLobby, "casual");
             PhotonServer.AddRoom("RANKED_NEAR", Ranked(250), RankedLobby, "near");
             float start = Time.time;
             UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
@@ -118,7 +118,7 @@ namespace Game.Tests.Competitive
 
         static RoomOptions Ranked(int mmr)
         {
-            return new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "roomMMR", mmr } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm" } };
+            return new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "roomMMR", mmr }, { "C0", 1 }, { "C1", mmr } }, CustomRoomPropertiesForLobby = new[] { "isComp", "roomMMR", "rGm", "C0", "C1" } };
         }
 
         [Fact]
@@ -135,7 +135,25 @@ namespace Game.Tests.Competitive
             Assert.Equal(1, room.CustomProperties["isComp"]);
             Assert.Equal(400, room.CustomProperties["roomMMR"]);
             Assert.Equal((int)GameMode.MF, room.CustomProperties["rGm"]);
-            Assert.Equal(new[] { "isComp", "roomMMR", "rGm" }, room.PropertiesListedInLobby);
+            Assert.Equal((1, 400), (room.CustomProperties["C0"], room.CustomProperties["C1"]));
+            Assert.Equal(new[] { "isComp", "roomMMR", "rGm", "C0", "C1" }, room.PropertiesListedInLobby);
+        }
+
+        [Fact]
+        public void J2_ASecondSearchJoinsTheRankedRoomTheFirstMade()
+        {
+            Scene("MainMenu");
+            UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 6000));
+            string made = PhotonNetwork.CurrentRoom.Name;
+            PhotonServer.AddPlayer(PhotonNetwork.CurrentRoom, "bia");
+            PhotonNetwork.LeaveRoom();
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.IsConnectedAndReady, 10));
+            float start = Time.time;
+            UiInput.Click(GameObject.Find("Canvas/Auto_Matchmaking_Btn"));
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 6000));
+            Assert.Equal(made, PhotonNetwork.CurrentRoom.Name);
+            Assert.True(Time.time - start < 1f);
         }
 
         [Fact]
@@ -286,11 +304,32 @@ namespace Game.Tests.Competitive
             Assert.Equal(1, PlayerPrefs.GetInt("Comp_Wins"));
             Frames(130);
             Assert.True(panel.activeSelf);
+            // The last round's banner has ended, and the match result stays.
+            Assert.True(controller.roundResultText.gameObject.activeSelf);
+            Assert.Equal("🏆 VITÓRIA!", controller.roundResultText.text);
             Assert.Equal(0, PlayerPrefs.GetInt("Comp_Losses"));
             // Leaving after the match is no abandonment.
             PhotonNetwork.LeaveRoom();
             Frames(3);
             Assert.Equal(25, PlayerPrefs.GetInt("Comp_Points"));
+        }
+
+        [Fact]
+        public void J8_APlayerJoiningARunningMatchGoesOnFromItsRounds()
+        {
+            Scene("de_favela");
+            // Another player's ranked room, its match at 3-2 in round 6, as its round rules stored it.
+            PhotonServer.AddRoom("RANKED_BIA", new RoomOptions { MaxPlayers = 10, CustomRoomProperties = new Hashtable { { "isComp", 1 }, { "rGm", (int)GameMode.MF }, { "RndT1", 3 }, { "RndT2", 2 }, { "RndCur", 6 }, { "RndOver", false } } }, RankedLobby, "bia");
+            PhotonNetwork.JoinRoom("RANKED_BIA");
+            Frames(1);
+            PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable { { "Team", (int)Team.Team1 } });
+            var controller = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Match/MatchHUD")).GetComponentInChildren<bl_RankedGamemodeController>();
+            Frames(2);
+            Assert.Equal(("3", "2", "ROUND 6/16"), (controller.team1RoundsText.text, controller.team2RoundsText.text, controller.roundNumberText.text));
+            // This player is the master now and scores the next round on top of them.
+            Round(1, 0);
+            var room = PhotonNetwork.CurrentRoom.CustomProperties;
+            Assert.Equal((4, 2, 7), (room["RndT1"], room["RndT2"], room["RndCur"]));
         }
 
         [Fact]
@@ -387,7 +426,7 @@ namespace Game.Tests.Competitive
             raw.CompPoints = 1250; raw.CompWins = 9; raw.CompPlaced = true; raw.CompHistory.Add("W|+20|01/01/25 10:00|MF");
             bl_DataBase.Instance.SaveUserMetaData(null);
             Assert.True(ServerHas("alice", "\"CompPoints\":1250"));
-            // The first start on this device, in season 1, keeps the record; then the operator raises the season.
+            // The account's first start, in season 1, keeps the record; then the operator raises the season.
             var season = Season(1);
             Until(() => season.rewardStatusText.text != "", 1000);
             Assert.Equal((1250, 9), (raw.CompPoints, raw.CompWins));
@@ -400,10 +439,11 @@ namespace Game.Tests.Competitive
             Assert.False(raw.CompPlaced);
             Assert.Empty(raw.CompHistory);
             Assert.Equal("TEMPORADA 2", season.seasonLabel.text);
-            Assert.Equal(2, PlayerPrefs.GetInt("Comp_LastSeason"));
+            Assert.Equal(2, raw.CompSeason);
             Assert.Equal("🏆 VOCÊ TEM UMA RECOMPENSA SAZONAL!", season.rewardStatusText.text);
             Assert.True(season.collectRewardButton.gameObject.activeSelf);
             Assert.True(ServerHas("alice", "\"CompPoints\":750"));
+            Assert.True(ServerHas("alice", "\"CompSeason\":2"));
 
             Assert.True(UiInput.Click(season.collectRewardButton.gameObject));
             Assert.True(EngineLoop.RunUntil(() => !season.collectRewardButton.gameObject.activeSelf, 1000, 5));
@@ -418,6 +458,28 @@ namespace Game.Tests.Competitive
             Assert.True(EngineLoop.RunUntil(() => season.rewardStatusText.text != "", 1000, 5));
             Assert.Equal("✅ Recompensa da temporada coletada.", season.rewardStatusText.text);
             Assert.Equal(750, bl_DataBase.Instance.LocalUser.metaData.rawData.CompPoints);
+        }
+
+        [Fact]
+        public void J13_EveryAccountOnADeviceIsSoftResetOnceInTheNewSeason()
+        {
+            // Two accounts play season 1 on this device, then each starts once in season 2, and alice again.
+            foreach (var (name, season, points) in new[] { ("alice", 1, 1000), ("bob", 1, 500), ("alice", 2, 600), ("bob", 2, 300), ("alice", 2, 600) })
+            {
+                Restart();
+                SignIn(name);
+                Boot("MainMenu");
+                var raw = bl_DataBase.Instance.LocalUser.metaData.rawData;
+                if (season == 1)
+                {
+                    raw.CompPoints = points;
+                    bl_DataBase.Instance.SaveUserMetaData(null);
+                }
+                var panel = Season(season);
+                Until(() => panel.rewardStatusText.text != "", 1000);
+                Assert.Equal(points, raw.CompPoints);
+                Assert.True(ServerHas(name, "\"CompPoints\":" + points));
+            }
         }
 
         /// <summary>The season's reward panel (the prefab Lobby/CompetitiveSeason) of a release for that season, pointed at the test's backend.</summary>
