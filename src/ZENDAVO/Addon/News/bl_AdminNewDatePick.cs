@@ -66,7 +66,7 @@ namespace ZENDAVO.Addon.News
                 var targetSpan = TimeSpan.FromTicks(target.Ticks);
                 // Days are compared as whole day numbers, so a target of tomorrow gives 1 even if
                 // less than 24 hours remain.
-                var diff = Mathf.FloorToInt((float)targetSpan.TotalDays) - Mathf.FloorToInt((float)now.TotalDays);
+                var diff = (int)Math.Floor(targetSpan.TotalDays) - (int)Math.Floor(now.TotalDays);
                 days = diff;
                 // A target on or before today falls back to 5 days, so editing an expired post
                 // never turns it into an unlimited one.
