@@ -303,11 +303,11 @@ namespace FavelaBombDefuse
                 float slope = Mathf.Atan2(rise, r.len);
                 float hyp = Mathf.Sqrt(r.len * r.len + rise * rise);
                 float zc = r.zTop + r.len * 0.5f;
-                AddBox(width, STEP_RUN, hyp, xc, (r.yLow + r.yHigh) * 0.5f - 0.16f, zc, "concrete", 0f, slope);
-                AddBox(STEP_RISE, 0.85f, hyp, r.x0 - 0.08f, (r.yLow + r.yHigh) * 0.5f + 0.42f, zc, "brick", 0f, slope);
-                AddBox(STEP_RISE, 0.85f, hyp, r.x1 + 0.08f, (r.yLow + r.yHigh) * 0.5f + 0.42f, zc, "brick", 0f, slope);
-                PushCollider(r.x0 - STEP_RISE, r.yLow, r.zTop, r.x0 + 0.05f, r.yHigh + 0.4f, r.zTop + r.len);
-                PushCollider(r.x1 - 0.05f, r.yLow, r.zTop, r.x1 + STEP_RISE, r.yHigh + 0.4f, r.zTop + r.len);
+                AddBox(width, 0.34f, hyp, xc, (r.yLow + r.yHigh) * 0.5f - 0.16f, zc, "concrete", 0f, slope);
+                AddBox(0.22f, 0.85f, hyp, r.x0 - 0.08f, (r.yLow + r.yHigh) * 0.5f + 0.42f, zc, "brick", 0f, slope);
+                AddBox(0.22f, 0.85f, hyp, r.x1 + 0.08f, (r.yLow + r.yHigh) * 0.5f + 0.42f, zc, "brick", 0f, slope);
+                PushCollider(r.x0 - 0.22f, r.yLow, r.zTop, r.x0 + 0.05f, r.yHigh + 0.4f, r.zTop + r.len);
+                PushCollider(r.x1 - 0.05f, r.yLow, r.zTop, r.x1 + 0.22f, r.yHigh + 0.4f, r.zTop + r.len);
                 // The walkable slope is approximated by 14 boxes, each as tall as the ramp at its
                 // midpoint. This gives a stepped surface with steps of about 0.14.
                 const int PIECES = 14;
@@ -462,9 +462,9 @@ namespace FavelaBombDefuse
             if (rnd.Next() < 0.72f)
             {
                 // concrete slab on top, then a roof deck with a low wall
-                float pw = w + STEP_RUN, pd = d + STEP_RUN;
-                AddBox(pw, STEP_RISE, pd, cx, topY + 0.11f, cz, "concrete");
-                float deckAt = topY + STEP_RISE;
+                float pw = w + 0.34f, pd = d + 0.34f;
+                AddBox(pw, 0.22f, pd, cx, topY + 0.11f, cz, "concrete");
+                float deckAt = topY + 0.22f;
                 // When there are three walls, side 3 is never built, which leaves one z face of
                 // the parapet open.
                 int walls = rnd.Next() < 0.55f ? 4 : 3;
@@ -499,17 +499,17 @@ namespace FavelaBombDefuse
                 AddBox(bw, 0.82f, 0.07f, cx, ch + 0.47f, lipZ, "metalSheet");
                 AddBox(0.07f, 0.82f, span, cx - bw * 0.5f + 0.04f, ch + 0.47f, footZ, "metalSheet");
                 AddBox(0.07f, 0.82f, span, cx + bw * 0.5f - 0.04f, ch + 0.47f, footZ, "metalSheet");
-                AddBox(0.10f, ch - y - PAD_TOP, 0.1f, cx - bw * 0.5f + 0.16f, y + (ch - y) * 0.5f, lipZ, "wood");
-                AddBox(0.10f, ch - y - PAD_TOP, 0.1f, cx + bw * 0.5f - 0.16f, y + (ch - y) * 0.5f, lipZ, "wood");
+                AddBox(0.10f, ch - y - 0.06f, 0.1f, cx - bw * 0.5f + 0.16f, y + (ch - y) * 0.5f, lipZ, "wood");
+                AddBox(0.10f, ch - y - 0.06f, 0.1f, cx + bw * 0.5f - 0.16f, y + (ch - y) * 0.5f, lipZ, "wood");
             }
             // small shed against a side wall
-            if (rnd.Next() < STEP_RISE)
+            if (rnd.Next() < 0.22f)
             {
                 float sw = 2.2f + rnd.Next() * 1.8f;
                 float sd = 2.2f + rnd.Next() * 1.8f;
                 float sh = 2.1f + rnd.Next() * 1.2f;
                 float side = rnd.Next() < 0.5f ? -1f : 1f;
-                float sx = cx + side * (w * 0.5f + sw * 0.5f - PAD_TOP);
+                float sx = cx + side * (w * 0.5f + sw * 0.5f - 0.06f);
                 float sz = cz + (rnd.Next() - 0.5f) * Mathf.Max(0f, d - sd);
                 float x0 = sx - sw * 0.5f, x1 = sx + sw * 0.5f;
                 float z0 = sz - sd * 0.5f, z1 = sz + sd * 0.5f;
@@ -519,7 +519,7 @@ namespace FavelaBombDefuse
                 if (x0 > X_MIN + 1.8f && x1 < X_MAX - 1.8f && z0 > zLo + 0.2f && z1 < zHi - 0.2f && !Blocked(y, x0, x1, z0, z1, 0.15f))
                 {
                     AddBox(sw, sh, sd, sx, y + sh * 0.5f, sz, PickWall());
-                    AddBox(sw + 0.3f, 0.1f, sd + 0.3f, sx, y + sh + PAD_TOP, sz, "metalSheet");
+                    AddBox(sw + 0.3f, 0.1f, sd + 0.3f, sx, y + sh + 0.06f, sz, "metalSheet");
                     PushCollider(x0, y - 0.1f, z0, x1, y + sh + 0.15f, z1);
                 }
             }
@@ -552,7 +552,7 @@ namespace FavelaBombDefuse
             AddBox(4.0f, 0.62f, 0.30f, -19.1f, y + 0.25f, 4.05f, "concrete");
             PushCollider(-21.1f, 4f, 3.9f, -17.1f, 4f + 0.62f, 4.2f);
             // a low block inside the site
-            AddBox(2.4f, 0.45f, 1.1f, -27.6f, y + STEP_RISE, -11.6f, "concrete");
+            AddBox(2.4f, 0.45f, 1.1f, -27.6f, y + 0.22f, -11.6f, "concrete");
             PushCollider(-28.8f, y, -12.15f, -26.4f, y + 0.45f, -11.05f);
         }
 
@@ -608,7 +608,7 @@ namespace FavelaBombDefuse
 
         private void BuildCover()
         {
-            LowWall(-5.2f, 43.6f, 3.4f, TERRA_TOP, STEP_RISE, "concrete", 1.05f);
+            LowWall(-5.2f, 43.6f, 3.4f, TERRA_TOP, 0.22f, "concrete", 1.05f);
             LowWall(5.2f, 51.4f, 3.4f, TERRA_TOP, -0.18f, "brick", 0.9f);
             LowWall(-4.6f, -43.4f, 3.2f, 8f + TERRA_TOP, -0.2f, "concrete", 1.05f);
             LowWall(4.6f, -51.2f, 3.2f, 8f + TERRA_TOP, 0.16f, "brick", 0.9f);
@@ -623,7 +623,7 @@ namespace FavelaBombDefuse
         private void BuildBridgesAndHills()
         {
             // centre catwalk
-            AddBox(12.6f, 0.30f, 2.6f, 0f, 3.6f, 36.4f, "concrete", 0f, TERRA_TOP);
+            AddBox(12.6f, 0.30f, 2.6f, 0f, 3.6f, 36.4f, "concrete", 0f, 0.02f);
             AddBox(12.6f, 0.7f, 0.14f, 0f, 4.1f, 37.6f, "metalSheet");
             // a raised walkway on the west side
             AddBox(8.4f, 0.30f, 2.2f, -28.3f, 3.4f, 38.6f, "concrete");
@@ -636,8 +636,8 @@ namespace FavelaBombDefuse
             {
                 { -90f, 46f, -140f, 120f, 30f, 90f },
                 { 10f, 54f, -165f, 150f, 32f, 80f },
-                { 86f, X_MAX, -120f, 90f, 26f, 80f },
-                { -150f, 34f, X_MIN, 80f, 26f, 110f },
+                { 86f, 40f, -120f, 90f, 26f, 80f },
+                { -150f, 34f, -40f, 80f, 26f, 110f },
                 { 150f, 32f, -10f, 80f, 24f, 120f }
             };
             for (int i = 0; i < hills.GetLength(0); i++)
