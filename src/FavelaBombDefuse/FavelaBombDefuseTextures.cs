@@ -100,19 +100,18 @@ namespace FavelaBombDefuse {
       if (key == "brick" || key == "brickDark") {
         const int rows = 8;
         int cols = 4;
-        // brickW is really the row height (size/8) and brickH the brick length (size/4); at 256 px
-        // that gives 32 px rows and 64 px bricks.
-        float brickW = (float)size / rows;       // a repeating unit is 4 long × 8 tall bricks
-        float brickH = (float)size / cols;
+        // At 256 px that gives 32 px rows and 64 px bricks.
+        float rowHeight = (float)size / rows;       // a repeating unit is 4 long × 8 tall bricks
+        float brickLength = (float)size / cols;
         Color mortar = key == "brick" ? FavelaBombDefuseConfig.Hex("cfc6b4") : FavelaBombDefuseConfig.Hex("8c8578");
         for (int y = 0; y < size; y++) {
-          int row = Mathf.FloorToInt(y / brickW);
+          int row = Mathf.FloorToInt(y / rowHeight);
           // Odd rows shift by half a brick length so vertical joints stagger between rows.
-          float offset = (row % 2) == 0 ? 0 : brickH * 0.5f;
+          float offset = (row % 2) == 0 ? 0 : brickLength * 0.5f;
           for (int x = 0; x < size; x++) {
-            float u = Mathf.Repeat(x + offset, brickH);
+            float u = Mathf.Repeat(x + offset, brickLength);
             // Mortar: a bed line at the start of each row plus the joints between bricks.
-            bool isMortar = (y % Mathf.Max(1, Mathf.RoundToInt(brickW)) == 0) || u < size * 0.012f;
+            bool isMortar = (y % Mathf.Max(1, Mathf.RoundToInt(rowHeight)) == 0) || u < size * 0.012f;
             float v = rng.Range(-0.06f, 0.06f);
             var c = isMortar ? mortar : baseCol;
             pixels[y * size + x] = Tint(c, v);
