@@ -36,7 +36,7 @@ namespace FavelaBombDefuse {
           uint t = a;
           t = (t ^ (t >> 15)) * (1u | t);
           t ^= t + (t ^ (t >> 7)) * (61u | t);
-          return (float)(t ^ (t >> 14)) / 4294967296.0f;
+          return (t ^ (t >> 14)) / 4294967296.0f;
         }
       }
       public float Range(float min, float max) { return min + (max - min) * Next(); }
