@@ -160,7 +160,7 @@ namespace FavelaBombDefuse
             mats[key] = m;
         }
 
-        Material M(string key)
+        Material MatFor(string key)
         {
             Material m;
             if (mats.TryGetValue(key, out m) && m != null)
@@ -223,7 +223,7 @@ namespace FavelaBombDefuse
                 MeshFilter mf = go.AddComponent<MeshFilter>();
                 mf.sharedMesh = merged;
                 MeshRenderer mr = go.AddComponent<MeshRenderer>();
-                mr.sharedMaterial = M(kv.Key);
+                mr.sharedMaterial = MatFor(kv.Key);
                 mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
                 mr.receiveShadows = true;
             }
