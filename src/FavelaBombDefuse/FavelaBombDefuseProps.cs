@@ -403,10 +403,9 @@ namespace FavelaBombDefuse
             // clothes hung on an improvised line
             for (int i = 0; i < 7; i++)
             {
-                float t = i;
                 // Seven cloth pieces go 9 m apart along the centre street, at z = -40, -31 and so
                 // on up to 14.
-                float z = -40f + t * 9f;
+                float z = -40f + i * 9f;
                 // GroundAt returns the terrace top + 2.4, the line's height above the ground.
                 float y = GroundAt(new Vector2(0f, z), 2.4f);
                 Vector3 a = new Vector3(-1.4f, y, z);
