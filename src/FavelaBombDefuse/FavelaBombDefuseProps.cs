@@ -478,10 +478,10 @@ namespace FavelaBombDefuse
             {
                 // The terrace z range is compared against the negated world z, so terrace bounds
                 // are stored on a flipped axis.
-                float xzCoord = -xz.y;
+                float designZ = -xz.y;
                 // The highest terrace whose band contains the point wins. Where none does, or all
                 // are below zero, the ground is taken as 0.
-                if (xzCoord >= terrace.zMin && xzCoord <= terrace.zMax && terrace.y > top)
+                if (designZ >= terrace.zMin && designZ <= terrace.zMax && terrace.y > top)
                 {
                     top = terrace.y;
                 }
