@@ -274,9 +274,9 @@ namespace FavelaBombDefuse {
       var font = Resources.GetBuiltinResource<Font>("Arial.ttf");
       if (font != null) {
         tm.font = font;
-        var mr0 = go.GetComponent<MeshRenderer>();
+        var mr = go.GetComponent<MeshRenderer>();
         // TextMesh only renders with the font's own material; without it the text does not show.
-        if (mr0 != null) mr0.sharedMaterial = font.material;
+        if (mr != null) mr.sharedMaterial = font.material;
       }
       go.transform.localScale = Vector3.one * size;
       // Rotation is set after the world position, so the label lies in the horizontal plane
