@@ -160,7 +160,7 @@ namespace FavelaBombDefuse
             mats[key] = m;
         }
 
-        Material M(string key)
+        Material MatFor(string key)
         {
             Material m;
             if (mats.TryGetValue(key, out m) && m != null)
@@ -223,7 +223,7 @@ namespace FavelaBombDefuse
                 MeshFilter mf = go.AddComponent<MeshFilter>();
                 mf.sharedMesh = merged;
                 MeshRenderer mr = go.AddComponent<MeshRenderer>();
-                mr.sharedMaterial = M(kv.Key);
+                mr.sharedMaterial = MatFor(kv.Key);
                 mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
                 mr.receiveShadows = true;
             }
@@ -403,10 +403,9 @@ namespace FavelaBombDefuse
             // clothes hung on an improvised line
             for (int i = 0; i < 7; i++)
             {
-                float t = i;
                 // Seven cloth pieces go 9 m apart along the centre street, at z = -40, -31 and so
                 // on up to 14.
-                float z = -40f + t * 9f;
+                float z = -40f + i * 9f;
                 // GroundAt returns the terrace top + 2.4, the line's height above the ground.
                 float y = GroundAt(new Vector2(0f, z), 2.4f);
                 Vector3 a = new Vector3(-1.4f, y, z);
@@ -479,10 +478,10 @@ namespace FavelaBombDefuse
             {
                 // The terrace z range is compared against the negated world z, so terrace bounds
                 // are stored on a flipped axis.
-                float xzCoord = -xz.y;
+                float designZ = -xz.y;
                 // The highest terrace whose band contains the point wins. Where none does, or all
                 // are below zero, the ground is taken as 0.
-                if (xzCoord >= terrace.zMin && xzCoord <= terrace.zMax && terrace.y > top)
+                if (designZ >= terrace.zMin && designZ <= terrace.zMax && terrace.y > top)
                 {
                     top = terrace.y;
                 }
