@@ -280,12 +280,12 @@ namespace ZENDAVO.Addons.Competitive
                 if (history == null) history = new List<string>();
 
                 string sign = lastPointsChange >= 0 ? "+" : "";
-                string nm = PhotonNetwork.CurrentRoom != null &&
+                string modeName = PhotonNetwork.CurrentRoom != null &&
                             PhotonNetwork.CurrentRoom.CustomProperties.ContainsKey("rGm")
                     ? ((GameMode)PhotonNetwork.CurrentRoom.CustomProperties["rGm"]).ToString()
                     : "SND";
 
-                history.Add($"{(isWinner ? "W" : "L")}|{sign}{lastPointsChange}|{System.DateTime.Now:dd/MM/yy HH:mm}|{nm}");
+                history.Add($"{(isWinner ? "W" : "L")}|{sign}{lastPointsChange}|{System.DateTime.Now:dd/MM/yy HH:mm}|{modeName}");
                 if (history.Count > 10) history.RemoveAt(0);
 
                 bl_DataBase.Instance.LocalUser.metaData.rawData.CompHistory = history;
