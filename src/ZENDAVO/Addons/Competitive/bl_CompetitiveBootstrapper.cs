@@ -225,9 +225,9 @@ namespace ZENDAVO.Addons.Competitive
                 tmpTitle.fontSize = 32;
                 tmpTitle.fontStyle = FontStyles.Bold;
                 ui.resultTitleText = tmpTitle;
-                Shadow t1Shadow = titleObj.AddComponent<Shadow>();
-                t1Shadow.effectColor = new Color(0, 0, 0, 0.8f);
-                t1Shadow.effectDistance = new Vector2(2f, -2f);
+                Shadow titleShadow = titleObj.AddComponent<Shadow>();
+                titleShadow.effectColor = new Color(0, 0, 0, 0.8f);
+                titleShadow.effectDistance = new Vector2(2f, -2f);
 
                 // -- Pontos
                 GameObject pointsObj = new GameObject("Points");
@@ -243,9 +243,9 @@ namespace ZENDAVO.Addons.Competitive
                 tmpPoints.fontSize = 38;
                 tmpPoints.fontStyle = FontStyles.Bold;
                 ui.pointsChangeText = tmpPoints;
-                Shadow t2Shadow = pointsObj.AddComponent<Shadow>();
-                t2Shadow.effectColor = new Color(0, 0, 0, 0.9f);
-                t2Shadow.effectDistance = new Vector2(3f, -3f);
+                Shadow pointsShadow = pointsObj.AddComponent<Shadow>();
+                pointsShadow.effectColor = new Color(0, 0, 0, 0.9f);
+                pointsShadow.effectDistance = new Vector2(3f, -3f);
 
                 // Hidden only after all children and references are set, so the result component
                 // holds valid references once it is shown.
