@@ -208,15 +208,15 @@ namespace ZENDAVO.Addons.Competitive
             if (rankIcon != null)
             {
                 float t = 0f;
-                float fadeTime = 0.4f;
-                while (t < fadeTime)
+                float popTime = 0.4f;
+                while (t < popTime)
                 {
                     // Easing para o "Pop"
-                    float scale = Mathf.Lerp(0f, 1.2f, t / (fadeTime / 2f));
-                    // In the first half of fadeTime the scale grows 0 to 1.2; in the second half
+                    float scale = Mathf.Lerp(0f, 1.2f, t / (popTime / 2f));
+                    // In the first half of popTime the scale grows 0 to 1.2; in the second half
                     // it shrinks 1.2 to 1. With 0.4 s that is 0.2 s per phase, e.g. t=0.3 gives
                     // 1.1.
-                    if (t > (fadeTime / 2f)) scale = Mathf.Lerp(1.2f, 1f, (t - (fadeTime / 2f)) / (fadeTime / 2f));
+                    if (t > (popTime / 2f)) scale = Mathf.Lerp(1.2f, 1f, (t - (popTime / 2f)) / (popTime / 2f));
                     
                     rankIcon.rectTransform.localScale = originalIconScale * scale;
                     yield return null;
