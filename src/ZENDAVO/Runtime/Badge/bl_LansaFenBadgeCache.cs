@@ -197,19 +197,17 @@ namespace ZENDAVO.Runtime.Badge
                     level = bl_LansaFenBadgeSync.Instance.GetLevelOfCategory(category);
             }
             level = Mathf.Clamp(level, 0, 9);
-            int finalLvl = level;
 
-            Image capturedImage = targetImage;
             GetBadgeSprite(category, level, (Sprite sp) =>
             {
                 // The Image can be destroyed before an asynchronous load finishes. Unity's null
                 // check catches a destroyed component, so the callback then does nothing.
-                if (capturedImage == null) return;
-                capturedImage.sprite = sp;
+                if (targetImage == null) return;
+                targetImage.sprite = sp;
                 // Level 0 means no rank is held. It is shown at 40% grey and 45% alpha unless
                 // greyIfZero is false. The level is clamped before this check, so a negative key
                 // level also shows grey.
-                capturedImage.color  = (finalLvl == 0 && greyIfZero)
+                targetImage.color  = (level == 0 && greyIfZero)
                     ? new Color(0.4f, 0.4f, 0.4f, 0.45f)
                     : Color.white;
             });
