@@ -321,14 +321,14 @@ namespace ZENDAVO.Runtime.Ranked
             // 1. Column: Result Text
             GameObject resultObj = new GameObject("ResultText", typeof(RectTransform), typeof(TextMeshProUGUI));
             resultObj.transform.SetParent(row.transform, false);
-            RectTransform ridt = resultObj.GetComponent<RectTransform>();
-            ridt.anchorMin = new Vector2(0, 0.5f);
-            ridt.anchorMax = new Vector2(0, 0.5f);
-            ridt.pivot = new Vector2(0, 0.5f);
+            RectTransform rirt = resultObj.GetComponent<RectTransform>();
+            rirt.anchorMin = new Vector2(0, 0.5f);
+            rirt.anchorMax = new Vector2(0, 0.5f);
+            rirt.pivot = new Vector2(0, 0.5f);
             // Columns are left-anchored at fixed x offsets of 16, 105, 195, 295 and 430. The last
             // column ends at 575, inside the 580-wide row.
-            ridt.anchoredPosition = new Vector2(16, 0);
-            ridt.sizeDelta = new Vector2(85, 26);
+            rirt.anchoredPosition = new Vector2(16, 0);
+            rirt.sizeDelta = new Vector2(85, 26);
             TextMeshProUGUI ritmp = resultObj.GetComponent<TextMeshProUGUI>();
             ritmp.fontSize = 11f;
             ritmp.fontStyle = FontStyles.Bold;
@@ -339,12 +339,12 @@ namespace ZENDAVO.Runtime.Ranked
             // 2. Column: RP Change
             GameObject scoreObj = new GameObject("RPText", typeof(RectTransform), typeof(TextMeshProUGUI));
             scoreObj.transform.SetParent(row.transform, false);
-            RectTransform sidt = scoreObj.GetComponent<RectTransform>();
-            sidt.anchorMin = new Vector2(0, 0.5f);
-            sidt.anchorMax = new Vector2(0, 0.5f);
-            sidt.pivot = new Vector2(0, 0.5f);
-            sidt.anchoredPosition = new Vector2(105, 0);
-            sidt.sizeDelta = new Vector2(85, 26);
+            RectTransform sirt = scoreObj.GetComponent<RectTransform>();
+            sirt.anchorMin = new Vector2(0, 0.5f);
+            sirt.anchorMax = new Vector2(0, 0.5f);
+            sirt.pivot = new Vector2(0, 0.5f);
+            sirt.anchoredPosition = new Vector2(105, 0);
+            sirt.sizeDelta = new Vector2(85, 26);
             TextMeshProUGUI sitmp = scoreObj.GetComponent<TextMeshProUGUI>();
             sitmp.fontSize = 11.5f;
             sitmp.fontStyle = FontStyles.Bold;
@@ -355,12 +355,12 @@ namespace ZENDAVO.Runtime.Ranked
             // 3. Column: Total Score After
             GameObject totalObj = new GameObject("ScoreAfterText", typeof(RectTransform), typeof(TextMeshProUGUI));
             totalObj.transform.SetParent(row.transform, false);
-            RectTransform tidt = totalObj.GetComponent<RectTransform>();
-            tidt.anchorMin = new Vector2(0, 0.5f);
-            tidt.anchorMax = new Vector2(0, 0.5f);
-            tidt.pivot = new Vector2(0, 0.5f);
-            tidt.anchoredPosition = new Vector2(195, 0);
-            tidt.sizeDelta = new Vector2(90, 26);
+            RectTransform tirt = totalObj.GetComponent<RectTransform>();
+            tirt.anchorMin = new Vector2(0, 0.5f);
+            tirt.anchorMax = new Vector2(0, 0.5f);
+            tirt.pivot = new Vector2(0, 0.5f);
+            tirt.anchoredPosition = new Vector2(195, 0);
+            tirt.sizeDelta = new Vector2(90, 26);
             TextMeshProUGUI titmp = totalObj.GetComponent<TextMeshProUGUI>();
             titmp.fontSize = 11f;
             titmp.color = new Color(0.9f, 0.9f, 0.9f);
