@@ -89,12 +89,12 @@ public class BattlePassManager : bl_LoginProBase
         for (int i = 0; i < levels.Count; i++)
         {
             //instantiate the element template
-            GameObject o = Instantiate(RewardTemplate, RewardPanel) as GameObject;
+            GameObject o = Instantiate(RewardTemplate, RewardPanel);
             o.GetComponent<BPItemUI>().Setup(levels[i]);
             o.SetActive(true);
 
             //Instantiate the number element template
-            GameObject n = Instantiate(NumberTemplate, NumberPanel) as GameObject;
+            GameObject n = Instantiate(NumberTemplate, NumberPanel);
             n.SetActive(true);
             n.transform.Find("Text").GetComponent<TMP_Text>().text = (i + 1).ToString();
 
