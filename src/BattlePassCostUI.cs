@@ -13,7 +13,6 @@ public class BattlePassCostUI : MonoBehaviour
     void Start()
     {
         var data = BattlePassData.Instance;
-        var coinData = bl_ZENDAVO.Coins.GetCoinData(data.PassCoinType);
         Cost.text = data.PassCost.ToString();
         Icon.sprite = bl_ZENDAVO.Coins.GetCoinData(data.PassCoinType).CoinIcon;
     }
