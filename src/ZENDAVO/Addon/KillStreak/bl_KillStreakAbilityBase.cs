@@ -70,7 +70,7 @@ namespace ZENDAVO.Addon.KillStreak
             data.Add("cmd", KillStreakNetEvents.Finishing);
             data.Add("abilityID", AbilityInfo.abilityID);
             data.Add("ownerId", bl_PhotonNetwork.LocalPlayer.ActorNumber);
-            bl_PhotonNetwork.Instance.SendDataOverNetwork(109, data);
+            bl_PhotonNetwork.Instance.SendDataOverNetwork((byte)PhotonEventID.KillStrak, data);
         }
 
         public virtual bool CancelOperation()

@@ -102,7 +102,7 @@ namespace ZENDAVO.Addon.KillStreak
             hash.Add("positions", positions);
             // Stored so the owner's missiles can hide this object's icon on impact.
             bl_KillStreakHandler.Instance.currentMissileExecuter = this;
-            bl_PhotonNetwork.Instance.SendDataOverNetwork(109, hash);
+            bl_PhotonNetwork.Instance.SendDataOverNetwork((byte)PhotonEventID.KillStrak, hash);
         }
 
         void OnLocalDeath()
