@@ -49,9 +49,7 @@ namespace ZENDAVO.Addon.KillStreak
                 Debug.LogWarning("Ability: " + abilityID.ToString() + " doesn't have an executer logic.");
                 return;
 			}
-            var obj = executer.gameObject;
-
-            var instance = Instantiate(obj).GetComponent<bl_KillStreakAbilityBase>();
+            var instance = Instantiate(executer.gameObject).GetComponent<bl_KillStreakAbilityBase>();
             instance.SendData(data);
         }
 

@@ -22,9 +22,7 @@ namespace ZENDAVO.Addon.KillStreak
         {
             if (image == null) return;
 
-            float deltaTime = Time.deltaTime;
-
-            X += deltaTime * 5;
+            X += Time.deltaTime * 5;
 
             Rect rect = image.uvRect;
             Vector2 pos = rect.position;
