@@ -9,7 +9,7 @@ namespace ZENDAVO.Addon.News
         [SerializeField] private TextMeshProUGUI bodyText = null;
         [SerializeField] private TextMeshProUGUI titleText = null;
 
-        private static bl_NewsMessageViewer _ps;
+        private static bl_NewsMessageViewer _Instance;
         private bool setup = false;
 
         public void Show(NewsModel newsModel)
@@ -18,11 +18,11 @@ namespace ZENDAVO.Addon.News
             {
                 // Reparented once to the canvas root so it draws over the whole lobby rather than
                 // inside the banner.
-                var o = GetComponentInParent<Canvas>().transform;
-                transform.SetParent(o, false);
+                var canvas = GetComponentInParent<Canvas>().transform;
+                transform.SetParent(canvas, false);
                 // Placed second to last among the canvas's children, so it draws above everything
                 // except the last child.
-                transform.SetSiblingIndex(o.childCount - 2); // one under the loading screen.
+                transform.SetSiblingIndex(canvas.childCount - 2); // one under the loading screen.
                 setup = true;
             }
             titleText.text = newsModel.title;
@@ -40,8 +40,8 @@ namespace ZENDAVO.Addon.News
         {
             get
             {
-                if (_ps == null) { _ps = FindObjectOfType<bl_NewsMessageViewer>(); }
-                return _ps;
+                if (_Instance == null) { _Instance = FindObjectOfType<bl_NewsMessageViewer>(); }
+                return _Instance;
             }
         }
     }
