@@ -49,9 +49,7 @@ namespace ZENDAVO.Addon.KillStreak
                 Debug.LogWarning("Ability: " + abilityID.ToString() + " doesn't have an executer logic.");
                 return;
 			}
-            var obj = executer.gameObject;
-
-            var instance = Instantiate(obj).GetComponent<bl_KillStreakAbilityBase>();
+            var instance = Instantiate(executer.gameObject).GetComponent<bl_KillStreakAbilityBase>();
             instance.SendData(data);
         }
 
@@ -70,7 +68,7 @@ namespace ZENDAVO.Addon.KillStreak
             data.Add("cmd", KillStreakNetEvents.Finishing);
             data.Add("abilityID", AbilityInfo.abilityID);
             data.Add("ownerId", bl_PhotonNetwork.LocalPlayer.ActorNumber);
-            bl_PhotonNetwork.Instance.SendDataOverNetwork(109, data);
+            bl_PhotonNetwork.Instance.SendDataOverNetwork((byte)PhotonEventID.KillStrak, data);
         }
 
         public virtual bool CancelOperation()
