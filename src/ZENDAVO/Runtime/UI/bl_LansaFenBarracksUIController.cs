@@ -384,7 +384,7 @@ namespace ZENDAVO.Runtime.UI
                 // Column x/w values must match the offsets used in CreateMatchRow, or headers and
                 // cells drift apart. A negative x means the column is anchored to the right edge,
                 // measured inward.
-                var colorHeaders = new (string text, float x, float w, TextAlignmentOptions align)[]
+                var columnHeaders = new (string text, float x, float w, TextAlignmentOptions align)[]
                 {
                     ("RESULTADO", 16f, 90f, TextAlignmentOptions.MidlineLeft),
                     ("VARIAÇÃO RP", 115f, 85f, TextAlignmentOptions.MidlineLeft),
@@ -394,7 +394,7 @@ namespace ZENDAVO.Runtime.UI
                     ("DATA DA PARTIDA", -16f, 120f, TextAlignmentOptions.MidlineRight)
                 };
 
-                foreach (var ch in colorHeaders)
+                foreach (var ch in columnHeaders)
                 {
                     // The child name is derived from the header text, so renaming a header leaves
                     // its old child behind as an orphan. A '/' would make Find read a path and never
