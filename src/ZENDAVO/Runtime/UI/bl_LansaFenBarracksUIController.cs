@@ -1413,13 +1413,13 @@ namespace ZENDAVO.Runtime.UI
             if (sidebarContainer == null) return;
             if (sidebarContainer.Find("History Button") != null) return;
 
-            Transform rankBtn = sidebarContainer.Find("Identity Button");
-            if (rankBtn != null)
+            Transform identityBtn = sidebarContainer.Find("Identity Button");
+            if (identityBtn != null)
             {
                 // Clones the profile button so the new tab inherits its layout and components. The
                 // clone also carries over any persistent listeners, which is why BuildTab clears
                 // the history tab's listeners before adding its own.
-                GameObject goHist = Instantiate(rankBtn.gameObject, sidebarContainer);
+                GameObject goHist = Instantiate(identityBtn.gameObject, sidebarContainer);
                 goHist.name = "History Button";
                 goHist.transform.SetAsLastSibling();
             }
@@ -1556,10 +1556,10 @@ namespace ZENDAVO.Runtime.UI
             {
                 // A missing tab button is cloned from an existing one. If none of the three source
                 // buttons exists, the tab is skipped and never added to _tabs.
-                Transform rankBtn = sidebarContainer.Find("Ranking Button") ?? sidebarContainer.Find("Level Button") ?? sidebarContainer.Find("Clan Button");
-                if (rankBtn != null)
+                Transform sourceBtn = sidebarContainer.Find("Ranking Button") ?? sidebarContainer.Find("Level Button") ?? sidebarContainer.Find("Clan Button");
+                if (sourceBtn != null)
                 {
-                    GameObject goTab = Instantiate(rankBtn.gameObject, sidebarContainer);
+                    GameObject goTab = Instantiate(sourceBtn.gameObject, sidebarContainer);
                     goTab.name = goName;
                     trans = goTab.transform;
                 }
