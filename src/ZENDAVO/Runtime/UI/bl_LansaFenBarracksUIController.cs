@@ -1370,13 +1370,13 @@ namespace ZENDAVO.Runtime.UI
             // with the -20 y offset, leaves 20 px clear at the top and at the bottom.
             sidebarContainer.sizeDelta = new Vector2(210f, -40f);
 
-            Image trapBg = EnsureChild<Image>(sidebarContainer, "Sidebar_Plate");
-            if (trapBg != null)
+            Image sidebarPlate = EnsureChild<Image>(sidebarContainer, "Sidebar_Plate");
+            if (sidebarPlate != null)
             {
-                trapBg.color = sidebarBg;
-                trapBg.raycastTarget = false;
-                SetFullStretch(trapBg.rectTransform, new Vector2(-6f, -10f), new Vector2(6f, 10f));
-                trapBg.transform.SetAsFirstSibling();
+                sidebarPlate.color = sidebarBg;
+                sidebarPlate.raycastTarget = false;
+                SetFullStretch(sidebarPlate.rectTransform, new Vector2(-6f, -10f), new Vector2(6f, 10f));
+                sidebarPlate.transform.SetAsFirstSibling();
             }
 
             if (windowTitleText != null)
