@@ -1603,14 +1603,14 @@ namespace ZENDAVO.Runtime.UI
             btn.colors = bColors;
 
             Image border = null;
-            Image topBorder = EnsureChild<Image>(trans, "TacticalBorder");
-            if (topBorder != null)
+            Image tacticalBorder = EnsureChild<Image>(trans, "TacticalBorder");
+            if (tacticalBorder != null)
             {
-                if (chamferStroke != null) { topBorder.sprite = chamferStroke; topBorder.type = Image.Type.Sliced; }
-                topBorder.color = borderDefault;
-                topBorder.raycastTarget = false;
-                SetFullStretch(topBorder.rectTransform);
-                border = topBorder;
+                if (chamferStroke != null) { tacticalBorder.sprite = chamferStroke; tacticalBorder.type = Image.Type.Sliced; }
+                tacticalBorder.color = borderDefault;
+                tacticalBorder.raycastTarget = false;
+                SetFullStretch(tacticalBorder.rectTransform);
+                border = tacticalBorder;
             }
 
             Image indicator = null;
