@@ -1121,7 +1121,7 @@ namespace ZENDAVO.Runtime.UI
 
             // Falls back from the named child to the members component's grandparent, then to the
             // first direct child whose name contains "Clan".
-            Transform clanUI = (Transform)clanRoot.Find("Clan UI") ?? clanRoot.GetComponentInChildren<ZENDAVO.Addon.Clan.bl_MembersWindow>(true)?.transform.parent?.parent;
+            Transform clanUI = clanRoot.Find("Clan UI") ?? clanRoot.GetComponentInChildren<ZENDAVO.Addon.Clan.bl_MembersWindow>(true)?.transform.parent?.parent;
             if (clanUI == null)
             {
                 for (int i = 0; i < clanRoot.childCount; i++)
