@@ -970,10 +970,10 @@ namespace ZENDAVO.Runtime.UI
                 }
 
                 // The close button gets only its colours. Its label text is left unchanged.
-                Transform closeWall = coinsPack.Find("Close Button");
-                if (closeWall != null)
+                Transform closeBtn = coinsPack.Find("Close Button");
+                if (closeBtn != null)
                 {
-                    StyleTacticalButton(closeWall.gameObject, panelCardInner, panelCardDark, bgObsidian);
+                    StyleTacticalButton(closeBtn.gameObject, panelCardInner, panelCardDark, bgObsidian);
                 }
             }
 
