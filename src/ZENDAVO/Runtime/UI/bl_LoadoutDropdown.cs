@@ -18,8 +18,7 @@ namespace ZENDAVO.Runtime.UI
                 dropdown = GetComponent<TMP_Dropdown>();
                 // The saved class is cast to int and used as the dropdown index, so the dropdown
                 // options must be listed in PlayerClass enum order.
-                int si = (int)bl_Extensions.GetSavePlayerClass();
-                dropdown.value = si;
+                dropdown.value = (int)bl_Extensions.GetSavePlayerClass();
             }
         }
 
