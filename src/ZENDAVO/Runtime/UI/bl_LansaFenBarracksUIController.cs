@@ -384,7 +384,7 @@ namespace ZENDAVO.Runtime.UI
                 // Column x/w values must match the offsets used in CreateMatchRow, or headers and
                 // cells drift apart. A negative x means the column is anchored to the right edge,
                 // measured inward.
-                var colorHeaders = new (string text, float x, float w, TextAlignmentOptions align)[]
+                var columnHeaders = new (string text, float x, float w, TextAlignmentOptions align)[]
                 {
                     ("RESULTADO", 16f, 90f, TextAlignmentOptions.MidlineLeft),
                     ("VARIAÇÃO RP", 115f, 85f, TextAlignmentOptions.MidlineLeft),
@@ -394,7 +394,7 @@ namespace ZENDAVO.Runtime.UI
                     ("DATA DA PARTIDA", -16f, 120f, TextAlignmentOptions.MidlineRight)
                 };
 
-                foreach (var ch in colorHeaders)
+                foreach (var ch in columnHeaders)
                 {
                     // The child name is derived from the header text, so renaming a header leaves
                     // its old child behind as an orphan. A '/' would make Find read a path and never
@@ -1121,7 +1121,7 @@ namespace ZENDAVO.Runtime.UI
 
             // Falls back from the named child to the members component's grandparent, then to the
             // first direct child whose name contains "Clan".
-            Transform clanUI = (Transform)clanRoot.Find("Clan UI") ?? clanRoot.GetComponentInChildren<ZENDAVO.Addon.Clan.bl_MembersWindow>(true)?.transform.parent?.parent;
+            Transform clanUI = clanRoot.Find("Clan UI") ?? clanRoot.GetComponentInChildren<ZENDAVO.Addon.Clan.bl_MembersWindow>(true)?.transform.parent?.parent;
             if (clanUI == null)
             {
                 for (int i = 0; i < clanRoot.childCount; i++)
@@ -1370,13 +1370,13 @@ namespace ZENDAVO.Runtime.UI
             // with the -20 y offset, leaves 20 px clear at the top and at the bottom.
             sidebarContainer.sizeDelta = new Vector2(210f, -40f);
 
-            Image trapBg = EnsureChild<Image>(sidebarContainer, "Sidebar_Plate");
-            if (trapBg != null)
+            Image sidebarPlate = EnsureChild<Image>(sidebarContainer, "Sidebar_Plate");
+            if (sidebarPlate != null)
             {
-                trapBg.color = sidebarBg;
-                trapBg.raycastTarget = false;
-                SetFullStretch(trapBg.rectTransform, new Vector2(-6f, -10f), new Vector2(6f, 10f));
-                trapBg.transform.SetAsFirstSibling();
+                sidebarPlate.color = sidebarBg;
+                sidebarPlate.raycastTarget = false;
+                SetFullStretch(sidebarPlate.rectTransform, new Vector2(-6f, -10f), new Vector2(6f, 10f));
+                sidebarPlate.transform.SetAsFirstSibling();
             }
 
             if (windowTitleText != null)
@@ -1413,13 +1413,13 @@ namespace ZENDAVO.Runtime.UI
             if (sidebarContainer == null) return;
             if (sidebarContainer.Find("History Button") != null) return;
 
-            Transform rankBtn = sidebarContainer.Find("Identity Button");
-            if (rankBtn != null)
+            Transform identityBtn = sidebarContainer.Find("Identity Button");
+            if (identityBtn != null)
             {
                 // Clones the profile button so the new tab inherits its layout and components. The
                 // clone also carries over any persistent listeners, which is why BuildTab clears
                 // the history tab's listeners before adding its own.
-                GameObject goHist = Instantiate(rankBtn.gameObject, sidebarContainer);
+                GameObject goHist = Instantiate(identityBtn.gameObject, sidebarContainer);
                 goHist.name = "History Button";
                 goHist.transform.SetAsLastSibling();
             }
@@ -1556,10 +1556,10 @@ namespace ZENDAVO.Runtime.UI
             {
                 // A missing tab button is cloned from an existing one. If none of the three source
                 // buttons exists, the tab is skipped and never added to _tabs.
-                Transform rankBtn = sidebarContainer.Find("Ranking Button") ?? sidebarContainer.Find("Level Button") ?? sidebarContainer.Find("Clan Button");
-                if (rankBtn != null)
+                Transform sourceBtn = sidebarContainer.Find("Ranking Button") ?? sidebarContainer.Find("Level Button") ?? sidebarContainer.Find("Clan Button");
+                if (sourceBtn != null)
                 {
-                    GameObject goTab = Instantiate(rankBtn.gameObject, sidebarContainer);
+                    GameObject goTab = Instantiate(sourceBtn.gameObject, sidebarContainer);
                     goTab.name = goName;
                     trans = goTab.transform;
                 }
@@ -1603,14 +1603,14 @@ namespace ZENDAVO.Runtime.UI
             btn.colors = bColors;
 
             Image border = null;
-            Image topBorder = EnsureChild<Image>(trans, "TacticalBorder");
-            if (topBorder != null)
+            Image tacticalBorder = EnsureChild<Image>(trans, "TacticalBorder");
+            if (tacticalBorder != null)
             {
-                if (chamferStroke != null) { topBorder.sprite = chamferStroke; topBorder.type = Image.Type.Sliced; }
-                topBorder.color = borderDefault;
-                topBorder.raycastTarget = false;
-                SetFullStretch(topBorder.rectTransform);
-                border = topBorder;
+                if (chamferStroke != null) { tacticalBorder.sprite = chamferStroke; tacticalBorder.type = Image.Type.Sliced; }
+                tacticalBorder.color = borderDefault;
+                tacticalBorder.raycastTarget = false;
+                SetFullStretch(tacticalBorder.rectTransform);
+                border = tacticalBorder;
             }
 
             Image indicator = null;
